@@ -1,0 +1,859 @@
+using System.ComponentModel;
+using System.IO;
+using System.Windows;
+using System.Windows.Media;
+using System.Windows.Media.Imaging;
+using AddonManager;
+using static AddonManager.ProductManager;
+using static Simulator;
+
+public sealed partial class AddonPackage : INotifyPropertyChanged
+{
+    private PropertyChangedEventHandler _propertyChanged;
+    private EventHandler _refreshed;
+    private InstallInfoReader _orderDetails;
+    private ActionKind _actionType = ActionKind.None;
+    private AircraftType _aircraft;
+    private ProductCategory _prodType;
+    private System.Version _latestServerVersion;
+    private int? _prodNumber;
+    private string _name;
+    private string _uiName;
+    private string _liveryName;
+    private string _is2RegistryName;
+    private string _registryName;
+    private string _registrySubKeyName;
+    private string _prodRegName;
+    private bool _installedMsfs;
+    private bool _installedMsfs2024;
+    private bool _installedV4;
+    private bool _installedV5;
+    private System.Version _versionMsfs2024;
+    private System.Version _versionMsfs;
+    private System.Version _versionv4;
+    private System.Version _versionv5;
+    private bool _validLicence;
+    private string _blurb;
+    private string _headerImage1;
+    private string _headerImage2;
+    private string _url;
+    private string _readmeLink;
+    private List<string> _folders;
+    private List<string> _additionalfolders;
+    private List<string> _basefolders;
+    private bool _isModular;
+    private string _packageFolder = StringTable.GetString(-489473100);
+    private bool _isAvailable;
+    private SimType _simType;
+    private bool _betaAccess;
+    private AircraftFamily _family;
+    private UpdateState _state;
+    private bool _bulkUninstall;
+    private bool _bulkIsInstalled;
+    private ImageSource _statusIcon;
+    private string _updateText;
+    private List<EngineType> _engineVariants = new List<EngineType>();
+
+    public void Reload()
+    {
+        if(Aircraft == AircraftType.PackageImages)
+            return;
+
+        ReadVersions();
+        
+        ProdType = GetProductType(Name);
+        switch(Aircraft)
+        {
+            case AircraftType.Spots or AircraftType.Libs:
+                return;
+
+            default:
+                EngineVariants = GetValidEngines(Aircraft);
+                break;
+        }
+
+        OrderDetails = GetOrderDetails();
+        if(IsSimInstalled(SimType))
+        {
+            ValidLicence = IsLicensed(OrderDetails);
+        }
+       
+        switch(Aircraft)
+        {
+            case AircraftType.A319 or AircraftType.A3202 or AircraftType.A321 or AircraftType.A320SL2 or AircraftType.A321SL or
+                AircraftType.A321Neo or AircraftType.A320Neo2 or AircraftType.A319Neo:
+                Family = AircraftFamily.Airbus;
+                break;
+
+            case AircraftType.Concorde:
+                Family = AircraftFamily.Concorde;
+                break;
+
+            default:
+                if(Aircraft is AircraftType.A332 or AircraftType.A332F or AircraftType.A333 or AircraftType.A332Neo or
+                   AircraftType.A333Neo)
+                {
+                    Family = AircraftFamily.Boeing;
+                }
+                break;
+        }
+    }
+
+    public bool IsSimInstalled(SimType simType)
+    {
+        return simType switch
+               {
+                   SimType.v4 => InstalledV4,
+                   SimType.v5 => InstalledV5,
+                   SimType.MSFS => InstalledMsfs,
+                   SimType.MSFS2024 => InstalledMsfs2024,
+                   _ => false
+               };
+    }
+
+    public bool IsInstalledFor(SimType simType)
+    {
+       return simType switch
+            {
+                SimType.v4 when SimType == SimType.v4 => InstalledV4,
+                SimType.v5 when SimType == SimType.v5 => InstalledV5,
+                SimType.MSFS when SimType == SimType.MSFS => InstalledMsfs,
+                SimType.MSFS2024 when SimType == SimType.MSFS2024=> InstalledMsfs2024,
+                _ => false
+            };
+    }
+
+    public bool IsInstalledForCurrentSim()
+    {
+        SimType simType = AppContext.AppContext.GetActiveSimulator().GetSimType();
+        bool installed=simType switch
+        {
+            SimType.v4 => InstalledV4,
+            SimType.v5 => InstalledV5,
+            SimType.MSFS => InstalledMsfs,
+            SimType.MSFS2024 => InstalledMsfs2024,
+            _ => false
+        };
+        
+        return installed;
+
+    }
+
+    public Version GetSimVersion(SimType simType)
+    {
+        try
+        {
+            return simType switch
+                   {
+                       SimType.v4    => Versionv4,
+                       SimType.v5    => Versionv5,
+                       SimType.MSFS   => VersionMsfs,
+                       SimType.MSFS2024   => VersionMsfs2024,
+                       _             => null
+                   };
+        }
+        catch
+        {
+           return new Version(StringTable.GetString(-489462785));
+        }
+
+    }
+
+    public bool IsRegisteredInRegistry(SimType simType)
+    {
+        string regKey = string.Empty;
+
+        switch (simType)
+        {
+            case SimType.FSX:
+                regKey = StringTable.GetString(-489551592);
+
+                break;
+            
+            case SimType.v4:
+            case SimType.v5:
+            case SimType.v6:
+                regKey = $"{StringTable.GetString(-489551602)}{simType}";
+                break;
+            case SimType.MSFS:
+            case SimType.MSFS2024:
+                regKey = simType.ToString();
+                break;
+            default:
+                throw new ArgumentOutOfRangeException(StringTable.GetString(-489550874), simType, null);
+        }
+
+        string installedPath = $"{ProductManager.GetProfileFolder()}{StringTable.GetString(-489487320)}{RegistryName}{StringTable.GetString(-489468266)}{regKey}";
+        string product = string.Empty;
+
+        if (ProdType == ProductCategory.Utility)
+        {
+            product = StringTable.GetString(-489446767);
+        }
+        else
+        {
+            product = simType.ToString();
+        }
+        
+
+        if (RegistryHelper.GetRegistryString(installedPath, product) == StringTable.GetString(-489459709))
+        {
+            return true;
+        }
+
+        return false;
+
+    }
+
+    public void ReadVersions()
+    {
+        if (Aircraft == AircraftType.PackageImages)
+            return;
+
+        switch (SimType)
+        {
+            case SimType.MSFS:
+            {
+                VersionMsfs = ReadRegistryVersion(SimType);
+                InstalledMsfs = IsRegisteredInRegistry(SimType);
+            }
+
+                break;
+            case SimType.MSFS2024:
+            {
+                VersionMsfs2024 = ReadRegistryVersion(SimType);
+                InstalledMsfs2024 = IsRegisteredInRegistry(SimType);
+            }
+
+                break;
+            case SimType.v4:
+                {
+                    Versionv4 = ReadRegistryVersion(SimType);
+                    InstalledV4 = IsRegisteredInRegistry(SimType);
+                }
+
+                break;
+            case SimType.v5:
+                {
+                    Versionv5 = ReadRegistryVersion(SimType);
+                    InstalledV5 = IsRegisteredInRegistry(SimType);
+                }
+
+                break;
+        }
+    }
+
+    public void UpdateStatus()
+    {
+        Version version = GetSimVersion(AppContext.AppContext.GetActiveSimulator().GetSimType());
+
+        if (version == new Version(StringTable.GetString(-489462785)) || !IsSimInstalled(AppContext.AppContext.GetActiveSimulator().GetSimType()))
+        {
+            State = UpdateState.NotInstalled;
+            ActionType = ActionKind.Install;
+            UpdateText = StringTable.GetString(-489429552);
+            StatusIcon = (BitmapImage)Application.Current.Resources[StringTable.GetString(-489429511)];
+            return;
+        }
+
+        if (LatestServerVersion == version)
+        {
+            State = UpdateState.UptoDate;
+            ActionType = ActionKind.None;
+            UpdateText = StringTable.GetString(-489429892);
+            StatusIcon = (BitmapImage)Application.Current.Resources[StringTable.GetString(-489432390)];
+            return;
+        }
+
+        if (LatestServerVersion > version)
+        {
+            State = UpdateState.UpdateRequired;
+            ActionType = ActionKind.Update;
+            UpdateText = StringTable.GetString(-489429590);
+            StatusIcon = (BitmapImage)Application.Current.Resources[StringTable.GetString(-489432401)];
+            return;
+        }
+
+        if (LatestServerVersion < version)
+        {
+            State = UpdateState.RollbackAvailable;
+            ActionType = ActionKind.Rollback;
+            UpdateText = StringTable.GetString(-489429628);
+            StatusIcon = (BitmapImage)Application.Current.Resources[StringTable.GetString(-489432401)];
+        }
+
+    }
+
+    public void ApplyState(UpdateState state)
+    {
+        switch (state)
+        {
+            case UpdateState.UpdateRequired:
+                State = UpdateState.UpdateRequired;
+                ActionType = ActionKind.Update;
+                UpdateText = StringTable.GetString(-489429590);
+                StatusIcon = (BitmapImage)Application.Current.Resources[StringTable.GetString(-489432401)];
+                break;
+            case UpdateState.UptoDate:
+                State = UpdateState.UptoDate;
+                ActionType = ActionKind.None;
+                UpdateText = StringTable.GetString(-489429892);
+                StatusIcon = (BitmapImage)Application.Current.Resources[StringTable.GetString(-489432390)];
+                break;
+
+            case UpdateState.RollbackAvailable:
+                State = UpdateState.RollbackAvailable;
+                ActionType = ActionKind.Rollback;
+                UpdateText = StringTable.GetString(-489429628);
+                StatusIcon = (BitmapImage)Application.Current.Resources[StringTable.GetString(-489432401)];
+                break;
+            case UpdateState.NotInstalled:
+                State = UpdateState.NotInstalled;
+                ActionType = ActionKind.Install;
+                UpdateText = StringTable.GetString(-489429552);
+                StatusIcon = (BitmapImage)Application.Current.Resources[StringTable.GetString(-489429511)];
+                break;
+            case UpdateState.None:
+                State = UpdateState.None;
+                ActionType = ActionKind.None;
+                UpdateText = StringTable.GetString(-489462670);
+                StatusIcon = (BitmapImage)Application.Current.Resources[StringTable.GetString(-489429511)];
+                break;
+            case UpdateState.InProgress:
+                UpdateText = StringTable.GetString(-489550867);
+                StatusIcon = (BitmapImage)Application.Current.Resources[StringTable.GetString(-489550885)];
+                break;
+            case UpdateState.Queued:
+                UpdateText = StringTable.GetString(-489550924);
+                StatusIcon = (BitmapImage)Application.Current.Resources[StringTable.GetString(-489550942)];
+                break;
+            default:
+                throw new ArgumentOutOfRangeException(StringTable.GetString(-489550958), state, null);
+        }
+    }
+
+    public void RaisePropertyChanged(string info) => _propertyChanged?.Invoke(this, new PropertyChangedEventArgs(info));
+
+    public event PropertyChangedEventHandler PropertyChanged
+    {
+        add
+        {
+            PropertyChangedEventHandler propertyChangedEventHandler = _propertyChanged;
+            PropertyChangedEventHandler comparand;
+            do
+            {
+                comparand = propertyChangedEventHandler;
+                PropertyChangedEventHandler value2 = (PropertyChangedEventHandler)Delegate.Combine(comparand, value);
+                propertyChangedEventHandler =
+                    Interlocked.CompareExchange(ref _propertyChanged, value2, comparand);
+            } while (propertyChangedEventHandler != comparand);
+        }
+        remove
+        {
+            PropertyChangedEventHandler propertyChangedEventHandler = _propertyChanged;
+            PropertyChangedEventHandler comparand;
+            do
+            {
+                comparand = propertyChangedEventHandler;
+                PropertyChangedEventHandler value2 = (PropertyChangedEventHandler)Delegate.Remove(comparand, value);
+                propertyChangedEventHandler =
+                    Interlocked.CompareExchange(ref _propertyChanged, value2, comparand);
+            } while (propertyChangedEventHandler != comparand);
+        }
+    }
+
+    protected bool SetField<T>(ref T field, T value, string info)
+    {
+        if (EqualityComparer<T>.Default.Equals(field, value))
+            return false;
+
+        field = value;
+        RaisePropertyChanged(info);
+        return true;
+    }
+
+    public event EventHandler Refreshed
+    {
+        add
+        {
+            EventHandler eventHandler = _refreshed;
+            EventHandler comparand;
+            do
+            {
+                comparand = eventHandler;
+                EventHandler value2 = (EventHandler)Delegate.Combine(comparand, value);
+                eventHandler = Interlocked.CompareExchange(ref _refreshed, value2, comparand);
+            } while (eventHandler != comparand);
+        }
+        remove
+        {
+            EventHandler eventHandler = _refreshed;
+            EventHandler comparand;
+            do
+            {
+                comparand = eventHandler;
+                EventHandler value2 = (EventHandler)Delegate.Remove(comparand, value);
+                eventHandler = Interlocked.CompareExchange(ref _refreshed, value2, comparand);
+            } while (eventHandler != comparand);
+        }
+    }
+
+    /// <summary>
+    /// Order Details
+    /// </summary>
+    public InstallInfoReader OrderDetails
+    {
+        get => _orderDetails;
+        set => _orderDetails = value;
+    }
+    public ActionKind ActionType
+    {
+        get => _actionType;
+        set => _actionType = value;
+    }
+    public AircraftType Aircraft
+    {
+        get => _aircraft;
+        set => _aircraft = value;
+    }
+    public ProductCategory ProdType
+    {
+        get => _prodType;
+        set => _prodType = value;
+    }
+    public Version LatestServerVersion
+    {
+        get => _latestServerVersion;
+        set => _latestServerVersion = value;
+    }
+    public int? ProductNumber
+    {
+        get => _prodNumber;
+        set => _prodNumber = value;
+    }
+    public string Name
+    {
+        get => _name;
+        set => _name = value;
+    }
+    public string UiName
+    {
+        get => _uiName;
+        set => _uiName = value;
+    }
+    public string LiveryName
+    {
+        get => _liveryName;
+        set => _liveryName = value;
+    }
+    public string Is2RegistryName
+    {
+        get => _is2RegistryName;
+        set => _is2RegistryName = value;
+    }
+    public string RegistryName
+    {
+        get => _registryName;
+        set => _registryName = value;
+    }
+    public string RegistrySubKeyName
+    {
+        get => _registrySubKeyName;
+        set => _registrySubKeyName = value;
+    }
+    public string InnoRegistryName
+    {
+        get => _prodRegName;
+        set => _prodRegName = value;
+    }
+    public bool InstalledMsfs
+    {
+        get => _installedMsfs;
+        set => SetField( ref _installedMsfs, value, StringTable.GetString(-489551727) );
+    }
+    public bool InstalledMsfs2024
+    {
+        get => _installedMsfs2024;
+        set => SetField( ref _installedMsfs2024, value, StringTable.GetString(-489551731) );
+    }
+    public bool InstalledV4
+    {
+        get => _installedV4;
+        set => SetField( ref _installedV4, value, StringTable.GetString(-489551003) );
+    }
+    public bool InstalledV5
+    {
+        get => _installedV5;
+        set => SetField( ref _installedV5, value, StringTable.GetString(-489551021) );
+    }
+    public Version VersionMsfs2024
+    {
+        get => _versionMsfs2024;
+        set => SetField( ref _versionMsfs2024, value, StringTable.GetString(-489551039) );
+    }
+    public Version VersionMsfs
+    {
+        get => _versionMsfs;
+        set => SetField( ref _versionMsfs, value, StringTable.GetString(-489551045) );
+    }
+    public Version Versionv4
+    {
+        get => _versionv4;
+        set => SetField( ref _versionv4, value, StringTable.GetString(-489551063) );
+    }
+    public Version Versionv5
+    {
+        get => _versionv5;
+        set => SetField( ref _versionv5, value, StringTable.GetString(-489551079) );
+    }
+    public bool ValidLicence 
+    {
+        get => _validLicence;
+        set => _validLicence = value;
+    }
+    public string Blurb
+    {
+        get => _blurb;
+        set => _blurb = value;
+    }
+    public string HeaderImage1
+    {
+        get => _headerImage1;
+        set => _headerImage1 = value;
+    }
+    public string HeaderImage2
+    {
+        get => _headerImage2;
+        set => _headerImage2 = value;
+    }
+    public string Url
+    {
+        get => _url;
+        set => _url = value;
+    }
+    public string ReadmeLink
+    {
+        get => _readmeLink;
+        set => _readmeLink = value;
+    }
+    public List<string> Folders
+    {
+        get => _folders;
+        set => _folders = value;
+    }
+    public List<string> AdditionalFolders
+    {
+        get => _additionalfolders;
+        set => _additionalfolders = value;
+    }
+    public List<string> BaseFolders
+    {
+        get => _basefolders;
+        set => _basefolders = value;
+    }
+    public bool IsModular
+    {
+        get => _isModular;
+        set => _isModular = value;
+    }
+    public string PackageFolder
+    {
+        get => _packageFolder;
+        set => _packageFolder = value;
+    }
+    public bool IsAvailable
+    {
+        get => _isAvailable;
+        set => _isAvailable = value;
+    }
+    public SimType SimType
+    {
+        get => _simType;
+        set => _simType = value;
+    }
+    public bool BetaAccess
+    {
+        get => _betaAccess;
+        set => _betaAccess = value;
+    }
+    public AircraftFamily Family
+    {
+        get => _family;
+        set => _family = value;
+    }
+    public UpdateState State
+    {
+        get => _state;
+        set => _state = value;
+    }
+    public bool BulkUninstall
+    {
+        get => _bulkUninstall;
+        set => _bulkUninstall = value;
+    }
+    public bool BulkIsInstalled
+    {
+        get => _bulkIsInstalled;
+        set => _bulkIsInstalled = value;
+    }
+    public ImageSource StatusIcon
+    {
+        get => _statusIcon;
+        set
+        {
+            if (_statusIcon == value)
+                return;
+            _statusIcon = value;
+            RaisePropertyChanged(StringTable.GetString(-489551095));
+        }
+    }
+    public string UpdateText
+    {
+        get => _updateText;
+        set
+        {
+            if (!(_updateText != value))
+                return;
+            _updateText = value;
+            RaisePropertyChanged(StringTable.GetString(-489431684));
+        }
+    }
+
+    public List<EngineType> EngineVariants
+    {
+        get => _engineVariants;
+        set => _engineVariants = value;
+    }
+
+    public void RaiseRefreshed() => _refreshed?.Invoke(this, EventArgs.Empty);
+
+    public Version ReadRegistryVersion(SimType simType)
+    {
+        string installedPath = ProductManager.GetProfileFolder() + StringTable.GetString(-489487320) + RegistryName + StringTable.GetString(-489468266);
+        string regVersion = string.Empty;
+        if (RegistrySubKeyName != null)
+        {
+            switch (simType)
+            {
+                case SimType.MSFS:
+
+                    regVersion = RegistryHelper.GetRegistryString(installedPath + StringTable.GetString(-489487255), RegistrySubKeyName);
+                    break;
+                case SimType.MSFS2024:
+
+                    regVersion = RegistryHelper.GetRegistryString(installedPath + StringTable.GetString(-489487310), RegistrySubKeyName);
+                    break;
+                case SimType.v4:
+                    regVersion = RegistryHelper.GetRegistryString(installedPath + StringTable.GetString(-489550951), RegistrySubKeyName);
+                    break;
+                case SimType.v5:
+                    regVersion = RegistryHelper.GetRegistryString(installedPath + StringTable.GetString(-489550963), RegistrySubKeyName);
+                    break;
+                default:
+                    regVersion = null;
+                    break;
+            }
+        }
+
+        if (Version.TryParse( regVersion ,  out Version v ))
+        {
+            return v;
+        }
+        else
+        {
+          return null;  
+        } 
+       
+    }
+
+    private bool IsLicensed(InstallInfoReader serialNumber)=>
+        IsLicensedV2( this, serialNumber );
+        
+    private static ProductCategory GetProductType(string typeName)
+    {
+        if (typeName == StringTable.GetString(-489483388) ||
+            typeName == StringTable.GetString(-489448243) ||
+            typeName == StringTable.GetString(-489448548) ||
+            typeName == StringTable.GetString(-489551113) ||
+            typeName == StringTable.GetString(-489551130) ||
+            typeName == StringTable.GetString(-489551127) ||
+            typeName == StringTable.GetString(-489551144) ||
+            typeName == StringTable.GetString(-489551157) ||
+            typeName == StringTable.GetString(-489449130) ||
+            typeName == StringTable.GetString(-489551187) ||
+            typeName == StringTable.GetString(-489449232) ||
+            typeName == StringTable.GetString(-489448133))
+        {
+            return ProductCategory.Basepack;
+        }
+
+        if (typeName == StringTable.GetString(-489551360) ||
+            typeName == StringTable.GetString(-489551174) ||
+            typeName == StringTable.GetString(-489551205))
+        {
+            return ProductCategory.Utility;
+        }
+
+        return ProductCategory.Addon;
+    }
+
+    private InstallInfoReader GetOrderDetails()
+    {
+        if( ProdType == ProductCategory.Utility )
+        {
+            AddonPackage aof = AppContext.AppContext.FindProduct(AircraftType.A3202);
+
+            if( aof.OrderDetails != null )
+            {
+                return aof.OrderDetails;
+            }
+            
+            aof = AppContext.AppContext.FindProduct(AircraftType.Concorde);
+
+            if( aof.OrderDetails != null )
+            {
+                return aof.OrderDetails;
+            }
+
+           aof = AppContext.AppContext.FindProduct(AircraftType.A321SL);
+
+            if( aof.OrderDetails != null )
+            {
+                return aof.OrderDetails;
+            }
+        }
+
+        InstallInfoReader orderDetails = new InstallInfoReader();
+        orderDetails.Configure( RegistryName , SimType, ProdType );
+        return orderDetails;
+    }
+
+    public void OpenReadme()
+    {
+        if(!string.IsNullOrEmpty(ReadmeLink))
+        {
+            if( SimType == SimType.MSFS || SimType == SimType.MSFS2024)
+            {
+                if(File.Exists( FileUtilities.NormalizePath($"{AppContext.AppContext.GetActiveSimulator().GetLiveryFolder()}{StringTable.GetString(-489551217)}{LiveryName}{StringTable.GetString(-489480422)}{ReadmeLink}") ) )
+                {
+                    SimulatorHelpers.OpenPath( FileUtilities.NormalizePath($"{AppContext.AppContext.GetActiveSimulator().GetLiveryFolder()}{StringTable.GetString(-489551217)}{LiveryName}{StringTable.GetString(-489480422)}{ReadmeLink}") );
+                }
+                else
+                {
+                    ToastNotifier.ShowToast( StringTable.GetString(-489450571), StringTable.GetString(-489550471) + UiName + StringTable.GetString(-489550522) , false );
+                }
+            }
+            else
+            {
+                if(File.Exists( FileUtilities.NormalizePath($"{AppContext.AppContext.GetActiveSimulator().GetLiveryFolder()}{StringTable.GetString(-489551217)}{ReadmeLink}") ) )
+                {
+                    SimulatorHelpers.OpenPath( FileUtilities.NormalizePath($"{AppContext.AppContext.GetActiveSimulator().GetLiveryFolder()}{StringTable.GetString(-489551217)}{ReadmeLink}") );
+                }
+                else
+                {
+                    ToastNotifier.ShowToast( StringTable.GetString(-489450571), StringTable.GetString(-489550471) + UiName + StringTable.GetString(-489550522) , false );
+                }
+            }
+        }
+    }
+
+    private List<EngineType> GetValidEngines(AircraftType a)
+    {
+       
+        List<EngineType> engineVariants = new List<EngineType>();
+        switch (a)
+        {
+            case AircraftType.A319:
+            case AircraftType.A3202:
+            case AircraftType.A321:
+            case AircraftType.A320SL2:
+            case AircraftType.A321SL:
+                engineVariants.Add(EngineType.CFM);
+                engineVariants.Add(EngineType.IAE);
+                break;
+            case AircraftType.A321Neo:
+            case AircraftType.A320Neo2:
+            case AircraftType.A319Neo:
+                engineVariants.Add(EngineType.LEAP);
+                engineVariants.Add(EngineType.PW);
+                break;
+            case AircraftType.A332:
+            case AircraftType.A332F:
+            case AircraftType.A333:
+                engineVariants.Add(EngineType.PW4000);
+                engineVariants.Add(EngineType.RR700);
+                engineVariants.Add(EngineType.CF6);
+                break;
+            case AircraftType.A332Neo:
+            case AircraftType.A333Neo:
+                engineVariants.Add(EngineType.RR7000);
+                break;
+            case AircraftType.Concorde:
+                engineVariants.Add(EngineType.RR);
+                break;
+        }
+
+        return engineVariants;
+    }
+
+    public List<AircraftType> GetAircraftGroup()
+    {
+        if (!IsModular)
+        {
+           return new List<AircraftType>() { Aircraft };
+        }
+
+        List<AircraftType> variants = new List<AircraftType>();
+
+        switch (Aircraft)
+        {
+            case AircraftType.A3202:
+            case AircraftType.A320SL2:
+            case AircraftType.A320Neo2:
+                variants = new List<AircraftType>() { AircraftType.A3202, AircraftType.A320SL2, AircraftType.A320Neo2 };
+                break;
+            case AircraftType.A321:
+            case AircraftType.A321SL:
+            case AircraftType.A321Neo:
+                variants = new List<AircraftType>() { AircraftType.A321, AircraftType.A321SL, AircraftType.A321Neo };
+                break;
+            case AircraftType.A319:
+            case AircraftType.A319Neo:
+                variants = new List<AircraftType>() { AircraftType.A319, AircraftType.A319Neo };
+                break;
+            default:
+                variants = new List<AircraftType>() { Aircraft };
+                break;
+        }
+
+        return variants;
+    }
+
+    public AddonPackage CloneFor(AircraftType aircaft, string uiname )
+    {
+        AddonPackage copy = (AddonPackage)this.MemberwiseClone();
+        copy._propertyChanged = null;
+        copy.Aircraft = aircaft;
+        copy.UiName = uiname;
+        copy.EngineVariants = GetValidEngines(aircaft);
+        return copy;
+    }
+
+    public enum ProductCategory
+    {
+        Basepack = 1,
+        Addon = 2,
+        Utility = 3,
+        Hidden = 4
+    }
+
+    public enum ActionKind
+    {
+        Update,
+        Install,
+        Rollback,
+        Uninstall,
+        Repair,
+        None
+    }
+}

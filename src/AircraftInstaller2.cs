@@ -1,0 +1,390 @@
+using System;
+using System.Text;
+using Launcher;
+using File = System.IO.File;
+
+/// <summary>
+/// Holds one livery package's settings and installs, inspects or queues removal of it for the
+/// selected simulator.
+/// </summary>
+public sealed class AircraftInstaller2 : PackageBase
+{
+    private AddonManager.EngineType variant;
+    private AddonManager.AircraftType model;
+    private string title;
+    private string folder;
+    private string author;
+    private string registration;
+    private string latestVersion;
+    private string edition;
+    private string livery;
+    private string category;
+    private string description;
+
+    public AddonManager.EngineType GetVariant()
+    {
+        var value = this.variant;
+        return value;
+    }
+
+    public void SetVariant(AddonManager.EngineType value)
+    {
+        variant = value;
+    }
+
+    public AddonManager.AircraftType GetModel()
+    {
+        var value = this.model;
+        return value;
+    }
+
+    public void SetModel(AddonManager.AircraftType value)
+    {
+        model = value;
+    }
+
+    public string GetTitle()
+    {
+        var value = this.title;
+        return value;
+    }
+
+    public void SetTitle(string value)
+    {
+        title = value;
+    }
+
+    public string GetFolder()
+    {
+        var value = this.folder;
+        return value;
+    }
+
+    public void SetFolder(string value)
+    {
+        folder = value;
+    }
+
+    public string GetAuthor()
+    {
+        var value = this.author;
+        return value;
+    }
+
+    public void SetAuthor(string value)
+    {
+        author = value;
+    }
+
+    public string GetRegistration()
+    {
+        var value = this.registration;
+        return value;
+    }
+
+    public void SetRegistration(string value)
+    {
+        registration = value;
+    }
+
+    public string GetLatestVersion()
+    {
+        var value = this.latestVersion;
+        return value;
+    }
+
+    public void SetLatestVersion(string value)
+    {
+        latestVersion = value;
+    }
+
+    public string GetEdition()
+    {
+        var value = this.edition;
+        return value;
+    }
+
+    public void SetEdition(string value)
+    {
+        edition = value;
+    }
+
+    public string GetLivery()
+    {
+        var value = this.livery;
+        return value;
+    }
+
+    public void SetLivery(string value)
+    {
+        livery = value;
+    }
+
+    public string GetCategory()
+    {
+        var value = this.category;
+        return value;
+    }
+
+    public void SetCategory(string value)
+    {
+        category = value;
+    }
+
+    public string Description
+    {
+        get
+        {
+            var value = this.description;
+            return value;
+        }
+
+        set => description = value;
+    }
+
+
+    public override bool Install()
+    {
+        try
+        {
+            string simName;
+            // Only Concorde gets the revision suffix here, but on the MSFS platform the next lines
+            // replace the name with the suffixed form for every model.
+            if (GetModel() == AddonManager.AircraftType.Concorde)
+                simName = $"{AirlineIcao}-{GetRegistration()}-{GetVariant()}-{GetRevision()}";
+            else simName = $"{AirlineIcao}-{GetRegistration()}-{GetVariant()}";
+            SetSimName(simName);
+            if (GetPlatform() == SimPlatform.MSFS)
+                SetSimName($"{AirlineIcao}-{GetRegistration()}-{GetVariant()}-{GetRevision()}");
+            var s = string.Empty;
+            var s2 = AppContext.Current2.GetSelectedSim().GetKind();
+            // Simulator kinds not listed leave the suffix empty, so the install path is just the
+            // product's registry name.
+            switch (s2)
+            {
+                case Simulators.SimulatorKind.FSX:
+                    s = " - PMDG DS";
+                    break;
+                case Simulators.SimulatorKind.v4:
+                case Simulators.SimulatorKind.v5:
+                case Simulators.SimulatorKind.v6:
+                    s = $" Deluxe - {AppContext.Current2.GetSelectedSim().GetKind()}";
+                    break;
+                case Simulators.SimulatorKind.MSFS:
+                case Simulators.SimulatorKind.MSFS2024:
+                    s = $" 77X - {AppContext.Current2.GetSelectedSim().GetKind()}";
+                    break;
+            }
+
+            string s3 = null;
+            // If the log file name cannot be read, manifests are looked up under the profile's
+            // Packages folder instead.
+            try
+            {
+                s3 = AddonManager.GetProfileFolder() +
+                     AddonManager.GetLogFileName() + @"\SimObjects\Airplanes\";
+            }
+            catch
+            {
+                s3 = AddonManager.GetProfileFolder() + @"\Packages\";
+            }
+
+            // Every platform other than MSFS looks up the v4 product.
+            var simKind = GetPlatform() == SimPlatform.MSFS
+                ? AppContext.Current2.GetSelectedSim().GetKind() == Simulators.SimulatorKind.MSFS2024
+                    ? Simulators.SimulatorKind.MSFS2024
+                    : Simulators.SimulatorKind.MSFS
+                : Simulators.SimulatorKind.v4;
+            var aircraft = AppContext.Current2.FindProductByAircraftAndSim(GetModel(), simKind);
+            // On MSFS2024, A320SL and A320Neo liveries with no product of their own fall back to
+            // the A320 product, but only if it is modular and installed.
+            var useFallback = aircraft is null && simKind == Simulators.SimulatorKind.MSFS2024;
+            if (useFallback)
+            {
+                var model = GetModel();
+                useFallback = model == AddonManager.AircraftType.A320SL || model == AddonManager.AircraftType.A320Neo;
+            }
+
+            if (useFallback)
+            {
+                var aircraft2 = AppContext.Current2.FindProductByAircraftAndSim(AddonManager.AircraftType.A320, simKind);
+                if (!(aircraft2 is null) && aircraft2.IsModular && aircraft2.IsInstalled())
+                    aircraft = aircraft2;
+            }
+
+            if (aircraft is null)
+                return false;
+
+            var str = aircraft.RegistryName + s;
+            SetInstallPath(str);
+            if (GetPlatform() == SimPlatform.MSFS)
+            {
+                // Renames the folder without the revision suffix to the suffixed name that the
+                // MSFS sim name uses. A failure is only logged, and the manifest is still read
+                // from the suffixed path.
+                var text2 =
+                    $@"{AddonManager.GetProfileFolder()}\Packages\{GetInstallPath()}\SimObjects\Airplanes\{AirlineIcao}-{GetRegistration()}-{GetVariant()}";
+                var target =
+                    $@"{AddonManager.GetProfileFolder()}\Packages\{GetInstallPath()}\SimObjects\Airplanes\{AirlineIcao}-{GetRegistration()}-{GetVariant()}-{GetRevision()}";
+                try
+                {
+                    RegistryHelper.MoveRegistryKey(text2, target);
+                }
+                catch (Exception ex)
+                {
+                    Logger.Log("Message Renaming Folder: " + GetRevision() + " | " + ex.Message);
+                }
+            }
+
+            var manifestPath = s3 + GetInstallPath() + @"\SimObjects\Airplanes\" + GetSimName();
+            var @string = RegistryHelper.ReadRegistryString(manifestPath, "\"content_version\": \"");
+            var string2 = RegistryHelper.ReadRegistryString(manifestPath, "content_type_apt_version_file\": \"");
+            var string3 = RegistryHelper.ReadRegistryString(manifestPath, "\"launch\": \"");
+            var string4 = RegistryHelper.ReadRegistryString(manifestPath, "\"template_id\": \"");
+            // The template id is stored as the latest version string, while content_version fills
+            // LatestVersion.
+            SetLatestVersion(string4 ?? string.Empty);
+            // A missing content_version gives 0.0.0.0. A malformed one throws, and the outer catch
+            // then returns false.
+            LatestVersion = @string is null ? new System.Version("0.0.0.0") : new System.Version(@string);
+            // The package counts as installed only when its content type is exactly this value.
+            SetIsInstalled(string2 == "FaiGenericAircraftPackage");
+            if (!(string3 is null))
+            {
+                // If the name does not parse, result keeps the default SimulatorKind value, and
+                // that value is stored.
+                Enum.TryParse<Simulators.SimulatorKind>(string3, out var result);
+                SetSimulator(result);
+            }
+            else
+            {
+                SetSimulator(Simulators.SimulatorKind.None);
+            }
+
+            // Prefers the release notes in the revision folder. Otherwise it uses the path without
+            // the revision, whether or not that file exists.
+            if (!File.Exists($@"{AppContext.Current2.GetLogPath()}{GetSimName()}-{GetRevision()}\airline.cfg"))
+                SetReleaseNote(AppContext.Current2.GetLogPath() + GetSimName() + @"\airline.cfg");
+            else
+                SetReleaseNote($@"{AppContext.Current2.GetLogPath()}{GetSimName()}-{GetRevision()}\airline.cfg");
+            RefreshStatus();
+            return GetIsInstalled();
+        }
+        catch (Exception ex)
+        {
+            Logger.Log(
+                $"{ResourceStrings.GetString(-489446033)}{GetBuildNumber()}{ResourceStrings.GetString(-489480075)}{GetSimulator()} Livery - {ex.Message}");
+            Logger.Log(
+                $"{ResourceStrings.GetString(-489446033)}{GetBuildNumber()}{ResourceStrings.GetString(-489480075)}{GetSimulator()} Livery - {ex}",
+                AppContext.Current2.IsSteamInstall(), false);
+            return false;
+        }
+    }
+
+    /// <summary>
+    /// Returns true once the job is queued, not when the removal finishes.
+    /// </summary>
+    public override bool Uninstall()
+    {
+        var packageInfo = new PackageInfo();
+        var info = packageInfo;
+        var stringBuilder = new StringBuilder();
+        var str = "Removing ";
+        stringBuilder.Append(str + GetBuildNumber());
+        stringBuilder.Append(" Livery - " + GetPackType() + " - from " + AppContext.Current2.GetSelectedSim().SimName);
+        info.SetFileName(stringBuilder.ToString());
+        var installer = new ComponentInstaller(this, AppContext.Current2.GetSelectedSim(), packageInfo,
+            Product.ActionKind.Uninstall, false);
+        installer.SetAction(Product.ActionKind.Uninstall);
+        JobQueue.Enqueue(installer);
+        return true;
+    }
+}
+
+internal sealed partial class VersionChecker
+{
+    /// <summary>
+    /// Parses str before the try, so a malformed or null str throws to the caller. With a range of
+    /// 1.0 to 2.5: "2.0" gives true, "0.9" gives false, and "3.0" also gives true.
+    /// </summary>
+    public static bool IsVersionInRange(string str, Version version, Version version2)
+    {
+        bool result;
+        var version3 = new Version(str);
+        try
+        {
+            if (version3 >= version && version3 <= version2)
+            {
+                var s = "External Version is Equal or Newer!";
+                Logger.Log(s);
+                result = true;
+            }
+            else
+            {
+                if (version3 < version)
+                {
+                    var s2 = "External Version is Older! : " + version3;
+                    Logger.Log(s2);
+                    return false;
+                }
+
+                if (version3 > version2)
+                {
+                    var s3 = "External Version is higher than we can track : " + version3;
+                    Logger.Log(s3);
+                    return true;
+                }
+
+                var s4 = "External Version is Older! : " + version3;
+                Logger.Log(s4);
+                result = false;
+            }
+        }
+        catch (Exception)
+        {
+            var s4 = "External Version is Older! : " + version3;
+            Logger.Log(s4);
+            result = false;
+        }
+
+        return result;
+    }
+
+    /// <summary>
+    /// Removes every v or V anywhere in the string, not only at the start. For example, "v1.2.3"
+    /// becomes "1.2.3".
+    /// </summary>
+    public static string StripVersionPrefix(string str)
+    {
+        var text = str;
+        if (text.Contains("v") || text.Contains("V"))
+            text = text.Replace("v", string.Empty).Replace("V", string.Empty);
+        return text;
+    }
+
+    /// <summary>
+    /// Only latest is stripped of v, so a current value of "v1.2" fails to parse and gives Unknown.
+    /// Unset components count as lower, so "1.2" compared with "1.2.0" gives OutOfDate.
+    /// </summary>
+    public static VersionStatus CompareVersions(string current, string latest)
+    {
+        if (string.IsNullOrEmpty(latest) || latest == "-")
+            return VersionStatus.Unknown;
+        try
+        {
+            var version = new Version(current);
+            var latestStripped = StripVersionPrefix(latest);
+            var version2 = new Version(latestStripped);
+            // A current version newer than the latest one is reported as Unknown, not UpToDate.
+            if (version > version2)
+                return VersionStatus.Unknown;
+            if (version < version2)
+                return VersionStatus.OutOfDate;
+            return version == version2 ? VersionStatus.UpToDate : VersionStatus.Unknown;
+        }
+        catch
+        {
+            return VersionStatus.Unknown;
+        }
+    }
+}

@@ -1,0 +1,177 @@
+using System;
+using Microsoft.Win32;
+
+internal static class FolderPaths
+{
+    /// <summary>
+    /// Overrides are static and shared by the whole process. Each stays null until its setter is
+    /// called.
+    /// </summary>
+    private static string s_strEconstProgramRoot = null!;
+    private static string s_strEconstLocalFolder = null!;
+    private static string s_strEconstMyDocs = null!;
+    private static string s_strEConstHKCUFolder = null!;
+
+    public static string GetAppDataOverride() => s_strEconstProgramRoot;
+    public static void SetAppDataOverride(string a) => s_strEconstProgramRoot = a;
+
+    public static string GetLocalAppDataOverride() => FolderPaths.s_strEconstLocalFolder;
+    public static void SetLocalAppDataOverride(string a) => FolderPaths.s_strEconstLocalFolder = a;
+
+    public static string GetDocumentsOverride() => FolderPaths.s_strEconstMyDocs;
+    public static void SetDocumentsOverride(string a) => FolderPaths.s_strEconstMyDocs = a;
+
+    public static string GetRegistryRootOverride() => FolderPaths.s_strEConstHKCUFolder;
+    public static void SetRegistryRootOverride(string a) => FolderPaths.s_strEConstHKCUFolder = a;
+
+    // Overrides take precedence over the standard locations
+    public static string AppDataDirectory
+    {
+        get => GetAppDataOverride() ?? Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
+    }
+
+    public static string LocalAppDataDirectory
+    {
+        get => GetLocalAppDataOverride() ?? Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
+    }
+
+    public static string DocumentsDirectory
+    {
+        get => GetDocumentsOverride() ?? Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments);
+    }
+
+    public static string RegistryUserRoot
+    {
+        // Without an override this returns the name of the current-user hive, not a file-system
+        // path.
+        get => GetRegistryRootOverride() ?? Registry.CurrentUser.Name;
+    }
+}
+
+internal sealed class ServerInfo
+{
+    private int m_iDSLicenseServerPort;
+
+    private Version m_strDSLicenseServerVersion = null!;
+
+    private bool m_fServerConfigured;
+
+    public int GetProtocolMode() => m_iDSLicenseServerPort;
+    public void SetProtocolMode(int Value) => m_iDSLicenseServerPort = Value;
+
+    public Version ServerVersion
+    {
+        // This returns null until a version is set; the null-forgiving operator adds no check.
+        get => this.m_strDSLicenseServerVersion!;
+        set => m_strDSLicenseServerVersion = value;
+    }
+
+    public bool GetSecureFlag() => this.m_fServerConfigured;
+    public void SetSecureFlag(bool Value) => m_fServerConfigured = Value;
+}
+
+internal sealed class ReplyDescriptor
+{
+    private string m_strBlurb = null!;
+
+    private object m_objValue = null!;
+
+    private object m_objTag = null!;
+
+    private string m_strTitle = null!;
+
+    private string m_strValue0 = null!;
+
+    private ReplyDescriptor(string strFileType)
+    {
+        // A null code returns at once, so Blurb, title and detail all stay null.
+        if (strFileType == null)
+        {
+            return;
+        }
+
+        // Codes are compared by ordinal string equality and the first match wins. A code matching
+        // none of the branches leaves every text null, the same as a null code.
+        if (strFileType == ResourceStrings.GetString(-489483388))
+        {
+            Blurb = ResourceStrings.GetString(-489550532);
+            SetTitle(ResourceStrings.GetString(-489550272));
+            SetDetail(ResourceStrings.GetString(-489550327));
+        }
+        else if (strFileType == ResourceStrings.GetString(-489455582))
+        {
+            Blurb = ResourceStrings.GetString(-489550123);
+            SetTitle(ResourceStrings.GetString(-489553284));
+            SetDetail(ResourceStrings.GetString(-489553354));
+        }
+        else if (strFileType == ResourceStrings.GetString(-489480316))
+        {
+            Blurb = ResourceStrings.GetString(-489553390);
+            SetTitle(ResourceStrings.GetString(-489551965));
+            SetDetail(ResourceStrings.GetString(-489552259));
+        }
+        else if (strFileType == ResourceStrings.GetString(-489454546))
+        {
+            Blurb = ResourceStrings.GetString(-489552295);
+            SetTitle(ResourceStrings.GetString(-489547253));
+            SetDetail(ResourceStrings.GetString(-489547070));
+        }
+        else if (strFileType == ResourceStrings.GetString(-489453622))
+        {
+            Blurb = ResourceStrings.GetString(-489547094);
+            SetTitle(ResourceStrings.GetString(-489546048));
+            SetDetail(ResourceStrings.GetString(-489546085));
+        }
+        else if (strFileType == ResourceStrings.GetString(-489449232))
+        {
+            // This code shares its blurb and title with the branch above and differs only in the
+            // detail text.
+            Blurb = ResourceStrings.GetString(-489547094);
+            SetTitle(ResourceStrings.GetString(-489546048));
+            SetDetail(ResourceStrings.GetString(-489549469));
+        }
+        else if (strFileType == ResourceStrings.GetString(-489551360))
+        {
+            // From here on the branches set no detail, so GetDetail returns null for these codes.
+            // All four share one title.
+            Blurb = ResourceStrings.GetString(-489549492);
+            SetTitle(ResourceStrings.GetString(-489549361));
+        }
+        else if (strFileType == ResourceStrings.GetString(-489551174))
+        {
+            Blurb = ResourceStrings.GetString(-489549492);
+            SetTitle(ResourceStrings.GetString(-489549361));
+        }
+        else if (strFileType == ResourceStrings.GetString(-489551205))
+        {
+            Blurb = ResourceStrings.GetString(-489549400);
+            SetTitle(ResourceStrings.GetString(-489549361));
+        }
+        else if (strFileType == ResourceStrings.GetString(-489448243))
+        {
+            Blurb = ResourceStrings.GetString(-489549425);
+            SetTitle(ResourceStrings.GetString(-489549361));
+        }
+    }
+
+    public string Blurb
+    {
+        get => m_strBlurb!;
+        set => m_strBlurb = value;
+    }
+
+    /// <summary>
+    /// Payload and tag are never set by the constructor and stay null until assigned.
+    /// </summary>
+    public object GetPayload() => m_objValue!;
+    public void SetPayload(object value) => m_objValue = value;
+
+    public object GetTag() => m_objTag!;
+    public void SetTag(object value) => m_objTag = value;
+
+    public string GetTitle() => m_strTitle!;
+    public void SetTitle(string value) => m_strTitle = value;
+
+    public string GetDetail() => m_strValue0!;
+    public void SetDetail(string value) => m_strValue0 = value;
+}

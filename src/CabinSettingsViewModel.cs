@@ -1,0 +1,32 @@
+using System.Linq;
+using System.Windows;
+using Launcher;
+
+public sealed class CabinSettingsViewModel : ViewModelBase
+{
+    public CabinSettingsViewModel()
+    {
+        IsCabinSelected = AppContext.Current2.ShouldUseOfflineMode();
+        SaveCommand = new RelayCommand(save, null);
+    }
+
+    public RelayCommand SaveCommand { get; set; }
+
+    bool isCabinSelected;
+    public bool IsCabinSelected
+    {
+        get { return isCabinSelected; }
+        set { isCabinSelected = value; RaisePropertyChanged("IsCabinSelected"); }
+    }
+
+    private void save(object obj)
+    {
+        AppContext.Current2.CopyLibrarySettings(IsCabinSelected);
+        var dialogs = Application.Current.Windows.OfType<Window>();
+        var matchedDialog = dialogs.FirstOrDefault(x => x.GetType() == typeof(CabinUpdatePolicyDialog));
+        if (matchedDialog != null)
+        {
+            matchedDialog.Close();
+        }
+    }
+}

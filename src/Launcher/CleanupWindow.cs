@@ -1,0 +1,153 @@
+using System.Linq;
+using System.Text;
+using System.Security.Cryptography;
+
+namespace Launcher {
+    public sealed class CleanupWindow : System.Windows.Window, System.Windows.Markup.IComponentConnector, System.Windows.Markup.IStyleConnector {
+        private System.Collections.ObjectModel.ObservableCollection<Product> products;
+        private bool confirmed;
+        private bool removeAllFiles;
+        private bool removeAllLiveries;
+        private bool removeAllRegistry;
+        internal System.Windows.Controls.ListView ProductListView;
+        private bool contentLoaded;
+
+        public CleanupWindow(System.Collections.ObjectModel.ObservableCollection<Product> a) {
+            this.InitializeComponent();
+            this.DataContext = this;
+            foreach (Product product in a) {
+                if (product.Aircraft == AddonManager.AircraftType.Libs) {
+                    product.BulkIsInstalled = false;
+                }
+            }
+            this.Products = new System.Collections.ObjectModel.ObservableCollection<Product>(a);
+        }
+
+        public System.Collections.ObjectModel.ObservableCollection<Product> Products
+        {
+            get {
+                return this.products;
+            }
+            set {
+                this.products = value;
+            }
+        }
+
+        public bool IsConfirmed()
+        {
+            return this.confirmed;
+        }
+
+        public void SetConfirmed(bool a)
+        {
+            this.confirmed = a;
+        }
+
+        public bool RemoveAllFiles
+        {
+            get {
+                return this.removeAllFiles;
+            }
+            set {
+                this.removeAllFiles = value;
+            }
+        }
+
+        public bool RemoveAllLiveries
+        {
+            get {
+                return this.removeAllLiveries;
+            }
+            set {
+                this.removeAllLiveries = value;
+            }
+        }
+
+        public bool RemoveAllRegistry
+        {
+            get {
+                return this.removeAllRegistry;
+            }
+            set {
+                this.removeAllRegistry = value;
+            }
+        }
+
+        private void OnProductChecked(object sender, System.Windows.RoutedEventArgs e)
+        {
+            this.UpdateBulkInstalled();
+        }
+
+        private void UpdateBulkInstalled()
+        {
+            System.Collections.ObjectModel.ObservableCollection<Product> current = this.Products;
+            bool allInstalled = current
+                .Where(p => p.ProdType == Product.ProductType.Basepack || p.ProdType == Product.ProductType.Addon)
+                .All(p => p.BulkIsInstalled);
+            foreach (Product libs in current.Where(p => p.Aircraft == AddonManager.AircraftType.Libs)) {
+                libs.BulkIsInstalled = allInstalled;
+                libs.OnPropertyChanged(ResourceStrings.GetString(-489441885));
+            }
+            this.Products = current;
+        }
+
+        private void OnCancelClick(object sender, System.Windows.RoutedEventArgs e)
+        {
+            this.Close();
+        }
+
+        private void OnConfirmClick(object sender, System.Windows.RoutedEventArgs e)
+        {
+            this.SetConfirmed(true);
+            this.Close();
+        }
+
+        [System.Diagnostics.DebuggerNonUserCode()]
+        [System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "10.0.0.0")]
+        public void InitializeComponent()
+        {
+            if (this.contentLoaded)
+            {
+                return;
+            }
+            this.contentLoaded = true;
+            System.Uri resourceLocater = new System.Uri(ResourceStrings.GetString(-489441891), System.UriKind.Relative);
+            System.Windows.Application.LoadComponent(this, resourceLocater);
+        }
+
+        [System.Diagnostics.DebuggerNonUserCode()]
+        [System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "10.0.0.0")]
+        [System.ComponentModel.EditorBrowsable(System.ComponentModel.EditorBrowsableState.Never)]
+        void System.Windows.Markup.IComponentConnector.Connect(int a, object b)
+        {
+            switch (a)
+            {
+                case 1:
+                    this.ProductListView = ((System.Windows.Controls.ListView)(b));
+                    return;
+                case 3:
+                    ((System.Windows.Controls.Button)(b)).Click += new System.Windows.RoutedEventHandler(this.OnCancelClick);
+                    return;
+                case 4:
+                    ((System.Windows.Controls.Button)(b)).Click += new System.Windows.RoutedEventHandler(this.OnConfirmClick);
+                    return;
+                default:
+                    this.contentLoaded = true;
+                    return;
+            }
+        }
+
+        [System.Diagnostics.DebuggerNonUserCode()]
+        [System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "10.0.0.0")]
+        [System.ComponentModel.EditorBrowsable(System.ComponentModel.EditorBrowsableState.Never)]
+        void System.Windows.Markup.IStyleConnector.Connect(int a, object b)
+        {
+            if (a == 2)
+            {
+                System.Windows.Controls.CheckBox checkBox = ((System.Windows.Controls.CheckBox)(b));
+                checkBox.Checked += new System.Windows.RoutedEventHandler(this.OnProductChecked);
+                checkBox.Unchecked += (sender, e) => this.UpdateBulkInstalled();
+            }
+        }
+    }
+}

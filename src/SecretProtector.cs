@@ -1,0 +1,65 @@
+using System;
+using System.Security.Cryptography;
+using System.Text;
+
+internal static class SecretProtector
+{
+    /// <summary>
+    /// Null or empty input comes back unchanged. Otherwise the result is "DPAPI:" plus Base64 of
+    /// the current-user blob, or bare Base64 of the UTF-8 bytes if protection throws.
+    /// </summary>
+    public static string ProtectString(string value)
+    {
+        byte[] protectedBytes;
+        string result;
+        if (string.IsNullOrEmpty(value))
+        {
+            return value;
+        }
+        try
+        {
+            byte[] plaintext = Encoding.UTF8.GetBytes(value);
+            protectedBytes = ProtectedData.Protect(plaintext, null, DataProtectionScope.CurrentUser);
+            result = "DPAPI:" + Convert.ToBase64String(protectedBytes);
+        }
+        catch
+        {
+            string plaintext2 = Convert.ToBase64String(Encoding.UTF8.GetBytes(value));
+            result = plaintext2;
+        }
+        return result;
+    }
+
+    public static string UnprotectString(string value)
+    {
+        byte[] unprotectedBytes;
+        string result;
+        if (string.IsNullOrEmpty(value))
+        {
+            return value;
+        }
+        try
+        {
+            // The prefix picks the path; text without it is read as the bare Base64 fallback.
+            if (value.StartsWith("DPAPI:", StringComparison.Ordinal))
+            {
+                // Skips the six characters of "DPAPI:".
+                byte[] protectedData = Convert.FromBase64String(value.Substring(6));
+                unprotectedBytes = ProtectedData.Unprotect(protectedData, null, DataProtectionScope.CurrentUser);
+                result = Encoding.UTF8.GetString(unprotectedBytes);
+            }
+            else
+            {
+                byte[] plaintext = Convert.FromBase64String(value);
+                string plaintext2 = Encoding.UTF8.GetString(plaintext);
+                result = plaintext2;
+            }
+        }
+        catch
+        {
+            // Bad Base64 or a blob this user cannot unprotect gives null, not an exception.
+            result = null;
+        }
+        return result;
+    }
+}
