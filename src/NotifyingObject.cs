@@ -1,4 +1,5 @@
 using System.ComponentModel;
+using System.Collections.Generic;
 
 public class NotifyingObject : INotifyPropertyChanged
 {

@@ -162,7 +162,7 @@ public sealed class ProductViewModel : ViewModelBase
         Logger.Log(ResourceStrings.GetString(-489431619) + product.GetBuildNumber() + ResourceStrings.GetString(-489431679), AppContext.Current2.IsSteamInstall(), false);
     }
 
-    public override void OnStateChanged(AddonManager.InstallState state)
+    public override void SetInstallState(AddonManager.InstallState state)
     {
     }
 

@@ -446,7 +446,7 @@ internal sealed class LiveryBrowserViewModel : ViewModelBase
 		}
 	}
 
-	public override void OnContextChanged(AddonManager.InstallState a)
+	public override void SetInstallState(AddonManager.InstallState a)
 	{
 	}
 

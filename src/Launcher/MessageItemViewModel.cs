@@ -188,7 +188,7 @@ namespace Launcher
             }
         }
 
-        public override void Refresh(AddonManager.InstallState state)
+        public override void SetInstallState(AddonManager.InstallState state)
         {
         }
 

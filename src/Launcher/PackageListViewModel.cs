@@ -181,7 +181,7 @@ namespace Launcher
             }
         }
 
-        public override void OnActivated(AddonManager.InstallState state)
+        public override void SetInstallState(AddonManager.InstallState state)
         {
 
         }

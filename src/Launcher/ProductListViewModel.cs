@@ -295,7 +295,7 @@ namespace Launcher
             }
         }
 
-        public override void OnAircraftRegistryChanged(AddonManager.InstallState state)
+        public override void SetInstallState(AddonManager.InstallState state)
         {
         }
 

@@ -944,7 +944,7 @@ namespace Launcher
             }
         }
 
-        public override void OnActivated(AddonManager.InstallState a)
+        public override void SetInstallState(AddonManager.InstallState a)
         {
         }
     }

@@ -584,7 +584,7 @@ namespace Launcher
 			});
 		}
 
-		public override void OnInstallStateChanged(AddonManager.InstallState status)
+		public override void SetInstallState(AddonManager.InstallState status)
 		{
 		}
 

@@ -303,7 +303,7 @@ namespace Launcher
         }
         
         /// <inheritdoc />
-        public override void ApplyStateChange(AddonManager.InstallState a)
+        public override void SetInstallState(AddonManager.InstallState a)
         {
         }
 

@@ -9,14 +9,23 @@ using System.Windows;
 /// The Value, Text and MaxValue setters notify through Dispatcher.Invoke, so they can be set from
 /// worker threads. The caller blocks until the UI thread handles the notification.
 /// </summary>
-public abstract class ProgressBarBase : NotifyingObject
+public abstract class ViewModelBase : NotifyingObject
 {
     private double progressBarMaxValue;
     private string progressBarText;
     private double progressBarValue;
     private Visibility progressBarVisibility;
 
-    public abstract void HandleMessage(AddonManager.ProductManager.UpdateState state);
+    public abstract void SetInstallState(Launcher.AddonManager.InstallState state);
+
+    public virtual void OnTaskFinished()
+    {
+    }
+
+    public void SetStatusText(string text)
+    {
+        ProgressBarText = text;
+    }
 
     public double ProgressBarValue
     {
@@ -53,7 +62,7 @@ public abstract class ProgressBarBase : NotifyingObject
             if (progressBarMaxValue != value)
             {
                 progressBarMaxValue = value;
-                Application.Current.Dispatcher.Invoke(new Action(() => OnPropertyChanged(StringTable.GetString(-489450126))));
+                Application.Current.Dispatcher.Invoke(new Action(() => OnPropertyChanged(ResourceStrings.GetString(-489450126))));
             }
         }
     }
@@ -68,7 +77,7 @@ public abstract class ProgressBarBase : NotifyingObject
                 progressBarVisibility = value;
                 // Unlike the other setters, this one notifies on the calling thread without the
                 // dispatcher.
-                OnPropertyChanged(StringTable.GetString(-489450803));
+                OnPropertyChanged(ResourceStrings.GetString(-489450803));
             }
         }
     }
@@ -84,11 +93,11 @@ public abstract class ProgressBarBase : NotifyingObject
 
     private void NotifyProgressBarValueChanged()
     {
-        OnPropertyChanged(StringTable.GetString(-489450847));
+        OnPropertyChanged(ResourceStrings.GetString(-489450847));
     }
 
     private void NotifyProgressBarTextChanged()
     {
-        OnPropertyChanged(StringTable.GetString(-489450856));
+        OnPropertyChanged(ResourceStrings.GetString(-489450856));
     }
 }

@@ -1,20 +1,23 @@
+using System;
+using System.Collections.Generic;
+using System.Threading;
 using System.ComponentModel;
 using System.IO;
 using System.Windows;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
-using AddonManager;
-using static AddonManager.ProductManager;
-using static Simulator;
+using Launcher;
+using static Launcher.AddonManager;
+using SimulatorKind = Simulators.SimulatorKind;
 
-public sealed partial class AddonPackage : INotifyPropertyChanged
+public sealed partial class Product : INotifyPropertyChanged
 {
     private PropertyChangedEventHandler _propertyChanged;
     private EventHandler _refreshed;
-    private InstallInfoReader _orderDetails;
+    private SimInstallLocator _orderDetails;
     private ActionKind _actionType = ActionKind.None;
     private AircraftType _aircraft;
-    private ProductCategory _prodType;
+    private ProductType _prodType;
     private System.Version _latestServerVersion;
     private int? _prodNumber;
     private string _name;
@@ -42,12 +45,12 @@ public sealed partial class AddonPackage : INotifyPropertyChanged
     private List<string> _additionalfolders;
     private List<string> _basefolders;
     private bool _isModular;
-    private string _packageFolder = StringTable.GetString(-489473100);
+    private string _packageFolder = ResourceStrings.GetString(-489473100);
     private bool _isAvailable;
-    private SimType _simType;
+    private SimulatorKind _simType;
     private bool _betaAccess;
     private AircraftFamily _family;
-    private UpdateState _state;
+    private InstallState _state;
     private bool _bulkUninstall;
     private bool _bulkIsInstalled;
     private ImageSource _statusIcon;
@@ -80,8 +83,8 @@ public sealed partial class AddonPackage : INotifyPropertyChanged
        
         switch(Aircraft)
         {
-            case AircraftType.A319 or AircraftType.A3202 or AircraftType.A321 or AircraftType.A320SL2 or AircraftType.A321SL or
-                AircraftType.A321Neo or AircraftType.A320Neo2 or AircraftType.A319Neo:
+            case AircraftType.A319 or AircraftType.A320 or AircraftType.A321 or AircraftType.A320SL or AircraftType.A321SL or
+                AircraftType.A321Neo or AircraftType.A320Neo or AircraftType.A319Neo:
                 Family = AircraftFamily.Airbus;
                 break;
 
@@ -99,39 +102,39 @@ public sealed partial class AddonPackage : INotifyPropertyChanged
         }
     }
 
-    public bool IsSimInstalled(SimType simType)
+    public bool IsSimInstalled(SimulatorKind simType)
     {
         return simType switch
                {
-                   SimType.v4 => InstalledV4,
-                   SimType.v5 => InstalledV5,
-                   SimType.MSFS => InstalledMsfs,
-                   SimType.MSFS2024 => InstalledMsfs2024,
+                   SimulatorKind.v4 => InstalledV4,
+                   SimulatorKind.v5 => InstalledV5,
+                   SimulatorKind.MSFS => InstalledMsfs,
+                   SimulatorKind.MSFS2024 => InstalledMsfs2024,
                    _ => false
                };
     }
 
-    public bool IsInstalledFor(SimType simType)
+    public bool IsInstalledFor(SimulatorKind simType)
     {
        return simType switch
             {
-                SimType.v4 when SimType == SimType.v4 => InstalledV4,
-                SimType.v5 when SimType == SimType.v5 => InstalledV5,
-                SimType.MSFS when SimType == SimType.MSFS => InstalledMsfs,
-                SimType.MSFS2024 when SimType == SimType.MSFS2024=> InstalledMsfs2024,
+                SimulatorKind.v4 when SimType == SimulatorKind.v4 => InstalledV4,
+                SimulatorKind.v5 when SimType == SimulatorKind.v5 => InstalledV5,
+                SimulatorKind.MSFS when SimType == SimulatorKind.MSFS => InstalledMsfs,
+                SimulatorKind.MSFS2024 when SimType == SimulatorKind.MSFS2024=> InstalledMsfs2024,
                 _ => false
             };
     }
 
     public bool IsInstalledForCurrentSim()
     {
-        SimType simType = AppContext.AppContext.GetActiveSimulator().GetSimType();
+        SimulatorKind simType = AppContext.Current2.GetSelectedSim().GetSimType();
         bool installed=simType switch
         {
-            SimType.v4 => InstalledV4,
-            SimType.v5 => InstalledV5,
-            SimType.MSFS => InstalledMsfs,
-            SimType.MSFS2024 => InstalledMsfs2024,
+            SimulatorKind.v4 => InstalledV4,
+            SimulatorKind.v5 => InstalledV5,
+            SimulatorKind.MSFS => InstalledMsfs,
+            SimulatorKind.MSFS2024 => InstalledMsfs2024,
             _ => false
         };
         
@@ -139,56 +142,56 @@ public sealed partial class AddonPackage : INotifyPropertyChanged
 
     }
 
-    public Version GetSimVersion(SimType simType)
+    public Version GetSimVersion(SimulatorKind simType)
     {
         try
         {
             return simType switch
                    {
-                       SimType.v4    => Versionv4,
-                       SimType.v5    => Versionv5,
-                       SimType.MSFS   => VersionMsfs,
-                       SimType.MSFS2024   => VersionMsfs2024,
+                       SimulatorKind.v4    => Versionv4,
+                       SimulatorKind.v5    => Versionv5,
+                       SimulatorKind.MSFS   => VersionMsfs,
+                       SimulatorKind.MSFS2024   => VersionMsfs2024,
                        _             => null
                    };
         }
         catch
         {
-           return new Version(StringTable.GetString(-489462785));
+           return new Version(ResourceStrings.GetString(-489462785));
         }
 
     }
 
-    public bool IsRegisteredInRegistry(SimType simType)
+    public bool IsRegisteredInRegistry(SimulatorKind simType)
     {
         string regKey = string.Empty;
 
         switch (simType)
         {
-            case SimType.FSX:
-                regKey = StringTable.GetString(-489551592);
+            case SimulatorKind.FSX:
+                regKey = ResourceStrings.GetString(-489551592);
 
                 break;
             
-            case SimType.v4:
-            case SimType.v5:
-            case SimType.v6:
-                regKey = $"{StringTable.GetString(-489551602)}{simType}";
+            case SimulatorKind.v4:
+            case SimulatorKind.v5:
+            case SimulatorKind.v6:
+                regKey = $"{ResourceStrings.GetString(-489551602)}{simType}";
                 break;
-            case SimType.MSFS:
-            case SimType.MSFS2024:
+            case SimulatorKind.MSFS:
+            case SimulatorKind.MSFS2024:
                 regKey = simType.ToString();
                 break;
             default:
-                throw new ArgumentOutOfRangeException(StringTable.GetString(-489550874), simType, null);
+                throw new ArgumentOutOfRangeException(ResourceStrings.GetString(-489550874), simType, null);
         }
 
-        string installedPath = $"{ProductManager.GetProfileFolder()}{StringTable.GetString(-489487320)}{RegistryName}{StringTable.GetString(-489468266)}{regKey}";
+        string installedPath = $"{AddonManager.GetProfileFolder()}{ResourceStrings.GetString(-489487320)}{RegistryName}{ResourceStrings.GetString(-489468266)}{regKey}";
         string product = string.Empty;
 
-        if (ProdType == ProductCategory.Utility)
+        if (ProdType == ProductType.Utility)
         {
-            product = StringTable.GetString(-489446767);
+            product = ResourceStrings.GetString(-489446767);
         }
         else
         {
@@ -196,7 +199,7 @@ public sealed partial class AddonPackage : INotifyPropertyChanged
         }
         
 
-        if (RegistryHelper.GetRegistryString(installedPath, product) == StringTable.GetString(-489459709))
+        if (RegistryHelper.GetRegistryString(installedPath, product) == ResourceStrings.GetString(-489459709))
         {
             return true;
         }
@@ -212,28 +215,28 @@ public sealed partial class AddonPackage : INotifyPropertyChanged
 
         switch (SimType)
         {
-            case SimType.MSFS:
+            case SimulatorKind.MSFS:
             {
                 VersionMsfs = ReadRegistryVersion(SimType);
                 InstalledMsfs = IsRegisteredInRegistry(SimType);
             }
 
                 break;
-            case SimType.MSFS2024:
+            case SimulatorKind.MSFS2024:
             {
                 VersionMsfs2024 = ReadRegistryVersion(SimType);
                 InstalledMsfs2024 = IsRegisteredInRegistry(SimType);
             }
 
                 break;
-            case SimType.v4:
+            case SimulatorKind.v4:
                 {
                     Versionv4 = ReadRegistryVersion(SimType);
                     InstalledV4 = IsRegisteredInRegistry(SimType);
                 }
 
                 break;
-            case SimType.v5:
+            case SimulatorKind.v5:
                 {
                     Versionv5 = ReadRegistryVersion(SimType);
                     InstalledV5 = IsRegisteredInRegistry(SimType);
@@ -245,90 +248,90 @@ public sealed partial class AddonPackage : INotifyPropertyChanged
 
     public void UpdateStatus()
     {
-        Version version = GetSimVersion(AppContext.AppContext.GetActiveSimulator().GetSimType());
+        Version version = GetSimVersion(AppContext.Current2.GetSelectedSim().GetSimType());
 
-        if (version == new Version(StringTable.GetString(-489462785)) || !IsSimInstalled(AppContext.AppContext.GetActiveSimulator().GetSimType()))
+        if (version == new Version(ResourceStrings.GetString(-489462785)) || !IsSimInstalled(AppContext.Current2.GetSelectedSim().GetSimType()))
         {
-            State = UpdateState.NotInstalled;
+            State = InstallState.NotInstalled;
             ActionType = ActionKind.Install;
-            UpdateText = StringTable.GetString(-489429552);
-            StatusIcon = (BitmapImage)Application.Current.Resources[StringTable.GetString(-489429511)];
+            UpdateText = ResourceStrings.GetString(-489429552);
+            StatusIcon = (BitmapImage)Application.Current.Resources[ResourceStrings.GetString(-489429511)];
             return;
         }
 
         if (LatestServerVersion == version)
         {
-            State = UpdateState.UptoDate;
+            State = InstallState.UptoDate;
             ActionType = ActionKind.None;
-            UpdateText = StringTable.GetString(-489429892);
-            StatusIcon = (BitmapImage)Application.Current.Resources[StringTable.GetString(-489432390)];
+            UpdateText = ResourceStrings.GetString(-489429892);
+            StatusIcon = (BitmapImage)Application.Current.Resources[ResourceStrings.GetString(-489432390)];
             return;
         }
 
         if (LatestServerVersion > version)
         {
-            State = UpdateState.UpdateRequired;
+            State = InstallState.UpdateRequired;
             ActionType = ActionKind.Update;
-            UpdateText = StringTable.GetString(-489429590);
-            StatusIcon = (BitmapImage)Application.Current.Resources[StringTable.GetString(-489432401)];
+            UpdateText = ResourceStrings.GetString(-489429590);
+            StatusIcon = (BitmapImage)Application.Current.Resources[ResourceStrings.GetString(-489432401)];
             return;
         }
 
         if (LatestServerVersion < version)
         {
-            State = UpdateState.RollbackAvailable;
+            State = InstallState.RollbackAvailable;
             ActionType = ActionKind.Rollback;
-            UpdateText = StringTable.GetString(-489429628);
-            StatusIcon = (BitmapImage)Application.Current.Resources[StringTable.GetString(-489432401)];
+            UpdateText = ResourceStrings.GetString(-489429628);
+            StatusIcon = (BitmapImage)Application.Current.Resources[ResourceStrings.GetString(-489432401)];
         }
 
     }
 
-    public void ApplyState(UpdateState state)
+    public void ApplyState(InstallState state)
     {
         switch (state)
         {
-            case UpdateState.UpdateRequired:
-                State = UpdateState.UpdateRequired;
+            case InstallState.UpdateRequired:
+                State = InstallState.UpdateRequired;
                 ActionType = ActionKind.Update;
-                UpdateText = StringTable.GetString(-489429590);
-                StatusIcon = (BitmapImage)Application.Current.Resources[StringTable.GetString(-489432401)];
+                UpdateText = ResourceStrings.GetString(-489429590);
+                StatusIcon = (BitmapImage)Application.Current.Resources[ResourceStrings.GetString(-489432401)];
                 break;
-            case UpdateState.UptoDate:
-                State = UpdateState.UptoDate;
+            case InstallState.UptoDate:
+                State = InstallState.UptoDate;
                 ActionType = ActionKind.None;
-                UpdateText = StringTable.GetString(-489429892);
-                StatusIcon = (BitmapImage)Application.Current.Resources[StringTable.GetString(-489432390)];
+                UpdateText = ResourceStrings.GetString(-489429892);
+                StatusIcon = (BitmapImage)Application.Current.Resources[ResourceStrings.GetString(-489432390)];
                 break;
 
-            case UpdateState.RollbackAvailable:
-                State = UpdateState.RollbackAvailable;
+            case InstallState.RollbackAvailable:
+                State = InstallState.RollbackAvailable;
                 ActionType = ActionKind.Rollback;
-                UpdateText = StringTable.GetString(-489429628);
-                StatusIcon = (BitmapImage)Application.Current.Resources[StringTable.GetString(-489432401)];
+                UpdateText = ResourceStrings.GetString(-489429628);
+                StatusIcon = (BitmapImage)Application.Current.Resources[ResourceStrings.GetString(-489432401)];
                 break;
-            case UpdateState.NotInstalled:
-                State = UpdateState.NotInstalled;
+            case InstallState.NotInstalled:
+                State = InstallState.NotInstalled;
                 ActionType = ActionKind.Install;
-                UpdateText = StringTable.GetString(-489429552);
-                StatusIcon = (BitmapImage)Application.Current.Resources[StringTable.GetString(-489429511)];
+                UpdateText = ResourceStrings.GetString(-489429552);
+                StatusIcon = (BitmapImage)Application.Current.Resources[ResourceStrings.GetString(-489429511)];
                 break;
-            case UpdateState.None:
-                State = UpdateState.None;
+            case InstallState.None:
+                State = InstallState.None;
                 ActionType = ActionKind.None;
-                UpdateText = StringTable.GetString(-489462670);
-                StatusIcon = (BitmapImage)Application.Current.Resources[StringTable.GetString(-489429511)];
+                UpdateText = ResourceStrings.GetString(-489462670);
+                StatusIcon = (BitmapImage)Application.Current.Resources[ResourceStrings.GetString(-489429511)];
                 break;
-            case UpdateState.InProgress:
-                UpdateText = StringTable.GetString(-489550867);
-                StatusIcon = (BitmapImage)Application.Current.Resources[StringTable.GetString(-489550885)];
+            case InstallState.InProgress:
+                UpdateText = ResourceStrings.GetString(-489550867);
+                StatusIcon = (BitmapImage)Application.Current.Resources[ResourceStrings.GetString(-489550885)];
                 break;
-            case UpdateState.Queued:
-                UpdateText = StringTable.GetString(-489550924);
-                StatusIcon = (BitmapImage)Application.Current.Resources[StringTable.GetString(-489550942)];
+            case InstallState.Queued:
+                UpdateText = ResourceStrings.GetString(-489550924);
+                StatusIcon = (BitmapImage)Application.Current.Resources[ResourceStrings.GetString(-489550942)];
                 break;
             default:
-                throw new ArgumentOutOfRangeException(StringTable.GetString(-489550958), state, null);
+                throw new ArgumentOutOfRangeException(ResourceStrings.GetString(-489550958), state, null);
         }
     }
 
@@ -401,7 +404,7 @@ public sealed partial class AddonPackage : INotifyPropertyChanged
     /// <summary>
     /// Order Details
     /// </summary>
-    public InstallInfoReader OrderDetails
+    public SimInstallLocator OrderDetails
     {
         get => _orderDetails;
         set => _orderDetails = value;
@@ -416,7 +419,7 @@ public sealed partial class AddonPackage : INotifyPropertyChanged
         get => _aircraft;
         set => _aircraft = value;
     }
-    public ProductCategory ProdType
+    public ProductType ProdType
     {
         get => _prodType;
         set => _prodType = value;
@@ -469,42 +472,42 @@ public sealed partial class AddonPackage : INotifyPropertyChanged
     public bool InstalledMsfs
     {
         get => _installedMsfs;
-        set => SetField( ref _installedMsfs, value, StringTable.GetString(-489551727) );
+        set => SetField( ref _installedMsfs, value, ResourceStrings.GetString(-489551727) );
     }
     public bool InstalledMsfs2024
     {
         get => _installedMsfs2024;
-        set => SetField( ref _installedMsfs2024, value, StringTable.GetString(-489551731) );
+        set => SetField( ref _installedMsfs2024, value, ResourceStrings.GetString(-489551731) );
     }
     public bool InstalledV4
     {
         get => _installedV4;
-        set => SetField( ref _installedV4, value, StringTable.GetString(-489551003) );
+        set => SetField( ref _installedV4, value, ResourceStrings.GetString(-489551003) );
     }
     public bool InstalledV5
     {
         get => _installedV5;
-        set => SetField( ref _installedV5, value, StringTable.GetString(-489551021) );
+        set => SetField( ref _installedV5, value, ResourceStrings.GetString(-489551021) );
     }
     public Version VersionMsfs2024
     {
         get => _versionMsfs2024;
-        set => SetField( ref _versionMsfs2024, value, StringTable.GetString(-489551039) );
+        set => SetField( ref _versionMsfs2024, value, ResourceStrings.GetString(-489551039) );
     }
     public Version VersionMsfs
     {
         get => _versionMsfs;
-        set => SetField( ref _versionMsfs, value, StringTable.GetString(-489551045) );
+        set => SetField( ref _versionMsfs, value, ResourceStrings.GetString(-489551045) );
     }
     public Version Versionv4
     {
         get => _versionv4;
-        set => SetField( ref _versionv4, value, StringTable.GetString(-489551063) );
+        set => SetField( ref _versionv4, value, ResourceStrings.GetString(-489551063) );
     }
     public Version Versionv5
     {
         get => _versionv5;
-        set => SetField( ref _versionv5, value, StringTable.GetString(-489551079) );
+        set => SetField( ref _versionv5, value, ResourceStrings.GetString(-489551079) );
     }
     public bool ValidLicence 
     {
@@ -566,7 +569,7 @@ public sealed partial class AddonPackage : INotifyPropertyChanged
         get => _isAvailable;
         set => _isAvailable = value;
     }
-    public SimType SimType
+    public SimulatorKind SimType
     {
         get => _simType;
         set => _simType = value;
@@ -581,7 +584,7 @@ public sealed partial class AddonPackage : INotifyPropertyChanged
         get => _family;
         set => _family = value;
     }
-    public UpdateState State
+    public InstallState State
     {
         get => _state;
         set => _state = value;
@@ -604,7 +607,7 @@ public sealed partial class AddonPackage : INotifyPropertyChanged
             if (_statusIcon == value)
                 return;
             _statusIcon = value;
-            RaisePropertyChanged(StringTable.GetString(-489551095));
+            RaisePropertyChanged(ResourceStrings.GetString(-489551095));
         }
     }
     public string UpdateText
@@ -615,7 +618,7 @@ public sealed partial class AddonPackage : INotifyPropertyChanged
             if (!(_updateText != value))
                 return;
             _updateText = value;
-            RaisePropertyChanged(StringTable.GetString(-489431684));
+            RaisePropertyChanged(ResourceStrings.GetString(-489431684));
         }
     }
 
@@ -627,27 +630,27 @@ public sealed partial class AddonPackage : INotifyPropertyChanged
 
     public void RaiseRefreshed() => _refreshed?.Invoke(this, EventArgs.Empty);
 
-    public Version ReadRegistryVersion(SimType simType)
+    public Version ReadRegistryVersion(SimulatorKind simType)
     {
-        string installedPath = ProductManager.GetProfileFolder() + StringTable.GetString(-489487320) + RegistryName + StringTable.GetString(-489468266);
+        string installedPath = AddonManager.GetProfileFolder() + ResourceStrings.GetString(-489487320) + RegistryName + ResourceStrings.GetString(-489468266);
         string regVersion = string.Empty;
         if (RegistrySubKeyName != null)
         {
             switch (simType)
             {
-                case SimType.MSFS:
+                case SimulatorKind.MSFS:
 
-                    regVersion = RegistryHelper.GetRegistryString(installedPath + StringTable.GetString(-489487255), RegistrySubKeyName);
+                    regVersion = RegistryHelper.GetRegistryString(installedPath + ResourceStrings.GetString(-489487255), RegistrySubKeyName);
                     break;
-                case SimType.MSFS2024:
+                case SimulatorKind.MSFS2024:
 
-                    regVersion = RegistryHelper.GetRegistryString(installedPath + StringTable.GetString(-489487310), RegistrySubKeyName);
+                    regVersion = RegistryHelper.GetRegistryString(installedPath + ResourceStrings.GetString(-489487310), RegistrySubKeyName);
                     break;
-                case SimType.v4:
-                    regVersion = RegistryHelper.GetRegistryString(installedPath + StringTable.GetString(-489550951), RegistrySubKeyName);
+                case SimulatorKind.v4:
+                    regVersion = RegistryHelper.GetRegistryString(installedPath + ResourceStrings.GetString(-489550951), RegistrySubKeyName);
                     break;
-                case SimType.v5:
-                    regVersion = RegistryHelper.GetRegistryString(installedPath + StringTable.GetString(-489550963), RegistrySubKeyName);
+                case SimulatorKind.v5:
+                    regVersion = RegistryHelper.GetRegistryString(installedPath + ResourceStrings.GetString(-489550963), RegistrySubKeyName);
                     break;
                 default:
                     regVersion = null;
@@ -666,56 +669,56 @@ public sealed partial class AddonPackage : INotifyPropertyChanged
        
     }
 
-    private bool IsLicensed(InstallInfoReader serialNumber)=>
+    private bool IsLicensed(SimInstallLocator serialNumber)=>
         IsLicensedV2( this, serialNumber );
         
-    private static ProductCategory GetProductType(string typeName)
+    private static ProductType GetProductType(string typeName)
     {
-        if (typeName == StringTable.GetString(-489483388) ||
-            typeName == StringTable.GetString(-489448243) ||
-            typeName == StringTable.GetString(-489448548) ||
-            typeName == StringTable.GetString(-489551113) ||
-            typeName == StringTable.GetString(-489551130) ||
-            typeName == StringTable.GetString(-489551127) ||
-            typeName == StringTable.GetString(-489551144) ||
-            typeName == StringTable.GetString(-489551157) ||
-            typeName == StringTable.GetString(-489449130) ||
-            typeName == StringTable.GetString(-489551187) ||
-            typeName == StringTable.GetString(-489449232) ||
-            typeName == StringTable.GetString(-489448133))
+        if (typeName == ResourceStrings.GetString(-489483388) ||
+            typeName == ResourceStrings.GetString(-489448243) ||
+            typeName == ResourceStrings.GetString(-489448548) ||
+            typeName == ResourceStrings.GetString(-489551113) ||
+            typeName == ResourceStrings.GetString(-489551130) ||
+            typeName == ResourceStrings.GetString(-489551127) ||
+            typeName == ResourceStrings.GetString(-489551144) ||
+            typeName == ResourceStrings.GetString(-489551157) ||
+            typeName == ResourceStrings.GetString(-489449130) ||
+            typeName == ResourceStrings.GetString(-489551187) ||
+            typeName == ResourceStrings.GetString(-489449232) ||
+            typeName == ResourceStrings.GetString(-489448133))
         {
-            return ProductCategory.Basepack;
+            return ProductType.Basepack;
         }
 
-        if (typeName == StringTable.GetString(-489551360) ||
-            typeName == StringTable.GetString(-489551174) ||
-            typeName == StringTable.GetString(-489551205))
+        if (typeName == ResourceStrings.GetString(-489551360) ||
+            typeName == ResourceStrings.GetString(-489551174) ||
+            typeName == ResourceStrings.GetString(-489551205))
         {
-            return ProductCategory.Utility;
+            return ProductType.Utility;
         }
 
-        return ProductCategory.Addon;
+        return ProductType.Addon;
     }
 
-    private InstallInfoReader GetOrderDetails()
+    private SimInstallLocator GetOrderDetails()
     {
-        if( ProdType == ProductCategory.Utility )
+        if( ProdType == ProductType.Utility )
         {
-            AddonPackage aof = AppContext.AppContext.FindProduct(AircraftType.A3202);
+            Product aof = AppContext.Current2.FindProductByAircraft(AircraftType.A320);
 
             if( aof.OrderDetails != null )
             {
                 return aof.OrderDetails;
             }
             
-            aof = AppContext.AppContext.FindProduct(AircraftType.Concorde);
+            aof = AppContext.Current2.FindProductByAircraft(AircraftType.Concorde);
 
             if( aof.OrderDetails != null )
             {
                 return aof.OrderDetails;
             }
 
-           aof = AppContext.AppContext.FindProduct(AircraftType.A321SL);
+           aof = AppContext.Current2.FindProductByAircraft(AircraftType.A321SL);
 
             if( aof.OrderDetails != null )
             {
@@ -723,7 +726,7 @@ public sealed partial class AddonPackage : INotifyPropertyChanged
             }
         }
 
-        InstallInfoReader orderDetails = new InstallInfoReader();
+        SimInstallLocator orderDetails = new SimInstallLocator();
         orderDetails.Configure( RegistryName , SimType, ProdType );
         return orderDetails;
     }
@@ -732,26 +735,26 @@ public sealed partial class AddonPackage : INotifyPropertyChanged
     {
         if(!string.IsNullOrEmpty(ReadmeLink))
         {
-            if( SimType == SimType.MSFS || SimType == SimType.MSFS2024)
+            if( SimType == SimulatorKind.MSFS || SimType == SimulatorKind.MSFS2024)
             {
-                if(File.Exists( FileUtilities.NormalizePath($"{AppContext.AppContext.GetActiveSimulator().GetLiveryFolder()}{StringTable.GetString(-489551217)}{LiveryName}{StringTable.GetString(-489480422)}{ReadmeLink}") ) )
+                if(File.Exists( FileUtilities.NormalizePath($"{AppContext.Current2.GetSelectedSim().GetLiveryFolder()}{ResourceStrings.GetString(-489551217)}{LiveryName}{ResourceStrings.GetString(-489480422)}{ReadmeLink}") ) )
                 {
-                    SimulatorHelpers.OpenPath( FileUtilities.NormalizePath($"{AppContext.AppContext.GetActiveSimulator().GetLiveryFolder()}{StringTable.GetString(-489551217)}{LiveryName}{StringTable.GetString(-489480422)}{ReadmeLink}") );
+                    SimulatorHelpers.OpenPath( FileUtilities.NormalizePath($"{AppContext.Current2.GetSelectedSim().GetLiveryFolder()}{ResourceStrings.GetString(-489551217)}{LiveryName}{ResourceStrings.GetString(-489480422)}{ReadmeLink}") );
                 }
                 else
                 {
-                    ToastNotifier.ShowToast( StringTable.GetString(-489450571), StringTable.GetString(-489550471) + UiName + StringTable.GetString(-489550522) , false );
+                    ToastNotifier.ShowToast( ResourceStrings.GetString(-489450571), ResourceStrings.GetString(-489550471) + UiName + ResourceStrings.GetString(-489550522) , false );
                 }
             }
             else
             {
-                if(File.Exists( FileUtilities.NormalizePath($"{AppContext.AppContext.GetActiveSimulator().GetLiveryFolder()}{StringTable.GetString(-489551217)}{ReadmeLink}") ) )
+                if(File.Exists( FileUtilities.NormalizePath($"{AppContext.Current2.GetSelectedSim().GetLiveryFolder()}{ResourceStrings.GetString(-489551217)}{ReadmeLink}") ) )
                 {
-                    SimulatorHelpers.OpenPath( FileUtilities.NormalizePath($"{AppContext.AppContext.GetActiveSimulator().GetLiveryFolder()}{StringTable.GetString(-489551217)}{ReadmeLink}") );
+                    SimulatorHelpers.OpenPath( FileUtilities.NormalizePath($"{AppContext.Current2.GetSelectedSim().GetLiveryFolder()}{ResourceStrings.GetString(-489551217)}{ReadmeLink}") );
                 }
                 else
                 {
-                    ToastNotifier.ShowToast( StringTable.GetString(-489450571), StringTable.GetString(-489550471) + UiName + StringTable.GetString(-489550522) , false );
+                    ToastNotifier.ShowToast( ResourceStrings.GetString(-489450571), ResourceStrings.GetString(-489550471) + UiName + ResourceStrings.GetString(-489550522) , false );
                 }
             }
         }
@@ -764,15 +767,15 @@ public sealed partial class AddonPackage : INotifyPropertyChanged
         switch (a)
         {
             case AircraftType.A319:
-            case AircraftType.A3202:
+            case AircraftType.A320:
             case AircraftType.A321:
-            case AircraftType.A320SL2:
+            case AircraftType.A320SL:
             case AircraftType.A321SL:
                 engineVariants.Add(EngineType.CFM);
                 engineVariants.Add(EngineType.IAE);
                 break;
             case AircraftType.A321Neo:
-            case AircraftType.A320Neo2:
+            case AircraftType.A320Neo:
             case AircraftType.A319Neo:
                 engineVariants.Add(EngineType.LEAP);
                 engineVariants.Add(EngineType.PW);
@@ -807,10 +810,10 @@ public sealed partial class AddonPackage : INotifyPropertyChanged
 
         switch (Aircraft)
         {
-            case AircraftType.A3202:
-            case AircraftType.A320SL2:
-            case AircraftType.A320Neo2:
-                variants = new List<AircraftType>() { AircraftType.A3202, AircraftType.A320SL2, AircraftType.A320Neo2 };
+            case AircraftType.A320:
+            case AircraftType.A320SL:
+            case AircraftType.A320Neo:
+                variants = new List<AircraftType>() { AircraftType.A320, AircraftType.A320SL, AircraftType.A320Neo };
                 break;
             case AircraftType.A321:
             case AircraftType.A321SL:
@@ -829,9 +832,9 @@ public sealed partial class AddonPackage : INotifyPropertyChanged
         return variants;
     }
 
-    public AddonPackage CloneFor(AircraftType aircaft, string uiname )
+    public Product CloneFor(AircraftType aircaft, string uiname )
     {
-        AddonPackage copy = (AddonPackage)this.MemberwiseClone();
+        Product copy = (Product)this.MemberwiseClone();
         copy._propertyChanged = null;
         copy.Aircraft = aircaft;
         copy.UiName = uiname;
@@ -839,7 +842,7 @@ public sealed partial class AddonPackage : INotifyPropertyChanged
         return copy;
     }
 
-    public enum ProductCategory
+    public enum ProductType
     {
         Basepack = 1,
         Addon = 2,
