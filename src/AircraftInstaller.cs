@@ -456,17 +456,17 @@ internal sealed class AircraftInstaller
             {
                 if (AppContext.Current2.GetPrimarySource() == AddonManager.InstallSource.Single)
                 {
-                    InstallManager.RunSyncAll(InstallManager.InstallChannel.MSFS2020, AppContext.Current2.IsRefreshing());
+                    InstallManager.RunSyncAll(InstallManager.InstallChannel.Msfs2020, AppContext.Current2.IsRefreshing());
                 }
 
                 if (AppContext.Current2.GetPrimarySource() == AddonManager.InstallSource.Store)
                 {
-                    InstallManager.SyncSecondaryFiles(InstallManager.InstallChannel.MSFS2020, AppContext.Current2.IsRefreshing());
+                    InstallManager.SyncSecondaryFiles(InstallManager.InstallChannel.Msfs2020, AppContext.Current2.IsRefreshing());
                 }
 
                 if (AppContext.Current2.GetPrimarySource() == AddonManager.InstallSource.Steam)
                 {
-                    InstallManager.SyncPrimaryFiles(InstallManager.InstallChannel.MSFS2020, AppContext.Current2.IsRefreshing());
+                    InstallManager.SyncPrimaryFiles(InstallManager.InstallChannel.Msfs2020, AppContext.Current2.IsRefreshing());
                 }
 
                 try
@@ -493,17 +493,17 @@ internal sealed class AircraftInstaller
 
                 if (AppContext.Current2.GetStoreSource() == AddonManager.InstallSource.Single)
                 {
-                    InstallManager.RunSyncAll(InstallManager.InstallChannel.MSFS2024, AppContext.Current2.IsRefreshing());
+                    InstallManager.RunSyncAll(InstallManager.InstallChannel.Msfs2024, AppContext.Current2.IsRefreshing());
                 }
 
                 if (AppContext.Current2.GetStoreSource() == AddonManager.InstallSource.Store)
                 {
-                    InstallManager.SyncSecondaryFiles(InstallManager.InstallChannel.MSFS2024, AppContext.Current2.IsRefreshing());
+                    InstallManager.SyncSecondaryFiles(InstallManager.InstallChannel.Msfs2024, AppContext.Current2.IsRefreshing());
                 }
 
                 if (AppContext.Current2.GetStoreSource() == AddonManager.InstallSource.Steam)
                 {
-                    InstallManager.SyncPrimaryFiles(InstallManager.InstallChannel.MSFS2024, AppContext.Current2.IsRefreshing());
+                    InstallManager.SyncPrimaryFiles(InstallManager.InstallChannel.Msfs2024, AppContext.Current2.IsRefreshing());
                 }
 
                 try
@@ -1388,10 +1388,10 @@ internal sealed class AircraftInstaller
             try
             {
                 var executable = new FileInfo(Process.GetCurrentProcess().MainModule.FileName);
-                var channel = InstallManager.InstallChannel.MSFS2020;
+                var channel = InstallManager.InstallChannel.Msfs2020;
                 if (simulator.GetKind() == Simulators.SimulatorKind.MSFS2024)
                 {
-                    channel = InstallManager.InstallChannel.MSFS2024;
+                    channel = InstallManager.InstallChannel.Msfs2024;
                 }
 
                 InstallManager.WriteConfigForBoth(@"Elrovia\MSFSConfig\XboxStore", executable, "TAMPALINK.exe", channel);

@@ -12,7 +12,7 @@ internal sealed class CallbackForwarder : IListener
     /// <summary>
     /// With a null handler, incoming events are dropped.
     /// </summary>
-    void IListener.__n7696cb7dae78e3e7e62b5af4(string msg)
+    void IListener.OnMessage(string msg)
     {
         if (handler != null)
         {

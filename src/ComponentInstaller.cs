@@ -13,7 +13,7 @@ public sealed class ComponentInstaller : InstallerBase
         SetProductContext(session);
         SetComponent(simulators);
         SetOptions(packageInfo);
-        SetSourceKind(SourceKind.Installer);
+        SetSourceKind(SourceKind.Livery);
         Observer = observer;
         // The build number serves as the product name and is also what ResolveAction logs.
         SetProductName(GetProductContext().GetBuildNumber());
@@ -26,7 +26,7 @@ public sealed class ComponentInstaller : InstallerBase
         SetProductContext(session);
         SetComponent(simulators);
         SetOptions(packageInfo);
-        SetSourceKind(SourceKind.Installer);
+        SetSourceKind(SourceKind.Livery);
         Observer = null;
         SetProductName(GetProductContext().GetBuildNumber());
         SetEnabled(enabled);

@@ -7,7 +7,7 @@ internal static class FilePatcher
     public static void SyncRegistryFiles(FileInfo configFile, DirectoryInfo directory, InstallManager.InstallChannel? sim = null)
     {
         object data = null;
-        if (sim == InstallManager.InstallChannel.MSFS2024)
+        if (sim == InstallManager.InstallChannel.Msfs2024)
             data = Microsoft.Win32.Registry.GetValue(FolderPaths.RegistryUserRoot + ResourceStrings.GetString(-489473476), "Path", ResourceStrings.GetString(-489473295));
         else
             data = Microsoft.Win32.Registry.GetValue(FolderPaths.RegistryUserRoot + ResourceStrings.GetString(-489473305), "Path", ResourceStrings.GetString(-489473295));

@@ -10,6 +10,12 @@ using Launcher;
 
 internal sealed partial class FileUtilities
 {
+    public enum LinkType
+    {
+        File = 0,
+        Directory = 1
+    }
+
     /// <summary>
     /// These are static path, INI, shortcut, process and archive helpers. CreateSymbolicLink
     /// returns false on failure, and with SetLastError set, Marshal.GetLastWin32Error gives the

@@ -11,6 +11,12 @@ using Microsoft.Win32;
 
 public static partial class InstallManager
 {
+    public enum InstallChannel
+    {
+        Msfs2020,
+        Msfs2024
+    }
+
     /// <summary>
     /// Channel shared by every method of the class. Methods that take a nullable channel overwrite
     /// it only when a value is passed. Passing null keeps the last value set, so call order decides
@@ -41,11 +47,11 @@ public static partial class InstallManager
         }
         string path = FolderPaths.AppDataDirectory;
         FileInfo fileInfo;
-        if (InstallManager.GetChannel() == InstallManager.InstallChannel.Sim)
+        if (InstallManager.GetChannel() == InstallManager.InstallChannel.Msfs2020)
         {
             fileInfo = new FileInfo(path + ResourceStrings.GetString(-489472003));
         }
-        else if (InstallManager.GetChannel() == InstallManager.InstallChannel.Prepar3d)
+        else if (InstallManager.GetChannel() == InstallManager.InstallChannel.Msfs2024)
         {
             fileInfo = new FileInfo(path + ResourceStrings.GetString(-489472049));
         }
@@ -94,11 +100,11 @@ public static partial class InstallManager
         }
         string path = FolderPaths.LocalAppDataDirectory;
         FileInfo fileInfo;
-        if (InstallManager.GetChannel() == InstallManager.InstallChannel.Sim)
+        if (InstallManager.GetChannel() == InstallManager.InstallChannel.Msfs2020)
         {
             fileInfo = new FileInfo(path + ResourceStrings.GetString(-489475722));
         }
-        else if (InstallManager.GetChannel() == InstallManager.InstallChannel.Prepar3d)
+        else if (InstallManager.GetChannel() == InstallManager.InstallChannel.Msfs2024)
         {
             fileInfo = new FileInfo(path + ResourceStrings.GetString(-489475783));
         }
@@ -228,12 +234,12 @@ public static partial class InstallManager
                         string text2 = string.Empty;
                         // Expected identifier values per channel. For any other channel both stay
                         // empty, and only a key whose value is empty could match.
-                        if (InstallManager.GetChannel() == InstallManager.InstallChannel.Prepar3d)
+                        if (InstallManager.GetChannel() == InstallManager.InstallChannel.Msfs2024)
                         {
                             text2 = ResourceStrings.GetString(-489475297);
                             text = ResourceStrings.GetString(-489475079);
                         }
-                        else if (InstallManager.GetChannel() == InstallManager.InstallChannel.Sim)
+                        else if (InstallManager.GetChannel() == InstallManager.InstallChannel.Msfs2020)
                         {
                             text2 = ResourceStrings.GetString(-489475093);
                             text = ResourceStrings.GetString(-489475149);
@@ -259,11 +265,11 @@ public static partial class InstallManager
                             if ((items.ContainsKey(ResourceStrings.GetString(-489472176)) && key2 == text) || (items.ContainsKey(ResourceStrings.GetString(-489472188)) && key == text2))
                             {
                                 FileInfo fileInfo2;
-                                if (InstallManager.GetChannel() == InstallManager.InstallChannel.Sim)
+                                if (InstallManager.GetChannel() == InstallManager.InstallChannel.Msfs2020)
                                 {
                                     fileInfo2 = new FileInfo(directoryInfo2.FullName + ResourceStrings.GetString(-489475163) + items[ResourceStrings.GetString(-489472181)] + ResourceStrings.GetString(-489475180));
                                 }
-                                else if (InstallManager.GetChannel() == InstallManager.InstallChannel.Prepar3d)
+                                else if (InstallManager.GetChannel() == InstallManager.InstallChannel.Msfs2024)
                                 {
                                     fileInfo2 = new FileInfo(directoryInfo2.FullName + ResourceStrings.GetString(-489475163) + items[ResourceStrings.GetString(-489472181)] + ResourceStrings.GetString(-489475189));
                                 }
@@ -336,11 +342,11 @@ public static partial class InstallManager
             throw new ArgumentException(ResourceStrings.GetString(-489475387) + pluginName + ResourceStrings.GetString(-489474728));
         }
         DirectoryInfo directoryInfo;
-        if (InstallManager.GetChannel() == InstallManager.InstallChannel.Sim)
+        if (InstallManager.GetChannel() == InstallManager.InstallChannel.Msfs2020)
         {
             directoryInfo = new DirectoryInfo(FolderPaths.AppDataDirectory + ResourceStrings.GetString(-489474763));
         }
-        else if (InstallManager.GetChannel() == InstallManager.InstallChannel.Prepar3d)
+        else if (InstallManager.GetChannel() == InstallManager.InstallChannel.Msfs2024)
         {
             directoryInfo = new DirectoryInfo(FolderPaths.AppDataDirectory + ResourceStrings.GetString(-489474797));
         }
@@ -445,11 +451,11 @@ public static partial class InstallManager
             throw new ArgumentException(ResourceStrings.GetString(-489469588) + pluginName + ResourceStrings.GetString(-489474728));
         }
         DirectoryInfo directoryInfo;
-        if (InstallManager.GetChannel() == InstallManager.InstallChannel.Sim)
+        if (InstallManager.GetChannel() == InstallManager.InstallChannel.Msfs2020)
         {
             directoryInfo = new DirectoryInfo(FolderPaths.LocalAppDataDirectory + ResourceStrings.GetString(-489469470));
         }
-        else if (InstallManager.GetChannel() == InstallManager.InstallChannel.Prepar3d)
+        else if (InstallManager.GetChannel() == InstallManager.InstallChannel.Msfs2024)
         {
             directoryInfo = new DirectoryInfo(FolderPaths.LocalAppDataDirectory + ResourceStrings.GetString(-489469535));
         }
@@ -530,11 +536,11 @@ public static partial class InstallManager
     public static void RemoveSecondaryEntry()
     {
         DirectoryInfo directoryInfo;
-        if (InstallManager.GetChannel() == InstallManager.InstallChannel.Sim)
+        if (InstallManager.GetChannel() == InstallManager.InstallChannel.Msfs2020)
         {
             directoryInfo = new DirectoryInfo(FolderPaths.LocalAppDataDirectory + ResourceStrings.GetString(-489469470));
         }
-        else if (InstallManager.GetChannel() == InstallManager.InstallChannel.Prepar3d)
+        else if (InstallManager.GetChannel() == InstallManager.InstallChannel.Msfs2024)
         {
             directoryInfo = new DirectoryInfo(FolderPaths.LocalAppDataDirectory + ResourceStrings.GetString(-489469535));
         }
@@ -565,11 +571,11 @@ public static partial class InstallManager
     public static void RemovePrimaryEntry()
     {
         DirectoryInfo directoryInfo;
-        if (InstallManager.GetChannel() == InstallManager.InstallChannel.Sim)
+        if (InstallManager.GetChannel() == InstallManager.InstallChannel.Msfs2020)
         {
             directoryInfo = new DirectoryInfo(FolderPaths.AppDataDirectory + ResourceStrings.GetString(-489474763));
         }
-        else if (InstallManager.GetChannel() == InstallManager.InstallChannel.Prepar3d)
+        else if (InstallManager.GetChannel() == InstallManager.InstallChannel.Msfs2024)
         {
             directoryInfo = new DirectoryInfo(FolderPaths.AppDataDirectory + ResourceStrings.GetString(-489474797));
         }
@@ -690,7 +696,7 @@ public static partial class InstallManager
                     DirectoryInfo directoryInfo2 = null;
                     // Only Prepar3d looks for an alternate sibling source with the package name.
                     // Otherwise, or when it is absent, null is passed.
-                    if (InstallManager.GetChannel() == InstallManager.InstallChannel.Prepar3d)
+                    if (InstallManager.GetChannel() == InstallManager.InstallChannel.Msfs2024)
                     {
                         directoryInfo2 = new DirectoryInfo(sourceDirectory.Parent.FullName + ResourceStrings.GetString(-489469060) + sourceDirectory.Name);
                         if (!directoryInfo2.Exists)
@@ -765,7 +771,7 @@ public static partial class InstallManager
                     DirectoryInfo destinationDirectory = new DirectoryInfo(x.FullName + ResourceStrings.GetString(-489469810));
                     DirectoryInfo destinationDirectory2 = new DirectoryInfo(x.FullName + ResourceStrings.GetString(-489469810) + sourceDirectory.Name);
                     DirectoryInfo directoryInfo6 = null;
-                    if (InstallManager.GetChannel() == InstallManager.InstallChannel.Prepar3d)
+                    if (InstallManager.GetChannel() == InstallManager.InstallChannel.Msfs2024)
                     {
                         directoryInfo6 = new DirectoryInfo(sourceDirectory.Parent.FullName + ResourceStrings.GetString(-489469060) + sourceDirectory.Name);
                         if (!directoryInfo6.Exists)

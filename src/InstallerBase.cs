@@ -1,5 +1,11 @@
 public abstract partial class InstallerBase
 {
+    public enum SourceKind
+    {
+        Package,
+        Livery
+    }
+
     private Simulators _component;
     private PackageInfo _options;
     private Product.ActionKind _action;

@@ -146,16 +146,16 @@ public static class JobQueue
                     {
                         if (AppContext.Current2.GetPrimarySource() == AddonManager.InstallSource.Store)
                         {
-                            InstallManager.SyncSecondaryFiles(new InstallManager.InstallChannel?(InstallManager.InstallChannel.MSFS), AppContext.Current2.IsRefreshing());
+                            InstallManager.SyncSecondaryFiles(new InstallManager.InstallChannel?(InstallManager.InstallChannel.Msfs2020), AppContext.Current2.IsRefreshing());
                         }
                         if (AppContext.Current2.GetPrimarySource() == AddonManager.InstallSource.Steam)
                         {
-                            InstallManager.SyncPrimaryFiles(new InstallManager.InstallChannel?(InstallManager.InstallChannel.MSFS), AppContext.Current2.IsRefreshing());
+                            InstallManager.SyncPrimaryFiles(new InstallManager.InstallChannel?(InstallManager.InstallChannel.Msfs2020), AppContext.Current2.IsRefreshing());
                         }
                     }
                     else
                     {
-                        InstallManager.RunSyncAll(new InstallManager.InstallChannel?(InstallManager.InstallChannel.MSFS), AppContext.Current2.IsRefreshing());
+                        InstallManager.RunSyncAll(new InstallManager.InstallChannel?(InstallManager.InstallChannel.Msfs2020), AppContext.Current2.IsRefreshing());
                     }
                     // Schema update runs after the sync; its failure is logged and does not skip
                     // the folder delete.
@@ -176,16 +176,16 @@ public static class JobQueue
                     {
                         if (AppContext.Current2.GetStoreSource() == AddonManager.InstallSource.Store)
                         {
-                            InstallManager.SyncSecondaryFiles(new InstallManager.InstallChannel?(InstallManager.InstallChannel.MSFS2024), AppContext.Current2.IsRefreshing());
+                            InstallManager.SyncSecondaryFiles(new InstallManager.InstallChannel?(InstallManager.InstallChannel.Msfs2024), AppContext.Current2.IsRefreshing());
                         }
                         if (AppContext.Current2.GetStoreSource() == AddonManager.InstallSource.Steam)
                         {
-                            InstallManager.SyncPrimaryFiles(new InstallManager.InstallChannel?(InstallManager.InstallChannel.MSFS2024), AppContext.Current2.IsRefreshing());
+                            InstallManager.SyncPrimaryFiles(new InstallManager.InstallChannel?(InstallManager.InstallChannel.Msfs2024), AppContext.Current2.IsRefreshing());
                         }
                     }
                     else
                     {
-                        InstallManager.RunSyncAll(new InstallManager.InstallChannel?(InstallManager.InstallChannel.MSFS2024), AppContext.Current2.IsRefreshing());
+                        InstallManager.RunSyncAll(new InstallManager.InstallChannel?(InstallManager.InstallChannel.Msfs2024), AppContext.Current2.IsRefreshing());
                     }
                     try
                     {

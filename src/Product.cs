@@ -850,6 +850,13 @@ public sealed partial class Product : INotifyPropertyChanged
         Hidden = 4
     }
 
+    public enum AircraftFamily
+    {
+        Airbus,
+        Boeing,
+        Concorde
+    }
+
     public enum ActionKind
     {
         Update,

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Data.SQLite;
 using System.IO;
 using System.Linq;
-using AddonManager;
+using Launcher;
 
 /// <summary>
 /// Builds the product list from the local SQLite catalog, which is opened read-only.
@@ -12,7 +12,7 @@ public static class ProductCatalog
 {
     private static string GetBasePath()
     {
-        string sDbLocation = Path.Combine(ProductManager.GetDataFolder(), StringTable.GetString(-489462281), StringTable.GetString(-489462275), StringTable.GetString(-489462295));
+        string sDbLocation = Path.Combine(AddonManager.GetDataRoot(), ResourceStrings.GetString(-489462281), ResourceStrings.GetString(-489462275), ResourceStrings.GetString(-489462295));
         return FileUtilities.NormalizePath(sDbLocation);
     }
 
@@ -20,12 +20,12 @@ public static class ProductCatalog
     /// Converts the Products Database into a List of product objects
     /// </summary>
     /// <returns></returns>
-    public static List<AddonPackage> LoadProducts()
+    public static List<Product> LoadProducts()
     {
-        // Creates one AddonPackage per CatalogItem row, ordered by UiName. Enum.Parse throws on
+        // Creates one Product per CatalogItem row, ordered by UiName. Enum.Parse throws on
         // SimType, Aircraft or ProdType text it does not recognise, and that aborts the whole
         // load.
-        List<AddonPackage> evderiaProductList = new List<AddonPackage>();
+        List<Product> evderiaProductList = new List<Product>();
 
         using SQLiteConnection sqlite = CreateProductDatabaseConnection();
         using SQLiteCommand sqliteCommand = sqlite.CreateCommand();
@@ -35,7 +35,7 @@ public static class ProductCatalog
 
         while (products.Read())
         {
-            AddonPackage evderiaProduct = new AddonPackage();
+            Product evderiaProduct = new Product();
             evderiaProduct.ProductNumber = Convert.ToInt32(products["ProductNumber"]);
             evderiaProduct.Name = products["Name"].ToString();
             evderiaProduct.RegistryName = products["RegistryName"].ToString();
@@ -47,10 +47,10 @@ public static class ProductCatalog
             evderiaProduct.Url = products["Url"].ToString();
             evderiaProduct.Is2RegistryName = products["Is2RegistryName"].ToString();
             evderiaProduct.ReadmeLink = products["ReadmeLink"].ToString();
-            evderiaProduct.SimType = (Simulator.SimType)Enum.Parse(typeof(Simulator.SimType), products["SimType"].ToString());
+            evderiaProduct.SimType = (Simulators.SimulatorKind)Enum.Parse(typeof(Simulators.SimulatorKind), products["SimType"].ToString());
             evderiaProduct.LiveryName = products["LiveryName"].ToString();
-            evderiaProduct.Aircraft = (ProductManager.AircraftType)Enum.Parse(typeof(ProductManager.AircraftType), products["Aircraft"].ToString());
-            evderiaProduct.ProdType = (AddonPackage.ProductCategory)Enum.Parse(typeof(AddonPackage.ProductCategory), products["ProdType"].ToString());
+            evderiaProduct.Aircraft = (AddonManager.AircraftType)Enum.Parse(typeof(AddonManager.AircraftType), products["Aircraft"].ToString());
+            evderiaProduct.ProdType = (Product.ProductType)Enum.Parse(typeof(Product.ProductType), products["ProdType"].ToString());
             // If the text cannot be parsed, LatestServerVersion is left null.
             Version.TryParse(products["LatestServerVersion"].ToString(), out Version latestServerVer);
             evderiaProduct.LatestServerVersion = latestServerVer;
@@ -89,24 +89,24 @@ public static class ProductCatalog
 
             bool isLiveryEnumAircraft = evderiaProduct.Aircraft switch
             {
-                ProductManager.AircraftType.LocalUpdateShared => true,
-                ProductManager.AircraftType.LocalUpdateUnique => true,
-                ProductManager.AircraftType.UpdateAllSelected => true,
+                AddonManager.AircraftType.Spots => true,
+                AddonManager.AircraftType.Libs => true,
+                AddonManager.AircraftType.PackageImages => true,
                 _ => false
             };
-            evderiaProduct.IsModular = !isLiveryEnumAircraft && evderiaProduct.SimType == Simulator.SimType.MSFS2024 && !hasFolders;
+            evderiaProduct.IsModular = !isLiveryEnumAircraft && evderiaProduct.SimType == Simulators.SimulatorKind.MSFS2024 && !hasFolders;
             // Uses the first BaseFolders entry, or "SimObjects" when there is none.
             evderiaProduct.PackageFolder = GetPackageFolder(bfolders);
 
             if (evderiaProduct.IsModular && hasFolders)
             {
-                FileLogger.Log(StringTable.GetString(-489444369) + evderiaProduct.Name + StringTable.GetString(-489444410));
+                Logger.Log(ResourceStrings.GetString(-489444369) + evderiaProduct.Name + ResourceStrings.GetString(-489444410));
             }
 
             // Joined by plain concatenation with no separator inserted, so the backup folder value
             // has to end with one.
-            if (evderiaProduct.HeaderImage1 != null) { evderiaProduct.HeaderImage1 = AppContext.AppContext.GetBackupFolder() + evderiaProduct.HeaderImage1; }
-            if (evderiaProduct.HeaderImage2 != null) { evderiaProduct.HeaderImage2 = AppContext.AppContext.GetBackupFolder() + evderiaProduct.HeaderImage2; }
+            if (evderiaProduct.HeaderImage1 != null) { evderiaProduct.HeaderImage1 = AppContext.Current2.GetPackagesPath() + evderiaProduct.HeaderImage1; }
+            if (evderiaProduct.HeaderImage2 != null) { evderiaProduct.HeaderImage2 = AppContext.Current2.GetPackagesPath() + evderiaProduct.HeaderImage2; }
             // The icon is prepended, so UiName still contains "[]" afterwards.
             if (evderiaProduct.UiName.Contains("[]"))
             {
@@ -158,12 +158,12 @@ public static class ProductCatalog
         string? sDBPathFolder = Path.GetDirectoryName(sDBPath);
         if (string.IsNullOrWhiteSpace(sDBPathFolder) || !Directory.Exists(sDBPathFolder))
         {
-            throw new DirectoryNotFoundException(StringTable.GetString(-489444639) + sDBPathFolder);
+            throw new DirectoryNotFoundException(ResourceStrings.GetString(-489444639) + sDBPathFolder);
         }
 
         if (!File.Exists(sDBPath))
         {
-            throw new FileNotFoundException(StringTable.GetString(-489444664), sDBPath);
+            throw new FileNotFoundException(ResourceStrings.GetString(-489444664), sDBPath);
         }
 
         try
@@ -174,7 +174,7 @@ public static class ProductCatalog
         }
         catch (SQLiteException sqliteExp)
         {
-            FileLogger.Log($"{StringTable.GetString(-489444695)}{sqliteExp}");
+            Logger.Log($"{ResourceStrings.GetString(-489444695)}{sqliteExp}");
             throw;
         }
 

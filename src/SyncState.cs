@@ -2,6 +2,15 @@ using System.Collections.Generic;
 
 public sealed partial class SyncState
 {
+    /// <summary>
+    /// Hide marks a message as read; Show leaves it unread.
+    /// </summary>
+    public enum SyncProgress
+    {
+        Show,
+        Hide
+    }
+
     private int currentIndex;
 
     private string title;

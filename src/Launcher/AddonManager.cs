@@ -103,6 +103,20 @@ namespace Launcher
 			Default = 1
 		}
 
+		/// <summary>
+		/// The state of the simulator add-on entries: the settings page reads the same values as
+		/// disabled, enabled or mixed.
+		/// </summary>
+		public enum AvailabilityState
+		{
+			UpdateRequired = 0,
+			UptoDate = 1,
+			NotInstalled = 2,
+			Disabled = UpdateRequired,
+			Enabled = UptoDate,
+			Mixed = NotInstalled
+		}
+
 		public enum InstallState
 		{
 			UpdateRequired = 0,

@@ -877,18 +877,18 @@ namespace Launcher
                             {
                                 if (AppContext.Current2.GetPrimarySource() == AddonManager.InstallSource.Store)
                                 {
-                                    InstallManager.SyncSecondaryFiles(InstallManager.InstallChannel.Sim2020, AppContext.Current2.IsRefreshing());
+                                    InstallManager.SyncSecondaryFiles(InstallManager.InstallChannel.Msfs2020, AppContext.Current2.IsRefreshing());
                                 }
 
                                 if (AppContext.Current2.GetPrimarySource() == AddonManager.InstallSource.SteamV1)
                                 {
-                                    InstallManager.SyncPrimaryFiles(InstallManager.InstallChannel.Sim2020, AppContext.Current2.IsRefreshing());
+                                    InstallManager.SyncPrimaryFiles(InstallManager.InstallChannel.Msfs2020, AppContext.Current2.IsRefreshing());
                                 }
 
                                 break;
                             }
                             case Simulators.SimulatorKind.MSFS when AppContext.Current2.GetPrimarySource() == AddonManager.InstallSource.Single:
-                                InstallManager.RunSyncAll(InstallManager.InstallChannel.Sim2020, AppContext.Current2.IsRefreshing());
+                                InstallManager.RunSyncAll(InstallManager.InstallChannel.Msfs2020, AppContext.Current2.IsRefreshing());
                                 break;
                             // MSFS2024 picks its sync from the store source, not from the primary
                             // source.
@@ -896,18 +896,18 @@ namespace Launcher
                             {
                                 if (AppContext.Current2.GetStoreSource() == AddonManager.InstallSource.Store)
                                 {
-                                    InstallManager.SyncSecondaryFiles(InstallManager.InstallChannel.Sim2024, AppContext.Current2.IsRefreshing());
+                                    InstallManager.SyncSecondaryFiles(InstallManager.InstallChannel.Msfs2024, AppContext.Current2.IsRefreshing());
                                 }
 
                                 if (AppContext.Current2.GetStoreSource() == AddonManager.InstallSource.SteamV1)
                                 {
-                                    InstallManager.SyncPrimaryFiles(InstallManager.InstallChannel.Sim2024, AppContext.Current2.IsRefreshing());
+                                    InstallManager.SyncPrimaryFiles(InstallManager.InstallChannel.Msfs2024, AppContext.Current2.IsRefreshing());
                                 }
 
                                 break;
                             }
                             case Simulators.SimulatorKind.MSFS2024 when AppContext.Current2.GetStoreSource() == AddonManager.InstallSource.Single:
-                                InstallManager.RunSyncAll(InstallManager.InstallChannel.Sim2024, AppContext.Current2.IsRefreshing());
+                                InstallManager.RunSyncAll(InstallManager.InstallChannel.Msfs2024, AppContext.Current2.IsRefreshing());
                                 break;
                         }
 

@@ -353,16 +353,16 @@ namespace Launcher
 							{
 								if (AppContext.Current2.GetPrimarySource() == AddonManager.InstallSource.Store)
 								{
-									InstallManager.SyncSecondaryFiles(InstallManager.InstallChannel.Msfs, AppContext.Current2.IsRefreshing());
+									InstallManager.SyncSecondaryFiles(InstallManager.InstallChannel.Msfs2020, AppContext.Current2.IsRefreshing());
 								}
 								if (AppContext.Current2.GetPrimarySource() == AddonManager.InstallSource.Public)
 								{
-									InstallManager.SyncPrimaryFiles(InstallManager.InstallChannel.Msfs, AppContext.Current2.IsRefreshing());
+									InstallManager.SyncPrimaryFiles(InstallManager.InstallChannel.Msfs2020, AppContext.Current2.IsRefreshing());
 								}
 							}
 							else
 							{
-								InstallManager.RunSyncAll(InstallManager.InstallChannel.Msfs, AppContext.Current2.IsRefreshing());
+								InstallManager.RunSyncAll(InstallManager.InstallChannel.Msfs2020, AppContext.Current2.IsRefreshing());
 							}
 						}
 						if (AppContext.Current2.Msfs2024Simulator.IsAutoSyncEnabled())

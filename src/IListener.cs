@@ -1,0 +1,7 @@
+/// <summary>
+/// Receives the messages that ListenerRegistry broadcasts.
+/// </summary>
+internal interface IListener
+{
+    void OnMessage(string message);
+}

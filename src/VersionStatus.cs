@@ -1,0 +1,6 @@
+public enum VersionStatus
+{
+    Unknown,
+    UpToDate,
+    OutOfDate
+}
