@@ -164,7 +164,7 @@ internal static class AddonInstaller
         {
             return false;
         }
-        Simulators.SimulatorKind kind = sim.dee();
+        Simulators.SimulatorKind kind = sim.GetKind();
         string[] processNames;
         switch (kind)
         {
@@ -243,12 +243,12 @@ internal static class AddonInstaller
     {
         if (product == null)
         {
-            Logger.Log($"{ResourceStrings.GetString(-489522639)}{AppContext.Current2.GetChannel()}{ResourceStrings.GetString(-489522433)}{AppContext.Current2.GetSelectedSim()?.dee()}");
+            Logger.Log($"{ResourceStrings.GetString(-489522639)}{AppContext.Current2.GetChannel()}{ResourceStrings.GetString(-489522433)}{AppContext.Current2.GetSelectedSim()?.GetKind()}");
             throw new ArgumentNullException(ResourceStrings.GetString(-489453213));
         }
         if (packageInfo == null)
         {
-            Logger.Log($"{ResourceStrings.GetString(-489522463)}{AppContext.Current2.GetChannel()}{ResourceStrings.GetString(-489522433)}{AppContext.Current2.GetSelectedSim()?.dee()}");
+            Logger.Log($"{ResourceStrings.GetString(-489522463)}{AppContext.Current2.GetChannel()}{ResourceStrings.GetString(-489522433)}{AppContext.Current2.GetSelectedSim()?.GetKind()}");
             throw new ArgumentNullException(ResourceStrings.GetString(-489487965));
         }
         // The list needs at least three entries. Entry 1 is the download address and entry 2 is

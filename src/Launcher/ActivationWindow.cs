@@ -332,12 +332,12 @@ namespace Launcher
 
 		private void LoadOtherSimulatorOrderDetails(string userProfileFolderBase, string associatedFolder)
 		{
-			if (string.IsNullOrEmpty(this.LicenseKeyBox.Text) && this.GetSimType() == Simulators.SimulatorKind.MSFS2024 && AppContext.Current2.MsfsSimulator.dgf())
+			if (string.IsNullOrEmpty(this.LicenseKeyBox.Text) && this.GetSimType() == Simulators.SimulatorKind.MSFS2024 && AppContext.Current2.MsfsSimulator.IsInstalled())
 			{
 				this.LoadOrderDetailsFromRegistry($"{userProfileFolderBase}{ResourceStrings.GetString(-489480422)}{associatedFolder}{ResourceStrings.GetString(-489468266)}{Simulators.SimulatorKind.MSFS}");
 			}
 
-			if (string.IsNullOrEmpty(this.LicenseKeyBox.Text) && this.GetSimType() == Simulators.SimulatorKind.MSFS && AppContext.Current2.Msfs2024Simulator.dgf())
+			if (string.IsNullOrEmpty(this.LicenseKeyBox.Text) && this.GetSimType() == Simulators.SimulatorKind.MSFS && AppContext.Current2.Msfs2024Simulator.IsInstalled())
 			{
 				this.LoadOrderDetailsFromRegistry($"{userProfileFolderBase}{ResourceStrings.GetString(-489480422)}{associatedFolder}{ResourceStrings.GetString(-489468266)}{Simulators.SimulatorKind.MSFS2024}");
 			}

@@ -1030,7 +1030,7 @@ namespace Launcher
 		private static void RefreshAvailableSimulators()
 		{
 			AvailableSimulators.Clear();
-			foreach (Simulators simulator in GetSimulators().Where((Simulators s) => s.deg()))
+			foreach (Simulators simulator in GetSimulators().Where((Simulators s) => s.IsInstalled()))
 			{
 				AvailableSimulators.Add(simulator);
 			}
@@ -1130,19 +1130,19 @@ namespace Launcher
 
 		public void SaveSteamFolder(string a)
 		{
-			FileUtilities.ReplaceFileLinePrefix(GetSelectedSim().dfe().FullName, "InstalledDir", a, "Utils.ini");
+			FileUtilities.ReplaceFileLinePrefix(GetSelectedSim().GetRootFolder().FullName, "InstalledDir", a, "Utils.ini");
 			SetStoreFolder(a);
 		}
 
 		public void SaveStoreFolder(string a)
 		{
-			FileUtilities.ReplaceFileLinePrefix(GetSelectedSim().dfe().FullName, "SBAircraftToDeleteAfterUpdate", a, "Utils.ini");
+			FileUtilities.ReplaceFileLinePrefix(GetSelectedSim().GetRootFolder().FullName, "SBAircraftToDeleteAfterUpdate", a, "Utils.ini");
 			SetSingleFolder(a);
 		}
 
 		public void SaveSingleFolder(string a)
 		{
-			FileUtilities.ReplaceFileLinePrefix(GetSelectedSim().dfe().FullName, "EVDERIAToDeleteAfterUpdate", a, "Utils.ini");
+			FileUtilities.ReplaceFileLinePrefix(GetSelectedSim().GetRootFolder().FullName, "EVDERIAToDeleteAfterUpdate", a, "Utils.ini");
 			SetSteamFolder(a);
 		}
 
@@ -1162,7 +1162,7 @@ namespace Launcher
 				}
 			}
 			// The null check must come first because IsSelectedSimulator dereferences the current
-			// selection. The selection is kept when any available simulator has the same dee()
+			// selection. The selection is kept when any available simulator has the same GetKind()
 			// value.
 			if (GetSelectedSim() != null && AvailableSimulators.Any(IsSelectedSimulator))
 			{
@@ -1176,7 +1176,7 @@ namespace Launcher
 				Logger.Log("No valid sim profile could be selected");
 				throw new InvalidOperationException("No valid sim profile could be selected");
 			}
-			SelectSimulator(simulator.dee());
+			SelectSimulator(simulator.GetKind());
 		}
 
 		/// <summary>
@@ -1307,7 +1307,7 @@ namespace Launcher
 			default:
 				throw new ArgumentOutOfRangeException();
 			}
-			Logger.Log($"Simversion {GetSelectedSim().dee()} is not supported");
+			Logger.Log($"Simversion {GetSelectedSim().GetKind()} is not supported");
 		}
 
 		public void SetHardwarePanel(bool a)
@@ -1408,11 +1408,11 @@ namespace Launcher
 			}
 			if (GetPrimarySource() != InstallSource.Single)
 			{
-				if (GetSelectedSim() != null && GetSelectedSim().dee() == Simulators.SimulatorKind.MSFS)
+				if (GetSelectedSim() != null && GetSelectedSim().GetKind() == Simulators.SimulatorKind.MSFS)
 				{
-					GetSelectedSim().dgk();
+					GetSelectedSim().Initialize();
 				}
-				MsfsSimulator?.dgk();
+				MsfsSimulator?.Initialize();
 			}
 		}
 
@@ -1454,22 +1454,22 @@ namespace Launcher
 			}
 			if (GetStoreSource() != InstallSource.Single)
 			{
-				if (GetSelectedSim() != null && GetSelectedSim().dee() == Simulators.SimulatorKind.MSFS2024)
+				if (GetSelectedSim() != null && GetSelectedSim().GetKind() == Simulators.SimulatorKind.MSFS2024)
 				{
-					GetSelectedSim().dgk();
+					GetSelectedSim().Initialize();
 				}
-				Msfs2024Simulator?.dgk();
+				Msfs2024Simulator?.Initialize();
 			}
 		}
 
 		/// <summary>
-		/// The subkey is MSFS_2024_Server when dgb() is true and MSFS_2020_Server otherwise. A
+		/// The subkey is MSFS_2024_Server when GetPackageType() is true and MSFS_2020_Server otherwise. A
 		/// blank value is written back as Default. Only "welvatro", in any case, maps to EVDERIA;
 		/// every other value maps to Default.
 		/// </summary>
 		public void LoadLibraryKind()
 		{
-			string text = AppContext.Current2.GetSelectedSim().dgb() ? "MSFS_2024_Server" : "MSFS_2020_Server";
+			string text = AppContext.Current2.GetSelectedSim().GetPackageType() ? "MSFS_2024_Server" : "MSFS_2020_Server";
 			string text2 = RegistryHelper.ReadRegistryString(GetProfileFolder() + ResourceStrings.GetString(-489462257) + text, ResourceStrings.GetString(-489473529));
 			if (string.IsNullOrWhiteSpace(text2))
 			{
@@ -1488,16 +1488,16 @@ namespace Launcher
 		}
 
 		/// <summary>
-		/// dga() is checked before dgb(). When neither is true the 2020 subkey is used.
+		/// The subkey is MSFS_2024_Server when GetPackageType() is true and MSFS_2020_Server otherwise.
 		/// </summary>
 		public void SaveLibraryKind(LibraryKind a)
 		{
 			string text = "MSFS_2020_Server";
-			if (AppContext.Current2.GetSelectedSim().dga())
+			if (!AppContext.Current2.GetSelectedSim().GetPackageType())
 			{
 				text = "MSFS_2020_Server";
 			}
-			else if (AppContext.Current2.GetSelectedSim().dgb())
+			else if (AppContext.Current2.GetSelectedSim().GetPackageType())
 			{
 				text = "MSFS_2024_Server";
 			}
@@ -1623,11 +1623,11 @@ namespace Launcher
 		/// </summary>
 		public void LoadCrewCode()
 		{
-			if (GetSelectedSim()?.dfe() == null)
+			if (GetSelectedSim()?.GetRootFolder() == null)
 			{
 				return;
 			}
-			string path = Path.Combine(GetSelectedSim().dfe().FullName, "Install_Path.ini");
+			string path = Path.Combine(GetSelectedSim().GetRootFolder().FullName, "Install_Path.ini");
 			try
 			{
 				string path2 = GetProfileFolder() + "\\Settings.json";
@@ -1643,18 +1643,18 @@ namespace Launcher
 				}
 				else if (!string.IsNullOrEmpty(text))
 				{
-					if (File.Exists($"{GetSelectedSim().dfe()}\\Install_Path.ini") && GetSelectedSim().dfe().Exists)
+					if (File.Exists($"{GetSelectedSim().GetRootFolder()}\\Install_Path.ini") && GetSelectedSim().GetRootFolder().Exists)
 					{
 						FileUtilities.SetIniValueWhenMatch(path, "Install_Path", "welvatro_activities", ResourceStrings.GetString(-489457397), text);
 					}
-					else if (GetSelectedSim().dfe().Exists)
+					else if (GetSelectedSim().GetRootFolder().Exists)
 					{
 						Logger.Log("Settings.json not found so creating it.");
 						EnsureInstallPathFile();
 						AppendSimPathSection(string.IsNullOrEmpty(text) ? string.Empty : text);
 					}
 				}
-				else if (GetSelectedSim().dfe().Exists)
+				else if (GetSelectedSim().GetRootFolder().Exists)
 				{
 					EnsureInstallPathFile();
 					AppendSimPathSection(string.IsNullOrEmpty(text) ? string.Empty : text);
@@ -1672,18 +1672,18 @@ namespace Launcher
 				}
 				else if (!string.IsNullOrEmpty(text4))
 				{
-					if (File.Exists(path) && GetSelectedSim().dfe().Exists)
+					if (File.Exists(path) && GetSelectedSim().GetRootFolder().Exists)
 					{
 						FileUtilities.SetIniValueWhenMatch(path, "Install_Path", "community", ResourceStrings.GetString(-489457397), text4);
 					}
-					else if (GetSelectedSim().dfe().Exists)
+					else if (GetSelectedSim().GetRootFolder().Exists)
 					{
 						Logger.Log("Settings.json not found so creating it.");
 						EnsureInstallPathFile();
 						AppendCommunitySection(string.IsNullOrEmpty(text4) ? string.Empty : text4);
 					}
 				}
-				else if (GetSelectedSim().dfe().Exists)
+				else if (GetSelectedSim().GetRootFolder().Exists)
 				{
 					EnsureInstallPathFile();
 					AppendCommunitySection(string.IsNullOrEmpty(text4) ? string.Empty : text4);
@@ -1721,7 +1721,7 @@ namespace Launcher
 				CrewCode = a;
 				if (EnsureInstallPathFile())
 				{
-					FileUtilities.SetIniValue($"{GetSelectedSim().dfe()}\\Install_Path.ini", "AircraftSetupURL", a, "URLs");
+					FileUtilities.SetIniValue($"{GetSelectedSim().GetRootFolder()}\\Install_Path.ini", "AircraftSetupURL", a, "URLs");
 					Logger.Log("CrewCode : " + a);
 				}
 			}
@@ -1733,11 +1733,11 @@ namespace Launcher
 		/// </summary>
 		public void LoadPendingSettings()
 		{
-			if (GetSelectedSim()?.dfe() == null)
+			if (GetSelectedSim()?.GetRootFolder() == null)
 			{
 				return;
 			}
-			string text2 = Path.Combine(GetSelectedSim().dfe().FullName, "Install_Path.ini");
+			string text2 = Path.Combine(GetSelectedSim().GetRootFolder().FullName, "Install_Path.ini");
 			try
 			{
 				string path = GetProfileFolder() + "\\Settings.json";
@@ -1753,17 +1753,17 @@ namespace Launcher
 				}
 				else if (!string.IsNullOrEmpty(text4))
 				{
-					if (File.Exists(text2) && GetSelectedSim().dfe().Exists)
+					if (File.Exists(text2) && GetSelectedSim().GetRootFolder().Exists)
 					{
 						FileUtilities.SetIniValue(text2, "Simbrief", text4, "URLs");
 					}
-					else if (GetSelectedSim().dfe().Exists)
+					else if (GetSelectedSim().GetRootFolder().Exists)
 					{
 						EnsureInstallPathFile();
 						AppendSimbriefSection(string.IsNullOrEmpty(text4) ? string.Empty : text4);
 					}
 				}
-				else if (GetSelectedSim().dfe().Exists)
+				else if (GetSelectedSim().GetRootFolder().Exists)
 				{
 					EnsureInstallPathFile();
 					AppendSimbriefSection(string.IsNullOrEmpty(text4) ? string.Empty : text4);
@@ -1784,11 +1784,11 @@ namespace Launcher
 		/// </summary>
 		public void SetCrewFilePath(string a)
 		{
-			if (GetSelectedSim()?.dfe() == null)
+			if (GetSelectedSim()?.GetRootFolder() == null)
 			{
 				return;
 			}
-			string text = Path.Combine(GetSelectedSim().dfe().FullName, "Install_Path.ini");
+			string text = Path.Combine(GetSelectedSim().GetRootFolder().FullName, "Install_Path.ini");
 			try
 			{
 				string path = GetProfileFolder() + "\\Settings.json";
@@ -1821,11 +1821,11 @@ namespace Launcher
 		/// </summary>
 		public void SetActiveSettingsPath(string a)
 		{
-			if (GetSelectedSim()?.dfe() == null)
+			if (GetSelectedSim()?.GetRootFolder() == null)
 			{
 				return;
 			}
-			string text = Path.Combine(GetSelectedSim().dfe().FullName, "Install_Path.ini");
+			string text = Path.Combine(GetSelectedSim().GetRootFolder().FullName, "Install_Path.ini");
 			try
 			{
 				Logger.Log($"Setting Sim Path (welvatro_activities) to : {a}");
@@ -1859,11 +1859,11 @@ namespace Launcher
 		/// </summary>
 		public void SetPendingSettingsPath(string a)
 		{
-			if (GetSelectedSim()?.dfe() == null)
+			if (GetSelectedSim()?.GetRootFolder() == null)
 			{
 				return;
 			}
-			string text = Path.Combine(GetSelectedSim().dfe().FullName, "Install_Path.ini");
+			string text = Path.Combine(GetSelectedSim().GetRootFolder().FullName, "Install_Path.ini");
 			try
 			{
 				string path = GetProfileFolder() + "\\Settings.json";
@@ -1920,11 +1920,11 @@ namespace Launcher
 		{
 			try
 			{
-				if (GetSelectedSim()?.dfe() == null)
+				if (GetSelectedSim()?.GetRootFolder() == null)
 				{
 					return;
 				}
-				string text = Path.Combine(GetSelectedSim().dfe().FullName, "Install_Path.ini");
+				string text = Path.Combine(GetSelectedSim().GetRootFolder().FullName, "Install_Path.ini");
 				if (!File.Exists(text))
 				{
 					return;
@@ -1961,11 +1961,11 @@ namespace Launcher
 		{
 			try
 			{
-				if (GetSelectedSim()?.dfe() == null)
+				if (GetSelectedSim()?.GetRootFolder() == null)
 				{
 					return;
 				}
-				string text = Path.Combine(GetSelectedSim().dfe().FullName, "Install_Path.ini");
+				string text = Path.Combine(GetSelectedSim().GetRootFolder().FullName, "Install_Path.ini");
 				if (!File.Exists(text))
 				{
 					return;
@@ -2002,11 +2002,11 @@ namespace Launcher
 		{
 			try
 			{
-				if (GetSelectedSim()?.dfe() == null)
+				if (GetSelectedSim()?.GetRootFolder() == null)
 				{
 					return;
 				}
-				string text = Path.Combine(GetSelectedSim().dfe().FullName, "Install_Path.ini");
+				string text = Path.Combine(GetSelectedSim().GetRootFolder().FullName, "Install_Path.ini");
 				if (!File.Exists(text))
 				{
 					return;
@@ -2043,11 +2043,11 @@ namespace Launcher
 		{
 			try
 			{
-				if (GetSelectedSim()?.dfe() == null)
+				if (GetSelectedSim()?.GetRootFolder() == null)
 				{
 					return;
 				}
-				string text = Path.Combine(GetSelectedSim().dfe().FullName, "Install_Path.ini");
+				string text = Path.Combine(GetSelectedSim().GetRootFolder().FullName, "Install_Path.ini");
 				if (!File.Exists(text))
 				{
 					return;
@@ -2082,15 +2082,15 @@ namespace Launcher
 		/// </summary>
 		private bool EnsureInstallPathFile()
 		{
-			if (GetSelectedSim()?.dfe() == null)
+			if (GetSelectedSim()?.GetRootFolder() == null)
 			{
 				return false;
 			}
-			if (!GetSelectedSim().dfe().Exists)
+			if (!GetSelectedSim().GetRootFolder().Exists)
 			{
 				return false;
 			}
-			string text = Path.Combine(GetSelectedSim().dfe().FullName, "Install_Path.ini");
+			string text = Path.Combine(GetSelectedSim().GetRootFolder().FullName, "Install_Path.ini");
 			if (!File.Exists(text))
 			{
 				using (File.Create(text))
@@ -2406,7 +2406,7 @@ namespace Launcher
 			RegistryHelper.WriteRegistryDword(GetProfileFolder() + "\\Settings.json", "IsBeta", a ? 1 : 0);
 			try
 			{
-				string text = V5Simulator.dfe().FullName;
+				string text = V5Simulator.GetRootFolder().FullName;
 				string text2 = text + "\\Installed_Path.ini";
 				string text3 = FileUtilities.NormalizePath(text + "\\Temp\\Autopilot\\autopilot.EVDERIA.dll");
 				text2 = FileUtilities.NormalizePath(text2);
@@ -2744,18 +2744,18 @@ namespace Launcher
 		{
 			try
 			{
-				if (GetSelectedSim() == null || GetSelectedSim().dfe() == null)
+				if (GetSelectedSim() == null || GetSelectedSim().GetRootFolder() == null)
 				{
 					return;
 				}
-				string text = Path.Combine(GetSelectedSim().dfe().FullName, "Utils.ini");
+				string text = Path.Combine(GetSelectedSim().GetRootFolder().FullName, "Utils.ini");
 				if (!File.Exists(text))
 				{
 					if (GetSelectedSim() == null)
 					{
 						return;
 					}
-					if (Directory.Exists(GetSelectedSim().dfe().FullName))
+					if (Directory.Exists(GetSelectedSim().GetRootFolder().FullName))
 					{
 						File.Create(text).Dispose();
 						string[] contents = new string[4] { "[Utils]", "KUNZITE_MANAGER_UPDATED=undefined", "LorviLio_UPDATED=undefined", "EVDERIA_UPDATED=undefined" };
@@ -2825,7 +2825,7 @@ namespace Launcher
 
 		private bool IsSelectedSimulator(Simulators a)
 		{
-			return a.dee() == GetSelectedSim().dee();
+			return a.GetKind() == GetSelectedSim().GetKind();
 		}
 	}
 }
