@@ -208,7 +208,7 @@ public sealed class AircraftInstaller2 : PackageBase
             if (useFallback)
             {
                 var aircraft2 = AppContext.Current2.FindProductByAircraftAndSim(AddonManager.AircraftType.A320, simKind);
-                if (!(aircraft2 is null) && aircraft2.IsModular && aircraft2.IsInstalled())
+                if (!(aircraft2 is null) && aircraft2.IsModular && aircraft2.IsInstalledForCurrentSim())
                     aircraft = aircraft2;
             }
 

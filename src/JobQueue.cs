@@ -105,8 +105,8 @@ public static class JobQueue
         // Every product is refreshed after each job, whichever product the job touched.
         foreach (Product product in AppContext.Current2.Products)
         {
-            product.RefreshInstalledState();
-            product.RefreshActionState();
+            product.ReadVersions();
+            product.UpdateStatus();
         }
         EventHandler eventHandler = JobQueue.changed;
         if (eventHandler != null)

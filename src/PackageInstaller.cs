@@ -186,7 +186,7 @@ public sealed class PackageInstaller
   AppContext.Current2.SetVerboseLogging(false);
   packageInfo.Initialize(channel, product.Name, product.LatestServerVersion);
   currentProduct = product;
-  currentProduct.cle(simInstall.GetKind());
+  currentProduct.IsSimInstalled(simInstall.GetKind());
   currentSim = simInstall;
   Logger.Log(ResourceStrings.GetString(-489547902) + product.Name + ResourceStrings.GetString(-489548167));
   simVersion = packageInfo.GetVersion();
@@ -257,7 +257,7 @@ public sealed class PackageInstaller
   if ((int)product.ActionType == 0)
   {
    ReportProgress(1, ResourceStrings.GetString(-489543381));
-   Logger.Log(ResourceStrings.GetString(-489543415) + product.clm(product.SimType) + ResourceStrings.GetString(-489543237) + product.LatestServerVersion);
+   Logger.Log(ResourceStrings.GetString(-489543415) + product.GetSimVersion(product.SimType) + ResourceStrings.GetString(-489543237) + product.LatestServerVersion);
    string downloadUrl = await LicenseClient.SendDeviceRequestAsync(product.Name, packageInfo.GetKind().ToString(), simVersion.ToString());
    try
    {

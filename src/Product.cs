@@ -199,7 +199,7 @@ public sealed partial class Product : INotifyPropertyChanged
         }
         
 
-        if (RegistryHelper.GetRegistryString(installedPath, product) == ResourceStrings.GetString(-489459709))
+        if (RegistryHelper.ReadRegistryString(installedPath, product) == ResourceStrings.GetString(-489459709))
         {
             return true;
         }
@@ -640,17 +640,17 @@ public sealed partial class Product : INotifyPropertyChanged
             {
                 case SimulatorKind.MSFS:
 
-                    regVersion = RegistryHelper.GetRegistryString(installedPath + ResourceStrings.GetString(-489487255), RegistrySubKeyName);
+                    regVersion = RegistryHelper.ReadRegistryString(installedPath + ResourceStrings.GetString(-489487255), RegistrySubKeyName);
                     break;
                 case SimulatorKind.MSFS2024:
 
-                    regVersion = RegistryHelper.GetRegistryString(installedPath + ResourceStrings.GetString(-489487310), RegistrySubKeyName);
+                    regVersion = RegistryHelper.ReadRegistryString(installedPath + ResourceStrings.GetString(-489487310), RegistrySubKeyName);
                     break;
                 case SimulatorKind.v4:
-                    regVersion = RegistryHelper.GetRegistryString(installedPath + ResourceStrings.GetString(-489550951), RegistrySubKeyName);
+                    regVersion = RegistryHelper.ReadRegistryString(installedPath + ResourceStrings.GetString(-489550951), RegistrySubKeyName);
                     break;
                 case SimulatorKind.v5:
-                    regVersion = RegistryHelper.GetRegistryString(installedPath + ResourceStrings.GetString(-489550963), RegistrySubKeyName);
+                    regVersion = RegistryHelper.ReadRegistryString(installedPath + ResourceStrings.GetString(-489550963), RegistrySubKeyName);
                     break;
                 default:
                     regVersion = null;
@@ -671,6 +671,9 @@ public sealed partial class Product : INotifyPropertyChanged
 
     private bool IsLicensed(SimInstallLocator serialNumber)=>
         IsLicensedV2( this, serialNumber );
+
+    private static bool IsLicensedV2(Product product, SimInstallLocator serialNumber) =>
+        AuthenticationRunner.RunAuthentication(product.Name, serialNumber, TelemetryReporter.GetMachineGuid(), string.Empty, out _) == 1;
         
     private static ProductType GetProductType(string typeName)
     {
@@ -727,7 +730,7 @@ public sealed partial class Product : INotifyPropertyChanged
         }
 
         SimInstallLocator orderDetails = new SimInstallLocator();
-        orderDetails.Configure( RegistryName , SimType, ProdType );
+        orderDetails.LocateInstall( RegistryName , SimType, ProdType );
         return orderDetails;
     }
 

@@ -118,10 +118,10 @@ public sealed class SimInstallLocator
 
         string fSLauncherConfigFolderPath = $"{AddonManager.GetProfileFolder()}{ResourceStrings.GetString(-489487320)}{prgmDataD}{ResourceStrings.GetString(-489468266)}{simSubKeyPath}";
 
-        // Aircraft and Addon read the launcher's own saved config under the profile folder. Only
+        // Basepack (aircraft) and Addon read the launcher's own saved config under the profile folder. Only
         // Utility reads the installer registry keys. Any other product type returns with the
         // fields unchanged.
-        if (appInstallType == Product.ProductType.Aircraft || appInstallType == Product.ProductType.Addon)
+        if (appInstallType == Product.ProductType.Basepack || appInstallType == Product.ProductType.Addon)
         {
             ReadConfig(fSLauncherConfigFolderPath, simType);
             return;

@@ -1591,7 +1591,7 @@ namespace Launcher
 			List<Product> list = new List<Product>();
 			foreach (Product product in Products)
 			{
-				bool isAddon = product.clf(a) && product.ProdType == Product.ProductType.Addon;
+				bool isAddon = product.IsSimInstalled(a) && product.ProdType == Product.ProductType.Addon;
 				if ((isAddon || product.ProdType == Product.ProductType.Basepack) && product.SimType == a)
 				{
 					list.Add(product);
@@ -1608,7 +1608,7 @@ namespace Launcher
 				{
 					continue;
 				}
-				if (product.Aircraft == AircraftType.Libs && product.clf(a))
+				if (product.Aircraft == AircraftType.Libs && product.IsSimInstalled(a))
 				{
 					return true;
 				}

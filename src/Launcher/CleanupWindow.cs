@@ -86,7 +86,7 @@ namespace Launcher {
                 .All(p => p.BulkIsInstalled);
             foreach (Product libs in current.Where(p => p.Aircraft == AddonManager.AircraftType.Libs)) {
                 libs.BulkIsInstalled = allInstalled;
-                libs.OnPropertyChanged(ResourceStrings.GetString(-489441885));
+                libs.RaisePropertyChanged(ResourceStrings.GetString(-489441885));
             }
             this.Products = current;
         }

@@ -336,14 +336,14 @@ internal sealed class LiveryBrowserViewModel : ViewModelBase
 		foreach (Product item in a)
 		{
 			product = item;
-			List<AddonManager.AircraftType> types = product.GetAircraftTypes();
+			List<AddonManager.AircraftType> types = product.GetAircraftGroup();
 			// A modular product with several aircraft types becomes one entry per type, each with
 			// its own display name. Everything else is kept as it is.
 			if (product.IsModular && types.Count > 1)
 			{
 				foreach (AddonManager.AircraftType type in types)
 				{
-					observableCollection.Add(product.WithAircraftType(type, GetVariantName(product.UiName, type)));
+					observableCollection.Add(product.CloneFor(type, GetVariantName(product.UiName, type)));
 				}
 			}
 			else

@@ -240,7 +240,7 @@ namespace Launcher
         {
             foreach (var productViewModel in ProductViewModels)
             {
-                var installedVersion = productViewModel.Products.GetInstalledVersion(AppContext.Current2.GetSelectedSim().GetSimulatorKind());
+                var installedVersion = productViewModel.Products.GetSimVersion(AppContext.Current2.GetSelectedSim().GetSimulatorKind());
 
                 // Any version difference starts an update, not only a newer server version.
                 if (productViewModel.Products.LatestServerVersion.CompareTo(installedVersion) != 0)
@@ -255,7 +255,7 @@ namespace Launcher
             // Record each product's install state before the cleanup dialog reads the list.
             foreach (var product in AppContext.Current2.GetSelectedSim().Products)
             {
-                product.BulkIsInstalled = product.IsInstalled();
+                product.BulkIsInstalled = product.IsInstalledForCurrentSim();
             }
 
             var uninstallDetailsProvider = new CleanupWindow(AppContext.Current2.GetSelectedSim().Products);
