@@ -331,20 +331,20 @@ internal static class AddonInstaller
         int productId;
         // Only Livery and AirlinePack contexts are supported. Any other kind throws before
         // packageInfo is changed.
-        switch (addon.GetProductContext().bow())
+        switch (addon.GetProductContext().GetPackType())
         {
             case AddonManager.ContentKind.Livery:
                 // Liveries look up the order field and airline packs look up the owner field, both
                 // keyed by the same product id.
-                productId = addon.GetProductContext().boc();
+                productId = addon.GetProductContext().GetRevision();
                 text = LicenseClient.QueryOrderField(productId.ToString());
                 break;
             case AddonManager.ContentKind.AirlinePack:
-                productId = addon.GetProductContext().boc();
+                productId = addon.GetProductContext().GetRevision();
                 text = LicenseClient.QueryOwnerField(productId.ToString());
                 break;
             default:
-                throw new InvalidOperationException($"{ResourceStrings.GetString(-489522407)}{addon.GetProductContext().bow()}");
+                throw new InvalidOperationException($"{ResourceStrings.GetString(-489522407)}{addon.GetProductContext().GetPackType()}");
         }
         packageInfo.SetName(text);
         if (string.IsNullOrWhiteSpace(packageInfo.GetName()) || !Uri.IsWellFormedUriString(packageInfo.GetName(), UriKind.Absolute))
@@ -354,7 +354,7 @@ internal static class AddonInstaller
         }
         // Unlike the product path, the version comes from the component's context and not from the
         // server response, so it is not parsed or checked here.
-        packageInfo.SetVersion(addon.GetProductContext().bog());
+        packageInfo.SetVersion(addon.GetProductContext().LatestVersion);
         packageInfo.SetFullPath(CacheCleaner.cdf(packageInfo.GetName()));
         if (string.IsNullOrWhiteSpace(packageInfo.GetFullPath()))
         {

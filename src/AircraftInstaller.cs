@@ -1113,13 +1113,13 @@ internal sealed class AircraftInstaller
         values.Add(product.RegistrySubKeyName + "," + package.GetVersion());
         if (product.ProdType != Product.ProductType.Utility)
         {
-            values.Add("Publisher," + product.OrderDetails.GetPublisher());
-            values.Add("Solution," + product.OrderDetails.GetSolution());
-            values.Add("Edition," + product.OrderDetails.GetEdition());
+            values.Add("Publisher," + product.OrderDetails.GetConfigPath());
+            values.Add("Solution," + product.OrderDetails.GetPackagePath());
+            values.Add("Edition," + product.OrderDetails.GetExecutableName());
             values.Add("PackageBranding," + registryName + "Embedded");
             // The value name is spelled SimTypeColour for the two MSFS product types and
             // SimTypeColor for others, so readers must use the matching spelling.
-            values.Add((product.SimType is Simulators.SimulatorKind.MSFS or Simulators.SimulatorKind.MSFS2024) ? "SimTypeColour," + product.OrderDetails.GetSimTypeColour() : ("SimTypeColor," + product.OrderDetails.GetSimTypeColour()));
+            values.Add((product.SimType is Simulators.SimulatorKind.MSFS or Simulators.SimulatorKind.MSFS2024) ? "SimTypeColour," + product.OrderDetails.GetExePath() : ("SimTypeColor," + product.OrderDetails.GetExePath()));
         }
 
         values.Add("RegistryPath," + $"{AppContext.Current2.GetChannel()}");
@@ -1177,8 +1177,8 @@ internal sealed class AircraftInstaller
     /// </summary>
     public string RegisterVersionMetadata(Product product, string version, out string message)
     {
-        var edition = product.OrderDetails.GetEdition();
-        product.OrderDetails.GetSimTypeColour();
+        var edition = product.OrderDetails.GetExecutableName();
+        product.OrderDetails.GetExePath();
         var status = ResourceStrings.GetString(-489487386);
         if (TelemetryReporter.GetMachineGuid() == ResourceStrings.GetString(-489534118))
         {

@@ -618,7 +618,7 @@ internal sealed class LicenseClient
                     // used.
                     if (string.IsNullOrEmpty(activationKey))
                     {
-                        activationKey = product.OrderDetails?.djh();
+                        activationKey = product.OrderDetails?.GetExePath();
                     }
                     if (string.IsNullOrEmpty(activationKey))
                     {
@@ -628,13 +628,13 @@ internal sealed class LicenseClient
                     entry.Product = product.Name;
                     entry.ActivationKey = activationKey;
                     entry.ComputerKey = computerKey;
-                    entry.OrderId = product.OrderDetails?.djn();
+                    entry.OrderId = product.OrderDetails?.GetExecutableName();
                     info.Licenses.Add(entry);
                     // The first non-empty email wins. If a product yields an empty email, a later
                     // product can still fill it.
                     if (string.IsNullOrEmpty(info.Email))
                     {
-                        info.Email = product.OrderDetails?.djj();
+                        info.Email = product.OrderDetails?.GetPackagePath();
                     }
                 }
                 catch (Exception ex)

@@ -245,7 +245,7 @@ internal sealed partial class ProductRemover
         if (product.ProdType == ProductType.Basepack || product.ProdType == ProductType.Addon)
         {
             // The exit code is only logged; a failing script does not stop the uninstall.
-            var exitCode = AuthenticationRunner.InvokeScript(product.Name, product.OrderDetails.GetOrderNumber(),
+            var exitCode = AuthenticationRunner.InvokeScript(product.Name, product.OrderDetails.GetExecutableName(),
                 TelemetryReporter.GetMachineGuid(), out string output);
 
             Logger.Log($"{GetString(-489529760)}{product.Name}{GetString(-489478327)}{exitCode}");
