@@ -317,11 +317,6 @@ namespace Launcher
 				}
 
 				this.LoadOtherSimulatorOrderDetails(userProfileFolderBase, associatedFolder);
-				
-				this.CustomerNameBox.Text = XamlGeneratedNamespace.GeneratedInternalTypeHelper.b(string.Empty, 1, "6WSKMU42OG2YI41SSHENZ18XPFBWHQP06ZKC343QT3UJCURHNBPTR6L250IU");
-				this.EmailBox.Text = XamlGeneratedNamespace.GeneratedInternalTypeHelper.b(string.Empty, 1, "6WSKMU42OG2YI41SSHENZ18XPFBWHQP06ZKC343QT3UJCURHNBPTR6L250IU");
-				this.LicenseKeyBox.Text = XamlGeneratedNamespace.GeneratedInternalTypeHelper.b(string.Empty, 1, "6WSKMU42OG2YI41SSHENZ18XPFBWHQP06ZKC343QT3UJCURHNBPTR6L250IU");
-				this.OrderNumberBox.Text = XamlGeneratedNamespace.GeneratedInternalTypeHelper.b(string.Empty, 1, "6WSKMU42OG2YI41SSHENZ18XPFBWHQP06ZKC343QT3UJCURHNBPTR6L250IU");
 			}
 			catch (Exception ex)
 			{
@@ -332,12 +327,12 @@ namespace Launcher
 
 		private void LoadOtherSimulatorOrderDetails(string userProfileFolderBase, string associatedFolder)
 		{
-			if (string.IsNullOrEmpty(this.LicenseKeyBox.Text) && this.GetSimType() == Simulators.SimulatorKind.MSFS2024 && AppContext.Current2.MsfsSimulator.dgf())
+			if (string.IsNullOrEmpty(this.LicenseKeyBox.Text) && this.GetSimType() == Simulators.SimulatorKind.MSFS2024 && AppContext.Current2.MsfsSimulator.IsInstalled())
 			{
 				this.LoadOrderDetailsFromRegistry($"{userProfileFolderBase}{ResourceStrings.GetString(-489480422)}{associatedFolder}{ResourceStrings.GetString(-489468266)}{Simulators.SimulatorKind.MSFS}");
 			}
 
-			if (string.IsNullOrEmpty(this.LicenseKeyBox.Text) && this.GetSimType() == Simulators.SimulatorKind.MSFS && AppContext.Current2.Msfs2024Simulator.dgf())
+			if (string.IsNullOrEmpty(this.LicenseKeyBox.Text) && this.GetSimType() == Simulators.SimulatorKind.MSFS && AppContext.Current2.Msfs2024Simulator.IsInstalled())
 			{
 				this.LoadOrderDetailsFromRegistry($"{userProfileFolderBase}{ResourceStrings.GetString(-489480422)}{associatedFolder}{ResourceStrings.GetString(-489468266)}{Simulators.SimulatorKind.MSFS2024}");
 			}

@@ -444,7 +444,7 @@ namespace Launcher
                 // still raises PropertyChanged.
                 if (value == channelList) return;
                 channelList = value;
-                OnPropertyChanged();
+                OnPropertyChanged(nameof(ChannelList));
             }
         }
 
@@ -455,7 +455,7 @@ namespace Launcher
             {
                 if (value == minimise) return;
                 minimise = value;
-                OnPropertyChanged();
+                OnPropertyChanged(nameof(Minimise));
             }
         }
 
@@ -466,7 +466,7 @@ namespace Launcher
             {
                 if (value == resetRegistryAvail) return;
                 resetRegistryAvail = value;
-                OnPropertyChanged();
+                OnPropertyChanged(nameof(ResetRegistryAvail));
             }
         }
 
@@ -480,7 +480,7 @@ namespace Launcher
             {
                 if (value == ccDisabledExe) return;
                 ccDisabledExe = value;
-                OnPropertyChanged();
+                OnPropertyChanged(nameof(CcDisabledExe));
             }
         }
 
@@ -491,7 +491,7 @@ namespace Launcher
             {
                 if (value == hardwarePanel) return;
                 hardwarePanel = value;
-                OnPropertyChanged();
+                OnPropertyChanged(nameof(HardwarePanel));
             }
         }
         public bool LiteCabin
@@ -501,7 +501,7 @@ namespace Launcher
             {
                 if (value == liteCabin) return;
                 liteCabin = value;
-                OnPropertyChanged();
+                OnPropertyChanged(nameof(LiteCabin));
             }
         }
 
@@ -512,7 +512,7 @@ namespace Launcher
             {
                 if (value == clickActive) return;
                 clickActive = value;
-                OnPropertyChanged();
+                OnPropertyChanged(nameof(ClickActive));
             }
         }
 
@@ -526,7 +526,7 @@ namespace Launcher
             {
                 if (value == click) return;
                 click = value;
-                OnPropertyChanged();
+                OnPropertyChanged(nameof(Click));
             }
         }
 
@@ -540,7 +540,7 @@ namespace Launcher
             {
                 if (value == hoppieCode) return;
                 hoppieCode = value;
-                OnPropertyChanged();
+                OnPropertyChanged(nameof(HoppieCode));
             }
         }
 
@@ -554,7 +554,7 @@ namespace Launcher
             {
                 if (value == sayIntentionsCode) return;
                 sayIntentionsCode = value;
-                OnPropertyChanged();
+                OnPropertyChanged(nameof(SayIntentionsCode));
             }
         }
 
@@ -568,7 +568,7 @@ namespace Launcher
             {
                 if (value == simbriefUsername) return;
                 simbriefUsername = value;
-                OnPropertyChanged();
+                OnPropertyChanged(nameof(SimbriefUsername));
             }
         }
 
@@ -582,7 +582,7 @@ namespace Launcher
             {
                 if (value == pushoverUsername) return;
                 pushoverUsername = value;
-                OnPropertyChanged();
+                OnPropertyChanged(nameof(PushoverUsername));
             }
         }
 
@@ -593,7 +593,7 @@ namespace Launcher
             {
                 if (value == simSelectAddonText) return;
                 simSelectAddonText = value;
-                OnPropertyChanged();
+                OnPropertyChanged(nameof(SimSelectAddonText));
             }
         }
 
@@ -607,7 +607,7 @@ namespace Launcher
             {
                 if (value == pushoverToken) return;
                 pushoverToken = value;
-                OnPropertyChanged();
+                OnPropertyChanged(nameof(PushoverToken));
             }
         }
 
@@ -621,7 +621,7 @@ namespace Launcher
             {
                 if (value == pushoverDevice) return;
                 pushoverDevice = value;
-                OnPropertyChanged();
+                OnPropertyChanged(nameof(PushoverDevice));
             }
         }
 
@@ -632,7 +632,7 @@ namespace Launcher
             {
                 if (value == crewCode) return;
                 crewCode = value;
-                OnPropertyChanged();
+                OnPropertyChanged(nameof(CrewCode));
             }
         }
 
@@ -646,7 +646,7 @@ namespace Launcher
             {
                 if (value == forumUsername) return;
                 forumUsername = value;
-                OnPropertyChanged();
+                OnPropertyChanged(nameof(ForumUsername));
             }
         }
 
@@ -660,7 +660,7 @@ namespace Launcher
             {
                 if (value == forumPassword) return;
                 forumPassword = value;
-                OnPropertyChanged();
+                OnPropertyChanged(nameof(ForumPassword));
             }
         }
 
@@ -674,7 +674,7 @@ namespace Launcher
             {
                 if (value == forumRemember) return;
                 forumRemember = value;
-                OnPropertyChanged();
+                OnPropertyChanged(nameof(ForumRemember));
             }
         }
 
@@ -697,7 +697,7 @@ namespace Launcher
                     forceRestart = true;
                 }
 
-                OnPropertyChanged();
+                OnPropertyChanged(nameof(SelectedChannelType));
             }
         }
 
@@ -711,7 +711,7 @@ namespace Launcher
             {
                 if (value == downloadCaching) return;
                 downloadCaching = value;
-                OnPropertyChanged();
+                OnPropertyChanged(nameof(DownloadCaching));
             }
         }
 
@@ -722,7 +722,7 @@ namespace Launcher
             {
                 if (value == downloadCachingLocation) return;
                 downloadCachingLocation = value;
-                OnPropertyChanged();
+                OnPropertyChanged(nameof(DownloadCachingLocation));
             }
         }
 
@@ -751,6 +751,7 @@ namespace Launcher
 
             CrewCode = AppContext.Current2.CrewCode;
             SayIntentionsCode = AppContext.Current2.ActiveSettingsPath;
+            LiteCabin = AppContext.Current2.IsRefreshing();
 
             var inPath = false;
             // ClickActive is reset before the checks below, so a simulator without the click
@@ -768,7 +769,7 @@ namespace Launcher
             ResetRegistryAvail = !inPath;
 
 
-            DownloadCachingLocation = AppContext.Current2.GetAddonPath() == ResourceStrings.GetString(-489462670) ? string.Empty : AppContext.Current2.GetAddonPath();
+            DownloadCachingLocation = string.IsNullOrEmpty(AppContext.Current2.GetAddonPath()) || AppContext.Current2.GetAddonPath() == ResourceStrings.GetString(-489462670) ? string.Empty : AppContext.Current2.GetAddonPath();
 
             ClickActive = AppContext.Current2.GetSelectedSim()?.FindClickExe() ?? false;
             if (ClickActive)
@@ -880,7 +881,7 @@ namespace Launcher
                                     InstallManager.SyncSecondaryFiles(InstallManager.InstallChannel.Msfs2020, AppContext.Current2.IsRefreshing());
                                 }
 
-                                if (AppContext.Current2.GetPrimarySource() == AddonManager.InstallSource.SteamV1)
+                                if (AppContext.Current2.GetPrimarySource() == AddonManager.InstallSource.Steam)
                                 {
                                     InstallManager.SyncPrimaryFiles(InstallManager.InstallChannel.Msfs2020, AppContext.Current2.IsRefreshing());
                                 }
@@ -899,7 +900,7 @@ namespace Launcher
                                     InstallManager.SyncSecondaryFiles(InstallManager.InstallChannel.Msfs2024, AppContext.Current2.IsRefreshing());
                                 }
 
-                                if (AppContext.Current2.GetStoreSource() == AddonManager.InstallSource.SteamV1)
+                                if (AppContext.Current2.GetStoreSource() == AddonManager.InstallSource.Steam)
                                 {
                                     InstallManager.SyncPrimaryFiles(InstallManager.InstallChannel.Msfs2024, AppContext.Current2.IsRefreshing());
                                 }
