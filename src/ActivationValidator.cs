@@ -9,7 +9,7 @@ public sealed class ActivationValidator
     [return: MarshalAs(UnmanagedType.I4)]
     public static extern int GetRegistryValueHardLockException(
         [MarshalAs(UnmanagedType.LPWStr)] string RootKeyDss,
-        InstallInfoReader Scopes,
+        SimInstallLocator Scopes,
         [MarshalAs(UnmanagedType.LPWStr)] string SubKey,
         [MarshalAs(UnmanagedType.LPWStr)] string Value,
         [MarshalAs(UnmanagedType.BStr)] out string RV);

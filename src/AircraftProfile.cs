@@ -1373,3 +1373,11 @@ internal sealed class AircraftProfile
 		}
 	}
 }
+
+/// <summary>
+/// The livery an aircraft profile is tied to. The profile only stores and returns it; no member
+/// of it is read anywhere.
+/// </summary>
+internal sealed class LiveryInfo
+{
+}

@@ -16,7 +16,11 @@ public sealed class CabinSettingsViewModel : ViewModelBase
     public bool IsCabinSelected
     {
         get { return isCabinSelected; }
-        set { isCabinSelected = value; RaisePropertyChanged("IsCabinSelected"); }
+        set { isCabinSelected = value; OnPropertyChanged("IsCabinSelected"); }
+    }
+
+    public override void SetInstallState(AddonManager.InstallState state)
+    {
     }
 
     private void save(object obj)

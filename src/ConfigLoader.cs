@@ -13,7 +13,7 @@ sealed class ConfigLoader
     /// Returns null only when the file does not exist. Read errors from File.ReadAllLines, such as
     /// a denied access, are not caught here and reach the caller.
     /// </summary>
-    public FsiArchive LoadConfig(string path)
+    public FSLCCAircyaftConfigData LoadConfig(string path)
     {
         if (!File.Exists(path))
         {
@@ -46,34 +46,34 @@ sealed class ConfigLoader
     /// Names match ignoring case, so the lowercase names the writer produces read back. Enum.Parse
     /// also accepts numeric text. An unknown or empty name throws, and the caller's catch logs it.
     /// </summary>
-    private static FsiArchive.SimUnitWeights ParseEnumWeights(string value)
+    private static FSLCCAircyaftConfigData.UnitWeightEnum ParseEnumWeights(string value)
     {
-        return (FsiArchive.SimUnitWeights)Enum.Parse(typeof(FsiArchive.SimUnitWeights), value.Trim(), true);
+        return (FSLCCAircyaftConfigData.UnitWeightEnum)Enum.Parse(typeof(FSLCCAircyaftConfigData.UnitWeightEnum), value.Trim(), true);
     }
 
-    private static FsiArchive.TemperatureUnit ParseEnumTemperature(string value)
+    private static FSLCCAircyaftConfigData.TemperatureUnit ParseEnumTemperature(string value)
     {
-        return (FsiArchive.TemperatureUnit)Enum.Parse(typeof(FsiArchive.TemperatureUnit), value.Trim(), true);
+        return (FSLCCAircyaftConfigData.TemperatureUnit)Enum.Parse(typeof(FSLCCAircyaftConfigData.TemperatureUnit), value.Trim(), true);
     }
 
-    private static FsiArchive.VolumeUnit ParseEnumVolume(string value)
+    private static FSLCCAircyaftConfigData.VolumeUnit ParseEnumVolume(string value)
     {
-        return (FsiArchive.VolumeUnit)Enum.Parse(typeof(FsiArchive.VolumeUnit), value.Trim(), true);
+        return (FSLCCAircyaftConfigData.VolumeUnit)Enum.Parse(typeof(FSLCCAircyaftConfigData.VolumeUnit), value.Trim(), true);
     }
 
-    private static FsiArchive.SimUnitBaro ParseEnumBaro(string value)
+    private static FSLCCAircyaftConfigData.UnitBaroEnum ParseEnumBaro(string value)
     {
-        return (FsiArchive.SimUnitBaro)Enum.Parse(typeof(FsiArchive.SimUnitBaro), value.Trim(), true);
+        return (FSLCCAircyaftConfigData.UnitBaroEnum)Enum.Parse(typeof(FSLCCAircyaftConfigData.UnitBaroEnum), value.Trim(), true);
     }
 
-    private static FsiArchive.CabinMemo ParseEnumCabinMemos(string value)
+    private static FSLCCAircyaftConfigData.CabinMemo ParseEnumCabinMemos(string value)
     {
-        return (FsiArchive.CabinMemo)Enum.Parse(typeof(FsiArchive.CabinMemo), value.Trim(), true);
+        return (FSLCCAircyaftConfigData.CabinMemo)Enum.Parse(typeof(FSLCCAircyaftConfigData.CabinMemo), value.Trim(), true);
     }
 
-    private static FsiArchive.CargoBeltMode ParseEnumCargoBelts(string value)
+    private static FSLCCAircyaftConfigData.CargoBeltMode ParseEnumCargoBelts(string value)
     {
-        return (FsiArchive.CargoBeltMode)Enum.Parse(typeof(FsiArchive.CargoBeltMode), value.Trim(), true);
+        return (FSLCCAircyaftConfigData.CargoBeltMode)Enum.Parse(typeof(FSLCCAircyaftConfigData.CargoBeltMode), value.Trim(), true);
     }
 
     /// <summary>
@@ -81,12 +81,12 @@ sealed class ConfigLoader
     /// malformed or fails to parse. If a key appears more than once, the last parsable line wins.
     /// An empty array returns an archive with every field at its default.
     /// </summary>
-    private static FsiArchive ParseFsiFile(string[] lines)
+    private static FSLCCAircyaftConfigData ParseFsiFile(string[] lines)
     {
         string key = null;
         string value;
 
-        var archive = new FsiArchive();
+        var archive = new FSLCCAircyaftConfigData();
 
         foreach (string archiveLine in lines)
         {
@@ -256,7 +256,7 @@ sealed class ConfigLoader
     /// Writes every field on every save, in a fixed order, including false flags and zero numbers.
     /// The reader therefore sees an explicit value for each key.
     /// </summary>
-    private static void WriteFsiToFile(FsiArchive archive, string path)
+    private static void WriteFsiToFile(FSLCCAircyaftConfigData archive, string path)
     {
         int version;
 

@@ -11,19 +11,19 @@ internal static class DirectoryHelper
     /// Patches the grandparent folder of every matching file found anywhere under source. Several
     /// matches in one folder repeat the call for the same grandparent.
     /// </summary>
-    public static void CopyFilesRecursive(DirectoryInfo source, DirectoryInfo target, bool flag, InstallManager.GameEdition? edition)
+    public static void CopyFilesRecursive(DirectoryInfo source, DirectoryInfo target, bool flag, InstallManager.InstallChannel? edition)
     {
         var options = new EnumerationOptions { RecurseSubdirectories = true };
-        foreach (FileInfo file in source.EnumerateFiles(StringTable.GetString(-489472735), options))
+        foreach (FileInfo file in source.EnumerateFiles(ResourceStrings.GetString(-489472735), options))
         {
-            ExecutablePatcher.PatchDirectoryEntries(file.Directory.Parent, target, flag);
+            FilePatcher.PatchDirectoryFiles(file.Directory.Parent, target, flag);
         }
     }
 
-    public static void CopyFilesWithLinkHandling(DirectoryInfo source, DirectoryInfo target, bool flag, InstallManager.GameEdition? edition)
+    public static void CopyFilesWithLinkHandling(DirectoryInfo source, DirectoryInfo target, bool flag, InstallManager.InstallChannel? edition)
     {
         var options = new EnumerationOptions { RecurseSubdirectories = true };
-        foreach (FileInfo file in source.EnumerateFiles(StringTable.GetString(-489479736), options))
+        foreach (FileInfo file in source.EnumerateFiles(ResourceStrings.GetString(-489479736), options))
         {
             // Files inside a folder that is itself a link are skipped, so recreated links are not
             // treated as sources.
@@ -36,8 +36,8 @@ internal static class DirectoryHelper
             // way.
             if (!flag)
             {
-                var linkSource = new DirectoryInfo(file.Directory + StringTable.GetString(-489472554));
-                if (linkSource.ToString().Contains(StringTable.GetString(-489472549)))
+                var linkSource = new DirectoryInfo(file.Directory + ResourceStrings.GetString(-489472554));
+                if (linkSource.ToString().Contains(ResourceStrings.GetString(-489472549)))
                 {
                     continue;
                 }
@@ -45,7 +45,7 @@ internal static class DirectoryHelper
                 // A missing link source skips this file entirely, including its patching.
                 if (!linkSource.Exists)
                 {
-                    ListenerHub.NotifyAll(StringTable.GetString(-489472563) + file.Directory.FullName + StringTable.GetString(-489472932));
+                    ListenerRegistry.Broadcast(ResourceStrings.GetString(-489472563) + file.Directory.FullName + ResourceStrings.GetString(-489472932));
                     continue;
                 }
 
@@ -55,21 +55,21 @@ internal static class DirectoryHelper
                 // For sections 0, 1 and 3, only 0 and 1 are handled.
                 while (true)
                 {
-                    string section = StringTable.GetString(-489472974) + index;
-                    if (!ini.KeyExists(StringTable.GetString(-489480287), section))
+                    string section = ResourceStrings.GetString(-489472974) + index;
+                    if (!ini.KeyExists(ResourceStrings.GetString(-489480287), section))
                     {
                         break;
                     }
 
-                    string linkName = ini.Read(StringTable.GetString(-489480287), section);
+                    string linkName = ini.Read(ResourceStrings.GetString(-489480287), section);
                     if (string.IsNullOrEmpty(linkName))
                     {
                         // Throwing aborts the whole run. Links already copied for earlier sections
                         // stay in place.
-                        throw new Exception(StringTable.GetString(-489472988) + file.FullName + StringTable.GetString(-489473021) + section);
+                        throw new Exception(ResourceStrings.GetString(-489472988) + file.FullName + ResourceStrings.GetString(-489473021) + section);
                     }
 
-                    var linkTarget = new DirectoryInfo(file.Directory + StringTable.GetString(-489472783) + linkName);
+                    var linkTarget = new DirectoryInfo(file.Directory + ResourceStrings.GetString(-489472783) + linkName);
                     // The existing folder is removed first, so the copy starts from an empty
                     // target.
                     if (linkTarget.Exists)
@@ -77,14 +77,14 @@ internal static class DirectoryHelper
                         linkTarget.Delete(true);
                     }
 
-                    FileSystemUtil.CopyDirectory(linkSource, linkTarget, true);
-                    ini.Write(StringTable.GetString(-489478484), StringTable.GetString(-489476785) + linkName + StringTable.GetString(-489476785), section);
+                    DirectoryTools.CopyDirectoryRecursive(linkSource, linkTarget, true);
+                    ini.WriteValue(ResourceStrings.GetString(-489478484), ResourceStrings.GetString(-489476785) + linkName + ResourceStrings.GetString(-489476785), section);
                     index++;
                 }
             }
 
-            ExecutablePatcher.PatchFileEntries(file, target, flag);
-            ExecutablePatcher.CopyMatchingFile(file, target, edition);
+            FilePatcher.PatchEnumeratedFiles(file, target, flag);
+            FilePatcher.SyncRegistryFiles(file, target, edition);
         }
     }
 

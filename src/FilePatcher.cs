@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 
@@ -102,6 +103,20 @@ internal static class FilePatcher
         }
         catch (Exception)
         {
+        }
+    }
+
+    /// <summary>
+    /// Every index at which pattern starts in data, overlapping matches included.
+    /// </summary>
+    private static IEnumerable<int> FindBytePatterns(this byte[] data, byte[] pattern)
+    {
+        for (int i = 0; i + pattern.Length <= data.Length; i++)
+        {
+            if (data.AsSpan(i, pattern.Length).SequenceEqual(pattern))
+            {
+                yield return i;
+            }
         }
     }
 }

@@ -1,7 +1,7 @@
 using System.Windows;
 using System.Windows.Input;
 
-namespace AddonManager
+namespace Launcher
 {
     #pragma warning disable IDE0060
     internal sealed class SizeChangedCommandBehavior

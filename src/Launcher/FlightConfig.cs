@@ -12,7 +12,7 @@ namespace Launcher
         /// </summary>
         private AirframeVariant variant;
         private string profileName;
-        private ConfigSection configSection;
+        private Product.AircraftFamily configSection;
         private string fileName;
         private string templateName;
         private string origin;
@@ -46,8 +46,8 @@ namespace Launcher
         public string GetProfileName() => profileName;
         public void SetProfileName(string profileName) => this.profileName = profileName;
 
-        public ConfigSection GetConfigSection() => configSection;
-        public void SetConfigSection(ConfigSection configSection) => this.configSection = configSection;
+        public Product.AircraftFamily GetConfigSection() => configSection;
+        public void SetConfigSection(Product.AircraftFamily configSection) => this.configSection = configSection;
 
         public string GetFileName() => fileName;
         public void SetFileName(string fileName) => this.fileName = fileName;
@@ -740,12 +740,12 @@ namespace Launcher
                     folder = null;
                     break;
             }
-            string path = FileUtilities.NormalizePath($"{AppContext.Current2.GetSettings().GetDataDirectory()}{ResourceStrings.GetString(-489424853)}{folder}{ResourceStrings.GetString(-489425222)}{GetFlightNumber()}{ResourceStrings.GetString(-489425237)}");
+            string path = FileUtilities.NormalizePath($"{AddonManager.GetDataRoot()}{ResourceStrings.GetString(-489424853)}{folder}{ResourceStrings.GetString(-489425222)}{GetFlightNumber()}{ResourceStrings.GetString(-489425237)}");
             try
             {
                 // The folder is created before the delete and the write, so a first export does
                 // not fail on a missing directory.
-                Directory.CreateDirectory(FileUtilities.NormalizePath($"{AppContext.Current2.GetSettings().GetDataDirectory()}{ResourceStrings.GetString(-489424853)}{folder}{ResourceStrings.GetString(-489425222)}{GetFlightNumber()}{ResourceStrings.GetString(-489425280)}"));
+                Directory.CreateDirectory(FileUtilities.NormalizePath($"{AddonManager.GetDataRoot()}{ResourceStrings.GetString(-489424853)}{folder}{ResourceStrings.GetString(-489425222)}{GetFlightNumber()}{ResourceStrings.GetString(-489425280)}"));
                 if (File.Exists(path))
                 {
                     File.Delete(path);
@@ -771,6 +771,19 @@ namespace Launcher
             return ResourceStrings.GetString(-489425770);
         }
         #endregion
+
+        /// <summary>
+        /// Each variant has its own defaults, its own extra lines in the settings file and its own
+        /// load sheet folder.
+        /// </summary>
+        public enum AirframeVariant
+        {
+            A319,
+            A320,
+            A321,
+            A320Sl,
+            A321Sl
+        }
 
         /// <summary>
         /// The enums below that are written by name (altitude, weight, pressure, volume,
