@@ -50,7 +50,9 @@ namespace Launcher
             services.AddSingleton<LiveryBrowserViewModel>();
             services.AddSingleton<SettingsViewModel>();
             services.AddSingleton<PackageListViewModel>();
-            services.AddSingleton<MessageItemViewModel>();
+            // Each message item is built from its SyncState, so the container holds the factory
+            // that MessageListViewModel uses.
+            services.AddSingleton<Func<SyncState, MessageItemViewModel>>(provider => message => new MessageItemViewModel(message));
 
             services.AddSingleton<IViewNavigator, ViewNavigator>();
             // Lets the navigator resolve view models by Type. It throws if the type is not

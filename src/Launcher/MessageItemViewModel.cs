@@ -42,20 +42,19 @@ namespace Launcher
             MessageText = Message.GetPath();
             // Hidden keeps the bar's layout space reserved, unlike Collapsed.
             ProgressBarVisibility = Visibility.Hidden;
-            // A progress of zero starts the item in the read state, with the same icon and label
-            // keys that OnMarkAsRead applies. Any other value, including a negative one, counts as
-            // unread.
-            if (Message.GetProgress() == 0)
+            // Hide starts the item in the read state, with the same icon and label keys that
+            // OnMarkAsRead applies. Show counts as unread.
+            if (Message.GetProgress() == SyncState.SyncProgress.Hide)
             {
                 MarkAsReadVisibility = Visibility.Collapsed;
                 // The cast throws if the resource is not a BitmapImage.
-                ImageSource = (BitmapImage)(System.Windows.Application.Current.Resources[ResourceStrings.GetString(-489432390)]);
+                ImageSource = (BitmapImage)(System.Windows.Application.Current?.Resources[ResourceStrings.GetString(-489432390)]);
                 UpdateText = ResourceStrings.GetString(-489487933);
             }
             else
             {
                 MarkAsReadVisibility = Visibility.Visible;
-                ImageSource = (BitmapImage)(System.Windows.Application.Current.Resources[ResourceStrings.GetString(-489432401)]);
+                ImageSource = (BitmapImage)(System.Windows.Application.Current?.Resources[ResourceStrings.GetString(-489432401)]);
                 UpdateText = ResourceStrings.GetString(-489432419);
             }
         }
@@ -68,12 +67,12 @@ namespace Launcher
             }
             set
             {
-                // Each setter raises Notify only when the value actually changes, so assigning the
+                // Each setter raises PropertyChanged only when the value actually changes, so assigning the
                 // same value again does not refresh bindings.
                 if (imageSource != value)
                 {
                     imageSource = value;
-                    Notify(ResourceStrings.GetString(-489432434));
+                    OnPropertyChanged(ResourceStrings.GetString(-489432434));
                 }
             }
         }
@@ -89,7 +88,7 @@ namespace Launcher
                 if (title != value)
                 {
                     title = value;
-                    Notify(ResourceStrings.GetString(-489450193));
+                    OnPropertyChanged(ResourceStrings.GetString(-489450193));
                 }
             }
         }
@@ -105,7 +104,7 @@ namespace Launcher
                 if (updateText != value)
                 {
                     updateText = value;
-                    Notify(ResourceStrings.GetString(-489431684));
+                    OnPropertyChanged(ResourceStrings.GetString(-489431684));
                 }
             }
         }
@@ -121,7 +120,7 @@ namespace Launcher
                 if (messageText != value)
                 {
                     messageText = value;
-                    Notify(ResourceStrings.GetString(-489431699));
+                    OnPropertyChanged(ResourceStrings.GetString(-489431699));
                 }
             }
         }
@@ -137,7 +136,7 @@ namespace Launcher
                 if (message != value)
                 {
                     message = value;
-                    Notify(ResourceStrings.GetString(-489450221));
+                    OnPropertyChanged(ResourceStrings.GetString(-489450221));
                 }
             }
         }
@@ -153,7 +152,7 @@ namespace Launcher
                 if (markAsReadVisibility != value)
                 {
                     markAsReadVisibility = value;
-                    Notify(ResourceStrings.GetString(-489431717));
+                    OnPropertyChanged(ResourceStrings.GetString(-489431717));
                 }
             }
         }
@@ -169,7 +168,7 @@ namespace Launcher
                 if (progressBarVisibility != value)
                 {
                     progressBarVisibility = value;
-                    Notify(ResourceStrings.GetString(-489450803));
+                    OnPropertyChanged(ResourceStrings.GetString(-489450803));
                 }
             }
         }
@@ -199,7 +198,7 @@ namespace Launcher
         private void OnMarkAsRead(object parameter)
         {
             MarkAsReadVisibility = Visibility.Collapsed;
-            ImageSource = (BitmapImage)(System.Windows.Application.Current.Resources[ResourceStrings.GetString(-489432390)]);
+            ImageSource = (BitmapImage)(System.Windows.Application.Current?.Resources[ResourceStrings.GetString(-489432390)]);
             UpdateText = ResourceStrings.GetString(-489487933);
             message.RecordIndex();
         }

@@ -2,7 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-namespace AddonManager
+namespace Launcher
 {
     #pragma warning disable IDE0060
     public sealed partial class prompt : UserControl

@@ -13,7 +13,7 @@ using System.Windows.Shapes;
 using System.Windows.Shell;
 
 
-namespace AddonManager {
+namespace Launcher {
     public sealed partial class SplashWindow : System.Windows.Window {
         
         public SplashWindow() {
@@ -22,7 +22,7 @@ namespace AddonManager {
     }
 }
 
-namespace AddonManager {
+namespace Launcher {
     
     
     public sealed partial class PathSetupWindow : System.Windows.Window {
@@ -43,59 +43,58 @@ namespace AddonManager {
         
         private string otherSimulatorPath = string.Empty;
         
-        private Simulator.SimType simType = Simulator.SimType.None;
+        private Simulators.SimulatorKind simType = Simulators.SimulatorKind.None;
         
-        public PathSetupWindow(string text, ProductManager.AircraftType aircraftType, Simulator.SimType simType, bool isInstalled, string currentPath) {
+        public PathSetupWindow(string text, AddonManager.AircraftType aircraftType, Simulators.SimulatorKind simType, bool isInstalled, string currentPath) {
             this.InitializeComponent();
             this.startMenuCheck.Visibility = System.Windows.Visibility.Hidden;
             this.offlineCheck.Visibility = System.Windows.Visibility.Hidden;
-            this.sourceTextBox.Text = AppContext.AppContext.InstallDirectory;
-            this.targetTextBox.Text = AppContext.AppContext.CrewFolder;
+            this.sourceTextBox.Text = AppContext.Current2.CrewFilePath;
+            this.targetTextBox.Text = AppContext.Current2.PendingSettingsPath;
             this.simType = simType;
-            if ((simType == Simulator.SimType.v4)) {
+            if ((simType == Simulators.SimulatorKind.v4)) {
                 this.offlineCheck.Visibility = System.Windows.Visibility.Visible;
             }
-            if ((((simType == Simulator.SimType.v3) 
-                        || (simType == Simulator.SimType.v4)) 
-                        && (aircraftType == ProductManager.AircraftType.A320SL2))) {
+            if (((simType == Simulators.SimulatorKind.v4) 
+                        && (aircraftType == AddonManager.AircraftType.A320SL))) {
                 this.startMenuCheck.Visibility = System.Windows.Visibility.Visible;
             }
-            if (((simType == Simulator.SimType.MSFS) 
-                        || (simType == Simulator.SimType.MSFS2024))) {
+            if (((simType == Simulators.SimulatorKind.MSFS) 
+                        || (simType == Simulators.SimulatorKind.MSFS2024))) {
                 this.startMenuCheck.Visibility = System.Windows.Visibility.Visible;
                 this.pathLabel.Visibility = System.Windows.Visibility.Visible;
                 this.pathTextBox.Visibility = System.Windows.Visibility.Visible;
                 this.browseButton.Visibility = System.Windows.Visibility.Visible;
                 this.browseButton.IsEnabled = true;
                 this.pathTextBox.IsEnabled = true;
-                Simulator.SimType otherSim = Simulator.SimType.MSFS2024;
-                if (((simType == Simulator.SimType.MSFS2024) 
-                            || (simType == Simulator.SimType.MSFS))) {
-                    if ((simType == Simulator.SimType.MSFS)) {
-                        otherSim = Simulator.SimType.MSFS2024;
+                Simulators.SimulatorKind otherSim = Simulators.SimulatorKind.MSFS2024;
+                if (((simType == Simulators.SimulatorKind.MSFS2024) 
+                            || (simType == Simulators.SimulatorKind.MSFS))) {
+                    if ((simType == Simulators.SimulatorKind.MSFS)) {
+                        otherSim = Simulators.SimulatorKind.MSFS2024;
                     }
                     else {
-                        if ((simType == Simulator.SimType.MSFS2024)) {
-                            otherSim = Simulator.SimType.MSFS;
+                        if ((simType == Simulators.SimulatorKind.MSFS2024)) {
+                            otherSim = Simulators.SimulatorKind.MSFS;
                         }
                     }
-                    this.otherSimulatorPath = RegistryHelper.GetRegistryString((ProductManager.GetProfileFolder() 
-                                    + (StringTable.GetString(-489462257) 
-                                    + (otherSim + StringTable.GetString(-489487349)))), (StringTable.GetString(-489487133) + otherSim));
+                    this.otherSimulatorPath = RegistryHelper.ReadRegistryString((AddonManager.GetProfileFolder() 
+                                    + (ResourceStrings.GetString(-489462257) 
+                                    + (otherSim + ResourceStrings.GetString(-489487349)))), (ResourceStrings.GetString(-489487133) + otherSim));
                 }
                 if (!isInstalled) {
-                    string baseFolder = System.Environment.GetEnvironmentVariable(StringTable.GetString(-489486961));
+                    string baseFolder = System.Environment.GetEnvironmentVariable(ResourceStrings.GetString(-489486961));
                     System.Char separator = System.IO.Path.DirectorySeparatorChar;
-                    string defaultPath = (baseFolder + ((separator).ToString() + StringTable.GetString(-489487235)));
-                    if ((simType == Simulator.SimType.MSFS2024)) {
-                        defaultPath = (defaultPath + StringTable.GetString(-489487323));
+                    string defaultPath = (baseFolder + ((separator).ToString() + ResourceStrings.GetString(-489487235)));
+                    if ((simType == Simulators.SimulatorKind.MSFS2024)) {
+                        defaultPath = (defaultPath + ResourceStrings.GetString(-489487323));
                     }
-                    string excludedFolder = System.Environment.GetEnvironmentVariable(StringTable.GetString(-489442057));
+                    string excludedFolder = System.Environment.GetEnvironmentVariable(ResourceStrings.GetString(-489442057));
                     if (((string.IsNullOrEmpty(excludedFolder) == false) 
                                 && defaultPath.StartsWith(excludedFolder, System.StringComparison.OrdinalIgnoreCase))) {
-                        string fallbackFolder = System.Environment.GetEnvironmentVariable(StringTable.GetString(-489486961));
+                        string fallbackFolder = System.Environment.GetEnvironmentVariable(ResourceStrings.GetString(-489486961));
                         System.Char fallbackSeparator = System.IO.Path.DirectorySeparatorChar;
-                        defaultPath = (fallbackFolder + ((fallbackSeparator).ToString() + StringTable.GetString(-489487235)));
+                        defaultPath = (fallbackFolder + ((fallbackSeparator).ToString() + ResourceStrings.GetString(-489487235)));
                     }
                     string programFiles = System.Environment.GetFolderPath(System.Environment.SpecialFolder.ProgramFiles);
                     string programFilesX86 = System.Environment.GetFolderPath(System.Environment.SpecialFolder.ProgramFilesX86);
@@ -103,11 +102,11 @@ namespace AddonManager {
                                 || defaultPath.StartsWith(programFilesX86, System.StringComparison.OrdinalIgnoreCase))) {
                         defaultPath = string.Empty;
                     }
-                    FileLogger.Log((StringTable.GetString(-489442074) + defaultPath));
+                    Logger.Log((ResourceStrings.GetString(-489442074) + defaultPath));
                     this.pathTextBox.Text = defaultPath;
                 }
                 else if ((isInstalled 
-                            && (AppContext.AppContext.GetActiveSimulator().hba.Count == 0))) {
+                            && (AppContext.Current2.GetSelectedSim().Products.Count == 0))) {
                     this.browseButton.IsEnabled = true;
                     this.pathTextBox.IsEnabled = true;
                     this.pathTextBox.Text = currentPath;
@@ -184,44 +183,44 @@ namespace AddonManager {
         private void OnBrowseClick(object sender, System.Windows.RoutedEventArgs e) {
             string selectedPath;
             System.Windows.Forms.FolderBrowserDialog dialog = new System.Windows.Forms.FolderBrowserDialog() {
-                    Description = StringTable.GetString(-489442143),
+                    Description = ResourceStrings.GetString(-489442143),
                     ShowNewFolderButton = true,
                 };
             if ((dialog.ShowDialog() != System.Windows.Forms.DialogResult.OK)) {
                 return;
             }
             selectedPath = dialog.SelectedPath;
-            string excludedFolder = System.Environment.GetEnvironmentVariable(StringTable.GetString(-489442057));
+            string excludedFolder = System.Environment.GetEnvironmentVariable(ResourceStrings.GetString(-489442057));
             string programFiles = System.Environment.GetFolderPath(System.Environment.SpecialFolder.ProgramFiles);
             string programFilesX86 = System.Environment.GetFolderPath(System.Environment.SpecialFolder.ProgramFilesX86);
             if (((string.IsNullOrEmpty(excludedFolder) == false) 
                         && selectedPath.StartsWith(excludedFolder, System.StringComparison.OrdinalIgnoreCase))) {
-                System.Windows.MessageBox.Show(StringTable.GetString(-489442163));
-                FileLogger.Log((StringTable.GetString(-489441458) + selectedPath));
+                System.Windows.MessageBox.Show(ResourceStrings.GetString(-489442163));
+                Logger.Log((ResourceStrings.GetString(-489441458) + selectedPath));
                 return;
             }
             if ((selectedPath.StartsWith(programFiles, System.StringComparison.OrdinalIgnoreCase) 
                         || selectedPath.StartsWith(programFilesX86, System.StringComparison.OrdinalIgnoreCase))) {
-                System.Windows.MessageBox.Show(StringTable.GetString(-489441507));
-                FileLogger.Log((StringTable.GetString(-489441325) + selectedPath));
+                System.Windows.MessageBox.Show(ResourceStrings.GetString(-489441507));
+                Logger.Log((ResourceStrings.GetString(-489441325) + selectedPath));
                 return;
             }
-            FileLogger.Log((StringTable.GetString(-489441365) + this.simType.ToString()));
+            Logger.Log((ResourceStrings.GetString(-489441365) + this.simType.ToString()));
             if ((string.IsNullOrEmpty(this.otherSimulatorPath) == false)) {
                 bool conflicts;
                 conflicts = selectedPath.StartsWith(this.otherSimulatorPath, System.StringComparison.OrdinalIgnoreCase);
                 if (conflicts) {
-                    Simulator.SimType currentSim = this.simType;
-                    conflicts = ((currentSim == Simulator.SimType.MSFS) 
-                                || (currentSim == Simulator.SimType.MSFS2024));
+                    Simulators.SimulatorKind currentSim = this.simType;
+                    conflicts = ((currentSim == Simulators.SimulatorKind.MSFS) 
+                                || (currentSim == Simulators.SimulatorKind.MSFS2024));
                 }
                 if (conflicts) {
-                    System.Windows.MessageBox.Show(StringTable.GetString(-489441666));
-                    FileLogger.Log((StringTable.GetString(-489441747) + selectedPath));
+                    System.Windows.MessageBox.Show(ResourceStrings.GetString(-489441666));
+                    Logger.Log((ResourceStrings.GetString(-489441747) + selectedPath));
                     return;
                 }
             }
-            FileLogger.Log((StringTable.GetString(-489441612) + selectedPath));
+            Logger.Log((ResourceStrings.GetString(-489441612) + selectedPath));
             this.pathTextBox.Text = selectedPath;
         }
         
@@ -241,9 +240,9 @@ namespace AddonManager {
             this.SetPendingLocationValue(this.pathTextBox.Text);
             bool needsLocation = string.IsNullOrEmpty(this.GetPendingLocationValue());
             if (needsLocation) {
-                Simulator.SimType currentSim = this.simType;
-                needsLocation = ((currentSim == Simulator.SimType.MSFS) 
-                            || (currentSim == Simulator.SimType.MSFS2024));
+                Simulators.SimulatorKind currentSim = this.simType;
+                needsLocation = ((currentSim == Simulators.SimulatorKind.MSFS) 
+                            || (currentSim == Simulators.SimulatorKind.MSFS2024));
             }
             if (needsLocation) {
                 this.pathLabel.Visibility = System.Windows.Visibility.Visible;
@@ -251,8 +250,8 @@ namespace AddonManager {
                 this.browseButton.Visibility = System.Windows.Visibility.Visible;
                 this.browseButton.IsEnabled = true;
                 this.pathTextBox.IsEnabled = true;
-                string defaultPath = System.IO.Path.Combine(ProductManager.GetDocumentsFolder(), StringTable.GetString(-489436831));
-                string excludedFolder = System.Environment.GetEnvironmentVariable(StringTable.GetString(-489442057));
+                string defaultPath = System.IO.Path.Combine(AddonManager.GetDocumentsPath(), ResourceStrings.GetString(-489436831));
+                string excludedFolder = System.Environment.GetEnvironmentVariable(ResourceStrings.GetString(-489442057));
                 if (((string.IsNullOrEmpty(excludedFolder) == false) 
                             && defaultPath.StartsWith(excludedFolder, System.StringComparison.OrdinalIgnoreCase))) {
                     defaultPath = string.Empty;
@@ -268,19 +267,19 @@ namespace AddonManager {
             else {
                 this.SetIsSaving(true);
                 try {
-                    string xmlFilePath = (ProductManager.GetProfileFolder() + StringTable.GetString(-489462467));
-                    if ((AppContext.AppContext.InstallDirectory != this.GetPendingSourceValue())) {
-                        RegistryHelper.CreateAndSetRegistryValueChecked((xmlFilePath + StringTable.GetString(-489436838)), true, StringTable.GetString(-489457368), (this.GetPendingSourceValue() ?? string.Empty));
-                        AppContext.AppContext.InstallDirectory = this.sourceTextBox.Text;
+                    string xmlFilePath = (AddonManager.GetProfileFolder() + ResourceStrings.GetString(-489462467));
+                    if ((AppContext.Current2.CrewFilePath != this.GetPendingSourceValue())) {
+                        RegistryHelper.WriteRegistryValueWithLog((xmlFilePath + ResourceStrings.GetString(-489436838)), true, ResourceStrings.GetString(-489457368), (this.GetPendingSourceValue() ?? string.Empty));
+                        AppContext.Current2.CrewFilePath = this.sourceTextBox.Text;
                     }
-                    if ((AppContext.AppContext.CrewFolder != this.GetPendingTargetValue())) {
-                        RegistryHelper.CreateAndSetRegistryValueChecked((xmlFilePath + StringTable.GetString(-489436838)), true, StringTable.GetString(-489457448), (this.GetPendingTargetValue() ?? string.Empty));
-                        AppContext.AppContext.CrewFolder = this.GetPendingTargetValue();
+                    if ((AppContext.Current2.PendingSettingsPath != this.GetPendingTargetValue())) {
+                        RegistryHelper.WriteRegistryValueWithLog((xmlFilePath + ResourceStrings.GetString(-489436838)), true, ResourceStrings.GetString(-489457448), (this.GetPendingTargetValue() ?? string.Empty));
+                        AppContext.Current2.PendingSettingsPath = this.GetPendingTargetValue();
                     }
                 }
                 catch (System.Exception exception) {
-                    FileLogger.Log((StringTable.GetString(-489436873) + exception.Message));
-                    FileLogger.Log(exception.ToString());
+                    Logger.Log((ResourceStrings.GetString(-489436873) + exception.Message));
+                    Logger.Log(exception.ToString());
                 }
                 this.Close();
             }
@@ -288,7 +287,7 @@ namespace AddonManager {
     }
 }
 
-namespace AddonManager {
+namespace Launcher {
     
     
     public sealed partial class StatusPanel : System.Windows.Controls.UserControl {
@@ -299,7 +298,7 @@ namespace AddonManager {
     }
 }
 
-namespace AddonManager {
+namespace Launcher {
     
     
     public sealed partial class NoticeWindow : System.Windows.Window {
@@ -310,7 +309,7 @@ namespace AddonManager {
     }
 }
 
-namespace AddonManager {
+namespace Launcher {
     
     
     public sealed partial class GripControl : System.Windows.Controls.UserControl {
