@@ -1,19 +1,19 @@
 using System;
 using System.IO;
 using System.Collections.Generic;
-using AddonManager;
+using Launcher;
 
 internal sealed partial class LiveryInstaller
 {
-    public void HandleInstallRequest(SyncJob job, Simulator simulator)
+    public void HandleStateChange(ComponentInstaller job, Simulators simulator)
     {
-        var context = job.GetStepContext();
+        var context = job.GetSourceKind();
         switch (context)
         {
-            case InstallStepBase.StepContext.Uninstall:
-                UninstallLivery(job, job.GetEnabled());
+            case InstallerBase.SourceKind.Livery:
+                UninstallLivery(job, job.IsEnabled());
                 break;
-            case InstallStepBase.StepContext.Update:
+            case InstallerBase.SourceKind.Package:
                 CleanLiveries(job);
                 break;
             default:
@@ -21,43 +21,43 @@ internal sealed partial class LiveryInstaller
         }
     }
 
-    private static void UninstallLivery(SyncJob job, bool notify)
+    private static void UninstallLivery(ComponentInstaller job, bool notify)
     {
-        AddonInstaller installer = (AddonInstaller)job.Context();
+        AircraftInstaller2 installer = (AircraftInstaller2)job.GetProductContext();
 
         try
         {
-            string registrySection = StringTable.GetString(-489462467);
-            switch (job.GetStepContext())
+            string registrySection = ResourceStrings.GetString(-489462467);
+            switch (job.GetSourceKind())
             {
-                case InstallStepBase.StepContext.Uninstall:
+                case InstallerBase.SourceKind.Livery:
                     break;
                 default:
                     return;
             }
 
             string suffix;
-            bool flag = !job.GetState().IsMsfs();
+            bool flag = !job.GetComponent().IsMsfs();
             if (flag)
             {
-                suffix = $"{StringTable.GetString(-489446707)}{job.GetState().GetSimType()}";
+                suffix = $"{ResourceStrings.GetString(-489446707)}{job.GetComponent().GetKind()}";
             }
             else
             {
-                suffix = $"{StringTable.GetString(-489468266)}{job.GetState().GetSimType()}";
+                suffix = $"{ResourceStrings.GetString(-489468266)}{job.GetComponent().GetKind()}";
             }
 
             string simSuffix = suffix;
             // For A320Neo2 and A320SL2 on MSFS2024 the product is looked up as A3202 for that sim
             // type. Every other case uses the installer's own model.
-            bool flag2 = installer.GetModel() == ProductManager.AircraftType.A320Neo2 || installer.GetModel() == ProductManager.AircraftType.A320SL2;
+            bool flag2 = installer.GetModel() == AddonManager.AircraftType.A320Neo || installer.GetModel() == AddonManager.AircraftType.A320SL;
             bool flag3 = flag2;
             bool flag4 = flag3;
             bool isMsfs2024Flagship;
             if (flag4)
             {
                 isMsfs2024Flagship =
-                    job.GetState().GetSimType() == Simulator.SimType.MSFS2024;
+                    job.GetComponent().GetKind() == Simulators.SimulatorKind.MSFS2024;
             }
             else
             {
@@ -66,25 +66,25 @@ internal sealed partial class LiveryInstaller
 
             // This lookup has no sim type, unlike the one below. If it finds nothing, productKey
             // is just simSuffix, because a null string concatenates as empty.
-            AddonPackage gzVar = isMsfs2024Flagship
-                ? AppContext.AppContext.FindProduct(ProductManager.AircraftType.A3202, job.GetState().GetSimType())
-                : AppContext.AppContext.FindProduct(installer.GetModel());
+            Product gzVar = isMsfs2024Flagship
+                ? AppContext.Current2.FindProductByAircraftAndSim(AddonManager.AircraftType.A320, job.GetComponent().GetKind())
+                : AppContext.Current2.FindProductByAircraft(installer.GetModel());
 
-            AddonPackage gzVar2 = gzVar;
+            Product gzVar2 = gzVar;
             string text = gzVar2?.RegistryName + simSuffix;
             string productKey = text;
 
-            FileLogger.Log($"{StringTable.GetString(-489426700)}{installer.GetVariant()}{StringTable.GetString(-489480228)}{installer.GetLiveryCode()}{StringTable.GetString(-489452553)}{installer.GetModel()}{StringTable.GetString(-489480075)}{job.GetState().SimName}");
+            Logger.Log($"{ResourceStrings.GetString(-489426700)}{installer.GetAuthor()}{ResourceStrings.GetString(-489480228)}{installer.GetRegistration()}{ResourceStrings.GetString(-489452553)}{installer.GetModel()}{ResourceStrings.GetString(-489480075)}{job.GetComponent().SimName}");
 
-            AddonPackage modularLocation;
+            Product modularLocation;
             if (isMsfs2024Flagship)
             {
-                modularLocation = AppContext.AppContext.FindProduct(ProductManager.AircraftType.A3202,
-                    job.GetState().GetSimType());
+                modularLocation = AppContext.Current2.FindProductByAircraftAndSim(AddonManager.AircraftType.A320,
+                    job.GetComponent().GetKind());
             }
             else
             {
-                modularLocation = AppContext.AppContext.FindProduct(installer.GetModel(), job.GetState().GetSimType());
+                modularLocation = AppContext.Current2.FindProductByAircraftAndSim(installer.GetModel(), job.GetComponent().GetKind());
             }
 
             // Modular products leave the method here. Errors in this branch are only logged, with
@@ -93,90 +93,90 @@ internal sealed partial class LiveryInstaller
             {
                 try
                 {
-                    List<string> list = RemoveModularLiveries(job.GetState(), modularLocation, installer);
+                    List<string> list = RemoveModularLiveries(job.GetComponent(), modularLocation, installer);
                     // This clears the same stored install state as the non-modular path further
                     // down, so both paths leave the file/checksum entry reset.
-                    string settingsKey = ProductManager.GetProfileFolder() + StringTable.GetString(-489487320);
+                    string settingsKey = AddonManager.GetProfileFolder() + ResourceStrings.GetString(-489487320);
 
-                    RegistryHelper.SetRegistryDword($"{settingsKey}{StringTable.GetString(-489480422)}{installer.GetFileName()}{StringTable.GetString(-489480422)}{installer.GetChecksum()}", StringTable.GetString(-489446767), 0);
+                    RegistryHelper.WriteRegistryDword($"{settingsKey}{ResourceStrings.GetString(-489480422)}{installer.GetInstallPath()}{ResourceStrings.GetString(-489480422)}{installer.GetSimName()}", ResourceStrings.GetString(-489446767), 0);
 
-                    RegistryHelper.SetAndReadRegistryValue($"{settingsKey}{StringTable.GetString(-489480422)}{installer.GetFileName()}{StringTable.GetString(-489480422)}{installer.GetChecksum()}", StringTable.GetString(-489479982), StringTable.GetString(-489462785));
+                    RegistryHelper.UpdateRegistryValue($"{settingsKey}{ResourceStrings.GetString(-489480422)}{installer.GetInstallPath()}{ResourceStrings.GetString(-489480422)}{installer.GetSimName()}", ResourceStrings.GetString(-489479982), ResourceStrings.GetString(-489462785));
 
                     bool flag8 = list.Count > 0;
                     bool flag9 = flag8;
                     bool flag10 = flag9;
                     if (flag10)
                     {
-                        FileLogger.Log($"{StringTable.GetString(-489426712)}{installer.GetChannel()}{StringTable.GetString(-489480046)}{string.Join(StringTable.GetString(-489485237), (IEnumerable<string>)list)}{StringTable.GetString(-489485256)}");
+                        Logger.Log($"{ResourceStrings.GetString(-489426712)}{installer.GetBuildNumber()}{ResourceStrings.GetString(-489480046)}{string.Join(ResourceStrings.GetString(-489485237), (IEnumerable<string>)list)}{ResourceStrings.GetString(-489485256)}");
                     }
                     else
                     {
-                        FileLogger.Log(StringTable.GetString(-489426712) + installer.GetChannel() + StringTable.GetString(-489426761));
+                        Logger.Log(ResourceStrings.GetString(-489426712) + installer.GetBuildNumber() + ResourceStrings.GetString(-489426761));
                     }
                 }
                 catch (Exception ex)
                 {
-                    FileLogger.Log($"{StringTable.GetString(-489426811)}{installer.GetChannel()}{StringTable.GetString(-489478327)}{ex}");
+                    Logger.Log($"{ResourceStrings.GetString(-489426811)}{installer.GetBuildNumber()}{ResourceStrings.GetString(-489478327)}{ex}");
                 }
                 return;
             }
 
             // Concorde keys add the rank as a last segment; other models stop at the package.
-            bool flag11 = installer.GetModel() != ProductManager.AircraftType.Concorde;
+            bool flag11 = installer.GetModel() != AddonManager.AircraftType.Concorde;
             bool flag12 = flag11;
             bool flag13 = flag12;
             string regPath;
             if (flag13)
             {
-                regPath = $"{ProductManager.GetProfileFolder()}{registrySection}{StringTable.GetString(-489480422)}{productKey}{StringTable.GetString(-489480422)}{installer.AirlineIcao}{StringTable.GetString(-489473335)}{installer.GetLiveryCode()}{StringTable.GetString(-489473335)}{installer.GetPackage()}";
+                regPath = $"{AddonManager.GetProfileFolder()}{registrySection}{ResourceStrings.GetString(-489480422)}{productKey}{ResourceStrings.GetString(-489480422)}{installer.AirlineIcao}{ResourceStrings.GetString(-489473335)}{installer.GetRegistration()}{ResourceStrings.GetString(-489473335)}{installer.GetVariant()}";
             }
             else
             {
-                regPath = $"{ProductManager.GetProfileFolder()}{registrySection}{StringTable.GetString(-489480422)}{productKey}{StringTable.GetString(-489480422)}{installer.AirlineIcao}{StringTable.GetString(-489473335)}{installer.GetLiveryCode()}{StringTable.GetString(-489473335)}{installer.GetPackage()}{StringTable.GetString(-489473335)}{installer.GetRank()}";
+                regPath = $"{AddonManager.GetProfileFolder()}{registrySection}{ResourceStrings.GetString(-489480422)}{productKey}{ResourceStrings.GetString(-489480422)}{installer.AirlineIcao}{ResourceStrings.GetString(-489473335)}{installer.GetRegistration()}{ResourceStrings.GetString(-489473335)}{installer.GetVariant()}{ResourceStrings.GetString(-489473335)}{installer.GetRevision()}";
             }
 
             string liveryKey = regPath;
             // FlightSimulator2020 always uses the rank-bearing key, whatever regPath chose above.
-            bool flag14 = installer.GetPlatform() == UpdateInfo.TargetPlatform.FlightSimulator2020;
+            bool flag14 = installer.GetPlatform() == PackageBase.SimPlatform.MSFS;
             bool flag15 = flag14;
             bool flag16 = flag15;
             if (flag16)
             {
-                liveryKey = $"{ProductManager.GetProfileFolder()}{registrySection}{StringTable.GetString(-489480422)}{productKey}{StringTable.GetString(-489480422)}{installer.AirlineIcao}{StringTable.GetString(-489473335)}{installer.GetLiveryCode()}{StringTable.GetString(-489473335)}{installer.GetPackage()}{StringTable.GetString(-489473335)}{installer.GetRank()}";
+                liveryKey = $"{AddonManager.GetProfileFolder()}{registrySection}{ResourceStrings.GetString(-489480422)}{productKey}{ResourceStrings.GetString(-489480422)}{installer.AirlineIcao}{ResourceStrings.GetString(-489473335)}{installer.GetRegistration()}{ResourceStrings.GetString(-489473335)}{installer.GetVariant()}{ResourceStrings.GetString(-489473335)}{installer.GetRevision()}";
             }
 
-            string installPath = RegistryHelper.GetRegistryString(liveryKey, StringTable.GetString(-489446025));
+            string installPath = RegistryHelper.ReadRegistryString(liveryKey, ResourceStrings.GetString(-489446025));
             // This is only filled for MSFS, and it is only read in the MSFS delete branch.
             string packageFolder = string.Empty;
             // This runs for every sim type. If FindProduct returns null it throws
             // NullReferenceException, which the outer catch reports as a failed uninstall.
-            string liveryName = GetLiveryName(installer, job.GetState());
+            string liveryName = GetLiveryName(installer, job.GetComponent());
             string configFolder;
             string liveryFolder;
-            bool flag17 = job.GetState().IsMsfs();
+            bool flag17 = job.GetComponent().IsMsfs();
             bool flag18 = !flag17;
             bool flag19 = flag18;
             if (flag19)
             {
-                bool flag20 = installer.GetModel() != ProductManager.AircraftType.Concorde;
+                bool flag20 = installer.GetModel() != AddonManager.AircraftType.Concorde;
                 bool flag21 = flag20;
                 bool flag22 = flag21;
                 if (flag22)
                 {
-                    configFolder = FileUtilities.NormalizePath($"{AppContext.AppContext.GetActiveSimulator().GetInstallFolder()}{StringTable.GetString(-489424853)}{installer.GetModel()}{StringTable.GetString(-489480228)}{installer.GetPackage()}{StringTable.GetString(-489423786)}");
-                    liveryFolder = $"{AppContext.AppContext.GetActiveSimulator().GetInstallFolder()}{StringTable.GetString(-489424853)}{installer.GetModel()}{StringTable.GetString(-489480228)}{installer.GetPackage()}{StringTable.GetString(-489424665)}{installPath}";
+                    configFolder = FileUtilities.NormalizePath($"{AppContext.Current2.GetSelectedSim().GetInstallFolder()}{ResourceStrings.GetString(-489424853)}{installer.GetModel()}{ResourceStrings.GetString(-489480228)}{installer.GetVariant()}{ResourceStrings.GetString(-489423786)}");
+                    liveryFolder = $"{AppContext.Current2.GetSelectedSim().GetInstallFolder()}{ResourceStrings.GetString(-489424853)}{installer.GetModel()}{ResourceStrings.GetString(-489480228)}{installer.GetVariant()}{ResourceStrings.GetString(-489424665)}{installPath}";
                 }
                 else
                 {
-                    configFolder = FileUtilities.NormalizePath($"{AppContext.AppContext.GetActiveSimulator().GetInstallFolder()}{StringTable.GetString(-489426069)}");
-                    liveryFolder = $"{AppContext.AppContext.GetActiveSimulator().GetInstallFolder()}{StringTable.GetString(-489424681)}{installPath}";
+                    configFolder = FileUtilities.NormalizePath($"{AppContext.Current2.GetSelectedSim().GetInstallFolder()}{ResourceStrings.GetString(-489426069)}");
+                    liveryFolder = $"{AppContext.Current2.GetSelectedSim().GetInstallFolder()}{ResourceStrings.GetString(-489424681)}{installPath}";
                 }
             }
             else
             {
-                configFolder = FileUtilities.NormalizePath($"{AppContext.AppContext.GetActiveSimulator().GetPackagesFolder()}{StringTable.GetString(-489424853)}{installer.GetModel()}{StringTable.GetString(-489480228)}{installer.GetPackage()}{StringTable.GetString(-489423786)}");
-                liveryFolder = $"{AppContext.AppContext.GetActiveSimulator().GetPackagesFolder()}{StringTable.GetString(-489424853)}{installer.GetModel()}{StringTable.GetString(-489480228)}{installer.GetPackage()}{StringTable.GetString(-489480228)}{installer.GetSourceName()}{StringTable.GetString(-489424665)}{installPath}";
-                packageFolder = $"{AppContext.AppContext.GetActiveSimulator().GetPackagesFolder()}{StringTable.GetString(-489424853)}{liveryName}{StringTable.GetString(-489480228)}{installer.GetPackage()}{StringTable.GetString(-489480228)}{installer.GetSourceName()}";
+                configFolder = FileUtilities.NormalizePath($"{AppContext.Current2.GetSelectedSim().GetPackagesFolder()}{ResourceStrings.GetString(-489424853)}{installer.GetModel()}{ResourceStrings.GetString(-489480228)}{installer.GetVariant()}{ResourceStrings.GetString(-489423786)}");
+                liveryFolder = $"{AppContext.Current2.GetSelectedSim().GetPackagesFolder()}{ResourceStrings.GetString(-489424853)}{installer.GetModel()}{ResourceStrings.GetString(-489480228)}{installer.GetVariant()}{ResourceStrings.GetString(-489480228)}{installer.GetLatestVersion()}{ResourceStrings.GetString(-489424665)}{installPath}";
+                packageFolder = $"{AppContext.Current2.GetSelectedSim().GetPackagesFolder()}{ResourceStrings.GetString(-489424853)}{liveryName}{ResourceStrings.GetString(-489480228)}{installer.GetVariant()}{ResourceStrings.GetString(-489480228)}{installer.GetLatestVersion()}";
             }
 
             // Normalize before the existence checks so that they and the later Directory.Delete
@@ -184,36 +184,36 @@ internal sealed partial class LiveryInstaller
             liveryFolder = FileUtilities.NormalizePath(liveryFolder);
             // The aircraft config is only edited when this file is present in the livery folder.
             // Without it, the list entry and per-livery file stay in place.
-            bool flag23 = File.Exists(liveryFolder + StringTable.GetString(-489426135));
+            bool flag23 = File.Exists(liveryFolder + ResourceStrings.GetString(-489426135));
             bool flag24 = flag23;
             bool flag25 = flag24;
             if (flag25)
             {
-                bool flag26 = File.Exists(configFolder + StringTable.GetString(-489426169));
+                bool flag26 = File.Exists(configFolder + ResourceStrings.GetString(-489426169));
                 bool flag27 = flag26;
                 bool flag28 = flag27;
                 if (flag28)
                 {
                     // Every line holding the livery code is replaced with an empty string, so any
                     // other line that contains that code is cleared too.
-                    FileUtilities.ReplaceLineContaining(configFolder, installer.GetLiveryCode(), string.Empty, StringTable.GetString(-489426169));
+                    FileUtilities.ReplaceFileLineContaining(configFolder, installer.GetRegistration(), string.Empty, ResourceStrings.GetString(-489426169));
                 }
-                bool flag29 = File.Exists(configFolder + installer.GetLiveryCode() + StringTable.GetString(-489423793));
+                bool flag29 = File.Exists(configFolder + installer.GetRegistration() + ResourceStrings.GetString(-489423793));
                 bool flag30 = flag29;
                 bool flag31 = flag30;
                 if (flag31)
                 {
-                    File.Delete(configFolder + installer.GetLiveryCode() + StringTable.GetString(-489423793));
+                    File.Delete(configFolder + installer.GetRegistration() + ResourceStrings.GetString(-489423793));
                 }
             }
 
             // The stored state is reset before any folder is deleted. If a delete below throws,
             // the entry is already marked uninstalled even though files may remain.
-            string updateKey = ProductManager.GetProfileFolder() + StringTable.GetString(-489487320);
-            RegistryHelper.SetRegistryDword($"{updateKey}{StringTable.GetString(-489480422)}{installer.GetFileName()}{StringTable.GetString(-489480422)}{installer.GetChecksum()}", StringTable.GetString(-489446767), 0);
-            RegistryHelper.SetAndReadRegistryValue($"{updateKey}{StringTable.GetString(-489480422)}{installer.GetFileName()}{StringTable.GetString(-489480422)}{installer.GetChecksum()}", StringTable.GetString(-489479982), StringTable.GetString(-489462785));
+            string updateKey = AddonManager.GetProfileFolder() + ResourceStrings.GetString(-489487320);
+            RegistryHelper.WriteRegistryDword($"{updateKey}{ResourceStrings.GetString(-489480422)}{installer.GetInstallPath()}{ResourceStrings.GetString(-489480422)}{installer.GetSimName()}", ResourceStrings.GetString(-489446767), 0);
+            RegistryHelper.UpdateRegistryValue($"{updateKey}{ResourceStrings.GetString(-489480422)}{installer.GetInstallPath()}{ResourceStrings.GetString(-489480422)}{installer.GetSimName()}", ResourceStrings.GetString(-489479982), ResourceStrings.GetString(-489462785));
 
-            bool flag32 = job.GetState().IsMsfs();
+            bool flag32 = job.GetComponent().IsMsfs();
             bool flag33 = !flag32;
             bool flag34 = flag33;
             if (flag34)
@@ -230,7 +230,7 @@ internal sealed partial class LiveryInstaller
 
                 // The second folder is made by text substitution on liveryFolder. It is only
                 // touched if it exists.
-                string legacyFolder = liveryFolder.Replace(StringTable.GetString(-489478954), StringTable.GetString(-489425933));
+                string legacyFolder = liveryFolder.Replace(ResourceStrings.GetString(-489478954), ResourceStrings.GetString(-489425933));
                 bool flag38 = Directory.Exists(legacyFolder);
                 bool flag39 = flag38;
                 bool flag40 = flag39;
@@ -242,7 +242,7 @@ internal sealed partial class LiveryInstaller
                     }
                     catch (Exception)
                     {
-                        FileLogger.Log(StringTable.GetString(-489425948) + legacyFolder);
+                        Logger.Log(ResourceStrings.GetString(-489425948) + legacyFolder);
                     }
                 }
             }
@@ -264,9 +264,9 @@ internal sealed partial class LiveryInstaller
             bool flag46 = flag45;
             if (flag46)
             {
-                string arg = StringTable.GetString(-489446066) + installer.GetChannel() + StringTable.GetString(-489425972);
+                string arg = ResourceStrings.GetString(-489446066) + installer.GetBuildNumber() + ResourceStrings.GetString(-489425972);
 
-                ToastNotifier.ShowToast(arg, $"{StringTable.GetString(-489446066)}{installer.GetChannel()}{StringTable.GetString(-489424486)}{installer.GetModel()}{StringTable.GetString(-489480075)}{job.GetState().SimName}{StringTable.GetString(-489425988)}", false);
+                ToastNotifier.ShowToast(arg, $"{ResourceStrings.GetString(-489446066)}{installer.GetBuildNumber()}{ResourceStrings.GetString(-489424486)}{installer.GetModel()}{ResourceStrings.GetString(-489480075)}{job.GetComponent().SimName}{ResourceStrings.GetString(-489425988)}", false);
             }
         }
         catch (Exception ex)
@@ -276,27 +276,61 @@ internal sealed partial class LiveryInstaller
             bool flag49 = flag48;
             if (flag49)
             {
-                string arg2 = StringTable.GetString(-489426006) + installer.GetChannel();
+                string arg2 = ResourceStrings.GetString(-489426006) + installer.GetBuildNumber();
 
-                ToastNotifier.ShowToast(arg2, $"{StringTable.GetString(-489426046)}{installer.GetChannel()}{StringTable.GetString(-489424486)}{installer.GetModel()}{StringTable.GetString(-489480075)}{job.GetState().SimName}{StringTable.GetString(-489426311)}", false);
+                ToastNotifier.ShowToast(arg2, $"{ResourceStrings.GetString(-489426046)}{installer.GetBuildNumber()}{ResourceStrings.GetString(-489424486)}{installer.GetModel()}{ResourceStrings.GetString(-489480075)}{job.GetComponent().SimName}{ResourceStrings.GetString(-489426311)}", false);
             }
 
-            var message = StringTable.GetString(-489426340) + ex.Message;
+            var message = ResourceStrings.GetString(-489426340) + ex.Message;
 
-            FileLogger.Log(message);
-            FileLogger.LogMessage($"{StringTable.GetString(-489426340)}{ex}", AppContext.AppContext.GetStoreLayoutEnabled(), false);
+            Logger.Log(message);
+            Logger.Log($"{ResourceStrings.GetString(-489426340)}{ex}", AppContext.Current2.IsSteamInstall(), false);
         }
 
         // This runs after both success and a caught failure, but not after the early returns
         // above.
-        FileLogger.Log($"{StringTable.GetString(-489446066)}{installer.GetChannel()}{StringTable.GetString(-489424486)}{installer.GetModel()}{StringTable.GetString(-489480075)}{job.GetState().SimName}{StringTable.GetString(-489425988)}");
+        Logger.Log($"{ResourceStrings.GetString(-489446066)}{installer.GetBuildNumber()}{ResourceStrings.GetString(-489424486)}{installer.GetModel()}{ResourceStrings.GetString(-489480075)}{job.GetComponent().SimName}{ResourceStrings.GetString(-489425988)}");
     }
 
-    private static string GetLiveryName(AddonInstaller installer, Simulator simulator)
+    /// <summary>
+    /// Deletes the folders that LiveryInstaller2.InstallModular made for this livery, under every
+    /// variant of the product's data path, and returns their names.
+    /// </summary>
+    private static List<string> RemoveModularLiveries(Simulators simulator, Product product, AircraftInstaller2 installer)
     {
-        ProductManager manager = AppContext.AppContext;
-        ProductManager.AircraftType model = installer.GetModel();
-        string liveryName = manager.FindProduct(model, simulator.GetSimType()).LiveryName;
+        List<string> removed = new List<string>();
+        string variantsRoot = FileUtilities.NormalizePath(Path.Combine(PackagePaths.GetPackageDataPath(simulator, product), ResourceStrings.GetString(-489478590), ResourceStrings.GetString(-489478605)));
+        if (!Directory.Exists(variantsRoot))
+        {
+            return removed;
+        }
+        // InstallModular names each folder ending with the airline code and the registration.
+        string suffix = $"{ResourceStrings.GetString(-489480228)}{installer.AirlineIcao}{ResourceStrings.GetString(-489480228)}{installer.GetRegistration()}";
+        foreach (string variantFolder in Directory.GetDirectories(variantsRoot))
+        {
+            string liveriesFolder = FileUtilities.NormalizePath(Path.Combine(variantFolder, ResourceStrings.GetString(-489478162), ResourceStrings.GetString(-489478147)));
+            if (!Directory.Exists(liveriesFolder))
+            {
+                continue;
+            }
+            foreach (string liveryFolder in Directory.GetDirectories(liveriesFolder))
+            {
+                string name = Path.GetFileName(liveryFolder);
+                if (name.EndsWith(suffix, StringComparison.OrdinalIgnoreCase))
+                {
+                    Directory.Delete(liveryFolder, recursive: true);
+                    removed.Add(name);
+                }
+            }
+        }
+        return removed;
+    }
+
+    private static string GetLiveryName(AircraftInstaller2 installer, Simulators simulator)
+    {
+        AddonManager manager = AppContext.Current2;
+        AddonManager.AircraftType model = installer.GetModel();
+        string liveryName = manager.FindProductByAircraftAndSim(model, simulator.GetKind()).LiveryName;
         return liveryName;
     }
 
@@ -304,31 +338,31 @@ internal sealed partial class LiveryInstaller
     /// This clears a whole airline pack for the job's sim. It deletes its folders and resets its
     /// stored entries under profileKey.
     /// </summary>
-    public static void CleanLiveries(SyncJob job)
+    public static void CleanLiveries(ComponentInstaller job)
     {
-        var pack = (AirlinePackInstaller)job.Context();
-        string profileKey = ProductManager.GetProfileFolder() + StringTable.GetString(-489487320);
-        AirlinePackInstaller.AircraftType aircraftType = pack.GetAircraftType();
+        var pack = (AircraftPackage)job.GetProductContext();
+        string profileKey = AddonManager.GetProfileFolder() + ResourceStrings.GetString(-489487320);
+        AircraftPackage.AircraftModel aircraftType = pack.GetModel();
         string productKey = aircraftType.ToString();
         // Subkey name: the ICAO, a separator, then the sim type name. For example, ICAO ABC on
         // MSFS2024 gives ABC, separator, MSFS2024.
-        string text = $"{pack.AirlineIcao}{StringTable.GetString(-489473335)}{job.GetState().GetSimType()}";
+        string text = $"{pack.AirlineIcao}{ResourceStrings.GetString(-489473335)}{job.GetComponent().GetKind()}";
 
         List<string> list = new List<string>
             {
-                StringTable.GetString(-489426205),
-                StringTable.GetString(-489426255),
-                StringTable.GetString(-489426289),
-                StringTable.GetString(-489425571),
-                StringTable.GetString(-489425642)
+                ResourceStrings.GetString(-489426205),
+                ResourceStrings.GetString(-489426255),
+                ResourceStrings.GetString(-489426289),
+                ResourceStrings.GetString(-489425571),
+                ResourceStrings.GetString(-489425642)
             };
 
         // MSFS keeps the pack in one community folder named by ICAO. Other sims spread it across
         // the subfolders listed above.
-        bool flag = job.GetState().IsMsfs();
+        bool flag = job.GetComponent().IsMsfs();
         if (flag)
         {
-            var prodPath = $"{job.GetState().GetCommunityFolder()}{StringTable.GetString(-489480422)}{pack.AirlineIcao}";
+            var prodPath = $"{job.GetComponent().GetCommunityFolder()}{ResourceStrings.GetString(-489480422)}{pack.AirlineIcao}";
             if (Directory.Exists(prodPath))
             {
                 Directory.Delete(prodPath, recursive: true);
@@ -337,13 +371,13 @@ internal sealed partial class LiveryInstaller
             string text3;
             // MSFS2024 and other MSFS sims store the pack under different product keys, so
             // productKey is replaced here.
-            if (job.GetState().GetSimType() != Simulator.SimType.MSFS2024)
+            if (job.GetComponent().GetKind() != Simulators.SimulatorKind.MSFS2024)
             {
-                text3 = $"{pack.GetAircraftType()}{StringTable.GetString(-489429667)}";
+                text3 = $"{pack.GetModel()}{ResourceStrings.GetString(-489429667)}";
             }
             else
             {
-                text3 = $"{pack.GetAircraftType()}{StringTable.GetString(-489429695)}";
+                text3 = $"{pack.GetModel()}{ResourceStrings.GetString(-489429695)}";
             }
 
             productKey = text3;
@@ -357,17 +391,17 @@ internal sealed partial class LiveryInstaller
                 text4 = string.Empty;
             }
 
-            RegistryHelper.SetRegistryDword(text4, $"{StringTable.GetString(-489429728)}{job.GetState().GetSimType()}", 0);
+            RegistryHelper.WriteRegistryDword(text4, $"{ResourceStrings.GetString(-489429728)}{job.GetComponent().GetKind()}", 0);
 
             if (folder == null)
             {
                 folder = string.Empty;
             }
 
-            RegistryHelper.SetRegistryDword(folder, $"{StringTable.GetString(-489423067)}{job.GetState().GetSimType()}", 0);
+            RegistryHelper.WriteRegistryDword(folder, $"{ResourceStrings.GetString(-489423067)}{job.GetComponent().GetKind()}", 0);
             // On MSFS the value name carries the sim type. The non-MSFS path below writes a fixed
             // name instead.
-            RegistryHelper.WriteRegistryValueWithData(profileKey, productKey, text, $"{StringTable.GetString(-489429711)}{job.GetState().GetSimType()}", StringTable.GetString(-489462785));
+            RegistryHelper.SetRegistryValueAtPath(profileKey, productKey, text, $"{ResourceStrings.GetString(-489429711)}{job.GetComponent().GetKind()}", ResourceStrings.GetString(-489462785));
 
             return;
         }
@@ -376,7 +410,7 @@ internal sealed partial class LiveryInstaller
         // entries must end in a path separator.
         foreach (string text5 in (IEnumerable<string>)list)
         {
-            var text2 = FileUtilities.NormalizePath($"{job.GetState().GetInstallFolder()}{text5}{pack.AirlineIcao}");
+            var text2 = FileUtilities.NormalizePath($"{job.GetComponent().GetInstallFolder()}{text5}{pack.AirlineIcao}");
 
             if (Directory.Exists(text2))
             {
@@ -393,14 +427,14 @@ internal sealed partial class LiveryInstaller
             text7 = string.Empty;
         }
 
-        RegistryHelper.SetRegistryDword(text7, $"{StringTable.GetString(-489429728)}{job.GetState().GetSimType()}", 0);
+        RegistryHelper.WriteRegistryDword(text7, $"{ResourceStrings.GetString(-489429728)}{job.GetComponent().GetKind()}", 0);
 
         if (folder2 == null)
         {
             folder2 = string.Empty;
         }
 
-        RegistryHelper.SetRegistryDword(folder2, $"{StringTable.GetString(-489423067)}{job.GetState().GetSimType()}", 0);
-        RegistryHelper.WriteRegistryValueWithData(profileKey, productKey, text, StringTable.GetString(-489479982), StringTable.GetString(-489462785));
+        RegistryHelper.WriteRegistryDword(folder2, $"{ResourceStrings.GetString(-489423067)}{job.GetComponent().GetKind()}", 0);
+        RegistryHelper.SetRegistryValueAtPath(profileKey, productKey, text, ResourceStrings.GetString(-489479982), ResourceStrings.GetString(-489462785));
     }
 }

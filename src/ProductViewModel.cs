@@ -96,7 +96,7 @@ public sealed class ProductViewModel : ViewModelBase
             if (iconSource != value)
             {
                 iconSource = value;
-                __n4db68b40b72321c4b1f59de1(ResourceStrings.GetString(-489431604));
+                OnPropertyChanged(ResourceStrings.GetString(-489431604));
             }
         }
     }
@@ -199,7 +199,7 @@ public sealed class ProductViewModel : ViewModelBase
         packageInfo.SetFileName(ResourceStrings.GetString(-489446066) + product.GetBuildNumber() + ResourceStrings.GetString(-489480228) + product.GetPackType() + ResourceStrings.GetString(-489452553) + AppContext.Current2.GetSelectedSim().SimName);
         // Auto packs are cast to AircraftInstaller2 and take the extra flag. Other packs are cast
         // to AircraftPackage. A product of any other type makes the cast throw.
-        if (product.GetPackType() == AddonManager.ContentKind.Auto)
+        if (product.GetPackType() == AddonManager.ContentKind.Livery)
         {
             ComponentInstaller installer = new ComponentInstaller((AircraftInstaller2)product, AppContext.Current2.GetSelectedSim(), packageInfo, Product.ActionKind.Uninstall, this, true);
             installer.SetAction(Product.ActionKind.Uninstall);
@@ -248,7 +248,7 @@ public sealed class ProductViewModel : ViewModelBase
         PackageInfo packageInfo = new PackageInfo();
         // The job file name joins the build number, pack type and selected simulator name.
         packageInfo.SetFileName(ResourceStrings.GetString(-489431967) + product.GetBuildNumber() + ResourceStrings.GetString(-489480228) + product.GetPackType() + ResourceStrings.GetString(-489452553) + AppContext.Current2.GetSelectedSim().SimName);
-        if (product.GetPackType() == AddonManager.ContentKind.Auto)
+        if (product.GetPackType() == AddonManager.ContentKind.Livery)
         {
             ComponentInstaller installer = new ComponentInstaller((AircraftInstaller2)product, AppContext.Current2.GetSelectedSim(), packageInfo, Product.ActionKind.Install, this, true);
             installer.SetAction(Product.ActionKind.Install);
@@ -548,7 +548,7 @@ public sealed class ProductViewModel : ViewModelBase
             if (product != value)
             {
                 product = value;
-                __n4db68b40b72321c4b1f59de1(ResourceStrings.GetString(-489431080));
+                OnPropertyChanged(ResourceStrings.GetString(-489431080));
             }
         }
     }
@@ -564,7 +564,7 @@ public sealed class ProductViewModel : ViewModelBase
             if (taskUnderway != value)
             {
                 taskUnderway = value;
-                __n4db68b40b72321c4b1f59de1(ResourceStrings.GetString(-489431093));
+                OnPropertyChanged(ResourceStrings.GetString(-489431093));
             }
         }
     }
@@ -583,7 +583,7 @@ public sealed class ProductViewModel : ViewModelBase
             if (product.GetBuildNumber() != value)
             {
                 product.SetBuildNumber(value);
-                __n4db68b40b72321c4b1f59de1(ResourceStrings.GetString(-489431130));
+                OnPropertyChanged(ResourceStrings.GetString(-489431130));
             }
         }
     }
@@ -599,7 +599,7 @@ public sealed class ProductViewModel : ViewModelBase
             if (aircraftUiType != value)
             {
                 aircraftUiType = value;
-                __n4db68b40b72321c4b1f59de1(ResourceStrings.GetString(-489431148));
+                OnPropertyChanged(ResourceStrings.GetString(-489431148));
             }
         }
     }
@@ -615,7 +615,7 @@ public sealed class ProductViewModel : ViewModelBase
             if (configuration != value)
             {
                 configuration = value;
-                __n4db68b40b72321c4b1f59de1(ResourceStrings.GetString(-489431167));
+                OnPropertyChanged(ResourceStrings.GetString(-489431167));
             }
         }
     }
@@ -631,7 +631,7 @@ public sealed class ProductViewModel : ViewModelBase
             if (isVerified != value)
             {
                 isVerified = value;
-                __n4db68b40b72321c4b1f59de1(ResourceStrings.GetString(-489431427));
+                OnPropertyChanged(ResourceStrings.GetString(-489431427));
             }
         }
     }
@@ -647,7 +647,7 @@ public sealed class ProductViewModel : ViewModelBase
             if (updateText != value)
             {
                 updateText = value;
-                __n4db68b40b72321c4b1f59de1(ResourceStrings.GetString(-489431684));
+                OnPropertyChanged(ResourceStrings.GetString(-489431684));
             }
         }
     }
@@ -663,7 +663,7 @@ public sealed class ProductViewModel : ViewModelBase
             if (titleFontSize != value)
             {
                 titleFontSize = value;
-                __n4db68b40b72321c4b1f59de1(ResourceStrings.GetString(-489431446));
+                OnPropertyChanged(ResourceStrings.GetString(-489431446));
             }
         }
     }
@@ -679,7 +679,7 @@ public sealed class ProductViewModel : ViewModelBase
             if (imageSource != value)
             {
                 imageSource = value;
-                __n4db68b40b72321c4b1f59de1(ResourceStrings.GetString(-489432434));
+                OnPropertyChanged(ResourceStrings.GetString(-489432434));
             }
         }
     }
@@ -695,7 +695,7 @@ public sealed class ProductViewModel : ViewModelBase
             if (acctIcon != value)
             {
                 acctIcon = value;
-                __n4db68b40b72321c4b1f59de1(ResourceStrings.GetString(-489431482));
+                OnPropertyChanged(ResourceStrings.GetString(-489431482));
             }
         }
     }
@@ -711,7 +711,7 @@ public sealed class ProductViewModel : ViewModelBase
             if (actText != value)
             {
                 actText = value;
-                __n4db68b40b72321c4b1f59de1(ResourceStrings.GetString(-489431479));
+                OnPropertyChanged(ResourceStrings.GetString(-489431479));
             }
         }
     }
@@ -727,7 +727,7 @@ public sealed class ProductViewModel : ViewModelBase
             if (actVisibility != value)
             {
                 actVisibility = value;
-                __n4db68b40b72321c4b1f59de1(ResourceStrings.GetString(-489431493));
+                OnPropertyChanged(ResourceStrings.GetString(-489431493));
             }
         }
     }
@@ -743,7 +743,7 @@ public sealed class ProductViewModel : ViewModelBase
             if (installButtonVisibility != value)
             {
                 installButtonVisibility = value;
-                __n4db68b40b72321c4b1f59de1(ResourceStrings.GetString(-489431529));
+                OnPropertyChanged(ResourceStrings.GetString(-489431529));
             }
         }
     }
@@ -759,7 +759,7 @@ public sealed class ProductViewModel : ViewModelBase
             if (infoVisibility != value)
             {
                 infoVisibility = value;
-                __n4db68b40b72321c4b1f59de1(ResourceStrings.GetString(-489431543));
+                OnPropertyChanged(ResourceStrings.GetString(-489431543));
             }
         }
     }
@@ -775,7 +775,7 @@ public sealed class ProductViewModel : ViewModelBase
             if (currentVersion != value)
             {
                 currentVersion = value;
-                __n4db68b40b72321c4b1f59de1(ResourceStrings.GetString(-489431326));
+                OnPropertyChanged(ResourceStrings.GetString(-489431326));
             }
         }
     }
@@ -791,7 +791,7 @@ public sealed class ProductViewModel : ViewModelBase
             if (author != value)
             {
                 author = value;
-                __n4db68b40b72321c4b1f59de1(ResourceStrings.GetString(-489444920));
+                OnPropertyChanged(ResourceStrings.GetString(-489444920));
             }
         }
     }
@@ -807,7 +807,7 @@ public sealed class ProductViewModel : ViewModelBase
             if (serverVersion != value)
             {
                 serverVersion = value;
-                __n4db68b40b72321c4b1f59de1(ResourceStrings.GetString(-489431329));
+                OnPropertyChanged(ResourceStrings.GetString(-489431329));
             }
         }
     }
@@ -827,7 +827,7 @@ public sealed class ProductViewModel : ViewModelBase
             if (product.DownloadUrl != value)
             {
                 product.DownloadUrl = value;
-                __n4db68b40b72321c4b1f59de1(ResourceStrings.GetString(-489449663));
+                OnPropertyChanged(ResourceStrings.GetString(-489449663));
             }
         }
     }
@@ -846,7 +846,7 @@ public sealed class ProductViewModel : ViewModelBase
             if (product.GetReleaseNote() != value)
             {
                 product.SetReleaseNote(value);
-                __n4db68b40b72321c4b1f59de1(ResourceStrings.GetString(-489431349));
+                OnPropertyChanged(ResourceStrings.GetString(-489431349));
             }
         }
     }
@@ -862,7 +862,7 @@ public sealed class ProductViewModel : ViewModelBase
             if (buttonBackgroundColor != value)
             {
                 buttonBackgroundColor = value;
-                __n4db68b40b72321c4b1f59de1(ResourceStrings.GetString(-489431364));
+                OnPropertyChanged(ResourceStrings.GetString(-489431364));
             }
         }
     }
@@ -878,7 +878,7 @@ public sealed class ProductViewModel : ViewModelBase
             if (airlineIcao != value)
             {
                 airlineIcao = value;
-                __n4db68b40b72321c4b1f59de1(ResourceStrings.GetString(-489449739));
+                OnPropertyChanged(ResourceStrings.GetString(-489449739));
             }
         }
     }
@@ -894,7 +894,7 @@ public sealed class ProductViewModel : ViewModelBase
             if (airlineIata != value)
             {
                 airlineIata = value;
-                __n4db68b40b72321c4b1f59de1(ResourceStrings.GetString(-489431408));
+                OnPropertyChanged(ResourceStrings.GetString(-489431408));
             }
         }
     }
@@ -910,7 +910,7 @@ public sealed class ProductViewModel : ViewModelBase
             if (buttonText != value)
             {
                 buttonText = value;
-                __n4db68b40b72321c4b1f59de1(ResourceStrings.GetString(-489431410));
+                OnPropertyChanged(ResourceStrings.GetString(-489431410));
             }
         }
     }

@@ -336,14 +336,14 @@ internal sealed class LiveryBrowserViewModel : ViewModelBase
 		foreach (Product item in a)
 		{
 			product = item;
-			List<AddonManager.AircraftType> types = product.GetAircraftTypes();
+			List<AddonManager.AircraftType> types = product.GetAircraftGroup();
 			// A modular product with several aircraft types becomes one entry per type, each with
 			// its own display name. Everything else is kept as it is.
 			if (product.IsModular && types.Count > 1)
 			{
 				foreach (AddonManager.AircraftType type in types)
 				{
-					observableCollection.Add(product.WithAircraftType(type, GetVariantName(product.UiName, type)));
+					observableCollection.Add(product.CloneFor(type, GetVariantName(product.UiName, type)));
 				}
 			}
 			else
@@ -373,7 +373,7 @@ internal sealed class LiveryBrowserViewModel : ViewModelBase
 	{
 		// Both MSFS and MSFS2024 map to the MSFS platform. Every other simulator uses the default
 		// platform.
-		SimPlatform platform = (AppContext.Current2.GetSelectedSim().GetSimulatorKind() != Simulators.SimulatorKind.MSFS && AppContext.Current2.GetSelectedSim().GetSimulatorKind() != Simulators.SimulatorKind.MSFS2024) ? default(SimPlatform) : SimPlatform.MSFS;
+		PackageBase.SimPlatform platform = (AppContext.Current2.GetSelectedSim().GetKind() != Simulators.SimulatorKind.MSFS && AppContext.Current2.GetSelectedSim().GetKind() != Simulators.SimulatorKind.MSFS2024) ? default(PackageBase.SimPlatform) : PackageBase.SimPlatform.MSFS;
 		if (SelectedAircraft == null && AircraftTypes.Count > 0)
 		{
 			// This goes through the SelectedAircraft setter, which rebuilds engines and refreshes
