@@ -48,7 +48,7 @@ internal sealed partial class LiveryInstaller
             }
 
             string simSuffix = suffix;
-            // For A320Neo2 and A320SL2 on MSFS2024 the product is looked up as A3202 for that sim
+            // For A320Neo and A320SL on MSFS2024 the product is looked up as A320 for that sim
             // type. Every other case uses the installer's own model.
             bool flag2 = installer.GetModel() == AddonManager.AircraftType.A320Neo || installer.GetModel() == AddonManager.AircraftType.A320SL;
             bool flag3 = flag2;

@@ -389,8 +389,9 @@ public sealed class ProductViewModel : ViewModelBase
             {
                 IsVerified = false;
             }
-            // When Configuration is empty, a match sets the bare text. Otherwise the match appends
-            // its own variant.
+            // Cleared on every refresh so tags no longer in the text drop out. When Configuration
+            // is empty, a match sets the bare text. Otherwise the match appends its own variant.
+            Configuration = string.Empty;
             if (product.DownloadUrl.Contains(ResourceStrings.GetString(-489431917)))
             {
                 if (Configuration.Length == 0)
