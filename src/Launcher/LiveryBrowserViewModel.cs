@@ -373,7 +373,7 @@ internal sealed class LiveryBrowserViewModel : ViewModelBase
 	{
 		// Both MSFS and MSFS2024 map to the MSFS platform. Every other simulator uses the default
 		// platform.
-		SimPlatform platform = (AppContext.Current2.GetSelectedSim().GetSimulatorKind() != Simulators.SimulatorKind.MSFS && AppContext.Current2.GetSelectedSim().GetSimulatorKind() != Simulators.SimulatorKind.MSFS2024) ? default(SimPlatform) : SimPlatform.MSFS;
+		PackageBase.SimPlatform platform = (AppContext.Current2.GetSelectedSim().GetKind() != Simulators.SimulatorKind.MSFS && AppContext.Current2.GetSelectedSim().GetKind() != Simulators.SimulatorKind.MSFS2024) ? default(PackageBase.SimPlatform) : PackageBase.SimPlatform.MSFS;
 		if (SelectedAircraft == null && AircraftTypes.Count > 0)
 		{
 			// This goes through the SelectedAircraft setter, which rebuilds engines and refreshes
