@@ -37,7 +37,7 @@ internal sealed partial class LiveryInstaller
             }
 
             string suffix;
-            bool flag = !job.GetComponent().IsMsfs();
+            bool flag = !job.GetComponent().IsPackageBased();
             if (flag)
             {
                 suffix = $"{ResourceStrings.GetString(-489446707)}{job.GetComponent().GetKind()}";
@@ -153,7 +153,7 @@ internal sealed partial class LiveryInstaller
             string liveryName = GetLiveryName(installer, job.GetComponent());
             string configFolder;
             string liveryFolder;
-            bool flag17 = job.GetComponent().IsMsfs();
+            bool flag17 = job.GetComponent().IsPackageBased();
             bool flag18 = !flag17;
             bool flag19 = flag18;
             if (flag19)
@@ -213,7 +213,7 @@ internal sealed partial class LiveryInstaller
             RegistryHelper.WriteRegistryDword($"{updateKey}{ResourceStrings.GetString(-489480422)}{installer.GetInstallPath()}{ResourceStrings.GetString(-489480422)}{installer.GetSimName()}", ResourceStrings.GetString(-489446767), 0);
             RegistryHelper.UpdateRegistryValue($"{updateKey}{ResourceStrings.GetString(-489480422)}{installer.GetInstallPath()}{ResourceStrings.GetString(-489480422)}{installer.GetSimName()}", ResourceStrings.GetString(-489479982), ResourceStrings.GetString(-489462785));
 
-            bool flag32 = job.GetComponent().IsMsfs();
+            bool flag32 = job.GetComponent().IsPackageBased();
             bool flag33 = !flag32;
             bool flag34 = flag33;
             if (flag34)
@@ -359,7 +359,7 @@ internal sealed partial class LiveryInstaller
 
         // MSFS keeps the pack in one community folder named by ICAO. Other sims spread it across
         // the subfolders listed above.
-        bool flag = job.GetComponent().IsMsfs();
+        bool flag = job.GetComponent().IsPackageBased();
         if (flag)
         {
             var prodPath = $"{job.GetComponent().GetCommunityFolder()}{ResourceStrings.GetString(-489480422)}{pack.AirlineIcao}";

@@ -2248,13 +2248,13 @@ namespace Launcher
 			{
 				SetExtraFilter(string.Empty);
 			}
-			// The list is rebuilt from scratch on every load. Entries are split on commas, and
-			// non-integers are logged and dropped, so "3,x,7" gives [3, 7]. Duplicates are kept.
+			// The list is rebuilt from scratch on every load. Entries are split on "|", as SaveDisabledIds writes them, and
+			// non-integers are logged and dropped, so "3|x|7" gives [3, 7]. Duplicates are kept.
 			DisabledIds.Clear();
 			string text6 = FileUtilities.ReadKeyValue("BlockMsgIDs", GetSettingsFilePath());
 			if (!string.IsNullOrEmpty(text6))
 			{
-				string[] array = text6.Split(',');
+				string[] array = text6.Split('|');
 				foreach (string text7 in array)
 				{
 					if (int.TryParse(text7, out var result7))
