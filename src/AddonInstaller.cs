@@ -276,7 +276,7 @@ internal static class AddonInstaller
         packageInfo.SetVersion(version);
         // The local path is derived from the download address. An empty result means there is no
         // place to download to, so the method stops.
-        packageInfo.SetFullPath(CacheCleaner.cdf(packageInfo.GetName()));
+        packageInfo.SetFullPath(CacheCleaner.GetLocalPathForUrl(packageInfo.GetName()));
         if (string.IsNullOrWhiteSpace(packageInfo.GetFullPath()))
         {
             Logger.Log(ResourceStrings.GetString(-489521672) + packageInfo.GetName());
@@ -355,7 +355,7 @@ internal static class AddonInstaller
         // Unlike the product path, the version comes from the component's context and not from the
         // server response, so it is not parsed or checked here.
         packageInfo.SetVersion(addon.GetProductContext().bog());
-        packageInfo.SetFullPath(CacheCleaner.cdf(packageInfo.GetName()));
+        packageInfo.SetFullPath(CacheCleaner.GetLocalPathForUrl(packageInfo.GetName()));
         if (string.IsNullOrWhiteSpace(packageInfo.GetFullPath()))
         {
             Logger.Log(ResourceStrings.GetString(-489522288) + packageInfo.GetName());

@@ -15,7 +15,9 @@ public sealed class AuthenticationRunner
         error = "";
         try
         {
-            if (new LicenseManager(email).ValidateLicense(locator.GetExePath(), activated, licensed, ref needsActivation, ref error))
+            // The return value alone never means the licence is valid; IsValid decides.
+            LicenseManager licenseManager = new LicenseManager(email);
+            if (licenseManager.ValidateLicense(locator.GetExePath(), activated, licensed, ref needsActivation, ref error) && licenseManager.IsValid())
             {
                 error = "";
                 return 1;

@@ -113,7 +113,7 @@ public sealed class ComponentInstaller : InstallerBase
                 Logger.Log($"{ResourceStrings.GetString(-489522305)}{GetProductContext().GetBuildNumber()}{ResourceStrings.GetString(-489452553)}{GetComponent().SimName}{ResourceStrings.GetString(-489478327)}{ex.Message}");
                 // The full exception text is logged with the debug-mode flag, separately from the
                 // short message above.
-                Logger.Log($"{ResourceStrings.GetString(-489426868)}{ex}", AppContext.Current2.IsDebugMode(), false);
+                Logger.Log($"{ResourceStrings.GetString(-489426868)}{ex}", AppContext.Current2.IsSteamInstall(), false);
             }
         }).Wait();
     }

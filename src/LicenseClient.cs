@@ -415,7 +415,7 @@ internal sealed class LicenseClient
                 // The login command is excluded here and on the credential retry below. TryLogin
                 // itself goes through Request, so a failed login would otherwise start another
                 // login.
-                if (command != ResourceStrings.GetString(-489466814) && CacheCleaner.ccv(out string username, out string password))
+                if (command != ResourceStrings.GetString(-489466814) && CacheCleaner.TryGetSavedCredentials(out string username, out string password))
                 {
                     TryLogin(username, password);
                 }
@@ -424,7 +424,7 @@ internal sealed class LicenseClient
         }
         // This is a second recovery path for a different error string. It re-sends only when
         // cached credentials exist and TryLogin succeeds.
-        if (needsSession && response == ResourceStrings.GetString(-489467898) && command != ResourceStrings.GetString(-489466814) && CacheCleaner.ccv(out string cachedUser, out string cachedPassword) && TryLogin(cachedUser, cachedPassword))
+        if (needsSession && response == ResourceStrings.GetString(-489467898) && command != ResourceStrings.GetString(-489466814) && CacheCleaner.TryGetSavedCredentials(out string cachedUser, out string cachedPassword) && TryLogin(cachedUser, cachedPassword))
         {
             Logger.Log(ResourceStrings.GetString(-489466808), AppContext.Current2?.IsSteamInstall() ?? false, false);
             response = SendEncrypted(query + ResourceStrings.GetString(-489467817) + AppContext.Current2?.GetLocale(), command, serverOverride);
@@ -559,7 +559,7 @@ internal sealed class LicenseClient
             // a new one. Login is tried only if that succeeds and cached credentials are found.
             AppContext.Current2.SetLocale(null);
         }
-        if (CreateSessionLocked() && CacheCleaner.ccv(out string username, out string password))
+        if (CreateSessionLocked() && CacheCleaner.TryGetSavedCredentials(out string username, out string password))
         {
             TryLogin(username, password);
         }

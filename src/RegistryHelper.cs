@@ -61,7 +61,7 @@ internal sealed class RegistryHelper
         {
             Logger.Log($"读取注册表 {parentKey} 值 {valueName} 出错: {ex.Message}");
             // If Current2 is null, false is passed for the second argument.
-            Logger.Log(ex.ToString(), AppContext.Current2?.gph() ?? false, false);
+            Logger.Log(ex.ToString(), AppContext.Current2?.IsSteamInstall() ?? false, false);
             return null;
         }
     }
@@ -140,7 +140,7 @@ internal sealed class RegistryHelper
     catch (Exception ex)
     {
         Logger.Log($"读取注册表 {parentKey}\\{valueName} 作为 bool 出错: {ex.Message}");
-        Logger.Log(ex.ToString(), AppContext.Current2?.gph() ?? false, false);
+        Logger.Log(ex.ToString(), AppContext.Current2?.IsSteamInstall() ?? false, false);
         return false;
     }
 }
@@ -220,7 +220,7 @@ internal sealed class RegistryHelper
         catch (Exception ex)
         {
             Logger.Log($"无法创建或打开键: {parentKey}\\{subKeyName}\n{ex.Message}");
-            Logger.Log(ex.ToString(), AppContext.Current2?.gph() ?? false, false);
+            Logger.Log(ex.ToString(), AppContext.Current2?.IsSteamInstall() ?? false, false);
             return null;
         }
     }
@@ -286,7 +286,7 @@ internal sealed class RegistryHelper
         catch (Exception ex)
         {
             Logger.Log($"无法创建或打开键: {parentKey}\\{subKeyName}\n{ex.Message}");
-            Logger.Log(ex.ToString(), AppContext.Current2?.gph() ?? false, false);
+            Logger.Log(ex.ToString(), AppContext.Current2?.IsSteamInstall() ?? false, false);
             return null;
         }
     }
@@ -451,7 +451,7 @@ internal sealed class RegistryHelper
         catch (Exception ex)
         {
             Logger.Log(ResourceStrings.GetString(-489506793) + ex.Message);
-            Logger.Log(ex.ToString(), AppContext.Current2?.gph() ?? false, false);
+            Logger.Log(ex.ToString(), AppContext.Current2?.IsSteamInstall() ?? false, false);
         }
 
         return results;
@@ -511,7 +511,7 @@ internal sealed class RegistryHelper
         catch (Exception ex)
         {
             Logger.Log($"写入注册表失败: {ex.Message}");
-            Logger.Log(ex.ToString(), AppContext.Current2?.gph() ?? false, false);
+            Logger.Log(ex.ToString(), AppContext.Current2?.IsSteamInstall() ?? false, false);
         }
     }
 
@@ -579,7 +579,7 @@ internal sealed class RegistryHelper
         catch (Exception ex)
         {
             Logger.Log(ResourceStrings.GetString(-489506534) + ex.Message);
-            Logger.Log(ex.ToString(), AppContext.Current2?.gph() ?? false, false);
+            Logger.Log(ex.ToString(), AppContext.Current2?.IsSteamInstall() ?? false, false);
         }
     }
 
@@ -641,7 +641,7 @@ internal sealed class RegistryHelper
         catch (Exception ex)
         {
             Logger.Log($"写入注册表失败: {ex.Message}");
-            Logger.Log(ex.ToString(), AppContext.Current2?.gph() ?? false, false);
+            Logger.Log(ex.ToString(), AppContext.Current2?.IsSteamInstall() ?? false, false);
         }
     }
 
@@ -703,7 +703,7 @@ internal sealed class RegistryHelper
         catch (Exception ex)
         {
             Logger.Log($"写入注册表失败: {ex.Message}");
-            Logger.Log(ex.ToString(), AppContext.Current2?.gph() ?? false, false);
+            Logger.Log(ex.ToString(), AppContext.Current2?.IsSteamInstall() ?? false, false);
         }
     }
 
@@ -758,7 +758,7 @@ internal sealed class RegistryHelper
         catch (Exception ex)
         {
             Logger.Log($"设置注册表键 {folder}\\{typeName} 失败。\n{ex.Message}");
-            Logger.Log(ex.ToString(), AppContext.Current2?.gph() ?? false, false);
+            Logger.Log(ex.ToString(), AppContext.Current2?.IsSteamInstall() ?? false, false);
             return null;
         }
     }
@@ -801,7 +801,7 @@ internal sealed class RegistryHelper
             Logger.Log(ResourceStrings.GetString(-489506561) + sourcePath
                 + ResourceStrings.GetString(-489468353) + targetPath
                 + ResourceStrings.GetString(-489478327) + ex.Message);
-            Logger.Log(ex.ToString(), AppContext.Current2?.gph() ?? false, false);
+            Logger.Log(ex.ToString(), AppContext.Current2?.IsSteamInstall() ?? false, false);
         }
     }
 

@@ -569,7 +569,7 @@ internal sealed class TrafficReport
     File.WriteAllText(path, stringBuilder.ToString());
 
     // The path is logged as given, relative or absolute, after the file has been written.
-    Logger.Log(ResourceStrings.GetString(-489446895) + path, AppContext.Current2.gph(), false);
+    Logger.Log(ResourceStrings.GetString(-489446895) + path, AppContext.Current2.IsSteamInstall(), false);
   }
 
   /// <summary>

@@ -829,6 +829,31 @@ namespace Launcher
 			availabilityState = a;
 		}
 
+		/// <summary>
+		/// The server SecureFetcher connects to; empty until the default is taken.
+		/// </summary>
+		public string MailServer { get; set; }
+
+		private string emailToSendThrough;
+
+		/// <summary>
+		/// A server set to carry plain messages instead of MailServer; null when none is set.
+		/// </summary>
+		public string GetEmailToSendThrough()
+		{
+			return emailToSendThrough;
+		}
+
+		public void SetEmailToSendThrough(string a)
+		{
+			emailToSendThrough = a;
+		}
+
+		public string GetDefaultMailServer()
+		{
+			return ResourceStrings.GetString(-489463915);
+		}
+
 		public PackageUpdater GetSettings()
 		{
 			return settings;
@@ -2316,7 +2341,7 @@ namespace Launcher
 			{
 				try
 				{
-					CacheCleaner.cct(ForumUsername, SecretProtector.UnprotectString(ForumPassword));
+					CacheCleaner.CheckForumLogin(ForumUsername, SecretProtector.UnprotectString(ForumPassword));
 				}
 				catch (Exception ex)
 				{

@@ -871,7 +871,7 @@ namespace Launcher
                         {
                             // Each simulator kind has two cases, split on whether its source is
                             // Single. For a non-Single source, Store syncs the secondary files,
-                            // SteamV1 syncs the primary files, and any other source syncs nothing.
+                            // Steam syncs the primary files, and any other source syncs nothing.
                             // Simulator kinds other than these two match no case.
                             case Simulators.SimulatorKind.MSFS when AppContext.Current2.GetPrimarySource() != AddonManager.InstallSource.Single:
                             {
@@ -880,7 +880,7 @@ namespace Launcher
                                     InstallManager.SyncSecondaryFiles(InstallManager.InstallChannel.Msfs2020, AppContext.Current2.IsRefreshing());
                                 }
 
-                                if (AppContext.Current2.GetPrimarySource() == AddonManager.InstallSource.SteamV1)
+                                if (AppContext.Current2.GetPrimarySource() == AddonManager.InstallSource.Steam)
                                 {
                                     InstallManager.SyncPrimaryFiles(InstallManager.InstallChannel.Msfs2020, AppContext.Current2.IsRefreshing());
                                 }
@@ -899,7 +899,7 @@ namespace Launcher
                                     InstallManager.SyncSecondaryFiles(InstallManager.InstallChannel.Msfs2024, AppContext.Current2.IsRefreshing());
                                 }
 
-                                if (AppContext.Current2.GetStoreSource() == AddonManager.InstallSource.SteamV1)
+                                if (AppContext.Current2.GetStoreSource() == AddonManager.InstallSource.Steam)
                                 {
                                     InstallManager.SyncPrimaryFiles(InstallManager.InstallChannel.Msfs2024, AppContext.Current2.IsRefreshing());
                                 }

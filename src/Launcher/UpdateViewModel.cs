@@ -236,7 +236,7 @@ namespace Launcher
 			}
 			if (!AppContext.Current2.OfflineMode)
 			{
-				AppContext.Current2.GetSettings().Save();
+				AppContext.Current2.GetSettings().CheckForUpdates();
 			}
 			if (!AppContext.Current2.OfflineMode)
 			{
@@ -348,14 +348,14 @@ namespace Launcher
 						if (AppContext.Current2.MsfsSimulator.IsAutoSyncEnabled())
 						{
 							// Single runs the full sync, Store syncs the secondary files and
-							// Public the primary files. Any other source syncs nothing.
+							// Steam the primary files. Any other source syncs nothing.
 							if (AppContext.Current2.GetPrimarySource() != AddonManager.InstallSource.Single)
 							{
 								if (AppContext.Current2.GetPrimarySource() == AddonManager.InstallSource.Store)
 								{
 									InstallManager.SyncSecondaryFiles(InstallManager.InstallChannel.Msfs2020, AppContext.Current2.IsRefreshing());
 								}
-								if (AppContext.Current2.GetPrimarySource() == AddonManager.InstallSource.Public)
+								if (AppContext.Current2.GetPrimarySource() == AddonManager.InstallSource.Steam)
 								{
 									InstallManager.SyncPrimaryFiles(InstallManager.InstallChannel.Msfs2020, AppContext.Current2.IsRefreshing());
 								}
@@ -373,7 +373,7 @@ namespace Launcher
 								{
 									InstallManager.SyncSecondaryFiles(InstallManager.InstallChannel.Msfs2024, AppContext.Current2.IsRefreshing());
 								}
-								if (AppContext.Current2.GetStoreSource() == AddonManager.InstallSource.Public)
+								if (AppContext.Current2.GetStoreSource() == AddonManager.InstallSource.Steam)
 								{
 									InstallManager.SyncPrimaryFiles(InstallManager.InstallChannel.Msfs2024, AppContext.Current2.IsRefreshing());
 								}
