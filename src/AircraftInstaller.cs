@@ -439,7 +439,7 @@ internal sealed class AircraftInstaller
         // A failed version fix is logged, and the install continues.
         try
         {
-            CacheCleaner.FixSimVersion(AppContext.Current2.IsRefreshing());
+            CacheCleaner.WriteLocalSimXmlFile(AppContext.Current2.IsRefreshing());
         }
         catch (Exception versionError)
         {

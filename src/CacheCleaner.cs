@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
+using System.Xml.Linq;
 using Launcher;
 using Microsoft.Win32;
 
@@ -203,6 +204,167 @@ public static class CacheCleaner
         {
             Logger.Log(ex.ToString(), AppContext.Current2?.IsSteamInstall() ?? false, false);
             return false;
+        }
+    }
+
+    /// <summary>
+    /// Writes the local simulator XML file (the add-on list the simulator reads at start) for each
+    /// installed simulator that takes one: an entry per product folder in its community folder.
+    /// An existing file is rewritten only when refreshing. Write errors (e.g. a read-only file)
+    /// reach the caller, which logs them.
+    /// </summary>
+    public static void WriteLocalSimXmlFile(bool isRefreshing)
+    {
+        foreach (Simulators simulator in AddonManager.GetSimulators())
+        {
+            if (simulator == null || !simulator.IsInstalled() || !(simulator.GetCreateLocalxmlFile() || simulator.IsPackageBased()))
+            {
+                continue;
+            }
+            DirectoryInfo community = simulator.GetCommunityFolder();
+            if (community == null || !community.Exists)
+            {
+                continue;
+            }
+            FileInfo xmlFile = new FileInfo(Path.Combine(simulator.GetRootFolder().FullName, "add-ons.xml"));
+            if (xmlFile.Exists && !isRefreshing)
+            {
+                continue;
+            }
+            XElement root = new XElement("SimBase.Document", new XAttribute("Type", "AddOnXml"), new XAttribute("version", "4,0"));
+            foreach (DirectoryInfo folder in community.EnumerateDirectories().OrderBy(d => d.Name, StringComparer.OrdinalIgnoreCase))
+            {
+                root.Add(new XElement("AddOn.Component", new XElement("Name", folder.Name), new XElement("Path", folder.FullName)));
+            }
+            if (xmlFile.Exists)
+            {
+                xmlFile.IsReadOnly = false;
+            }
+            new XDocument(new XDeclaration("1.0", "utf-8", null), root).Save(xmlFile.FullName);
+        }
+    }
+
+    /// <summary>
+    /// Refreshes the simulators' market-version record: the local XML file is rewritten for every
+    /// installed simulator so the simulator reads the installed add-on versions again.
+    /// </summary>
+    public static void UpdateMarketVersions()
+    {
+        WriteLocalSimXmlFile(true);
+    }
+
+    /// <summary>Deletes the simulator's shader cache so it is rebuilt with the new add-on (Prepar3D v4-v6).</summary>
+    public static void ClearCache(Simulators simulator)
+    {
+        if (simulator == null || simulator.IsPackageBased() || simulator.GetKind() == Simulators.SimulatorKind.None || simulator.GetKind() == Simulators.SimulatorKind.FSX)
+        {
+            return;
+        }
+        DirectoryInfo shaders = new DirectoryInfo(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Lockheed Martin", "Prepar3D " + simulator.GetKind(), "Shaders"));
+        if (shaders.Exists)
+        {
+            TryDelete(shaders);
+        }
+    }
+
+    /// <summary>Creates the marker file in the simulator's official folder when it is missing.</summary>
+    public static void CreateChangeLog(InstallManager.InstallChannel channel)
+    {
+        WriteMarkerFile(GetSimulator(channel)?.GetOfficialFolder());
+    }
+
+    /// <summary>Creates the marker file in the simulator's community folder when it is missing.</summary>
+    public static void CreateCommunityChangeLog(InstallManager.InstallChannel channel)
+    {
+        WriteMarkerFile(GetSimulator(channel)?.GetCommunityFolder());
+    }
+
+    /// <summary>
+    /// Records (register true) or clears the Remix registration of the aircraft for the simulator
+    /// in the program's profile key.
+    /// </summary>
+    public static void RegisterRemixAircraft(bool register, AddonManager.AircraftType aircraft, Simulators simulator)
+    {
+        RegistryHelper.WriteRegistryDword($"{AddonManager.GetProfileFolder()}{ResourceStrings.GetString(-489539449)}{aircraft}\\{simulator.GetKind()}", "Remix Registered", register ? 1 : 0);
+    }
+
+    /// <summary>
+    /// Deletes the product's livery file (its livery name with the ".cfg" extension) from the
+    /// simulator's livery folder, if there.
+    /// </summary>
+    public static void DeleteLiveryFile(Product product, Simulators simulator)
+    {
+        DirectoryInfo liveryFolder = simulator?.GetLiveryFolder();
+        if (product == null || liveryFolder == null || string.IsNullOrEmpty(product.LiveryName))
+        {
+            return;
+        }
+        string file = Path.Combine(liveryFolder.FullName, product.LiveryName + ".cfg");
+        if (File.Exists(file))
+        {
+            File.Delete(file);
+        }
+    }
+
+    /// <summary>
+    /// Full path of a product file entry (relative to the simulator folder, or absolute). Null
+    /// when the entry is empty or points outside the simulator folder, so callers never delete
+    /// anything else.
+    /// </summary>
+    public static string ResolveFilePath(string entry, Simulators simulator, string simulatorFolderPath, string simulatorName, string registryName)
+    {
+        string root = string.IsNullOrWhiteSpace(simulatorFolderPath) ? simulator?.GetRootFolder()?.FullName : simulatorFolderPath;
+        if (string.IsNullOrWhiteSpace(entry) || string.IsNullOrWhiteSpace(root))
+        {
+            return null;
+        }
+        string fullRoot = Path.TrimEndingDirectorySeparator(Path.GetFullPath(root));
+        string fullPath = Path.GetFullPath(Path.Combine(fullRoot, entry.Trim().TrimStart('\\', '/')));
+        if (!fullPath.StartsWith(fullRoot + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase))
+        {
+            Logger.Log(simulatorName + " " + registryName + ": " + entry);
+            return null;
+        }
+        return fullPath;
+    }
+
+    /// <summary>The client description sent with the server ranking: program name, version and OS.</summary>
+    public static string GetClientInfo()
+    {
+        return $"{AddonManager.AssemblyName} {AppContext.Current2?.GetAppVersion()} ({Environment.OSVersion})";
+    }
+
+    /// <summary>The data servers ranked by latency at start.</summary>
+    public static List<string> GetServerUrls()
+    {
+        return new List<string>
+        {
+            "https://simbrief.com/",
+            "https://mirror-one.example/",
+            "https://mirror-two.example/",
+            "https://mirror-three.example/",
+            "https://mirror-four.example/",
+            "https://mirror-five.example/",
+            "https://mirror-six.example/"
+        };
+    }
+
+    private static Simulators GetSimulator(InstallManager.InstallChannel channel)
+    {
+        return channel == InstallManager.InstallChannel.Msfs2024 ? AppContext.Current2?.Msfs2024Simulator : AppContext.Current2?.MsfsSimulator;
+    }
+
+    private static void WriteMarkerFile(DirectoryInfo folder)
+    {
+        if (folder == null)
+        {
+            return;
+        }
+        Directory.CreateDirectory(folder.FullName);
+        string marker = Path.Combine(folder.FullName, ResourceStrings.GetString(-489479001));
+        if (!File.Exists(marker))
+        {
+            new XDocument(new XElement("ChangeLog", new XAttribute("created", DateTime.UtcNow.ToString("o")))).Save(marker);
         }
     }
 

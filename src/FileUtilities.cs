@@ -447,13 +447,13 @@ internal sealed partial class FileUtilities
             }
 
             shortcut.TargetPath = programPath;
-            if (iconPath != null)
-            {
-                shortcut.IconLocation = iconPath;
-            }
-            else if (iconPath == ResourceStrings.GetString(-489536625))
+            if (iconPath == ResourceStrings.GetString(-489536625))
             {
                 shortcut.IconLocation = ResourceStrings.GetString(-489519102);
+            }
+            else if (iconPath != null)
+            {
+                shortcut.IconLocation = iconPath;
             }
 
             shortcut.Description = description;

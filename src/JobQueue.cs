@@ -124,7 +124,7 @@ public static class JobQueue
             try
             {
                 bool isRefreshing = AppContext.Current2.IsRefreshing();
-                CacheCleaner.ClearProducts(isRefreshing);
+                CacheCleaner.WriteLocalSimXmlFile(isRefreshing);
             }
             catch (Exception ex)
             {
@@ -161,7 +161,7 @@ public static class JobQueue
                     // the folder delete.
                     try
                     {
-                        CacheCleaner.UpdateSchema();
+                        CacheCleaner.UpdateMarketVersions();
                         Logger.Log("Schema Updated");
                     }
                     catch (Exception ex2)
@@ -189,7 +189,7 @@ public static class JobQueue
                     }
                     try
                     {
-                        CacheCleaner.UpdateSchema();
+                        CacheCleaner.UpdateMarketVersions();
                         Logger.Log("Schema Updated");
                     }
                     catch (Exception ex3)

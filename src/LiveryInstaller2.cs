@@ -94,7 +94,7 @@ public sealed class LiveryInstaller2
                     // the package cache is cleared before copying.
                     if (!File.Exists(FileUtilities.CombinePath(AppContext.Current2.GetSelectedSim().GetPackageFolder().FullName, ResourceStrings.GetString(-489479001))))
                     {
-                        CacheCleaner.ClearPackageCache(component.GetComponent().GetCachePath());
+                        CacheCleaner.CreateChangeLog(component.GetComponent().GetCachePath());
                     }
                     // The official folder is copied in only when the package folder does not
                     // already have it, so later installs keep the existing copy.
@@ -357,7 +357,7 @@ public sealed class LiveryInstaller2
                 {
                     if (!File.Exists(FileUtilities.CombinePath(AppContext.Current2.GetSelectedSim().GetCommunityFolder().FullName, ResourceStrings.GetString(-489479001))))
                     {
-                        CacheCleaner.ClearCommunityCache(simulator.GetCachePath());
+                        CacheCleaner.CreateCommunityChangeLog(simulator.GetCachePath());
                     }
                     WriteAircraftConfig(liveryName, aircraft);
                 }

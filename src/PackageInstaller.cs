@@ -539,7 +539,7 @@ public sealed class PackageInstaller
   }
   if (refreshCache && !GetActiveProduct().IsModular)
   {
-   CacheCleaner.cdj(true, product.Aircraft, simInstall);
+   CacheCleaner.RegisterRemixAircraft(true, product.Aircraft, simInstall);
   }
   if (GetActiveProduct().Name != ResourceStrings.GetString(-489462275))
   {
@@ -547,7 +547,7 @@ public sealed class PackageInstaller
   }
   ReportProgress(1, ResourceStrings.GetString(-489545386));
   WriteRegistryEntries(product, simInstall.dee());
-  CacheCleaner.cdh(currentProduct, currentSim);
+  CacheCleaner.DeleteLiveryFile(currentProduct, currentSim);
   string activeName = GetActiveProduct().Name;
   if (activeName == ResourceStrings.GetString(-489551205) || activeName == ResourceStrings.GetString(-489483388))
   {
@@ -558,7 +558,7 @@ public sealed class PackageInstaller
   {
    try
    {
-    CacheCleaner.ced(AppContext.Current2.IsRefreshing());
+    CacheCleaner.WriteLocalSimXmlFile(AppContext.Current2.IsRefreshing());
    }
    catch (Exception ex)
    {
@@ -570,27 +570,27 @@ public sealed class PackageInstaller
   int productType = (int)product.ProdType;
   if (productType == 1 || productType == 2)
   {
-   CacheCleaner.cdk(GetSelectedSimInstall());
+   CacheCleaner.ClearCache(GetSelectedSimInstall());
    if (simInstall.dge() && !product.IsModular && !File.Exists(FileUtilities.CombinePath(AppContext.Current2.GetSelectedSim().dey().FullName, ResourceStrings.GetString(-489479001))))
    {
     if (simInstall.dee() == Simulators.SimulatorKind.MSFS2024)
     {
-     CacheCleaner.ccy((InstallManager.InstallChannel)1);
+     CacheCleaner.CreateChangeLog((InstallManager.InstallChannel)1);
     }
     else if (simInstall.dee() == Simulators.SimulatorKind.MSFS)
     {
-     CacheCleaner.ccy((InstallManager.InstallChannel)0);
+     CacheCleaner.CreateChangeLog((InstallManager.InstallChannel)0);
     }
    }
    if (simInstall.dge() && !product.IsModular && !File.Exists(FileUtilities.CombinePath(AppContext.Current2.GetSelectedSim().dew().FullName, ResourceStrings.GetString(-489479001))))
    {
     if (simInstall.dee() == Simulators.SimulatorKind.MSFS)
     {
-     CacheCleaner.ccx((InstallManager.InstallChannel)0);
+     CacheCleaner.CreateCommunityChangeLog((InstallManager.InstallChannel)0);
     }
     else if (simInstall.dee() == Simulators.SimulatorKind.MSFS2024)
     {
-     CacheCleaner.ccx((InstallManager.InstallChannel)1);
+     CacheCleaner.CreateCommunityChangeLog((InstallManager.InstallChannel)1);
     }
    }
   }
@@ -1453,7 +1453,7 @@ public sealed class PackageInstaller
  }
 
  /// <summary>
- /// Entries containing the skip string are never deleted. Paths that cdi cannot resolve are only
+ /// Entries containing the skip string are never deleted. Paths that ResolveFilePath cannot resolve are only
  /// logged. After each delete, empty folders around it are pruned, even when the file was already
  /// gone.
  /// </summary>
@@ -1472,7 +1472,7 @@ public sealed class PackageInstaller
    {
     continue;
    }
-   string text2 = CacheCleaner.cdi(text.Split('|')[0], currentSim, simDirectory, currentSim.dee().ToString(), currentProduct.RegistryName);
+   string text2 = CacheCleaner.ResolveFilePath(text.Split('|')[0], currentSim, simDirectory, currentSim.dee().ToString(), currentProduct.RegistryName);
    if (text2 != null)
    {
     list.Add(text2);

@@ -1025,7 +1025,7 @@ namespace Launcher
 			EnsureSingleInstance();
 			EnsureSettingsFile();
 			LoadSettings();
-			CacheCleaner.cdc();
+			CacheCleaner.CleanPmsFiles();
 			LoadCrewCode();
 			LoadPendingSettings();
 			LoadUtilsSettings();
@@ -2529,14 +2529,14 @@ namespace Launcher
 			string hostName;
 			string text;
 			List<string> list;
-			string clientInfo = CacheCleaner.cej();
+			string clientInfo = CacheCleaner.GetClientInfo();
 			Logger.Log("SERVERS CLIENT : " + clientInfo);
 			list = new List<string>();
 			LoadStatus = "10.0.2";
 			ServerRegionName = LoadStatus;
 			try
 			{
-				serverList = CacheCleaner.cek() ?? new List<string>();
+				serverList = CacheCleaner.GetServerUrls() ?? new List<string>();
 			}
 			catch (Exception)
 			{

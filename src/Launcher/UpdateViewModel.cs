@@ -338,7 +338,7 @@ namespace Launcher
 						try
 						{
 							// A failed cache clean is only logged. Syncing still goes ahead.
-							CacheCleaner.Clean(AppContext.Current2.IsRefreshing());
+							CacheCleaner.WriteLocalSimXmlFile(AppContext.Current2.IsRefreshing());
 						}
 						catch (Exception ex)
 						{
