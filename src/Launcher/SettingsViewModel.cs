@@ -872,7 +872,7 @@ namespace Launcher
                         {
                             // Each simulator kind has two cases, split on whether its source is
                             // Single. For a non-Single source, Store syncs the secondary files,
-                            // SteamV1 syncs the primary files, and any other source syncs nothing.
+                            // Steam syncs the primary files, and any other source syncs nothing.
                             // Simulator kinds other than these two match no case.
                             case Simulators.SimulatorKind.MSFS when AppContext.Current2.GetPrimarySource() != AddonManager.InstallSource.Single:
                             {

@@ -236,7 +236,7 @@ namespace Launcher
 			}
 			if (!AppContext.Current2.OfflineMode)
 			{
-				AppContext.Current2.GetSettings().Save();
+				AppContext.Current2.GetSettings().CheckForUpdates();
 			}
 			if (!AppContext.Current2.OfflineMode)
 			{
@@ -338,7 +338,7 @@ namespace Launcher
 						try
 						{
 							// A failed cache clean is only logged. Syncing still goes ahead.
-							CacheCleaner.Clean(AppContext.Current2.IsRefreshing());
+							CacheCleaner.WriteLocalSimXmlFile(AppContext.Current2.IsRefreshing());
 						}
 						catch (Exception ex)
 						{
@@ -348,14 +348,14 @@ namespace Launcher
 						if (AppContext.Current2.MsfsSimulator.IsAutoSyncEnabled())
 						{
 							// Single runs the full sync, Store syncs the secondary files and
-							// Public the primary files. Any other source syncs nothing.
+							// Steam the primary files. Any other source syncs nothing.
 							if (AppContext.Current2.GetPrimarySource() != AddonManager.InstallSource.Single)
 							{
 								if (AppContext.Current2.GetPrimarySource() == AddonManager.InstallSource.Store)
 								{
 									InstallManager.SyncSecondaryFiles(InstallManager.InstallChannel.Msfs2020, AppContext.Current2.IsRefreshing());
 								}
-								if (AppContext.Current2.GetPrimarySource() == AddonManager.InstallSource.Public)
+								if (AppContext.Current2.GetPrimarySource() == AddonManager.InstallSource.Steam)
 								{
 									InstallManager.SyncPrimaryFiles(InstallManager.InstallChannel.Msfs2020, AppContext.Current2.IsRefreshing());
 								}
@@ -373,7 +373,7 @@ namespace Launcher
 								{
 									InstallManager.SyncSecondaryFiles(InstallManager.InstallChannel.Msfs2024, AppContext.Current2.IsRefreshing());
 								}
-								if (AppContext.Current2.GetStoreSource() == AddonManager.InstallSource.Public)
+								if (AppContext.Current2.GetStoreSource() == AddonManager.InstallSource.Steam)
 								{
 									InstallManager.SyncPrimaryFiles(InstallManager.InstallChannel.Msfs2024, AppContext.Current2.IsRefreshing());
 								}
