@@ -277,7 +277,7 @@ internal sealed partial class SimLauncher
         {
             try
             {
-                // Store cleans the secondary install, Public cleans the primary, and Single runs the
+                // Store cleans the secondary install, Steam cleans the primary, and Single runs the
                 // full cleanup. Any other source value cleans nothing but still restarts the
                 // worker.
                 if (AppContext.Current2.GetPrimarySource() != AddonManager.InstallSource.Single)
@@ -287,7 +287,7 @@ internal sealed partial class SimLauncher
                         InstallManager.SyncSecondaryFiles(InstallManager.InstallChannel.Msfs2020, AppContext.Current2.IsRefreshing());
                     }
 
-                    if (AppContext.Current2.GetPrimarySource() == AddonManager.InstallSource.Public)
+                    if (AppContext.Current2.GetPrimarySource() == AddonManager.InstallSource.Steam)
                     {
                         InstallManager.SyncPrimaryFiles(InstallManager.InstallChannel.Msfs2020, AppContext.Current2.IsRefreshing());
                     }
@@ -327,7 +327,7 @@ internal sealed partial class SimLauncher
                         InstallManager.SyncSecondaryFiles(InstallManager.InstallChannel.Msfs2024, AppContext.Current2.IsRefreshing());
                     }
 
-                    if (AppContext.Current2.GetStoreSource() == AddonManager.InstallSource.Public)
+                    if (AppContext.Current2.GetStoreSource() == AddonManager.InstallSource.Steam)
                     {
                         InstallManager.SyncPrimaryFiles(InstallManager.InstallChannel.Msfs2024, AppContext.Current2.IsRefreshing());
                     }
