@@ -3,14 +3,12 @@ using System.Text;
 using System.Security.Cryptography;
 
 namespace Launcher {
-    public sealed class CleanupWindow : System.Windows.Window, System.Windows.Markup.IComponentConnector, System.Windows.Markup.IStyleConnector {
+    public sealed partial class CleanupWindow : System.Windows.Window, System.Windows.Markup.IComponentConnector, System.Windows.Markup.IStyleConnector {
         private System.Collections.ObjectModel.ObservableCollection<Product> products;
         private bool confirmed;
         private bool removeAllFiles;
         private bool removeAllLiveries;
         private bool removeAllRegistry;
-        internal System.Windows.Controls.ListView ProductListView;
-        private bool contentLoaded;
 
         public CleanupWindow(System.Collections.ObjectModel.ObservableCollection<Product> a) {
             this.InitializeComponent();
@@ -86,7 +84,7 @@ namespace Launcher {
                 .All(p => p.BulkIsInstalled);
             foreach (Product libs in current.Where(p => p.Aircraft == AddonManager.AircraftType.Libs)) {
                 libs.BulkIsInstalled = allInstalled;
-                libs.OnPropertyChanged(ResourceStrings.GetString(-489441885));
+                libs.RaisePropertyChanged(ResourceStrings.GetString(-489441885));
             }
             this.Products = current;
         }
@@ -100,54 +98,6 @@ namespace Launcher {
         {
             this.SetConfirmed(true);
             this.Close();
-        }
-
-        [System.Diagnostics.DebuggerNonUserCode()]
-        [System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "10.0.0.0")]
-        public void InitializeComponent()
-        {
-            if (this.contentLoaded)
-            {
-                return;
-            }
-            this.contentLoaded = true;
-            System.Uri resourceLocater = new System.Uri(ResourceStrings.GetString(-489441891), System.UriKind.Relative);
-            System.Windows.Application.LoadComponent(this, resourceLocater);
-        }
-
-        [System.Diagnostics.DebuggerNonUserCode()]
-        [System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "10.0.0.0")]
-        [System.ComponentModel.EditorBrowsable(System.ComponentModel.EditorBrowsableState.Never)]
-        void System.Windows.Markup.IComponentConnector.Connect(int a, object b)
-        {
-            switch (a)
-            {
-                case 1:
-                    this.ProductListView = ((System.Windows.Controls.ListView)(b));
-                    return;
-                case 3:
-                    ((System.Windows.Controls.Button)(b)).Click += new System.Windows.RoutedEventHandler(this.OnCancelClick);
-                    return;
-                case 4:
-                    ((System.Windows.Controls.Button)(b)).Click += new System.Windows.RoutedEventHandler(this.OnConfirmClick);
-                    return;
-                default:
-                    this.contentLoaded = true;
-                    return;
-            }
-        }
-
-        [System.Diagnostics.DebuggerNonUserCode()]
-        [System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "10.0.0.0")]
-        [System.ComponentModel.EditorBrowsable(System.ComponentModel.EditorBrowsableState.Never)]
-        void System.Windows.Markup.IStyleConnector.Connect(int a, object b)
-        {
-            if (a == 2)
-            {
-                System.Windows.Controls.CheckBox checkBox = ((System.Windows.Controls.CheckBox)(b));
-                checkBox.Checked += new System.Windows.RoutedEventHandler(this.OnProductChecked);
-                checkBox.Unchecked += (sender, e) => this.UpdateBulkInstalled();
-            }
         }
     }
 }

@@ -7,19 +7,19 @@ using System.Windows.Media.Imaging;
 using System.Windows.Threading;
 using Microsoft.Xaml.Behaviors;
 
-namespace AddonManager
+namespace Launcher
 {
     /// <summary>
     /// View model for one add-on row. It tracks the product's install state, versions, images and
-    /// button visibility, and turns each button into an InstallJob queued on JobWorker. It
-    /// subscribes to JobWorker cleanup and to the product's Refreshed event, so Detach must be
-    /// called when the row is dropped.
+    /// button visibility, and turns each button into an InstallJob queued on JobQueue. It
+    /// subscribes to JobQueue changes and to the product's Refreshed event, so
+    /// ClearProductListFullViewModel must be called when the row is dropped.
     /// </summary>
-    public sealed class ConfigurationService : ProgressBarBase
+    public sealed class ConfigService : ViewModelBase
     {
         private Visibility installButtonVisibility;
 
-        private AddonPackage product;
+        private Product product;
 
 
         private Visibility readMeButtonVisibility;
@@ -64,11 +64,11 @@ namespace AddonManager
 
         private System.Windows.Media.ImageSource image2;
 
-        public ConfigurationService(AddonPackage package)
+        public ConfigService(Product package)
         {
-            // Registered here and removed only in Detach. Until then, JobWorker and the product
+            // Registered here and removed only in ClearProductListFullViewModel. Until then, JobQueue and the product
             // keep this instance alive and it keeps reacting.
-            JobWorker.AddCleanupHandler(OnCleanupRequested);
+            JobQueue.AddChangedHandler(OnCleanupRequested);
             product = package;
             product.Refreshed += OnProductRefreshed;
             InstallCommand = new RelayCommand(InstallProduct);
@@ -81,7 +81,7 @@ namespace AddonManager
             ConfigureCommand = new RelayCommand(ConfigureProduct);
             // The row's OfflineMode is set to the negation of the application-wide flag. The block
             // below may clear it further.
-            OfflineMode = !AppContext.AppContext.OfflineMode;
+            OfflineMode = !AppContext.Current2.OfflineMode;
             product.UpdateStatus();
             UpdateText = product.UpdateText;
             Image1 = LoadImage(product.HeaderImage1);
@@ -90,7 +90,7 @@ namespace AddonManager
             Margin = new Thickness(0.0, 5.0, 0.0, 5.0);
             // Clears OfflineMode only when the package is unavailable, the app is not offline, and
             // the product is not installed for the current sim.
-            if (!package.IsAvailable && !AppContext.AppContext.OfflineMode)
+            if (!package.IsAvailable && !AppContext.Current2.OfflineMode)
             {
                 var availability = package.IsInstalledForCurrentSim();
                 if (!availability)
@@ -104,15 +104,15 @@ namespace AddonManager
         /// Overrides the base start by resetting the progress bar and logging that the update
         /// report is skipped.
         /// </summary>
-        public override void Start()
+        public override void OnTaskFinished()
         {
             ProgressBarVisibility = Visibility.Hidden;
             ProgressBarValue = 0.0;
             ProgressBarText = string.Empty;
-            FileLogger.LogMessage("Skipping UpdateReport for " + product.UiName + " - Non Flight Sim Products", AppContext.AppContext.GetStoreLayoutEnabled(), false);
+            Logger.Log("Skipping UpdateReport for " + product.UiName + " - Non Flight Sim Products", AppContext.Current2.IsSteamInstall(), false);
         }
 
-        public void Update() { UpdateOrRepair(null); }
+        public void StartUpdate() { UpdateOrRepair(null); }
 
         private void UpdateOrRepair(object parameter)
         {
@@ -121,60 +121,60 @@ namespace AddonManager
             {
                 return;
             }
-            var updateCommandModel = new UpdateInfo2();
-            updateCommandModel.SetManifest(null);
-            updateCommandModel.SetIsRequired(true);
-            updateCommandModel.SetIsInstalled(false);
-            updateCommandModel.SetIsDownloaded(true);
+            var updateCommandModel = new PackageInfo();
+            updateCommandModel.SetName(null);
+            updateCommandModel.SetActive(true);
+            updateCommandModel.SetPinned(false);
+            updateCommandModel.SetLoaded(true);
             updateCommandModel.SetVersion(product.LatestServerVersion);
-            updateCommandModel.SetCurrentRelease(AppContext.AppContext.GetCurrentChannel());
-            updateCommandModel.SetChecksum(product.Name);
-            updateCommandModel.SetIsValid(false);
-            updateCommandModel.SetIsLoaded(false);
-            updateCommandModel.SetIsCompleted(false);
-            updateCommandModel.SetIsCancelled(false);
-            updateCommandModel.SetLocalPath(null);
+            updateCommandModel.SetKind(AppContext.Current2.GetChannel());
+            updateCommandModel.SetFileName(product.Name);
+            updateCommandModel.SetPrimary(false);
+            updateCommandModel.SetOptional(false);
+            updateCommandModel.SetHidden(false);
+            updateCommandModel.SetReadOnly(false);
+            updateCommandModel.SetFullPath(null);
             try
             {
                 // An installed version equal to or newer than the server's gives Repair; only an
                 // older one gives Update. Any exception, such as having no installed version to
                 // compare, also falls back to Repair.
-                if (product.GetSimVersion(AppContext.AppContext.GetActiveSimulator().GetSimType()).CompareTo(product.LatestServerVersion) > 0)
+                if (product.GetSimVersion(AppContext.Current2.GetSelectedSim().GetKind()).CompareTo(product.LatestServerVersion) > 0)
                 {
-                    product.ActionType = AddonPackage.ActionKind.Repair;
+                    product.ActionType = Product.ActionKind.Repair;
                 }
-                else if (product.GetSimVersion(AppContext.AppContext.GetActiveSimulator().GetSimType()).CompareTo(product.LatestServerVersion) == 0)
+                else if (product.GetSimVersion(AppContext.Current2.GetSelectedSim().GetKind()).CompareTo(product.LatestServerVersion) == 0)
                 {
-                    product.ActionType = AddonPackage.ActionKind.Repair;
+                    product.ActionType = Product.ActionKind.Repair;
                 }
                 else
                 {
-                    product.ActionType = AddonPackage.ActionKind.Update;
+                    product.ActionType = Product.ActionKind.Update;
                 }
             }
             catch (Exception ex)
             {
-                product.ActionType = AddonPackage.ActionKind.Repair;
-                FileLogger.Log($"{product.UiName} - {product.SimType} - {ex.Message}");
-                FileLogger.LogMessage(ex.ToString(), AppContext.AppContext.GetStoreLayoutEnabled(), false);
+                product.ActionType = Product.ActionKind.Repair;
+                Logger.Log($"{product.UiName} - {product.SimType} - {ex.Message}");
+                Logger.Log(ex.ToString(), AppContext.Current2.IsSteamInstall(), false);
             }
             // Only Update sets a 2000 maximum; Repair keeps whatever maximum was set before.
-            if (product.ActionType == AddonPackage.ActionKind.Update)
+            if (product.ActionType == Product.ActionKind.Update)
             {
                 ProgressBarMaxValue = 2000.0;
             }
-            JobWorker.Enqueue(new InstallJob(product, AppContext.AppContext.GetActiveSimulator(), updateCommandModel, this));
+            JobQueue.Enqueue(new InstallJob(product, AppContext.Current2.GetSelectedSim(), updateCommandModel, this));
         }
 
         /// <summary>
         /// Uninstalls without asking and keeps neither settings nor liveries.
         /// </summary>
-        public void UninstallProduct(object parameter) { Uninstall(null, showOptions: false, false, false, false); }
+        public void UninstallProduct(object parameter) { StartUninstall(null, showOptions: false, false, false, false); }
 
         public void ConfigureProduct(object parameter)
         {
-            var noticeWindow = new NoticeWindow();
-            noticeWindow.DataContext = new CabinSelectionViewModel();
+            var noticeWindow = new CabinUpdatePolicyDialog();
+            noticeWindow.DataContext = new CabinSettingsViewModel();
             // Centres the dialog over the main window. For example, a main window at Left 100 and
             // Width 1200 with a 400-wide dialog gives Left 100 + (1200 − 400) / 2 = 500.
             noticeWindow.Left = Application.Current.MainWindow.Left + (Application.Current.MainWindow.Width - noticeWindow.Width) / 2.0;
@@ -182,16 +182,16 @@ namespace AddonManager
             noticeWindow.ShowDialog();
         }
 
-        public void Uninstall(object parameter, bool showOptions, bool keepSettings, bool keepLiveries, bool cancelPending)
+        public void StartUninstall(object parameter, bool showOptions, bool keepSettings, bool keepLiveries, bool cancelPending)
         {
-            var updateInfo = new UpdateInfo2();
+            var updateInfo = new PackageInfo();
             // Utility products skip the options dialog and keep neither settings nor liveries.
             if (showOptions)
             {
-                if (product.ProdType == AddonPackage.ProductCategory.Utility)
+                if (product.ProdType == Product.ProductType.Utility)
                 {
-                    updateInfo.SetIsValid(false);
-                    updateInfo.SetIsLoaded(false);
+                    updateInfo.SetPrimary(false);
+                    updateInfo.SetOptional(false);
                 }
                 else
                 {
@@ -203,8 +203,8 @@ namespace AddonManager
                     {
                         // The keep-settings choice travels in IsValid and the keep-liveries choice
                         // in IsLoaded.
-                        updateInfo.SetIsValid(optionsWindow.GetKeepSettings());
-                        updateInfo.SetIsLoaded(optionsWindow.GetKeepLiveries());
+                        updateInfo.SetPrimary(optionsWindow.GetKeepSettings());
+                        updateInfo.SetOptional(optionsWindow.GetKeepLiveries());
                     }
                     else
                     {
@@ -215,16 +215,16 @@ namespace AddonManager
             }
             else
             {
-                updateInfo.SetIsValid(keepSettings);
-                updateInfo.SetIsLoaded(keepLiveries);
-                updateInfo.SetIsCancelled(cancelPending);
+                updateInfo.SetPrimary(keepSettings);
+                updateInfo.SetOptional(keepLiveries);
+                updateInfo.SetReadOnly(cancelPending);
             }
-            updateInfo.SetCurrentRelease(AppContext.AppContext.GetCurrentChannel());
-            updateInfo.SetChecksum(product.Name);
-            updateInfo.SetIsCompleted(false);
-            updateInfo.SetIsCancelled(false);
-            product.ActionType = AddonPackage.ActionKind.Uninstall;
-            JobWorker.Enqueue(new InstallJob(product, AppContext.AppContext.GetActiveSimulator(), updateInfo, this));
+            updateInfo.SetKind(AppContext.Current2.GetChannel());
+            updateInfo.SetFileName(product.Name);
+            updateInfo.SetHidden(false);
+            updateInfo.SetReadOnly(false);
+            product.ActionType = Product.ActionKind.Uninstall;
+            JobQueue.Enqueue(new InstallJob(product, AppContext.Current2.GetSelectedSim(), updateInfo, this));
         }
 
         /// <summary>
@@ -239,14 +239,14 @@ namespace AddonManager
             Task? task = null;
             try
             {
-                if (product.ProdType != AddonPackage.ProductCategory.Utility)
+                if (product.ProdType != Product.ProductType.Utility)
                 {
                     // The package-source dialog appears only for MSFS and MSFS2024, and only when
                     // both config files are found.
-                    if (AppContext.AppContext.GetActiveSimulator().GetSimType() == Simulator.SimType.MSFS || AppContext.AppContext.GetActiveSimulator().GetSimType() == Simulator.SimType.MSFS2024)
+                    if (AppContext.Current2.GetSelectedSim().GetKind() == Simulators.SimulatorKind.MSFS || AppContext.Current2.GetSelectedSim().GetKind() == Simulators.SimulatorKind.MSFS2024)
                     {
-                        var roamingConfig = ModStore.GetRoamingConfigFile();
-                        var packageSource = ModStore.GetPackagesConfigFile();
+                        var roamingConfig = ConfigStore.GetRoamingConfigFile();
+                        var packageSource = ConfigStore.GetPackagesConfigFile();
                         if (roamingConfig != null && packageSource != null)
                         {
                             sourceWindow = new PackageSourceWindow();
@@ -254,29 +254,29 @@ namespace AddonManager
                             sourceWindow.Top = Application.Current.MainWindow.Top + (Application.Current.MainWindow.Height - sourceWindow.Height) / 2.0;
                             sourceWindow.ShowDialog();
 
-                            if (sourceWindow.GetConfirmed() && AppContext.AppContext.GetActiveSimulator().GetSimType() == Simulator.SimType.MSFS)
+                            if (sourceWindow.GetConfirmed() && AppContext.Current2.GetSelectedSim().GetKind() == Simulators.SimulatorKind.MSFS)
                             {
-                                AppContext.AppContext.SaveMsfsSource(sourceWindow.GetSelectedSource());
+                                AppContext.Current2.SavePrimarySource(sourceWindow.GetSelectedSource());
                             }
 
-                            if (sourceWindow.GetConfirmed() && AppContext.AppContext.GetActiveSimulator().GetSimType() == Simulator.SimType.MSFS2024)
+                            if (sourceWindow.GetConfirmed() && AppContext.Current2.GetSelectedSim().GetKind() == Simulators.SimulatorKind.MSFS2024)
                             {
-                                AppContext.AppContext.SaveMsfs2024Source(sourceWindow.GetSelectedSource());
+                                AppContext.Current2.SaveStoreSource(sourceWindow.GetSelectedSource());
                             }
 
                             // Paths are refreshed even when the source dialog was cancelled.
-                            AppContext.AppContext.GetActiveSimulator().RefreshPaths();
-                            if (AppContext.AppContext.GetActiveSimulator().GetSimType() == Simulator.SimType.MSFS)
+                            AppContext.Current2.GetSelectedSim().RefreshPaths();
+                            if (AppContext.Current2.GetSelectedSim().GetKind() == Simulators.SimulatorKind.MSFS)
                             {
-                                AppContext.AppContext.SimMsfs.RefreshPaths();
+                                AppContext.Current2.MsfsSimulator.RefreshPaths();
                             }
-                            else if (AppContext.AppContext.GetActiveSimulator().GetSimType() == Simulator.SimType.MSFS2024)
+                            else if (AppContext.Current2.GetSelectedSim().GetKind() == Simulators.SimulatorKind.MSFS2024)
                             {
-                                AppContext.AppContext.SimMsfs2024.RefreshPaths();
+                                AppContext.Current2.Msfs2024Simulator.RefreshPaths();
                             }
                         }
                     }
-                    activationWindow = new ActivationWindow(product, product.Aircraft, AppContext.AppContext.GetActiveSimulator().GetSimType());
+                    activationWindow = new ActivationWindow(product, product.Aircraft, AppContext.Current2.GetSelectedSim().GetKind());
                     activationWindow.Left = Application.Current.MainWindow.Left + (Application.Current.MainWindow.Width - activationWindow.Width) / 2.0;
                     activationWindow.Top = Application.Current.MainWindow.Top + (Application.Current.MainWindow.Height - activationWindow.Height) / 2.0;
                     activationWindow.ShowDialog();
@@ -287,20 +287,20 @@ namespace AddonManager
                         return;
                     }
 
-                    var orderDetails = activationWindow.Request();
+                    var orderDetails = activationWindow.GetRequest();
                     product.OrderDetails = orderDetails;
                     // Reactivation runs in the background while the path dialog is open, so the
                     // two overlap.
-                    task = Task.Run(() => { ActivationService.ReactivateStored(); });
-                    AppContext.AppContext.GetActiveSimulator().SetSelectedSim(null);
+                    task = Task.Run(() => { LicenseClient.ReLogin(); });
+                    AppContext.Current2.GetSelectedSim().SetSelectedSim(null);
                     string determineInfo = string.Empty;
                     // With no install directory, the path window gets an empty string.
-                    if (AppContext.AppContext.GetActiveSimulator().GetInstallDirectory() != null)
+                    if (AppContext.Current2.GetSelectedSim().GetInstallDirectory() != null)
                     {
-                        determineInfo = AppContext.AppContext.GetActiveSimulator().GetInstallDirectory().FullName;
+                        determineInfo = AppContext.Current2.GetSelectedSim().GetInstallDirectory().FullName;
                     }
 
-                    var pathWindow = new PathSetupWindow(product.Name, product.Aircraft, AppContext.AppContext.GetActiveSimulator().GetSimType(), AppContext.AppContext.GetActiveSimulator().GetCommunityPath(), determineInfo);
+                    var pathWindow = new PathSetupWindow(product.Name, product.Aircraft, AppContext.Current2.GetSelectedSim().GetKind(), AppContext.Current2.GetSelectedSim().GetCommunityPath(), determineInfo);
                     pathWindow.Left = Application.Current.MainWindow.Left + (Application.Current.MainWindow.Width - pathWindow.Width) / 2.0;
                     pathWindow.Top = Application.Current.MainWindow.Top + (Application.Current.MainWindow.Height - pathWindow.Height) / 2.0;
                     pathWindow.ShowDialog();
@@ -319,64 +319,64 @@ namespace AddonManager
                     {
                     }
 
-                    var updateCommandModel = new UpdateInfo2();
-                    updateCommandModel.SetManifest(null);
+                    var updateCommandModel = new PackageInfo();
+                    updateCommandModel.SetName(null);
                     // The path window's choices travel in these fields: start-menu shortcut in
                     // IsRequired, offline copy in IsInstalled, desktop shortcut in IsDownloaded,
                     // and the pending target in Hash.
-                    updateCommandModel.SetIsRequired(pathWindow.GetStartMenuShortcut());
-                    updateCommandModel.SetIsInstalled(pathWindow.GetOfflineCopy());
-                    updateCommandModel.SetIsDownloaded(pathWindow.GetDesktopShortcut());
+                    updateCommandModel.SetActive(pathWindow.GetStartMenuShortcut());
+                    updateCommandModel.SetPinned(pathWindow.GetOfflineCopy());
+                    updateCommandModel.SetLoaded(pathWindow.GetDesktopShortcut());
                     updateCommandModel.SetVersion(product.LatestServerVersion);
-                    updateCommandModel.SetHash(pathWindow.GetPendingTargetValue());
-                    updateCommandModel.SetCurrentRelease(AppContext.AppContext.GetCurrentChannel());
-                    updateCommandModel.SetChecksum(product.Name);
-                    updateCommandModel.SetIsValid(false);
-                    updateCommandModel.SetIsLoaded(false);
-                    updateCommandModel.SetIsCompleted(false);
-                    updateCommandModel.SetIsCancelled(false);
-                    updateCommandModel.SetLocalPath(null);
-                    if (AppContext.AppContext.GetActiveSimulator().GetSimType() == Simulator.SimType.MSFS || AppContext.AppContext.GetActiveSimulator().GetSimType() == Simulator.SimType.MSFS2024)
+                    updateCommandModel.SetLabel(pathWindow.GetPendingTargetValue());
+                    updateCommandModel.SetKind(AppContext.Current2.GetChannel());
+                    updateCommandModel.SetFileName(product.Name);
+                    updateCommandModel.SetPrimary(false);
+                    updateCommandModel.SetOptional(false);
+                    updateCommandModel.SetHidden(false);
+                    updateCommandModel.SetReadOnly(false);
+                    updateCommandModel.SetFullPath(null);
+                    if (AppContext.Current2.GetSelectedSim().GetKind() == Simulators.SimulatorKind.MSFS || AppContext.Current2.GetSelectedSim().GetKind() == Simulators.SimulatorKind.MSFS2024)
                     {
                         // The pending package location is carried in the error-message field. Only
                         // when it is non-null are the sim locations and the registry entry
                         // updated.
-                        updateCommandModel.SetErrorMessage(pathWindow.GetPendingLocationValue());
-                        if (updateCommandModel.GetErrorMessage() != null)
+                        updateCommandModel.SetChecksum(pathWindow.GetPendingLocationValue());
+                        if (updateCommandModel.GetChecksum() != null)
                         {
-                            AppContext.AppContext.SimMsfs.SetPackageLocation(pathWindow.GetPendingLocationValue());
-                            AppContext.AppContext.GetActiveSimulator().SetPackageLocation(pathWindow.GetPendingLocationValue());
+                            AppContext.Current2.MsfsSimulator.SetPackageLocation(pathWindow.GetPendingLocationValue());
+                            AppContext.Current2.GetSelectedSim().SetPackageLocation(pathWindow.GetPendingLocationValue());
                             // A registry write failure is only logged; the install still
                             // continues.
                             try
                             {
-                                if (AppContext.AppContext.GetActiveSimulator().GetSimType() == Simulator.SimType.MSFS)
+                                if (AppContext.Current2.GetSelectedSim().GetKind() == Simulators.SimulatorKind.MSFS)
                                 {
-                                    RegistryHelper.WriteRegistryValueWithData(ProductManager.GetProfileFolder() + "\\KwikInstaller", "EnabledUserAddOns.msfs", StringTable.GetString(-489434866), StringTable.GetString(-489469228), updateCommandModel.GetErrorMessage());
+                                    RegistryHelper.WriteRegistryValueWithData(AddonManager.GetProfileFolder() + "\\KwikInstaller", "EnabledUserAddOns.msfs", ResourceStrings.GetString(-489434866), ResourceStrings.GetString(-489469228), updateCommandModel.GetChecksum());
                                 }
-                                else if (AppContext.AppContext.GetActiveSimulator().GetSimType() == Simulator.SimType.MSFS2024)
+                                else if (AppContext.Current2.GetSelectedSim().GetKind() == Simulators.SimulatorKind.MSFS2024)
                                 {
-                                    var profileFolder = ProductManager.GetProfileFolder();
-                                    RegistryHelper.WriteRegistryValueWithData(profileFolder + "\\KwikInstaller", "EnabledUserAddOns.msfs2024", StringTable.GetString(-489434866), StringTable.GetString(-489468893), updateCommandModel.GetErrorMessage());
+                                    var profileFolder = AddonManager.GetProfileFolder();
+                                    RegistryHelper.WriteRegistryValueWithData(profileFolder + "\\KwikInstaller", "EnabledUserAddOns.msfs2024", ResourceStrings.GetString(-489434866), ResourceStrings.GetString(-489468893), updateCommandModel.GetChecksum());
                                 }
                             }
                             catch (Exception ex)
                             {
-                                FileLogger.LogMessage("TroubleShootingControl.InstallProduct() - " + ex.Message, AppContext.AppContext.GetStoreLayoutEnabled(), false);
+                                Logger.Log("TroubleShootingControl.InstallProduct() - " + ex.Message, AppContext.Current2.IsSteamInstall(), false);
                             }
                         }
                     }
 
-                    Products.ActionType = AddonPackage.ActionKind.Install;
+                    Products.ActionType = Product.ActionKind.Install;
                     ProgressBarVisibility = Visibility.Hidden;
                     // Install uses a 1000 maximum, against 2000 for Update.
                     ProgressBarMaxValue = 1000.0;
-                    InstallJob installJob = new InstallJob(product, AppContext.AppContext.GetActiveSimulator(), updateCommandModel, this);
+                    InstallJob installJob = new InstallJob(product, AppContext.Current2.GetSelectedSim(), updateCommandModel, this);
                     // When this sim has a Libs package that is not installed yet, raising its
                     // Refreshed event makes the Libs row start installing before CanStartInstall
                     // below checks the queue.
-                    AddonPackage? libsProduct = AppContext.AppContext.Products
-            .FirstOrDefault(p => p.SimType == AppContext.AppContext.GetActiveSimulator().GetSimType() && p.Aircraft == ProductManager.AircraftType.Libs);
+                    Product? libsProduct = AppContext.Current2.Products
+            .FirstOrDefault(p => p.SimType == AppContext.Current2.GetSelectedSim().GetKind() && p.Aircraft == AddonManager.AircraftType.Libs);
                     if (libsProduct != null && !libsProduct.IsInstalledForCurrentSim())
                     {
                         libsProduct.RaiseRefreshed();
@@ -384,16 +384,16 @@ namespace AddonManager
 
                     if (CanStartInstall())
                     {
-                        JobWorker.Enqueue(installJob);
+                        JobQueue.Enqueue(installJob);
                         return;
                     }
 
                     // The job built above is not queued here; the user only gets a log entry and a
                     // toast, and must start the install again.
                     ProgressBarVisibility = Visibility.Hidden;
-                    FileLogger.Log($"{product.UiName} - {AppContext.AppContext.GetActiveSimulator().SimName}" + " has not finished installing. Waiting for previous install to finish.");
+                    Logger.Log($"{product.UiName} - {AppContext.Current2.GetSelectedSim().SimName}" + " has not finished installing. Waiting for previous install to finish.");
                     ToastNotifier.ShowToast("Waiting for install to finish",
-                        $"{product.UiName} - {AppContext.AppContext.GetActiveSimulator().SimName}" + " has not finished installing. Waiting for previous install to finish.", false);
+                        $"{product.UiName} - {AppContext.Current2.GetSelectedSim().SimName}" + " has not finished installing. Waiting for previous install to finish.", false);
                 }
                 else
                 {
@@ -404,36 +404,36 @@ namespace AddonManager
                         ProductVisibility = Visibility.Visible;
                     }
 
-                    var updateCommandModel2 = new UpdateInfo2();
-                    updateCommandModel2.SetManifest(null);
-                    updateCommandModel2.SetIsRequired(false);
-                    updateCommandModel2.SetIsInstalled(false);
-                    updateCommandModel2.SetIsDownloaded(false);
+                    var updateCommandModel2 = new PackageInfo();
+                    updateCommandModel2.SetName(null);
+                    updateCommandModel2.SetActive(false);
+                    updateCommandModel2.SetPinned(false);
+                    updateCommandModel2.SetLoaded(false);
                     updateCommandModel2.SetVersion(product.LatestServerVersion);
-                    updateCommandModel2.SetHash(string.Empty);
-                    updateCommandModel2.SetCurrentRelease(AppContext.AppContext.GetCurrentChannel());
-                    updateCommandModel2.SetChecksum(product.Name);
-                    updateCommandModel2.SetIsValid(false);
-                    updateCommandModel2.SetIsLoaded(false);
-                    updateCommandModel2.SetIsCompleted(false);
-                    updateCommandModel2.SetIsCancelled(false);
-                    updateCommandModel2.SetLocalPath(null);
-                    Products.ActionType = AddonPackage.ActionKind.Install;
+                    updateCommandModel2.SetLabel(string.Empty);
+                    updateCommandModel2.SetKind(AppContext.Current2.GetChannel());
+                    updateCommandModel2.SetFileName(product.Name);
+                    updateCommandModel2.SetPrimary(false);
+                    updateCommandModel2.SetOptional(false);
+                    updateCommandModel2.SetHidden(false);
+                    updateCommandModel2.SetReadOnly(false);
+                    updateCommandModel2.SetFullPath(null);
+                    Products.ActionType = Product.ActionKind.Install;
                     ProgressBarVisibility = Visibility.Hidden;
                     ProgressBarMaxValue = 1000.0;
-                    JobWorker.Enqueue(new InstallJob(product, AppContext.AppContext.GetActiveSimulator(), updateCommandModel2, this));
+                    JobQueue.Enqueue(new InstallJob(product, AppContext.Current2.GetSelectedSim(), updateCommandModel2, this));
                 }
             }
             catch (Exception ex)
             {
-                FileLogger.LogMessage("TroubleShootingControl.InstallProduct() - Install Killed", AppContext.AppContext.GetStoreLayoutEnabled(), false);
-                FileLogger.LogMessage(ex.ToString(), AppContext.AppContext.GetStoreLayoutEnabled(), false);
+                Logger.Log("TroubleShootingControl.InstallProduct() - Install Killed", AppContext.Current2.IsSteamInstall(), false);
+                Logger.Log(ex.ToString(), AppContext.Current2.IsSteamInstall(), false);
             }
         }
 
-        public void Detach()
+        public void ClearProductListFullViewModel()
         {
-            JobWorker.RemoveCleanupHandler(OnCleanupRequested);
+            JobQueue.RemoveChangedHandler(OnCleanupRequested);
             if (product != null)
             {
                 product.Refreshed -= OnProductRefreshed;
@@ -451,33 +451,33 @@ namespace AddonManager
         /// </summary>
         private bool CanStartInstall()
         {
-            if (product.ProdType != AddonPackage.ProductCategory.Addon)
+            if (product.ProdType != Product.ProductType.Addon)
             {
-                var num = JobWorker.GetPendingJobs().Any(IsJobForProduct);
+                var num = JobQueue.GetPendingJobs().Any(IsJobForProduct);
                 return !num;
             }
 
             var simType = product.SimType;
-            if (AppContext.AppContext.GetActiveSimulator().GetSimType() != Simulator.SimType.MSFS && AppContext.AppContext.GetActiveSimulator().GetSimType() != Simulator.SimType.MSFS2024)
+            if (AppContext.Current2.GetSelectedSim().GetKind() != Simulators.SimulatorKind.MSFS && AppContext.Current2.GetSelectedSim().GetKind() != Simulators.SimulatorKind.MSFS2024)
             {
-                var libsProduct = AppContext.AppContext.GetProductsForSim(simType).FirstOrDefault(p => p.UiName == "KwikInstaller Libs" && p.IsInstalledForCurrentSim());
+                var libsProduct = AppContext.Current2.GetProductsForSim(simType).FirstOrDefault(p => p.UiName == "KwikInstaller Libs" && p.IsInstalledForCurrentSim());
                 if (libsProduct != null && libsProduct.IsInstalledForCurrentSim())
                 {
                     return true;
                 }
             }
 
-            var someProcesses = JobWorker.GetPendingJobs();
+            var someProcesses = JobQueue.GetPendingJobs();
             if (someProcesses != null)
             {
-                var num3 = someProcesses.Any(job => job.GetLabel() == StringTable.GetString(-489438063));
+                var num3 = someProcesses.Any(job => job.GetProductName() == ResourceStrings.GetString(-489438063));
                 if (num3)
                 {
                     return true;
                 }
 
-                var bk = AppContext.AppContext.GetActiveSimulator().GetSimType();
-                if ((bk == Simulator.SimType.MSFS || bk == Simulator.SimType.MSFS2024) && AppContext.AppContext.HasLibsForSim(simType))
+                var bk = AppContext.Current2.GetSelectedSim().GetKind();
+                if ((bk == Simulators.SimulatorKind.MSFS || bk == Simulators.SimulatorKind.MSFS2024) && AppContext.Current2.HasLibsProduct(simType))
                 {
                     return true;
                 }
@@ -486,7 +486,7 @@ namespace AddonManager
             return false;
         }
 
-        public override void HandleMessage(ProductManager.UpdateState state)
+        public override void SetInstallState(AddonManager.InstallState state)
         {
             Products.ApplyState(state);
             ImageSource = Products.StatusIcon;
@@ -512,7 +512,7 @@ namespace AddonManager
                 installedText = installed.ToString();
             }
 
-            // RefreshState is also reached from JobWorker's cleanup callback, so the bound
+            // RefreshState is also reached from JobQueue's change callback, so the bound
             // properties are set through the UI dispatcher. Invoke runs synchronously.
             Application.Current.Dispatcher.Invoke(() => UpdateButtonStates(installedText));
         }
@@ -538,7 +538,7 @@ namespace AddonManager
                 var text = FileUtilities.FindConfigFile(path);
                 if (string.IsNullOrWhiteSpace(text) || !File.Exists(text))
                 {
-                    FileLogger.Log("Uri not found: " + path);
+                    Logger.Log("Uri not found: " + path);
                     return GetFallbackImage();
                 }
 
@@ -546,7 +546,7 @@ namespace AddonManager
             }
             catch (Exception ex)
             {
-                FileLogger.Log("Uri not found: " + path + " - " + ex.Message);
+                Logger.Log("Uri not found: " + path + " - " + ex.Message);
                 return GetFallbackImage();
             }
         }
@@ -593,7 +593,7 @@ namespace AddonManager
             set => configureCommand = value;
         }
 
-        public AddonPackage Products
+        public Product Products
         {
             get => product;
             set
@@ -842,16 +842,16 @@ namespace AddonManager
         /// <summary>
         /// Jobs are matched by label alone, so two products sharing a UiName block each other.
         /// </summary>
-        private bool IsJobForProduct(InstallStepBase job) { return job.GetLabel() == product.UiName; }
+        private bool IsJobForProduct(InstallerBase job) { return job.GetProductName() == product.UiName; }
 
         private void UpdateButtonStates(string installedText)
         {
-            if (product.IsSimInstalled(AppContext.AppContext.GetActiveSimulator().GetSimType()))
+            if (product.IsSimInstalled(AppContext.Current2.GetSelectedSim().GetKind()))
             {
                 InstallButtonVisibility = Visibility.Hidden;
                 UninstallButtonVisibility = Visibility.Visible;
                 ReadMeButtonVisibility = Visibility.Visible;
-                if (product.Aircraft == ProductManager.AircraftType.Concorde)
+                if (product.Aircraft == AddonManager.AircraftType.Concorde)
                 {
                     ConfigureButtonVisibility = Visibility.Visible;
                 }
@@ -859,12 +859,12 @@ namespace AddonManager
                 // Any other state leaves the Repair and Update visibility as it was.
                 switch (product.State)
                 {
-                    case ProductManager.UpdateState.UpdateRequired:
-                    case ProductManager.UpdateState.RollbackAvailable:
+                    case AddonManager.InstallState.UpdateRequired:
+                    case AddonManager.InstallState.RollbackAvailable:
                         RepairButtonVisibility = Visibility.Hidden;
                         UpdateButtonVisibility = Visibility.Visible;
                         break;
-                    case ProductManager.UpdateState.UptoDate:
+                    case AddonManager.InstallState.UptoDate:
                         RepairButtonVisibility = Visibility.Visible;
                         UpdateButtonVisibility = Visibility.Hidden;
                         break;
@@ -887,7 +887,7 @@ namespace AddonManager
             CurrentVersion = "Installed: " + installedText;
             ServerVersion = $"Server: {Products.LatestServerVersion}";
             // Libs never show the read-me button; this overrides the Visible set above.
-            if (Products.Aircraft == ProductManager.AircraftType.Libs)
+            if (Products.Aircraft == AddonManager.AircraftType.Libs)
             {
                 ReadMeButtonVisibility = Visibility.Hidden;
             }

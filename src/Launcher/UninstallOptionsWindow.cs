@@ -1,0 +1,45 @@
+using System.Windows;
+
+namespace Launcher
+{
+    /// <summary>
+    /// Asks which parts of a product survive its uninstall. Closing without confirming leaves
+    /// GetConfirmed false.
+    /// </summary>
+    public sealed partial class UninstallOptionsWindow : Window
+    {
+        private bool confirmed;
+
+        public UninstallOptionsWindow(Product product)
+        {
+            InitializeComponent();
+            DataContext = product;
+        }
+
+        public bool GetConfirmed()
+        {
+            return confirmed;
+        }
+
+        public bool GetKeepSettings()
+        {
+            return KeepSettingsCheckBox.IsChecked == true;
+        }
+
+        public bool GetKeepLiveries()
+        {
+            return KeepLiveriesCheckBox.IsChecked == true;
+        }
+
+        private void OnCancelClick(object sender, RoutedEventArgs e)
+        {
+            Close();
+        }
+
+        private void OnConfirmClick(object sender, RoutedEventArgs e)
+        {
+            confirmed = true;
+            Close();
+        }
+    }
+}
