@@ -3,7 +3,7 @@ using System.Text;
 using System.Security.Cryptography;
 
 namespace Launcher {
-    public sealed partial class CleanupWindow : System.Windows.Window, System.Windows.Markup.IComponentConnector, System.Windows.Markup.IStyleConnector {
+    public sealed partial class CleanupWindow : System.Windows.Window {
         private System.Collections.ObjectModel.ObservableCollection<Product> products;
         private bool confirmed;
         private bool removeAllFiles;

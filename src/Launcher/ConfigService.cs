@@ -245,8 +245,8 @@ namespace Launcher
                     // both config files are found.
                     if (AppContext.Current2.GetSelectedSim().GetKind() == Simulators.SimulatorKind.MSFS || AppContext.Current2.GetSelectedSim().GetKind() == Simulators.SimulatorKind.MSFS2024)
                     {
-                        var roamingConfig = ConfigStore.GetRoamingConfigFile();
-                        var packageSource = ConfigStore.GetPackagesConfigFile();
+                        var roamingConfig = ConfigStore.GetAppDataConfigFile();
+                        var packageSource = ConfigStore.GetPackagedConfigFile();
                         if (roamingConfig != null && packageSource != null)
                         {
                             sourceWindow = new PackageSourceWindow();
@@ -352,12 +352,12 @@ namespace Launcher
                             {
                                 if (AppContext.Current2.GetSelectedSim().GetKind() == Simulators.SimulatorKind.MSFS)
                                 {
-                                    RegistryHelper.WriteRegistryValueWithData(AddonManager.GetProfileFolder() + "\\KwikInstaller", "EnabledUserAddOns.msfs", ResourceStrings.GetString(-489434866), ResourceStrings.GetString(-489469228), updateCommandModel.GetChecksum());
+                                    RegistryHelper.SetRegistryValueAtPath(AddonManager.GetProfileFolder() + "\\KwikInstaller", "EnabledUserAddOns.msfs", ResourceStrings.GetString(-489434866), ResourceStrings.GetString(-489469228), updateCommandModel.GetChecksum());
                                 }
                                 else if (AppContext.Current2.GetSelectedSim().GetKind() == Simulators.SimulatorKind.MSFS2024)
                                 {
                                     var profileFolder = AddonManager.GetProfileFolder();
-                                    RegistryHelper.WriteRegistryValueWithData(profileFolder + "\\KwikInstaller", "EnabledUserAddOns.msfs2024", ResourceStrings.GetString(-489434866), ResourceStrings.GetString(-489468893), updateCommandModel.GetChecksum());
+                                    RegistryHelper.SetRegistryValueAtPath(profileFolder + "\\KwikInstaller", "EnabledUserAddOns.msfs2024", ResourceStrings.GetString(-489434866), ResourceStrings.GetString(-489468893), updateCommandModel.GetChecksum());
                                 }
                             }
                             catch (Exception ex)
@@ -535,7 +535,7 @@ namespace Launcher
                     return fallbackImage;
                 }
 
-                var text = FileUtilities.FindConfigFile(path);
+                var text = FileUtilities.FindExecutable(path);
                 if (string.IsNullOrWhiteSpace(text) || !File.Exists(text))
                 {
                     Logger.Log("Uri not found: " + path);

@@ -39,7 +39,7 @@ namespace Launcher
             // The first-listed product is shown whenever any base pack or add-on is installed.
             // Otherwise it is shown only if it is installed itself. Hidden keeps its layout space,
             // unlike Collapsed.
-            if (ProductViewModels.Any(a => (a.Products.ProdType == Product.ProductType.Basepack || a.Products.ProdType == Product.ProductType.Addon) && a.Products.IsInstalled()))
+            if (ProductViewModels.Any(a => (a.Products.ProdType == Product.ProductType.Basepack || a.Products.ProdType == Product.ProductType.Addon) && a.Products.IsInstalledForCurrentSim()))
             {
                 var productViewModel = ProductViewModels.FirstOrDefault(a => a.ProductName == ResourceStrings.GetString(-489438063));
                 if (productViewModel != null)
@@ -52,7 +52,7 @@ namespace Launcher
                 var productViewModel = ProductViewModels.FirstOrDefault(a => a.ProductName == ResourceStrings.GetString(-489438063));
                 if (productViewModel != null)
                 {
-                    productViewModel.ProductVisibility = productViewModel.Products.IsInstalled() ? Visibility.Visible : Visibility.Hidden;
+                    productViewModel.ProductVisibility = productViewModel.Products.IsInstalledForCurrentSim() ? Visibility.Visible : Visibility.Hidden;
                 }
             }
 
@@ -74,7 +74,7 @@ namespace Launcher
                 if (_uninstallAllEnabled != value)
                 {
                     _uninstallAllEnabled = value;
-                    OnPropertyChanged();
+                    OnPropertyChanged(nameof(UninstallAllEnabled));
                 }
             }
         }
@@ -87,7 +87,7 @@ namespace Launcher
                 if (_updateAllEnabled != value)
                 {
                     _updateAllEnabled = value;
-                    OnPropertyChanged();
+                    OnPropertyChanged(nameof(UpdateAllEnabled));
                 }
             }
         }
@@ -101,7 +101,7 @@ namespace Launcher
                 if (_productsInstalledNumber != value)
                 {
                     _productsInstalledNumber = value;
-                    OnPropertyChanged();
+                    OnPropertyChanged(nameof(ProductsInstalledNumber));
                 }
             }
         }
@@ -114,7 +114,7 @@ namespace Launcher
                 if (_offlineMode != value)
                 {
                     _offlineMode = value;
-                    OnPropertyChanged();
+                    OnPropertyChanged(nameof(OfflineMode));
                 }
             }
         }
@@ -127,7 +127,7 @@ namespace Launcher
                 if (_productViewModels != value)
                 {
                     _productViewModels = value;
-                    OnPropertyChanged();
+                    OnPropertyChanged(nameof(ProductViewModels));
                 }
             }
         }
@@ -143,7 +143,7 @@ namespace Launcher
             set
             {
                 _textColor = value;
-                OnPropertyChanged();
+                OnPropertyChanged(nameof(TextColor));
             }
         }
 
@@ -154,13 +154,13 @@ namespace Launcher
         public void OnRefreshRequested(object sender, EventArgs e)
         {
             System.Windows.Application.Current.Dispatcher.Invoke(() => Refresh());
-            OnPropertyChanged(); // force a UI refresh
+            OnPropertyChanged(ResourceStrings.GetString(-489437221)); // force a UI refresh
         }
 
         private void RebuildProductList()
         {
             System.Windows.Application.Current.Dispatcher.Invoke(() => SmartInstallProductListRefresh());
-            OnPropertyChanged(); // force a UI refresh
+            OnPropertyChanged(ResourceStrings.GetString(-489437239)); // force a UI refresh
         }
 
         /// <summary>
@@ -233,14 +233,14 @@ namespace Launcher
             // Rebuild first, so the update-button scan in Refresh sees the current product list.
             RebuildProductList();
             OnRefreshRequested(null, null);
-            OnPropertyChanged(); // force a UI refresh
+            OnPropertyChanged(ResourceStrings.GetString(-489437277)); // force a UI refresh
         }
 
         private void UpdateAllBtn_Click(object obj)
         {
             foreach (var productViewModel in ProductViewModels)
             {
-                var installedVersion = productViewModel.Products.GetInstalledVersion(AppContext.Current2.GetSelectedSim().GetSimulatorKind());
+                var installedVersion = productViewModel.Products.GetSimVersion(AppContext.Current2.GetSelectedSim().GetSimulatorKind());
 
                 // Any version difference starts an update, not only a newer server version.
                 if (productViewModel.Products.LatestServerVersion.CompareTo(installedVersion) != 0)
@@ -255,7 +255,7 @@ namespace Launcher
             // Record each product's install state before the cleanup dialog reads the list.
             foreach (var product in AppContext.Current2.GetSelectedSim().Products)
             {
-                product.BulkIsInstalled = product.IsInstalled();
+                product.BulkIsInstalled = product.IsInstalledForCurrentSim();
             }
 
             var uninstallDetailsProvider = new CleanupWindow(AppContext.Current2.GetSelectedSim().Products);
