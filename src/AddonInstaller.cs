@@ -164,7 +164,7 @@ internal static class AddonInstaller
         {
             return false;
         }
-        Simulators.SimulatorKind kind = sim.dee();
+        Simulators.SimulatorKind kind = sim.GetKind();
         string[] processNames;
         switch (kind)
         {
@@ -243,12 +243,12 @@ internal static class AddonInstaller
     {
         if (product == null)
         {
-            Logger.Log($"{ResourceStrings.GetString(-489522639)}{AppContext.Current2.GetChannel()}{ResourceStrings.GetString(-489522433)}{AppContext.Current2.GetSelectedSim()?.dee()}");
+            Logger.Log($"{ResourceStrings.GetString(-489522639)}{AppContext.Current2.GetChannel()}{ResourceStrings.GetString(-489522433)}{AppContext.Current2.GetSelectedSim()?.GetKind()}");
             throw new ArgumentNullException(ResourceStrings.GetString(-489453213));
         }
         if (packageInfo == null)
         {
-            Logger.Log($"{ResourceStrings.GetString(-489522463)}{AppContext.Current2.GetChannel()}{ResourceStrings.GetString(-489522433)}{AppContext.Current2.GetSelectedSim()?.dee()}");
+            Logger.Log($"{ResourceStrings.GetString(-489522463)}{AppContext.Current2.GetChannel()}{ResourceStrings.GetString(-489522433)}{AppContext.Current2.GetSelectedSim()?.GetKind()}");
             throw new ArgumentNullException(ResourceStrings.GetString(-489487965));
         }
         // The list needs at least three entries. Entry 1 is the download address and entry 2 is
@@ -276,7 +276,7 @@ internal static class AddonInstaller
         packageInfo.SetVersion(version);
         // The local path is derived from the download address. An empty result means there is no
         // place to download to, so the method stops.
-        packageInfo.SetFullPath(CacheCleaner.cdf(packageInfo.GetName()));
+        packageInfo.SetFullPath(CacheCleaner.ExtractTargetPath(packageInfo.GetName()));
         if (string.IsNullOrWhiteSpace(packageInfo.GetFullPath()))
         {
             Logger.Log(ResourceStrings.GetString(-489521672) + packageInfo.GetName());
@@ -331,20 +331,20 @@ internal static class AddonInstaller
         int productId;
         // Only Livery and AirlinePack contexts are supported. Any other kind throws before
         // packageInfo is changed.
-        switch (addon.GetProductContext().bow())
+        switch (addon.GetProductContext().GetPackType())
         {
             case AddonManager.ContentKind.Livery:
                 // Liveries look up the order field and airline packs look up the owner field, both
                 // keyed by the same product id.
-                productId = addon.GetProductContext().boc();
+                productId = addon.GetProductContext().GetRevision();
                 text = LicenseClient.QueryOrderField(productId.ToString());
                 break;
             case AddonManager.ContentKind.AirlinePack:
-                productId = addon.GetProductContext().boc();
+                productId = addon.GetProductContext().GetRevision();
                 text = LicenseClient.QueryOwnerField(productId.ToString());
                 break;
             default:
-                throw new InvalidOperationException($"{ResourceStrings.GetString(-489522407)}{addon.GetProductContext().bow()}");
+                throw new InvalidOperationException($"{ResourceStrings.GetString(-489522407)}{addon.GetProductContext().GetPackType()}");
         }
         packageInfo.SetName(text);
         if (string.IsNullOrWhiteSpace(packageInfo.GetName()) || !Uri.IsWellFormedUriString(packageInfo.GetName(), UriKind.Absolute))
@@ -354,8 +354,8 @@ internal static class AddonInstaller
         }
         // Unlike the product path, the version comes from the component's context and not from the
         // server response, so it is not parsed or checked here.
-        packageInfo.SetVersion(addon.GetProductContext().bog());
-        packageInfo.SetFullPath(CacheCleaner.cdf(packageInfo.GetName()));
+        packageInfo.SetVersion(addon.GetProductContext().LatestVersion);
+        packageInfo.SetFullPath(CacheCleaner.ExtractTargetPath(packageInfo.GetName()));
         if (string.IsNullOrWhiteSpace(packageInfo.GetFullPath()))
         {
             Logger.Log(ResourceStrings.GetString(-489522288) + packageInfo.GetName());

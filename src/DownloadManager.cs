@@ -248,7 +248,7 @@ public sealed class DownloadManager : IDisposable
         startedUtc = DateTime.UtcNow;
         lastReportedPercentage = -1;
         lastInstallerPercentage = -1;
-        productBundle = installer.GetProductContext().GetContentKind();
+        productBundle = installer.GetProductContext().GetPackType();
         var normalizedPath = GetLocalFileName(package.GetFullPath());
 
         // Reveal the download progress bar so the user sees immediate transfer feedback.

@@ -105,8 +105,8 @@ public static class JobQueue
         // Every product is refreshed after each job, whichever product the job touched.
         foreach (Product product in AppContext.Current2.Products)
         {
-            product.RefreshInstalledState();
-            product.RefreshActionState();
+            product.ReadVersions();
+            product.UpdateStatus();
         }
         EventHandler eventHandler = JobQueue.changed;
         if (eventHandler != null)
@@ -116,6 +116,7 @@ public static class JobQueue
         if (job.Observer != null)
         {
             job.Observer.ResetProgress();
+            job.Observer.OnTaskFinished();
         }
         // The finished job was already taken, so zero means no job is waiting and cleanup runs
         // once after the last job of a batch.

@@ -186,12 +186,12 @@ public sealed class PackageInstaller
   AppContext.Current2.SetVerboseLogging(false);
   packageInfo.Initialize(channel, product.Name, product.LatestServerVersion);
   currentProduct = product;
-  currentProduct.cle(simInstall.dee());
+  currentProduct.IsSimInstalled(simInstall.GetKind());
   currentSim = simInstall;
   Logger.Log(ResourceStrings.GetString(-489547902) + product.Name + ResourceStrings.GetString(-489548167));
   simVersion = packageInfo.GetVersion();
   string versionMessage;
-  switch (currentSim.dee())
+  switch (currentSim.GetKind())
   {
    case Simulators.SimulatorKind.v5:
     versionMessage = BuildVersionMessage(product.Versionv5, simInstall);
@@ -216,18 +216,18 @@ public sealed class PackageInstaller
   // If the simulator folders cannot be read, the install ends without a message.
   try
   {
-   if (currentSim.deq() != null)
+   if (currentSim.GetInstallFolder() != null)
    {
-    simPath = currentSim.deq().FullName;
+    simPath = currentSim.GetInstallFolder().FullName;
     // For this simulator family, files are matched against a different root than the one
     // simDirectory is built from.
-    if (currentSim.dge())
+    if (currentSim.IsPackageBased())
     {
-     simPath = currentSim.dfe().ToString();
+     simPath = currentSim.GetCommunityFolder().ToString();
     }
-    simDirectory = FileUtilities.NormalizePath(currentSim.deq().FullName);
+    simDirectory = FileUtilities.NormalizePath(currentSim.GetInstallFolder().FullName);
    }
-   Logger.Log(ResourceStrings.GetString(-489548049) + currentSim.dee() + ResourceStrings.GetString(-489548106) + currentSim.dem());
+   Logger.Log(ResourceStrings.GetString(-489548049) + currentSim.GetKind() + ResourceStrings.GetString(-489548106) + currentSim.GetDocumentsFolder());
   }
   catch (Exception)
   {
@@ -257,7 +257,7 @@ public sealed class PackageInstaller
   if ((int)product.ActionType == 0)
   {
    ReportProgress(1, ResourceStrings.GetString(-489543381));
-   Logger.Log(ResourceStrings.GetString(-489543415) + product.clm(product.SimType) + ResourceStrings.GetString(-489543237) + product.LatestServerVersion);
+   Logger.Log(ResourceStrings.GetString(-489543415) + product.ReadRegistryVersion(product.SimType) + ResourceStrings.GetString(-489543237) + product.LatestServerVersion);
    string downloadUrl = await LicenseClient.SendDeviceRequestAsync(product.Name, packageInfo.GetKind().ToString(), simVersion.ToString());
    try
    {
@@ -320,20 +320,20 @@ public sealed class PackageInstaller
   {
    if (product.Name == ResourceStrings.GetString(-489551205))
    {
-    serverFiles = RemoveForSimulator(serverFiles, simInstall.dee().ToString());
+    serverFiles = RemoveForSimulator(serverFiles, simInstall.GetKind().ToString());
     existingFiles = AdjustSimPaths(existingFiles);
    }
    missingFiles = GetMissingFiles(serverFiles, existingFiles);
   }
   missingFiles = FilterForSimulator(simInstall, missingFiles);
-  if (AppContext.Current2.HardwarePanel & !currentSim.dge())
+  if (AppContext.Current2.HardwarePanel & !currentSim.IsPackageBased())
   {
    missingFiles.RemoveAll((string line) => line.Contains(ResourceStrings.GetString(-489549751)));
    missingFiles.RemoveAll((string line) => line.Contains(ResourceStrings.GetString(-489549768)));
   }
   else
   {
-   switch (currentSim.dee())
+   switch (currentSim.GetKind())
    {
     case Simulators.SimulatorKind.v4:
      missingFiles.RemoveAll((string line) => line.Contains(ResourceStrings.GetString(-489549751)));
@@ -371,7 +371,7 @@ public sealed class PackageInstaller
   // This check applies only to this simulator family, and only to aircraft that are neither
   // libraries nor modular. More than 500 missing library files, or any required package folder
   // absent, blocks the install.
-  if (simInstall.dge() && product.Aircraft != AddonManager.AircraftType.Libs && !product.IsModular)
+  if (simInstall.IsPackageBased() && product.Aircraft != AddonManager.AircraftType.Libs && !product.IsModular)
   {
    List<string> libraryFiles = missingFiles.Where((string line) => line.Contains(ResourceStrings.GetString(-489549798), StringComparison.OrdinalIgnoreCase)).ToList();
    if (libraryFiles.Count > 500)
@@ -380,7 +380,7 @@ public sealed class PackageInstaller
     blockInstall = true;
    }
    Logger.Log(ResourceStrings.GetString(-489543115) + product.UiName + ResourceStrings.GetString(-489543151) + libraryFiles.Count);
-   string packagesRoot = simInstall.deu().FullName;
+   string packagesRoot = simInstall.GetPackagesFolder().FullName;
    if (!Directory.Exists(Path.Combine(packagesRoot, ResourceStrings.GetString(-489478590), ResourceStrings.GetString(-489478605), ResourceStrings.GetString(-489473100))))
    {
     blockInstall = true;
@@ -457,7 +457,7 @@ public sealed class PackageInstaller
     fileNames.Add(parts[0].TrimEnd());
    }
    ReportProgress(1, ResourceStrings.GetString(-489541825));
-   List<string> installPaths = MapInstallPaths(fileNames, currentProduct.Name, currentSim.dee(), product.LiveryName, currentProduct.IsModular);
+   List<string> installPaths = MapInstallPaths(fileNames, currentProduct.Name, currentSim.GetKind(), product.LiveryName, currentProduct.IsModular);
    string requestPayload = string.Join(ResourceStrings.GetString(-489479361), installPaths).Replace(ResourceStrings.GetString(-489480228), ResourceStrings.GetString(-489451702));
    Logger.Log(ResourceStrings.GetString(-489541857) + packageInfo.GetKind(), AppContext.Current2.IsSteamInstall(), false);
    string packageUrl = await LicenseClient.SendRegistrationRequestAsync(requestPayload, product.Name, packageInfo.GetKind().ToString(), simVersion.ToString());
@@ -484,13 +484,13 @@ public sealed class PackageInstaller
     return;
    }
   }
-  if (GetActiveProduct().ProdType != Product.ProductType.Utility && !currentSim.dge())
+  if (GetActiveProduct().ProdType != Product.ProductType.Utility && !currentSim.IsPackageBased())
   {
    ReportProgress(1, ResourceStrings.GetString(-489542089));
-   string linkTarget = FileUtilities.NormalizePath(GetSelectedSimInstall().deq().FullName + ResourceStrings.GetString(-489542103));
+   string linkTarget = FileUtilities.NormalizePath(GetSelectedSimInstall().GetInstallFolder().FullName + ResourceStrings.GetString(-489542103));
    if (GetActiveProduct().Aircraft == AddonManager.AircraftType.Concorde)
    {
-    string linkPath = FileUtilities.CombinePath(GetSelectedSimInstall().deq().FullName, ResourceStrings.GetString(-489478590), ResourceStrings.GetString(-489478605), ResourceStrings.GetString(-489423760), ResourceStrings.GetString(-489472693), ResourceStrings.GetString(-489542135));
+    string linkPath = FileUtilities.CombinePath(GetSelectedSimInstall().GetInstallFolder().FullName, ResourceStrings.GetString(-489478590), ResourceStrings.GetString(-489478605), ResourceStrings.GetString(-489423760), ResourceStrings.GetString(-489472693), ResourceStrings.GetString(-489542135));
     // A regular file in the way is deleted so the link can be created. An existing link is left as
     // it is.
     if (File.Exists(linkPath) && !IsSymbolicLink(linkPath))
@@ -504,8 +504,8 @@ public sealed class PackageInstaller
    }
    else
    {
-    string primaryLink = FileUtilities.NormalizePath(GetSelectedSimInstall().deq().FullName + ResourceStrings.GetString(-489424853) + GetActiveProduct().LiveryName + ResourceStrings.GetString(-489541918));
-    string secondaryLink = FileUtilities.NormalizePath(GetSelectedSimInstall().deq().FullName + ResourceStrings.GetString(-489424853) + GetActiveProduct().LiveryName + ResourceStrings.GetString(-489541950));
+    string primaryLink = FileUtilities.NormalizePath(GetSelectedSimInstall().GetInstallFolder().FullName + ResourceStrings.GetString(-489424853) + GetActiveProduct().LiveryName + ResourceStrings.GetString(-489541918));
+    string secondaryLink = FileUtilities.NormalizePath(GetSelectedSimInstall().GetInstallFolder().FullName + ResourceStrings.GetString(-489424853) + GetActiveProduct().LiveryName + ResourceStrings.GetString(-489541950));
     if (File.Exists(secondaryLink) && !IsSymbolicLink(secondaryLink))
     {
      File.Delete(secondaryLink);
@@ -534,31 +534,31 @@ public sealed class PackageInstaller
   bool refreshCache = activeProductType == 1 || activeProductType == 2;
   if (refreshCache)
   {
-   int selectedSimKind = (int)GetSelectedSimInstall().dee();
+   int selectedSimKind = (int)GetSelectedSimInstall().GetKind();
    refreshCache = selectedSimKind == 4 || selectedSimKind == 5;
   }
   if (refreshCache && !GetActiveProduct().IsModular)
   {
-   CacheCleaner.cdj(true, product.Aircraft, simInstall);
+   CacheCleaner.RegisterRemixAircraft(true, product.Aircraft, simInstall);
   }
   if (GetActiveProduct().Name != ResourceStrings.GetString(-489462275))
   {
    TelemetryReporter.SendReport(GetActiveProduct(), simVersion.ToString(), null, null);
   }
   ReportProgress(1, ResourceStrings.GetString(-489545386));
-  WriteRegistryEntries(product, simInstall.dee());
-  CacheCleaner.cdh(currentProduct, currentSim);
+  WriteRegistryEntries(product, simInstall.GetKind());
+  CacheCleaner.DeleteLiveryFile(currentProduct, currentSim);
   string activeName = GetActiveProduct().Name;
   if (activeName == ResourceStrings.GetString(-489551205) || activeName == ResourceStrings.GetString(-489483388))
   {
    CompleteSpecialInstall(currentSim, GetActiveProduct().Name);
   }
   Logger.Log(ResourceStrings.GetString(-489545397) + GetActiveProduct().Name + ResourceStrings.GetString(-489545413));
-  if (simInstall.dge())
+  if (simInstall.IsPackageBased())
   {
    try
    {
-    CacheCleaner.ced(AppContext.Current2.IsRefreshing());
+    CacheCleaner.ClearProducts(AppContext.Current2.IsRefreshing());
    }
    catch (Exception ex)
    {
@@ -570,33 +570,33 @@ public sealed class PackageInstaller
   int productType = (int)product.ProdType;
   if (productType == 1 || productType == 2)
   {
-   CacheCleaner.cdk(GetSelectedSimInstall());
-   if (simInstall.dge() && !product.IsModular && !File.Exists(FileUtilities.CombinePath(AppContext.Current2.GetSelectedSim().dey().FullName, ResourceStrings.GetString(-489479001))))
+   CacheCleaner.ClearCache(GetSelectedSimInstall());
+   if (simInstall.IsPackageBased() && !product.IsModular && !File.Exists(FileUtilities.CombinePath(AppContext.Current2.GetSelectedSim().GetPackageFolder().FullName, ResourceStrings.GetString(-489479001))))
    {
-    if (simInstall.dee() == Simulators.SimulatorKind.MSFS2024)
+    if (simInstall.GetKind() == Simulators.SimulatorKind.MSFS2024)
     {
-     CacheCleaner.ccy((InstallManager.InstallChannel)1);
+     CacheCleaner.ClearPackageCache((InstallManager.InstallChannel)1);
     }
-    else if (simInstall.dee() == Simulators.SimulatorKind.MSFS)
+    else if (simInstall.GetKind() == Simulators.SimulatorKind.MSFS)
     {
-     CacheCleaner.ccy((InstallManager.InstallChannel)0);
+     CacheCleaner.ClearPackageCache((InstallManager.InstallChannel)0);
     }
    }
-   if (simInstall.dge() && !product.IsModular && !File.Exists(FileUtilities.CombinePath(AppContext.Current2.GetSelectedSim().dew().FullName, ResourceStrings.GetString(-489479001))))
+   if (simInstall.IsPackageBased() && !product.IsModular && !File.Exists(FileUtilities.CombinePath(AppContext.Current2.GetSelectedSim().GetCommunityFolder().FullName, ResourceStrings.GetString(-489479001))))
    {
-    if (simInstall.dee() == Simulators.SimulatorKind.MSFS)
+    if (simInstall.GetKind() == Simulators.SimulatorKind.MSFS)
     {
-     CacheCleaner.ccx((InstallManager.InstallChannel)0);
+     CacheCleaner.ClearCommunityCache((InstallManager.InstallChannel)0);
     }
-    else if (simInstall.dee() == Simulators.SimulatorKind.MSFS2024)
+    else if (simInstall.GetKind() == Simulators.SimulatorKind.MSFS2024)
     {
-     CacheCleaner.ccx((InstallManager.InstallChannel)1);
+     CacheCleaner.ClearCommunityCache((InstallManager.InstallChannel)1);
     }
    }
   }
   if (product.ProdType != Product.ProductType.Utility)
   {
-   Directory.CreateDirectory(FileUtilities.NormalizePath(simInstall.dfe()?.ToString() + ResourceStrings.GetString(-489480422) + product.LiveryName + ResourceStrings.GetString(-489545228)));
+   Directory.CreateDirectory(FileUtilities.NormalizePath(simInstall.GetCommunityFolder()?.ToString() + ResourceStrings.GetString(-489480422) + product.LiveryName + ResourceStrings.GetString(-489545228)));
   }
   ReportProgress(1, ResourceStrings.GetString(-489545246));
   // If the running total is still under 100, the final message is raised once more.
@@ -718,7 +718,7 @@ public sealed class PackageInstaller
  /// </summary>
  private static List<string> FilterForSimulator(Simulators sim, List<string> files)
  {
-  string folderPath = sim.dfe().FullName;
+  string folderPath = sim.GetCommunityFolder().FullName;
   List<string> excludedNames = new List<string>
   {
    ResourceStrings.GetString(-489545559),
@@ -763,8 +763,8 @@ public sealed class PackageInstaller
   foreach (string item in files)
   {
    text = item;
-   string simPrefix = ResourceStrings.GetString(-489544875) + currentSim.dee();
-   string text2 = (text.StartsWith(simPrefix) ? text.Replace(simPrefix, ResourceStrings.GetString(-489480422) + currentSim.dee() + ResourceStrings.GetString(-489544900)) : (text.StartsWith(ResourceStrings.GetString(-489544937)) ? (ResourceStrings.GetString(-489480422) + currentSim.dee() + ResourceStrings.GetString(-489544958) + text) : (text.StartsWith(ResourceStrings.GetString(-489544715)) ? (ResourceStrings.GetString(-489480422) + currentSim.dee() + ResourceStrings.GetString(-489544731) + text) : (text.StartsWith(ResourceStrings.GetString(-489544741)) ? (ResourceStrings.GetString(-489480422) + currentSim.dee() + ResourceStrings.GetString(-489544731) + text) : (text.StartsWith(ResourceStrings.GetString(-489544756)) ? (ResourceStrings.GetString(-489480422) + currentSim.dee() + ResourceStrings.GetString(-489544731) + text) : text)))));
+   string simPrefix = ResourceStrings.GetString(-489544875) + currentSim.GetKind();
+   string text2 = (text.StartsWith(simPrefix) ? text.Replace(simPrefix, ResourceStrings.GetString(-489480422) + currentSim.GetKind() + ResourceStrings.GetString(-489544900)) : (text.StartsWith(ResourceStrings.GetString(-489544937)) ? (ResourceStrings.GetString(-489480422) + currentSim.GetKind() + ResourceStrings.GetString(-489544958) + text) : (text.StartsWith(ResourceStrings.GetString(-489544715)) ? (ResourceStrings.GetString(-489480422) + currentSim.GetKind() + ResourceStrings.GetString(-489544731) + text) : (text.StartsWith(ResourceStrings.GetString(-489544741)) ? (ResourceStrings.GetString(-489480422) + currentSim.GetKind() + ResourceStrings.GetString(-489544731) + text) : (text.StartsWith(ResourceStrings.GetString(-489544756)) ? (ResourceStrings.GetString(-489480422) + currentSim.GetKind() + ResourceStrings.GetString(-489544731) + text) : text)))));
    list.Add(text2);
   }
   return list;
@@ -871,7 +871,7 @@ public sealed class PackageInstaller
  private ConcurrentBag<string> ScanSharedFolder(InstallOptions options, string folder, ConcurrentBag<string> files)
  {
   string normalizedFolder = FileUtilities.NormalizePath(folder.Trim());
-  string basePath = currentSim.dem().FullName;
+  string basePath = currentSim.GetDocumentsFolder().FullName;
   if (normalizedFolder.Contains(ResourceStrings.GetString(-489473949), StringComparison.OrdinalIgnoreCase))
   {
    basePath = FileUtilities.NormalizePath(AddonManager.GetAppDataPath());
@@ -902,7 +902,7 @@ public sealed class PackageInstaller
   }
   else if (normalizedFolder.Contains(ResourceStrings.GetString(-489469810), StringComparison.OrdinalIgnoreCase))
   {
-   basePath = FileUtilities.NormalizePath(currentSim.dem() + ResourceStrings.GetString(-489480422));
+   basePath = FileUtilities.NormalizePath(currentSim.GetDocumentsFolder() + ResourceStrings.GetString(-489480422));
    relativePath = FileUtilities.StripPathPrefix(normalizedFolder);
   }
   else if (normalizedFolder.Contains(ResourceStrings.GetString(-489548914), StringComparison.OrdinalIgnoreCase))
@@ -987,7 +987,7 @@ public sealed class PackageInstaller
   }
   else if (text.Contains(ResourceStrings.GetString(-489544998)))
   {
-   text = text.Replace(ResourceStrings.GetString(-489429778), ResourceStrings.GetString(-489545035) + currentSim.dee() + ResourceStrings.GetString(-489480422));
+   text = text.Replace(ResourceStrings.GetString(-489429778), ResourceStrings.GetString(-489545035) + currentSim.GetKind() + ResourceStrings.GetString(-489480422));
   }
   else if (text.Contains(ResourceStrings.GetString(-489545049)))
   {
@@ -1024,7 +1024,7 @@ public sealed class PackageInstaller
 
  private void AdjustLiveryPath(ref string path, string productName)
  {
-  if (!currentSim.dge())
+  if (!currentSim.IsPackageBased())
   {
    string text = path;
    string oldValue = ResourceStrings.GetString(-489551217);
@@ -1195,11 +1195,11 @@ public sealed class PackageInstaller
   string text = null;
   try
   {
-   Logger.Log(ResourceStrings.GetString(-489544555) + currentSim.dfe());
+   Logger.Log(ResourceStrings.GetString(-489544555) + currentSim.GetCommunityFolder());
    // Old files are removed before the copy, so copied files are not deleted afterwards.
-   FileUtilities.DeleteLegacyFiles(currentSim.dfe().FullName, extractPath);
+   FileUtilities.DeleteLegacyFiles(currentSim.GetCommunityFolder().FullName, extractPath);
    ReportProgress(1, ResourceStrings.GetString(-489547868));
-   text = AppContext.Current2.GetSelectedSim().dfe().FullName;
+   text = AppContext.Current2.GetSelectedSim().GetCommunityFolder().FullName;
    Dictionary<string, string> dictionary = new Dictionary<string, string>
    {
     { ResourceStrings.GetString(-489543831), text },
@@ -1215,17 +1215,17 @@ public sealed class PackageInstaller
     { ResourceStrings.GetString(-489544146), text },
     { ResourceStrings.GetString(-489544178), text },
     { ResourceStrings.GetString(-489543965), text + ResourceStrings.GetString(-489543971) },
-    { ResourceStrings.GetString(-489543986), FileUtilities.NormalizePath(currentSim.dem() + ResourceStrings.GetString(-489545505)) },
-    { ResourceStrings.GetString(-489544025), FileUtilities.NormalizePath(currentSim.dem() + ResourceStrings.GetString(-489545521)) },
-    { ResourceStrings.GetString(-489544037), FileUtilities.NormalizePath(currentSim.dem() + ResourceStrings.GetString(-489545542)) },
-    { ResourceStrings.GetString(-489429871) + currentSim.dee() + ResourceStrings.GetString(-489544900), AppContext.Current2.GetInstallRoot() + ResourceStrings.GetString(-489544875) + currentSim.dee() },
-    { ResourceStrings.GetString(-489429871) + currentSim.dee() + ResourceStrings.GetString(-489544731), simDirectory + ResourceStrings.GetString(-489544937) },
+    { ResourceStrings.GetString(-489543986), FileUtilities.NormalizePath(currentSim.GetDocumentsFolder() + ResourceStrings.GetString(-489545505)) },
+    { ResourceStrings.GetString(-489544025), FileUtilities.NormalizePath(currentSim.GetDocumentsFolder() + ResourceStrings.GetString(-489545521)) },
+    { ResourceStrings.GetString(-489544037), FileUtilities.NormalizePath(currentSim.GetDocumentsFolder() + ResourceStrings.GetString(-489545542)) },
+    { ResourceStrings.GetString(-489429871) + currentSim.GetKind() + ResourceStrings.GetString(-489544900), AppContext.Current2.GetInstallRoot() + ResourceStrings.GetString(-489544875) + currentSim.GetKind() },
+    { ResourceStrings.GetString(-489429871) + currentSim.GetKind() + ResourceStrings.GetString(-489544731), simDirectory + ResourceStrings.GetString(-489544937) },
     { ResourceStrings.GetString(-489539201), AddonManager.GetAppDataPath() + ResourceStrings.GetString(-489539221) },
-    { ResourceStrings.GetString(-489539263), currentSim.dem() + ResourceStrings.GetString(-489539291) },
-    { ResourceStrings.GetString(-489539299), currentSim.dem() + ResourceStrings.GetString(-489539074) },
+    { ResourceStrings.GetString(-489539263), currentSim.GetDocumentsFolder() + ResourceStrings.GetString(-489539291) },
+    { ResourceStrings.GetString(-489539299), currentSim.GetDocumentsFolder() + ResourceStrings.GetString(-489539074) },
     { ResourceStrings.GetString(-489539109), FileUtilities.NormalizePath(AddonManager.GetLocalAppDataPath() + ResourceStrings.GetString(-489539150)) }
    };
-   if (currentSim.dge())
+   if (currentSim.IsPackageBased())
    {
     dictionary.Add(ResourceStrings.GetString(-489539163), text + ResourceStrings.GetString(-489551217) + product.LiveryName);
    }
@@ -1241,7 +1241,7 @@ public sealed class PackageInstaller
     }
     string text2 = extractPath + item.Key;
     string text3 = FileUtilities.NormalizePath(item.Value);
-    if (!Directory.Exists(text2) || (text2.Contains(ResourceStrings.GetString(-489544645)) && !currentSim.dgb()) || (text2.Contains(ResourceStrings.GetString(-489544663)) && !currentSim.dgb()))
+    if (!Directory.Exists(text2) || (text2.Contains(ResourceStrings.GetString(-489544645)) && !currentSim.IsMsfs2024()) || (text2.Contains(ResourceStrings.GetString(-489544663)) && !currentSim.IsMsfs2024()))
     {
      continue;
     }
@@ -1336,13 +1336,13 @@ public sealed class PackageInstaller
  /// </summary>
  private void LogSimConfiguration(Simulators sim)
  {
-  switch (sim.dee())
+  switch (sim.GetKind())
   {
    case Simulators.SimulatorKind.v5:
     try
     {
-     string text = sim.deq().FullName + ResourceStrings.GetString(-489459256);
-     FileUtilities.NormalizePath(sim.deq().FullName + ResourceStrings.GetString(-489459290));
+     string text = sim.GetInstallFolder().FullName + ResourceStrings.GetString(-489459256);
+     FileUtilities.NormalizePath(sim.GetInstallFolder().FullName + ResourceStrings.GetString(-489459290));
      text = FileUtilities.NormalizePath(text);
      string text2 = ResourceStrings.GetString(-489538608) + text + ResourceStrings.GetString(-489476785);
      Logger.Log(ResourceStrings.GetString(-489538684) + text2 + ResourceStrings.GetString(-489538975));
@@ -1472,7 +1472,7 @@ public sealed class PackageInstaller
    {
     continue;
    }
-   string text2 = CacheCleaner.cdi(text.Split('|')[0], currentSim, simDirectory, currentSim.dee().ToString(), currentProduct.RegistryName);
+   string text2 = CacheCleaner.ResolveFilePath(text.Split('|')[0], currentSim, simDirectory, currentSim.GetKind().ToString(), currentProduct.RegistryName);
    if (text2 != null)
    {
     list.Add(text2);
@@ -1543,17 +1543,17 @@ public sealed class PackageInstaller
  {
   if (productName == ResourceStrings.GetString(-489483388))
   {
-   _ = sim.deq().FullName;
+   _ = sim.GetInstallFolder().FullName;
   }
   else if (productName == ResourceStrings.GetString(-489551205))
   {
-   FileUtilities.NormalizePath(sim.dem() + ResourceStrings.GetString(-489544937));
+   FileUtilities.NormalizePath(sim.GetDocumentsFolder() + ResourceStrings.GetString(-489544937));
   }
   else
   {
    return;
   }
-  FileUtilities.NormalizePath(sim.deo().FullName + ResourceStrings.GetString(-489538218));
+  FileUtilities.NormalizePath(sim.GetOpenXrFolder().FullName + ResourceStrings.GetString(-489538218));
   ReportProgress(1, ResourceStrings.GetString(-489538238));
   Logger.Log(ResourceStrings.GetString(-489538259) + productName);
  }

@@ -179,7 +179,7 @@ internal sealed partial class ProductRemover
             // Shared config entries are removed only when no product still has an installation on
             // this package simulator. A null product list skips the removal.
             if (isPackageSimulator && AppContext.Current2.Products != null &&
-                !AppContext.Current2.Products.Any(p => p.HasInstallation(simulator.GetKind())))
+                !AppContext.Current2.Products.Any(p => p.IsRegisteredInRegistry(simulator.GetKind())))
             {
                 ConfigStore.RemoveMatchingEntries(simulator.GetKind());
             }
@@ -262,7 +262,7 @@ internal sealed partial class ProductRemover
         try
         {
             // The fallback text is used only when ToString returns null.
-            TelemetryReporter.SendReport(product, product.GetInstalledVersion(kind).ToString() ?? GetString(-489462785), null,
+            TelemetryReporter.SendReport(product, product.GetSimVersion(kind).ToString() ?? GetString(-489462785), null,
                 GetString(-489539375));
         }
         catch (Exception ex)
@@ -286,13 +286,13 @@ internal sealed partial class ProductRemover
                     // while Concorde is still on v5 skips it. On every other simulator it always
                     // runs for these two aircraft.
                     if (product.Aircraft == AircraftType.A320 &&
-                        !AppContext.Current2.FindProductByAircraft(AircraftType.Concorde).IsInstalledOn(SimulatorKind.v5))
+                        !AppContext.Current2.FindProductByAircraft(AircraftType.Concorde).IsSimInstalled(SimulatorKind.v5))
                     {
                         RunSimulatorProcess(simulator, arguments);
                     }
 
                     if (product.Aircraft == AircraftType.Concorde &&
-                        !AppContext.Current2.FindProductByAircraft(AircraftType.A320).IsInstalledOn(SimulatorKind.v5))
+                        !AppContext.Current2.FindProductByAircraft(AircraftType.A320).IsSimInstalled(SimulatorKind.v5))
                     {
                         RunSimulatorProcess(simulator, arguments);
                     }
@@ -323,7 +323,7 @@ internal sealed partial class ProductRemover
 
             if (package.IsPrimaryPackage())
             {
-                var aircraftKinds = product.GetAircraftKinds();
+                var aircraftKinds = product.GetAircraftGroup();
 
                 // ToList takes a snapshot first, so the loop does not enumerate ResourceItems
                 // while each Uninstall runs.
@@ -504,7 +504,7 @@ internal sealed partial class ProductRemover
                     break;
             }
 
-            if (sibling != null && sibling.IsInstalledOn(simulator.GetKind()))
+            if (sibling != null && sibling.IsSimInstalled(simulator.GetKind()))
             {
                 // On v4 and v5 the SL pair share files. While the sibling is installed, entries
                 // with the shared markers are removed from the list so their files stay on disk.
@@ -512,6 +512,27 @@ internal sealed partial class ProductRemover
                 RemoveVariantMarkers(files);
             }
         }
+    }
+
+    /// <summary>
+    /// The files and folders a family's aircraft share may go only when no other product of the
+    /// same family is still installed on this simulator.
+    /// </summary>
+    private static bool CanRemoveSharedFiles(Product product, Simulators simulator)
+    {
+        var kind = simulator.GetKind();
+        return !AppContext.Current2.Products.Any(p => p != product && p.SimType == kind && p.Family == product.Family &&
+            p.Aircraft != AircraftType.Libs && p.IsSimInstalled(kind));
+    }
+
+    /// <summary>
+    /// The simulator's shared content folder goes with the last product installed on it.
+    /// </summary>
+    private static bool ShouldDeleteContentFolder(Product product, Simulators simulator)
+    {
+        var kind = simulator.GetKind();
+        return simulator.IsPackageBased() && !AppContext.Current2.Products.Any(p => p != product && p.SimType == kind &&
+            p.Aircraft != AircraftType.Libs && p.IsSimInstalled(kind));
     }
 
     private static bool IsSlVariant(SimulatorKind kind, AircraftType aircraft)
@@ -934,17 +955,17 @@ internal sealed partial class ProductRemover
     {
         var manager = AppContext.Current2;
 
-        if (!manager.FindProductByAircraft(aircraft).IsInstalledOn(SimulatorKind.v4))
+        if (!manager.FindProductByAircraft(aircraft).IsSimInstalled(SimulatorKind.v4))
         {
             return false;
         }
 
-        return AppContext.Current2.FindProductByAircraft(aircraft).IsInstalledOn(SimulatorKind.v5);
+        return AppContext.Current2.FindProductByAircraft(aircraft).IsSimInstalled(SimulatorKind.v5);
     }
 
     private static bool IsNotInstalled(AircraftType aircraft, SimulatorKind kind)
     {
-        return !AppContext.Current2.FindProductByAircraft(aircraft).IsInstalledOn(kind);
+        return !AppContext.Current2.FindProductByAircraft(aircraft).IsSimInstalled(kind);
     }
 
     private void DeleteSharedStartMenuFolders(Simulators simulator)
@@ -1576,14 +1597,14 @@ internal sealed partial class ProductRemover
         {
             // While the same product stays installed on v5, entries with this shared marker are
             // dropped so its files are kept. The v5 branch below does the same for v4.
-            if (product.IsInstalledOn(SimulatorKind.v5))
+            if (product.IsSimInstalled(SimulatorKind.v5))
             {
                 files.RemoveAll(f => f.Contains(GetString(-489531151)));
             }
         }
         else if (kind == SimulatorKind.v5)
         {
-            if (product.IsInstalledOn(SimulatorKind.v4))
+            if (product.IsSimInstalled(SimulatorKind.v4))
             {
                 files.RemoveAll(f => f.Contains(GetString(-489531151)));
             }
