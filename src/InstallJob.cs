@@ -38,7 +38,7 @@ public sealed class InstallJob : InstallerBase
         try
         {
             this.Observer.ProgressBarVisibility = System.Windows.Visibility.Visible;
-            this.Observer.SetStatusText(ResourceStrings.GetString(-489450803));
+            this.Observer.OnPropertyChanged(ResourceStrings.GetString(-489450803));
             await AddonInstaller.RunOperationAsync(this.GetProduct(), this.GetComponent(), this.GetOptions(), this.GetAction(), this.Observer);
         }
         catch (Exception ex)

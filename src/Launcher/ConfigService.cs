@@ -66,8 +66,8 @@ namespace Launcher
 
         public ConfigService(Product package)
         {
-            // Registered here and removed only in ClearProductListFullViewModel. Until then, JobQueue and the product
-            // keep this instance alive and it keeps reacting.
+            // Registered here and removed only in ClearProductListFullViewModel. Until then,
+            // JobQueue and the product keep this instance alive and it keeps reacting.
             JobQueue.AddChangedHandler(OnCleanupRequested);
             product = package;
             product.Refreshed += OnProductRefreshed;
@@ -101,8 +101,8 @@ namespace Launcher
         }
 
         /// <summary>
-        /// Overrides the base start by resetting the progress bar and logging that the update
-        /// report is skipped.
+        /// Runs after each queued job: resets the progress bar and logs that the update report is
+        /// skipped.
         /// </summary>
         public override void OnTaskFinished()
         {
@@ -228,9 +228,10 @@ namespace Launcher
         }
 
         /// <summary>
-        /// Joins sim type, aircraft and name with '|' into a key for this row.
+        /// The row's key. The product list matches rows to products by it, so it is built exactly as
+        /// ProductListViewModel.BuildProductKey builds a product's key.
         /// </summary>
-        public string StableKey => $"{Products.SimType}|{Products.Aircraft}|{Products.Name}";
+        public string StableKey => ProductListViewModel.BuildProductKey(Products);
 
         private void InstallProduct(object parameter)
         {
