@@ -12,13 +12,14 @@ namespace Launcher {
 
         public CleanupWindow(System.Collections.ObjectModel.ObservableCollection<Product> a) {
             this.InitializeComponent();
-            this.DataContext = this;
             foreach (Product product in a) {
                 if (product.Aircraft == AddonManager.AircraftType.Libs) {
                     product.BulkIsInstalled = false;
                 }
             }
             this.Products = new System.Collections.ObjectModel.ObservableCollection<Product>(a);
+            // Set last: Products raises no change, so the bindings must first read it once filled.
+            this.DataContext = this;
         }
 
         public System.Collections.ObjectModel.ObservableCollection<Product> Products

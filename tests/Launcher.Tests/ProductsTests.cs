@@ -26,9 +26,11 @@ public class ProductsTests : IDisposable
         // object is used instead.
         if (AppContext.Current2 == null)
         {
-            var context = (Launcher.AddonManager)RuntimeHelpers.GetUninitializedObject(typeof(Launcher.AddonManager));
-            context.Products = new List<Product>();
-            AppContext.Current2 = context;
+            AppContext.Current2 = (Launcher.AddonManager)RuntimeHelpers.GetUninitializedObject(typeof(Launcher.AddonManager));
+        }
+        if (AppContext.Current2.Products == null)
+        {
+            AppContext.Current2.Products = new List<Product>();
         }
     }
 
