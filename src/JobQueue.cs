@@ -116,6 +116,7 @@ public static class JobQueue
         if (job.Observer != null)
         {
             job.Observer.ResetProgress();
+            job.Observer.OnTaskFinished();
         }
         // The finished job was already taken, so zero means no job is waiting and cleanup runs
         // once after the last job of a batch.

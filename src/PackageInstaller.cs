@@ -257,7 +257,7 @@ public sealed class PackageInstaller
   if ((int)product.ActionType == 0)
   {
    ReportProgress(1, ResourceStrings.GetString(-489543381));
-   Logger.Log(ResourceStrings.GetString(-489543415) + product.GetSimVersion(product.SimType) + ResourceStrings.GetString(-489543237) + product.LatestServerVersion);
+   Logger.Log(ResourceStrings.GetString(-489543415) + product.ReadRegistryVersion(product.SimType) + ResourceStrings.GetString(-489543237) + product.LatestServerVersion);
    string downloadUrl = await LicenseClient.SendDeviceRequestAsync(product.Name, packageInfo.GetKind().ToString(), simVersion.ToString());
    try
    {

@@ -514,6 +514,27 @@ internal sealed partial class ProductRemover
         }
     }
 
+    /// <summary>
+    /// The files and folders a family's aircraft share may go only when no other product of the
+    /// same family is still installed on this simulator.
+    /// </summary>
+    private static bool CanRemoveSharedFiles(Product product, Simulators simulator)
+    {
+        var kind = simulator.GetKind();
+        return !AppContext.Current2.Products.Any(p => p != product && p.SimType == kind && p.Family == product.Family &&
+            p.Aircraft != AircraftType.Libs && p.IsSimInstalled(kind));
+    }
+
+    /// <summary>
+    /// The simulator's shared content folder goes with the last product installed on it.
+    /// </summary>
+    private static bool ShouldDeleteContentFolder(Product product, Simulators simulator)
+    {
+        var kind = simulator.GetKind();
+        return simulator.IsPackageBased() && !AppContext.Current2.Products.Any(p => p != product && p.SimType == kind &&
+            p.Aircraft != AircraftType.Libs && p.IsSimInstalled(kind));
+    }
+
     private static bool IsSlVariant(SimulatorKind kind, AircraftType aircraft)
     {
         return (kind == SimulatorKind.v4 || kind == SimulatorKind.v5) &&
