@@ -80,6 +80,14 @@ public sealed class Simulators
         }
     }
 
+    /// <summary>
+    /// Points the simulator at the package folder the user chose.
+    /// </summary>
+    public void SetPackageLocation(string path)
+    {
+        rootFolder = string.IsNullOrWhiteSpace(path) ? null : new DirectoryInfo(path);
+    }
+
     public SimulatorKind GetKind() => kind;
 
     public SimulatorKind GetSimulatorKind() => kind;

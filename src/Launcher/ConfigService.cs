@@ -266,14 +266,14 @@ namespace Launcher
                             }
 
                             // Paths are refreshed even when the source dialog was cancelled.
-                            AppContext.Current2.GetSelectedSim().RefreshPaths();
+                            AppContext.Current2.GetSelectedSim().Initialize();
                             if (AppContext.Current2.GetSelectedSim().GetKind() == Simulators.SimulatorKind.MSFS)
                             {
-                                AppContext.Current2.MsfsSimulator.RefreshPaths();
+                                AppContext.Current2.MsfsSimulator.Initialize();
                             }
                             else if (AppContext.Current2.GetSelectedSim().GetKind() == Simulators.SimulatorKind.MSFS2024)
                             {
-                                AppContext.Current2.Msfs2024Simulator.RefreshPaths();
+                                AppContext.Current2.Msfs2024Simulator.Initialize();
                             }
                         }
                     }
@@ -293,7 +293,7 @@ namespace Launcher
                     // Reactivation runs in the background while the path dialog is open, so the
                     // two overlap.
                     task = Task.Run(() => { LicenseClient.ReLogin(); });
-                    AppContext.Current2.GetSelectedSim().SetSelectedSim(null);
+                    AppContext.Current2.GetSelectedSim().Initialize();
                     string determineInfo = string.Empty;
                     // With no install directory, the path window gets an empty string.
                     if (AppContext.Current2.GetSelectedSim().GetInstallDirectory() != null)
@@ -301,7 +301,7 @@ namespace Launcher
                         determineInfo = AppContext.Current2.GetSelectedSim().GetInstallDirectory().FullName;
                     }
 
-                    var pathWindow = new PathSetupWindow(product.Name, product.Aircraft, AppContext.Current2.GetSelectedSim().GetKind(), AppContext.Current2.GetSelectedSim().GetCommunityPath(), determineInfo);
+                    var pathWindow = new PathSetupWindow(product.Name, product.Aircraft, AppContext.Current2.GetSelectedSim().GetKind(), AppContext.Current2.GetSelectedSim().IsInstalled(), determineInfo);
                     pathWindow.Left = Application.Current.MainWindow.Left + (Application.Current.MainWindow.Width - pathWindow.Width) / 2.0;
                     pathWindow.Top = Application.Current.MainWindow.Top + (Application.Current.MainWindow.Height - pathWindow.Height) / 2.0;
                     pathWindow.ShowDialog();
