@@ -7,8 +7,8 @@ public sealed partial class SyncState
     /// </summary>
     public enum SyncProgress
     {
-        Show,
-        Hide
+        Hide,
+        Show
     }
 
     private int currentIndex;

@@ -42,19 +42,20 @@ namespace Launcher
             MessageText = Message.GetPath();
             // Hidden keeps the bar's layout space reserved, unlike Collapsed.
             ProgressBarVisibility = Visibility.Hidden;
-            // Hide starts the item in the read state, with the same icon and label keys that
-            // OnMarkAsRead applies. Show counts as unread.
-            if (Message.GetProgress() == SyncState.SyncProgress.Hide)
+            // A progress of zero starts the item in the read state, with the same icon and label
+            // keys that OnMarkAsRead applies. Any other value, including a negative one, counts as
+            // unread.
+            if (Message.GetProgress() == 0)
             {
                 MarkAsReadVisibility = Visibility.Collapsed;
                 // The cast throws if the resource is not a BitmapImage.
-                ImageSource = (BitmapImage)(System.Windows.Application.Current?.Resources[ResourceStrings.GetString(-489432390)]);
+                ImageSource = (BitmapImage)(System.Windows.Application.Current.Resources[ResourceStrings.GetString(-489432390)]);
                 UpdateText = ResourceStrings.GetString(-489487933);
             }
             else
             {
                 MarkAsReadVisibility = Visibility.Visible;
-                ImageSource = (BitmapImage)(System.Windows.Application.Current?.Resources[ResourceStrings.GetString(-489432401)]);
+                ImageSource = (BitmapImage)(System.Windows.Application.Current.Resources[ResourceStrings.GetString(-489432401)]);
                 UpdateText = ResourceStrings.GetString(-489432419);
             }
         }
@@ -198,7 +199,7 @@ namespace Launcher
         private void OnMarkAsRead(object parameter)
         {
             MarkAsReadVisibility = Visibility.Collapsed;
-            ImageSource = (BitmapImage)(System.Windows.Application.Current?.Resources[ResourceStrings.GetString(-489432390)]);
+            ImageSource = (BitmapImage)(System.Windows.Application.Current.Resources[ResourceStrings.GetString(-489432390)]);
             UpdateText = ResourceStrings.GetString(-489487933);
             message.RecordIndex();
         }
