@@ -249,6 +249,9 @@ namespace Launcher
             // a window. Under the default OnLastWindowClose mode, closing the splash first could
             // end the app.
             var serviceCenterWindow = services.GetRequiredService<MainWindow2>();
+            // The splash, created first, is MainWindow until it closes; the pages and dialogs
+            // read MainWindow for their width and centring, so it becomes this window.
+            MainWindow = serviceCenterWindow;
             mainView.Close();
             serviceCenterWindow.ShowInTaskbar = true;
             serviceCenterWindow.Show();
