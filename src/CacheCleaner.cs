@@ -364,7 +364,7 @@ public static class CacheCleaner
         string marker = Path.Combine(folder.FullName, ResourceStrings.GetString(-489479001));
         if (!File.Exists(marker))
         {
-            new XDocument(new XElement("ChangeLog", new XAttribute("created", DateTime.UtcNow.ToString("o")))).Save(marker);
+            File.WriteAllText(marker, ResourceStrings.GetString(-489469118));
         }
     }
 

@@ -11,8 +11,6 @@ public static class ProcessMonitor
 {
     private static TimeSpan defaultTimeout = TimeSpan.FromSeconds(600);
 
-    public static TimeSpan DefaultTimeout => defaultTimeout;
-
     public static void SetDefaultTimeout(TimeSpan timeout)
     {
         defaultTimeout = timeout;

@@ -672,8 +672,23 @@ public sealed partial class Product : INotifyPropertyChanged
     private bool IsLicensed(SimInstallLocator serialNumber)=>
         IsLicensedV2( this, serialNumber );
 
-    private static bool IsLicensedV2(Product product, SimInstallLocator serialNumber) =>
-        AuthenticationRunner.RunAuthentication(product.Name, serialNumber, TelemetryReporter.GetMachineGuid(), string.Empty, out _) == 1;
+    // Reads the state of the stored key only. Not through RunAuthentication: that one ends the
+    // program on an exception, and this runs on every product load. A failure leaves it unlicensed.
+    private static bool IsLicensedV2(Product product, SimInstallLocator serialNumber)
+    {
+        try
+        {
+            bool isVolume = false;
+            string error = string.Empty;
+            LicenseManager licenseManager = new LicenseManager(product.Name);
+            return licenseManager.ValidateLicense(serialNumber.GetExePath(), string.Empty, TelemetryReporter.GetMachineGuid(), ref isVolume, ref error) && licenseManager.IsValid();
+        }
+        catch (Exception ex)
+        {
+            Logger.Log(ex.ToString());
+            return false;
+        }
+    }
         
     private static ProductType GetProductType(string typeName)
     {

@@ -42,11 +42,6 @@ public class ReportSettings
         authToken = value ?? string.Empty;
     }
 
-    public string GetServerAddress()
-    {
-        return serverAddress;
-    }
-
     public void SetServerAddress(string value)
     {
         serverAddress = value ?? string.Empty;

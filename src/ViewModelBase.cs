@@ -22,11 +22,6 @@ public abstract class ViewModelBase : NotifyingObject
     {
     }
 
-    public void SetStatusText(string text)
-    {
-        ProgressBarText = text;
-    }
-
     public double ProgressBarValue
     {
         get => progressBarValue;

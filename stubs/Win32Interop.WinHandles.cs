@@ -11,7 +11,7 @@ namespace Win32Interop.WinHandles
     /// A window handle. The default value (IntPtr.Zero) stands for "no window": its text and class
     /// name are empty.
     /// </summary>
-    public readonly struct WindowHandle : IEquatable<WindowHandle>
+    public readonly struct WindowHandle
     {
         public WindowHandle(IntPtr rawPtr)
         {
@@ -24,11 +24,6 @@ namespace Win32Interop.WinHandles
         }
 
         public IntPtr RawPtr { get; }
-
-        public bool IsValid
-        {
-            get { return this.RawPtr != IntPtr.Zero && NativeMethods.IsWindow(this.RawPtr); }
-        }
 
         public bool IsVisible()
         {
@@ -71,31 +66,6 @@ namespace Win32Interop.WinHandles
             StringBuilder name = new StringBuilder(256);
             NativeMethods.GetClassName(this.RawPtr, name, name.Capacity);
             return name.ToString();
-        }
-
-        public bool Equals(WindowHandle other)
-        {
-            return this.RawPtr == other.RawPtr;
-        }
-
-        public override bool Equals(object obj)
-        {
-            return obj is WindowHandle other && this.Equals(other);
-        }
-
-        public override int GetHashCode()
-        {
-            return this.RawPtr.GetHashCode();
-        }
-
-        public static bool operator ==(WindowHandle left, WindowHandle right)
-        {
-            return left.Equals(right);
-        }
-
-        public static bool operator !=(WindowHandle left, WindowHandle right)
-        {
-            return !left.Equals(right);
         }
     }
 
@@ -149,10 +119,6 @@ namespace Win32Interop.WinHandles
         [DllImport("user32.dll")]
         [return: MarshalAs(UnmanagedType.Bool)]
         public static extern bool IsWindowVisible(IntPtr hwnd);
-
-        [DllImport("user32.dll")]
-        [return: MarshalAs(UnmanagedType.Bool)]
-        public static extern bool IsWindow(IntPtr hwnd);
 
         [DllImport("user32.dll")]
         public static extern IntPtr GetWindow(IntPtr hwnd, uint command);
