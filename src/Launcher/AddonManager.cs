@@ -844,11 +844,6 @@ namespace Launcher
 			return emailToSendThrough;
 		}
 
-		public void SetEmailToSendThrough(string a)
-		{
-			emailToSendThrough = a;
-		}
-
 		public string GetDefaultMailServer()
 		{
 			return ResourceStrings.GetString(-489463915);
@@ -1407,7 +1402,7 @@ namespace Launcher
 		}
 
 		/// <summary>
-		/// An empty or missing LicenseType is written back as Single and returns early, so dgk is
+		/// An empty or missing LicenseType is written back as Single and returns early, so Initialize is
 		/// not called. An unparseable value becomes Single in memory only. TryParse also accepts
 		/// numbers and any letter case, so "1" or "store" gives Store.
 		/// </summary>
@@ -1540,7 +1535,7 @@ namespace Launcher
 
 		/// <summary>
 		/// ForumPassword always holds the protected form, in memory and in Settings.ini.
-		/// LoadSettings unprotects it only when handing it to cct.
+		/// LoadSettings unprotects it only when handing it to CheckForumLogin.
 		/// </summary>
 		public void SetForumPassword(string a)
 		{
@@ -1608,7 +1603,7 @@ namespace Launcher
 		}
 
 		/// <summary>
-		/// Basepacks for the simulator are always included. Addons are included only when clf(a)
+		/// Basepacks for the simulator are always included. Addons are included only when IsSimInstalled(a)
 		/// also holds.
 		/// </summary>
 		public List<Product> GetProductsForSim(Simulators.SimulatorKind a)

@@ -227,7 +227,7 @@ namespace Launcher
 			AdvanceProgress(5, ResourceStrings.GetString(-489426965));
 			AppContext.Current2.V5Simulator.Initialize();
 			AdvanceProgress(5, ResourceStrings.GetString(-489426965));
-			// The version gate, update check, settings save and product reload below run only in
+			// The version gate, update check, package update and product reload below run only in
 			// online mode.
 			if (!AppContext.Current2.OfflineMode)
 			{
