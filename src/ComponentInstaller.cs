@@ -111,7 +111,7 @@ public sealed class ComponentInstaller : InstallerBase
                 // normally either way.
                 ToastNotifier.ShowToast(ResourceStrings.GetString(-489521324), ResourceStrings.GetString(-489522305) + GetProductContext().GetBuildNumber() + ResourceStrings.GetString(-489452553) + GetComponent().SimName, true);
                 Logger.Log($"{ResourceStrings.GetString(-489522305)}{GetProductContext().GetBuildNumber()}{ResourceStrings.GetString(-489452553)}{GetComponent().SimName}{ResourceStrings.GetString(-489478327)}{ex.Message}");
-                // The full exception text is logged with the debug-mode flag, separately from the
+                // The full exception text is logged with the IsSteamInstall flag, separately from the
                 // short message above.
                 Logger.Log($"{ResourceStrings.GetString(-489426868)}{ex}", AppContext.Current2.IsSteamInstall(), false);
             }

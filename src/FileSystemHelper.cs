@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 /// <summary>
@@ -64,7 +66,7 @@ public static class FileSystemHelper
         {
             return;
         }
-        JArray content = new JArray();
+        List<LayoutEntry> content = new List<LayoutEntry>();
         foreach (FileInfo file in packageFolder.EnumerateFiles("*", SearchOption.AllDirectories).OrderBy(f => f.FullName, StringComparer.OrdinalIgnoreCase))
         {
             string relative = Path.GetRelativePath(packageFolder.FullName, file.FullName).Replace('\\', '/');
@@ -72,15 +74,10 @@ public static class FileSystemHelper
             {
                 continue;
             }
-            content.Add(new JObject
-            {
-                ["path"] = relative,
-                ["size"] = file.Length,
-                ["date"] = file.LastWriteTimeUtc.ToFileTimeUtc()
-            });
+            content.Add(new LayoutEntry { path = relative, size = file.Length, date = file.LastWriteTimeUtc.ToFileTimeUtc() });
         }
-        JObject layout = new JObject { ["content"] = content };
-        File.WriteAllText(Path.Combine(packageFolder.FullName, "layout.json"), layout.ToString());
+        PackageLayout layout = new PackageLayout { content = content.ToArray() };
+        File.WriteAllText(Path.Combine(packageFolder.FullName, "layout.json"), JsonConvert.SerializeObject(layout, Formatting.Indented));
     }
 
     /// <summary>
