@@ -31,13 +31,13 @@ namespace Launcher
                     downloader.DownloadProgressChanged += (_, args) => Dispatcher.BeginInvoke(new Action(() => downloadProgress.Value = args.ProgressPercentage));
                     await downloader.DownloadFileTaskAsync(packageAddress, fileName);
                 }
-                Logger.Log("Program update downloaded to " + fileName);
+                Logger.Log(fileName);
                 Process.Start(new ProcessStartInfo(fileName) { UseShellExecute = true });
                 Close();
             }
             catch (Exception ex)
             {
-                Logger.Log("Program update download failed: " + ex);
+                Logger.Log(ex.ToString());
                 statusText.Text = ex.Message;
             }
         }

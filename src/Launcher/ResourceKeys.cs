@@ -7,7 +7,7 @@ namespace Launcher
     /// </summary>
     public static class ResourceKeys
     {
-        /// <summary>Product not installed, or no state (Product.RefreshStatus).</summary>
+        /// <summary>Product not installed, or no state (Product.UpdateStatus, ApplyState).</summary>
         public static readonly string StatusNotInstalled = ResourceStrings.GetString(-489429511);
 
         /// <summary>Up to date (Product) and a read message (MessageItemViewModel).</summary>
