@@ -174,9 +174,9 @@ internal sealed partial class LiveryInstaller
             }
             else
             {
-                configFolder = FileUtilities.NormalizePath($"{AppContext.Current2.GetSelectedSim().GetPackagesFolder()}{ResourceStrings.GetString(-489424853)}{installer.GetModel()}{ResourceStrings.GetString(-489480228)}{installer.GetVariant()}{ResourceStrings.GetString(-489423786)}");
-                liveryFolder = $"{AppContext.Current2.GetSelectedSim().GetPackagesFolder()}{ResourceStrings.GetString(-489424853)}{installer.GetModel()}{ResourceStrings.GetString(-489480228)}{installer.GetVariant()}{ResourceStrings.GetString(-489480228)}{installer.GetLatestVersion()}{ResourceStrings.GetString(-489424665)}{installPath}";
-                packageFolder = $"{AppContext.Current2.GetSelectedSim().GetPackagesFolder()}{ResourceStrings.GetString(-489424853)}{liveryName}{ResourceStrings.GetString(-489480228)}{installer.GetVariant()}{ResourceStrings.GetString(-489480228)}{installer.GetLatestVersion()}";
+                configFolder = FileUtilities.NormalizePath($"{AppContext.Current2.GetSelectedSim().GetCommunityFolder()}{ResourceStrings.GetString(-489424853)}{installer.GetModel()}{ResourceStrings.GetString(-489480228)}{installer.GetVariant()}{ResourceStrings.GetString(-489423786)}");
+                liveryFolder = $"{AppContext.Current2.GetSelectedSim().GetCommunityFolder()}{ResourceStrings.GetString(-489424853)}{installer.GetModel()}{ResourceStrings.GetString(-489480228)}{installer.GetVariant()}{ResourceStrings.GetString(-489480228)}{installer.GetLatestVersion()}{ResourceStrings.GetString(-489424665)}{installPath}";
+                packageFolder = $"{AppContext.Current2.GetSelectedSim().GetCommunityFolder()}{ResourceStrings.GetString(-489424853)}{liveryName}{ResourceStrings.GetString(-489480228)}{installer.GetVariant()}{ResourceStrings.GetString(-489480228)}{installer.GetLatestVersion()}";
             }
 
             // Normalize before the existence checks so that they and the later Directory.Delete

@@ -143,11 +143,12 @@ public sealed class Simulators
 
     public bool IsXPortRunning() => IsProcessRunning("XPort");
 
-    public bool IsRemixEnabled() => rootFolder != null && Directory.Exists(Path.Combine(rootFolder.FullName, "rtx-remix"));
+    public bool IsRemixEnabled() => GetRootFolder() != null && Directory.Exists(Path.Combine(GetRootFolder().FullName, "rtx-remix"));
 
-    // Folders. For MSFS the root is the installed-packages folder, holding Community and Official.
+    // Folders. For MSFS the install folder is the installed-packages folder, holding Community and
+    // Official; the root folder, where products are deployed and Utils.ini lives, is Community.
 
-    public DirectoryInfo GetRootFolder() => rootFolder;
+    public DirectoryInfo GetRootFolder() => GetCommunityFolder();
 
     public DirectoryInfo GetInstallFolder() => rootFolder;
 
@@ -173,7 +174,7 @@ public sealed class Simulators
 
     public DirectoryInfo GetLiveryFolder() => GetCommunityFolder();
 
-    public DirectoryInfo GetRemixSourceFolder() => SubFolder("rtx-remix");
+    public DirectoryInfo GetRemixSourceFolder() => GetRootFolder() == null ? null : new DirectoryInfo(Path.Combine(GetRootFolder().FullName, "rtx-remix"));
 
     public DirectoryInfo GetRemixConfigFolder() => rootFolder;
 
