@@ -249,7 +249,9 @@ public sealed class DownloadManager : IDisposable
         lastReportedPercentage = -1;
         lastInstallerPercentage = -1;
         productBundle = installer.GetProductContext().GetPackType();
-        var normalizedPath = GetLocalFileName(package.GetFullPath());
+        // Livery and pack archives keep their name: LiveryInstaller2 opens them by it and extracts
+        // beside them into a folder named without the extension.
+        var normalizedPath = Path.GetFileName(package.GetFullPath());
 
         // Reveal the download progress bar so the user sees immediate transfer feedback.
         if (progressViewModel != null)
