@@ -275,9 +275,9 @@ internal static class AddonInstaller
         }
         packageInfo.SetVersion(version);
         // The local path is the file name of the download address, which the installers combine
-        // with the add-on folder. An empty result means there is no place to download to, so the
-        // method stops.
-        packageInfo.SetFullPath(System.IO.Path.GetFileName(CacheCleaner.GetLocalPathForUrl(packageInfo.GetName())));
+        // with the add-on folder. An empty result means the address names no file, so the method
+        // stops.
+        packageInfo.SetFullPath(CacheCleaner.GetLocalPathForUrl(packageInfo.GetName()));
         if (string.IsNullOrWhiteSpace(packageInfo.GetFullPath()))
         {
             Logger.Log(ResourceStrings.GetString(-489521672) + packageInfo.GetName());
@@ -356,7 +356,7 @@ internal static class AddonInstaller
         // Unlike the product path, the version comes from the component's context and not from the
         // server response, so it is not parsed or checked here.
         packageInfo.SetVersion(addon.GetProductContext().LatestVersion);
-        packageInfo.SetFullPath(System.IO.Path.GetFileName(CacheCleaner.GetLocalPathForUrl(packageInfo.GetName())));
+        packageInfo.SetFullPath(CacheCleaner.GetLocalPathForUrl(packageInfo.GetName()));
         if (string.IsNullOrWhiteSpace(packageInfo.GetFullPath()))
         {
             Logger.Log(ResourceStrings.GetString(-489522288) + packageInfo.GetName());

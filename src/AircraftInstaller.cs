@@ -1613,7 +1613,8 @@ internal sealed class AircraftInstaller
             progress = 0;
             SetProgress(0, "Clean Up Begun. Hangar Doors Closing. See You Later...");
             var addonRoot = AppContext.Current2.ResolveAddonPath();
-            var archivePath = FileUtilities.NormalizePath(addonRoot + "\\" + package.GetFullPath());
+            // Downloads are saved without ".zip", so the name is opened without it, as in InstallPackage.
+            var archivePath = FileUtilities.NormalizePath(addonRoot + "\\" + package.GetFullPath().Replace(".zip", string.Empty));
             var fileNameWithoutExtension = Path.GetFileNameWithoutExtension(archivePath);
             var extractFolder =
                 FileUtilities.CombinePath(addonRoot, fileNameWithoutExtension);

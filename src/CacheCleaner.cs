@@ -66,20 +66,17 @@ public static class CacheCleaner
         }
     }
 
-    /// <summary>Local download path for a package address: its file name in the addon folder.</summary>
+    /// <summary>
+    /// Local download path for a package address, relative to the add-on folder the installers
+    /// join it to: the address's file name.
+    /// </summary>
     public static string GetLocalPathForUrl(string url)
     {
         if (string.IsNullOrWhiteSpace(url))
         {
             return string.Empty;
         }
-        string name = Uri.TryCreate(url, UriKind.Absolute, out Uri uri) ? Path.GetFileName(uri.LocalPath) : Path.GetFileName(url);
-        string root = AppContext.Current2.IsCustomPathEnabled() ? AppContext.Current2.GetAddonPath() : AppContext.Current2.GetDefaultAddonPath();
-        if (string.IsNullOrWhiteSpace(name) || string.IsNullOrWhiteSpace(root))
-        {
-            return string.Empty;
-        }
-        return FileUtilities.NormalizePath(Path.Combine(root, name));
+        return Uri.TryCreate(url, UriKind.Absolute, out Uri uri) ? Path.GetFileName(uri.LocalPath) : Path.GetFileName(url);
     }
 
     /// <summary>True when the file is already present in the given folder with the same size.</summary>
@@ -267,10 +264,10 @@ public static class CacheCleaner
         }
     }
 
-    /// <summary>Creates the marker file in the simulator's official folder when it is missing.</summary>
+    /// <summary>Creates the marker file in the simulator's package folder, where the installers look for it, when it is missing.</summary>
     public static void CreateChangeLog(InstallManager.InstallChannel channel)
     {
-        WriteMarkerFile(GetSimulator(channel)?.GetOfficialFolder());
+        WriteMarkerFile(GetSimulator(channel)?.GetPackageFolder());
     }
 
     /// <summary>Creates the marker file in the simulator's community folder when it is missing.</summary>

@@ -251,7 +251,7 @@ public sealed class DownloadManager : IDisposable
         productBundle = installer.GetProductContext().GetPackType();
         // Livery and pack archives keep their name: LiveryInstaller2 opens them by it and extracts
         // beside them into a folder named without the extension.
-        var normalizedPath = Path.GetFileName(package.GetFullPath());
+        var normalizedPath = package.GetFullPath();
 
         // Reveal the download progress bar so the user sees immediate transfer feedback.
         if (progressViewModel != null)

@@ -9,12 +9,16 @@ using Microsoft.Win32;
 /// One supported simulator: its kind, the folders found for it on this machine and its state.
 /// v4/v5 folders come from the registry, the MSFS ones from the install file that InstallManager
 /// reads; a simulator whose folder is not found (or where the lookup fails) stays not installed.
+/// MSFS products live in the vendor's own package location (chosen in PathSetupWindow, kept in
+/// the registry value InstallManager.CopyDataFiles reads) and are linked into Community.
 /// </summary>
 public sealed class Simulators
 {
     private readonly SimulatorKind kind;
 
     private DirectoryInfo rootFolder;
+
+    private DirectoryInfo packageLocation;
 
     private int locationType;
 
@@ -78,14 +82,21 @@ public sealed class Simulators
         {
             locationType = 0;
         }
+        if (IsPackageBased())
+        {
+            // A location set in this session is kept when the registry holds none; without either,
+            // the default location applies, as in InstallManager.CopyDataFiles.
+            packageLocation = ReadPackageLocation() ?? packageLocation ?? GetDefaultPackageLocation();
+        }
     }
 
     /// <summary>
-    /// Points the simulator at the package folder the user chose.
+    /// Points the simulator at the vendor package location the user chose; the simulator's own
+    /// folders stay as found.
     /// </summary>
     public void SetPackageLocation(string path)
     {
-        rootFolder = string.IsNullOrWhiteSpace(path) ? null : new DirectoryInfo(path);
+        packageLocation = string.IsNullOrWhiteSpace(path) ? null : new DirectoryInfo(path);
     }
 
     public SimulatorKind GetKind() => kind;
@@ -137,20 +148,27 @@ public sealed class Simulators
 
     public bool RequiresFsxInstall() => kind == SimulatorKind.FSX && !IsInstalled();
 
+    // No hidden string names these processes anywhere in the program, so the names stay here.
     public bool IsAppCheckerMissing() => !IsProcessRunning("AppChecker");
 
     public bool IsTrackIrRunning() => IsProcessRunning("TrackIR5");
 
     public bool IsXPortRunning() => IsProcessRunning("XPort");
 
-    public bool IsRemixEnabled() => GetRootFolder() != null && Directory.Exists(Path.Combine(GetRootFolder().FullName, "rtx-remix"));
+    /// <summary>
+    /// True for the MSFS simulators (AircraftInstaller's twin tests IsMsfs at each of its uses).
+    /// </summary>
+    public bool IsRemixEnabled() => IsPackageBased();
 
-    // Folders. For MSFS the install folder is the installed-packages folder, holding Community and
-    // Official; the root folder, where products are deployed and Utils.ini lives, is Community.
+    // Folders. For MSFS the simulator folder (rootFolder) is the installed-packages folder holding
+    // Community; products are deployed into Community (the root folder, where Utils.ini lives).
+    // The install folder, the install directory, the official folder and the packages and add-on
+    // folders lie in the vendor's own package location, never in the simulator's folders. For
+    // the other kinds all simulator folders are the simulator root and the vendor folders are null.
 
     public DirectoryInfo GetRootFolder() => GetCommunityFolder();
 
-    public DirectoryInfo GetInstallFolder() => rootFolder;
+    public DirectoryInfo GetInstallFolder() => IsPackageBased() ? packageLocation : rootFolder;
 
     public DirectoryInfo GetWorkingFolder() => rootFolder;
 
@@ -160,28 +178,46 @@ public sealed class Simulators
 
     public int GetLocationType() => locationType;
 
-    public DirectoryInfo GetPackagesFolder() => IsPackageBased() ? rootFolder : null;
+    /// <summary>
+    /// The vendor's shared aircraft package in the package location (Product's default package
+    /// folder name, as PackagePaths joins it there).
+    /// </summary>
+    public DirectoryInfo GetPackagesFolder() => IsPackageBased() && packageLocation != null ? new DirectoryInfo(Path.Combine(packageLocation.FullName, ResourceStrings.GetString(-489473100))) : null;
 
-    public DirectoryInfo GetCommunityFolder() => IsPackageBased() ? SubFolder("Community") : rootFolder;
+    /// <summary>
+    /// The simulator's Community folder: InstallManager links the vendor packages into the same
+    /// subfolder of the installed-packages folder.
+    /// </summary>
+    public DirectoryInfo GetCommunityFolder() => IsPackageBased() ? SubFolder(ResourceStrings.GetString(-489469810)) : rootFolder;
 
-    public DirectoryInfo GetOfficialFolder() => IsPackageBased() ? SubFolder("Official") : rootFolder;
+    public DirectoryInfo GetOfficialFolder() => IsPackageBased() ? packageLocation : null;
 
-    public DirectoryInfo GetInstallDirectory() => GetCommunityFolder();
+    public DirectoryInfo GetInstallDirectory() => IsPackageBased() ? packageLocation : rootFolder;
 
-    public DirectoryInfo GetPackageFolder() => GetCommunityFolder();
+    /// <summary>
+    /// The package folder holding the marker file, where InstallManager writes the same marker.
+    /// </summary>
+    public DirectoryInfo GetPackageFolder() => IsPackageBased() ? SubFolder(ResourceStrings.GetString(-489469087)) : null;
 
-    public DirectoryInfo GetAddonFolder() => GetCommunityFolder();
+    /// <summary>
+    /// The link folder InstallManager keeps two levels below the package location.
+    /// </summary>
+    public DirectoryInfo GetAddonFolder() => IsPackageBased() && packageLocation != null ? new DirectoryInfo(packageLocation.FullName + ResourceStrings.GetString(-489469244) + ResourceStrings.GetString(-489469262)) : null;
 
     public DirectoryInfo GetLiveryFolder() => GetCommunityFolder();
 
-    public DirectoryInfo GetRemixSourceFolder() => GetRootFolder() == null ? null : new DirectoryInfo(Path.Combine(GetRootFolder().FullName, "rtx-remix"));
+    /// <summary>
+    /// The MSFS installed-packages folder (the twin logs it as the packages folder here).
+    /// </summary>
+    public DirectoryInfo GetRemixSourceFolder() => rootFolder;
 
     public DirectoryInfo GetRemixConfigFolder() => rootFolder;
 
     public DirectoryInfo GetDocumentsFolder() => new DirectoryInfo(FolderPaths.DocumentsDirectory);
 
     /// <summary>
-    /// Folder of the active OpenXR runtime, or null when none is registered.
+    /// Folder of the active OpenXR runtime, or null when none is registered. No hidden string names
+    /// this registry value, so its path stays here.
     /// </summary>
     public DirectoryInfo GetOpenXrFolder()
     {
@@ -199,6 +235,7 @@ public sealed class Simulators
 
     /// <summary>
     /// The simulator's executable when it is known and present; MSFS installs do not name theirs.
+    /// No hidden string names it, so the file name stays here.
     /// </summary>
     public FileInfo GetExecutable()
     {
@@ -210,6 +247,7 @@ public sealed class Simulators
         return file.Exists ? file : null;
     }
 
+    // The command shell: no hidden string names it, so the variable and file names stay here.
     public FileInfo GetShellExecutable() => new FileInfo(Environment.GetEnvironmentVariable("ComSpec") ?? Path.Combine(Environment.SystemDirectory, "cmd.exe"));
 
     public int CountInstalledProducts() => Products.Count(p => p.IsInstalledFor(kind));
@@ -229,7 +267,32 @@ public sealed class Simulators
 
     public bool NeedsRepair() => Products.Any(p => p.IsInstalledFor(kind) && !p.IsRegisteredInRegistry(kind));
 
-    private DirectoryInfo SubFolder(string name) => rootFolder == null ? null : new DirectoryInfo(Path.Combine(rootFolder.FullName, name));
+    private DirectoryInfo SubFolder(string name) => rootFolder == null ? null : new DirectoryInfo(rootFolder.FullName + name);
+
+    private DirectoryInfo GetDefaultPackageLocation()
+    {
+        string folder = Environment.GetEnvironmentVariable(ResourceStrings.GetString(-489486961)) ?? ResourceStrings.GetString(-489468534);
+        return new DirectoryInfo(Path.Combine(folder, ResourceStrings.GetString(kind == SimulatorKind.MSFS2024 ? -489468813 : -489487235)));
+    }
+
+    /// <summary>
+    /// The package location kept in the registry for this simulator, or null when none is kept.
+    /// </summary>
+    private DirectoryInfo ReadPackageLocation()
+    {
+        try
+        {
+            string path = kind == SimulatorKind.MSFS2024
+                ? Registry.GetValue(FolderPaths.RegistryUserRoot + ResourceStrings.GetString(-489468821), ResourceStrings.GetString(-489468893), null) as string
+                : Registry.GetValue(FolderPaths.RegistryUserRoot + ResourceStrings.GetString(-489469416), ResourceStrings.GetString(-489469228), null) as string;
+            return string.IsNullOrEmpty(path) ? null : new DirectoryInfo(path);
+        }
+        catch (Exception ex)
+        {
+            Logger.Log(kind + " " + ex.Message);
+            return null;
+        }
+    }
 
     private static bool IsProcessRunning(string name)
     {
