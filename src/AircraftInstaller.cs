@@ -471,7 +471,7 @@ internal sealed class AircraftInstaller
 
                 try
                 {
-                    CacheCleaner.UpdateMarketVersions();
+                    CacheCleaner.UpdateSchema();
                     Logger.Log("Simulator Version Fix - Market Versions");
                 }
                 catch (Exception marketError)
@@ -508,7 +508,7 @@ internal sealed class AircraftInstaller
 
                 try
                 {
-                    CacheCleaner.UpdateMarketVersions();
+                    CacheCleaner.UpdateSchema();
                     Logger.Log("Simulator Version Fix - Market Versions");
                 }
                 catch (Exception marketError)

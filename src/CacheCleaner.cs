@@ -38,22 +38,8 @@ public static class CacheCleaner
         }
     }
 
-    /// <summary>Deletes the program's own work folders under the system temp folder.</summary>
-    public static void CleanTempFiles()
-    {
-        DirectoryInfo temp = new DirectoryInfo(AddonManager.GetTempPath());
-        if (!temp.Exists)
-        {
-            return;
-        }
-        foreach (DirectoryInfo directory in temp.EnumerateDirectories(AddonManager.AssemblyName + "*"))
-        {
-            TryDelete(directory);
-        }
-    }
-
     /// <summary>Deletes leftover partial download files (*.pms) from the addon folder.</summary>
-    public static void CleanPmsFiles()
+    public static void DeletePartialDownloads()
     {
         string addonPath = AppContext.Current2.GetAddonPath();
         if (string.IsNullOrWhiteSpace(addonPath) || !Directory.Exists(addonPath))
@@ -106,7 +92,7 @@ public static class CacheCleaner
     public static bool CheckForumLogin(string username, string password)
     {
         bool loggedIn = LicenseClient.TryLogin(username, password);
-        AppContext.Current2.SetAllowedChannels(GetAllowedChannels());
+        AppContext.Current2.SetAllowedChannels(ChannelsFor(loggedIn));
         return loggedIn;
     }
 
@@ -123,14 +109,22 @@ public static class CacheCleaner
         return !string.IsNullOrEmpty(password);
     }
 
-    /// <summary>Public always; Beta and Experimental when the logged-in account is a tester.</summary>
+    /// <summary>The channels the saved forum account allows.</summary>
     public static List<AddonManager.ReleaseChannel> GetAllowedChannels()
     {
-        List<AddonManager.ReleaseChannel> channels = new List<AddonManager.ReleaseChannel> { AddonManager.ReleaseChannel.Public };
-        if (TryGetSavedCredentials(out string username, out string password) && LicenseClient.TryLogin(username, password))
+        return ChannelsFor(TryGetSavedCredentials(out string username, out string password) && LicenseClient.TryLogin(username, password));
+    }
+
+    /// <summary>
+    /// Experimental and Public for everyone, as the settings load sets them without a login; Beta
+    /// only for a logged-in forum account.
+    /// </summary>
+    private static List<AddonManager.ReleaseChannel> ChannelsFor(bool loggedIn)
+    {
+        List<AddonManager.ReleaseChannel> channels = new List<AddonManager.ReleaseChannel> { AddonManager.ReleaseChannel.Experimental, AddonManager.ReleaseChannel.Public };
+        if (loggedIn)
         {
-            channels.Add(AddonManager.ReleaseChannel.Beta);
-            channels.Add(AddonManager.ReleaseChannel.Experimental);
+            channels.Insert(0, AddonManager.ReleaseChannel.Beta);
         }
         return channels;
     }
@@ -242,12 +236,24 @@ public static class CacheCleaner
     }
 
     /// <summary>
-    /// Refreshes the simulators' market-version record: the local XML file is rewritten for every
-    /// installed simulator so the simulator reads the installed add-on versions again.
+    /// Regenerates the package JSON: the layout of every package in each installed MSFS
+    /// simulator's package location is written again, so the simulator sees the files as they are
+    /// after an install, a sync or a regeneration.
     /// </summary>
-    public static void UpdateMarketVersions()
+    public static void UpdateSchema()
     {
-        WriteLocalSimXmlFile(true);
+        foreach (Simulators simulator in AddonManager.GetSimulators())
+        {
+            DirectoryInfo location = simulator != null && simulator.IsPackageBased() ? simulator.GetInstallDirectory() : null;
+            if (location == null || !location.Exists)
+            {
+                continue;
+            }
+            foreach (DirectoryInfo package in location.EnumerateDirectories().Where(d => File.Exists(Path.Combine(d.FullName, "layout.json"))))
+            {
+                FileSystemHelper.RefreshLayout(package);
+            }
+        }
     }
 
     /// <summary>Deletes the simulator's shader cache so it is rebuilt with the new add-on (Prepar3D v4-v6).</summary>

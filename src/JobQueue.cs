@@ -162,7 +162,7 @@ public static class JobQueue
                     // the folder delete.
                     try
                     {
-                        CacheCleaner.UpdateMarketVersions();
+                        CacheCleaner.UpdateSchema();
                         Logger.Log("Schema Updated");
                     }
                     catch (Exception ex2)
@@ -190,7 +190,7 @@ public static class JobQueue
                     }
                     try
                     {
-                        CacheCleaner.UpdateMarketVersions();
+                        CacheCleaner.UpdateSchema();
                         Logger.Log("Schema Updated");
                     }
                     catch (Exception ex3)

@@ -91,7 +91,7 @@ public sealed class LiveryInstaller2
                 if (kind == Simulators.SimulatorKind.MSFS || kind == Simulators.SimulatorKind.MSFS2024)
                 {
                     // When the marker file is absent from the selected simulator's package folder,
-                    // the package cache is cleared before copying.
+                    // it is created before copying.
                     if (!File.Exists(FileUtilities.CombinePath(AppContext.Current2.GetSelectedSim().GetPackageFolder().FullName, ResourceStrings.GetString(-489479001))))
                     {
                         CacheCleaner.CreateChangeLog(component.GetComponent().GetCachePath());
@@ -351,7 +351,7 @@ public sealed class LiveryInstaller2
             {
                 string installedFolder = CopyLiveryFolders(extractedFolder, liveryName, aircraft, simulator);
                 CopyTextureFolders(extractedFolder, liveryName, aircraft, simulator);
-                // Cache clearing and config writing are best-effort. Their failures are logged,
+                // The marker file and config writing are best-effort. Their failures are logged,
                 // and the install still goes on to the registry writes.
                 try
                 {

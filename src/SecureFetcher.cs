@@ -42,9 +42,9 @@ internal sealed class SecureFetcher
         {
             if (messageIsJson == false &&
                 mailSubject != ResourceStrings.GetString(-489464204) &&
-                !string.IsNullOrWhiteSpace(AppContext.Current2.GetEmailToSendThrough()))
+                !string.IsNullOrWhiteSpace(AppContext.Current2.GetExtraFilter()))
             {
-                this.mailServer = AppContext.Current2.GetEmailToSendThrough().Trim();
+                this.mailServer = AppContext.Current2.GetExtraFilter().Trim();
             }
         }
 

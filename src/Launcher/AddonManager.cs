@@ -834,16 +834,6 @@ namespace Launcher
 		/// </summary>
 		public string MailServer { get; set; }
 
-		private string emailToSendThrough;
-
-		/// <summary>
-		/// A server set to carry plain messages instead of MailServer; null when none is set.
-		/// </summary>
-		public string GetEmailToSendThrough()
-		{
-			return emailToSendThrough;
-		}
-
 		public string GetDefaultMailServer()
 		{
 			return ResourceStrings.GetString(-489463915);
@@ -1020,7 +1010,7 @@ namespace Launcher
 			EnsureSingleInstance();
 			EnsureSettingsFile();
 			LoadSettings();
-			CacheCleaner.CleanPmsFiles();
+			CacheCleaner.DeletePartialDownloads();
 			LoadCrewCode();
 			LoadPendingSettings();
 			LoadUtilsSettings();

@@ -296,7 +296,7 @@ namespace Launcher
 
             try
             {
-                CacheCleaner.CleanTempFiles();
+                CacheCleaner.UpdateSchema();
                 Logger.Log(ResourceStrings.GetString(-489471750));
             }
             catch (Exception ex)

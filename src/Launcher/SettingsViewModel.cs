@@ -916,7 +916,7 @@ namespace Launcher
                         {
                             // A cleanup failure is only logged, and the finished toast is still
                             // shown.
-                            CacheCleaner.CleanPmsFiles();
+                            CacheCleaner.UpdateSchema();
                             Logger.Log(ResourceStrings.GetString(-489471750));
                         }
                         catch (Exception ex)

@@ -73,7 +73,7 @@ internal sealed partial class SimLauncher
         try
         {
             // A failed background-worker start is logged and does not stop the run.
-            CacheCleaner.CleanTempFiles();
+            CacheCleaner.UpdateSchema();
             Logger.Log(ResourceStrings.GetString(-489471750));
         }
         catch (Exception ex)
@@ -201,7 +201,7 @@ internal sealed partial class SimLauncher
             string endpoint = LicenseClient.PickRandomServer();
             LogLine(version);
             Logger.Log(ResourceStrings.GetString(-489441118));
-            // Waits in 100 ms steps with no timeout. If IsDebugMode never becomes true, this run
+            // Waits in 100 ms steps with no timeout. If DebugMode never becomes true, this run
             // never finishes.
             while (!AddonManager.DebugMode)
             {
@@ -301,7 +301,7 @@ internal sealed partial class SimLauncher
                 {
                     // The worker is started a second time, after cleanup. A failure is logged
                     // without undoing the cleanup.
-                    CacheCleaner.CleanTempFiles();
+                    CacheCleaner.UpdateSchema();
                     Logger.Log(ResourceStrings.GetString(-489471750));
                 }
                 catch (Exception e2)
@@ -339,7 +339,7 @@ internal sealed partial class SimLauncher
 
                 try
                 {
-                    CacheCleaner.CleanTempFiles();
+                    CacheCleaner.UpdateSchema();
                     Logger.Log(ResourceStrings.GetString(-489471750));
                 }
                 catch (Exception e2)
