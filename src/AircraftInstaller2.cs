@@ -151,11 +151,11 @@ public sealed class AircraftInstaller2 : PackageBase
             // Only Concorde gets the revision suffix here, but on the MSFS platform the next lines
             // replace the name with the suffixed form for every model.
             if (GetModel() == AddonManager.AircraftType.Concorde)
-                simName = $"{AirlineIcao}-{GetRegistration()}-{GetVariant()}-{GetRevision()}";
-            else simName = $"{AirlineIcao}-{GetRegistration()}-{GetVariant()}";
+                simName = $"{AirlineIcao}{ResourceStrings.GetString(-489473335)}{GetRegistration()}{ResourceStrings.GetString(-489473335)}{GetVariant()}{ResourceStrings.GetString(-489473335)}{GetRevision()}";
+            else simName = $"{AirlineIcao}{ResourceStrings.GetString(-489473335)}{GetRegistration()}{ResourceStrings.GetString(-489473335)}{GetVariant()}";
             SetSimName(simName);
             if (GetPlatform() == SimPlatform.MSFS)
-                SetSimName($"{AirlineIcao}-{GetRegistration()}-{GetVariant()}-{GetRevision()}");
+                SetSimName($"{AirlineIcao}{ResourceStrings.GetString(-489473335)}{GetRegistration()}{ResourceStrings.GetString(-489473335)}{GetVariant()}{ResourceStrings.GetString(-489473335)}{GetRevision()}");
             var s = string.Empty;
             var s2 = AppContext.Current2.GetSelectedSim().GetKind();
             // Simulator kinds not listed leave the suffix empty, so the install path is just the
@@ -163,30 +163,30 @@ public sealed class AircraftInstaller2 : PackageBase
             switch (s2)
             {
                 case Simulators.SimulatorKind.FSX:
-                    s = " - PMDG DS";
+                    s = ResourceStrings.GetString(-489446714);
                     break;
                 case Simulators.SimulatorKind.v4:
                 case Simulators.SimulatorKind.v5:
                 case Simulators.SimulatorKind.v6:
-                    s = $" Deluxe - {AppContext.Current2.GetSelectedSim().GetKind()}";
+                    s = $"{ResourceStrings.GetString(-489446707)}{AppContext.Current2.GetSelectedSim().GetKind()}";
                     break;
                 case Simulators.SimulatorKind.MSFS:
                 case Simulators.SimulatorKind.MSFS2024:
-                    s = $" 77X - {AppContext.Current2.GetSelectedSim().GetKind()}";
+                    s = $"{ResourceStrings.GetString(-489468266)}{AppContext.Current2.GetSelectedSim().GetKind()}";
                     break;
             }
 
             string s3 = null;
-            // If the log file name cannot be read, manifests are looked up under the profile's
-            // Packages folder instead.
+            // If the log file name cannot be read, entries are looked up under another fixed key
+            // of the profile folder instead.
             try
             {
                 s3 = AddonManager.GetProfileFolder() +
-                     AddonManager.GetLogFileName() + @"\SimObjects\Airplanes\";
+                     AddonManager.GetLogFileName() + ResourceStrings.GetString(-489480422);
             }
             catch
             {
-                s3 = AddonManager.GetProfileFolder() + @"\Packages\";
+                s3 = AddonManager.GetProfileFolder() + ResourceStrings.GetString(-489487320);
             }
 
             // Every platform other than MSFS looks up the v4 product.
@@ -219,13 +219,13 @@ public sealed class AircraftInstaller2 : PackageBase
             SetInstallPath(str);
             if (GetPlatform() == SimPlatform.MSFS)
             {
-                // Renames the folder without the revision suffix to the suffixed name that the
-                // MSFS sim name uses. A failure is only logged, and the manifest is still read
-                // from the suffixed path.
+                // Renames the key without the revision suffix to the suffixed name that the
+                // MSFS sim name uses. A failure is only logged, and the values are still read
+                // from the suffixed key.
                 var text2 =
-                    $@"{AddonManager.GetProfileFolder()}\Packages\{GetInstallPath()}\SimObjects\Airplanes\{AirlineIcao}-{GetRegistration()}-{GetVariant()}";
+                    $"{AddonManager.GetProfileFolder()}{ResourceStrings.GetString(-489487320)}{GetInstallPath()}{ResourceStrings.GetString(-489480422)}{AirlineIcao}{ResourceStrings.GetString(-489473335)}{GetRegistration()}{ResourceStrings.GetString(-489473335)}{GetVariant()}";
                 var target =
-                    $@"{AddonManager.GetProfileFolder()}\Packages\{GetInstallPath()}\SimObjects\Airplanes\{AirlineIcao}-{GetRegistration()}-{GetVariant()}-{GetRevision()}";
+                    $"{AddonManager.GetProfileFolder()}{ResourceStrings.GetString(-489487320)}{GetInstallPath()}{ResourceStrings.GetString(-489480422)}{AirlineIcao}{ResourceStrings.GetString(-489473335)}{GetRegistration()}{ResourceStrings.GetString(-489473335)}{GetVariant()}{ResourceStrings.GetString(-489473335)}{GetRevision()}";
                 try
                 {
                     RegistryHelper.MoveRegistryKey(text2, target);
@@ -236,19 +236,19 @@ public sealed class AircraftInstaller2 : PackageBase
                 }
             }
 
-            var manifestPath = s3 + GetInstallPath() + @"\SimObjects\Airplanes\" + GetSimName();
-            var @string = RegistryHelper.ReadRegistryString(manifestPath, "\"content_version\": \"");
-            var string2 = RegistryHelper.ReadRegistryString(manifestPath, "content_type_apt_version_file\": \"");
-            var string3 = RegistryHelper.ReadRegistryString(manifestPath, "\"launch\": \"");
-            var string4 = RegistryHelper.ReadRegistryString(manifestPath, "\"template_id\": \"");
-            // The template id is stored as the latest version string, while content_version fills
-            // LatestVersion.
+            var manifestPath = s3 + GetInstallPath() + ResourceStrings.GetString(-489480422) + GetSimName();
+            var @string = RegistryHelper.ReadRegistryString(manifestPath, ResourceStrings.GetString(-489479982));
+            var string2 = RegistryHelper.ReadRegistryString(manifestPath, ResourceStrings.GetString(-489446767));
+            var string3 = RegistryHelper.ReadRegistryString(manifestPath, ResourceStrings.GetString(-489446783));
+            var string4 = RegistryHelper.ReadRegistryString(manifestPath, ResourceStrings.GetString(-489446025));
+            // The source value, which the installer fills with the livery's latest version string,
+            // is stored as the latest version string, while the version value fills LatestVersion.
             SetLatestVersion(string4 ?? string.Empty);
-            // A missing content_version gives 0.0.0.0. A malformed one throws, and the outer catch
-            // then returns false.
+            // A missing version gives 0.0.0.0. A malformed one throws, and the outer catch then
+            // returns false.
             LatestVersion = @string is null ? new System.Version("0.0.0.0") : new System.Version(@string);
-            // The package counts as installed only when its content type is exactly this value.
-            SetIsInstalled(string2 == "FaiGenericAircraftPackage");
+            // The livery counts as installed only when its installed flag is exactly this value.
+            SetIsInstalled(string2 == ResourceStrings.GetString(-489459709));
             if (!(string3 is null))
             {
                 // If the name does not parse, result keeps the default SimulatorKind value, and
