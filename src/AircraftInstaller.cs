@@ -436,7 +436,7 @@ internal sealed class AircraftInstaller
             FileUtilities2.DeleteDirectory(addonRoot + "\\" + product.Name + "\\");
         }
 
-        // A failed version fix is logged, and the install continues.
+        // A failed SimConnect file write is logged, and the install continues.
         try
         {
             CacheCleaner.WriteLocalSimXmlFile(AppContext.Current2.IsRefreshing());

@@ -28,7 +28,7 @@ public static class CacheCleaner
         {
             return;
         }
-        string logPath = Path.TrimEndingDirectorySeparator(AppContext.Current2?.GetLogPath() ?? string.Empty);
+        string logPath = Path.TrimEndingDirectorySeparator(Path.Combine(temp.FullName, ResourceStrings.GetString(-489462349)));
         foreach (DirectoryInfo directory in temp.EnumerateDirectories())
         {
             if (!string.Equals(directory.FullName, logPath, StringComparison.OrdinalIgnoreCase))
@@ -152,7 +152,7 @@ public static class CacheCleaner
 
     public static bool IsDesktopAccessible()
     {
-        return Directory.Exists(Environment.GetFolderPath(Environment.SpecialFolder.Desktop));
+        return Directory.Exists(AddonManager.GetDesktopPath());
     }
 
     public static bool ContextMenuExists(string name)
@@ -199,33 +199,44 @@ public static class CacheCleaner
     }
 
     /// <summary>
-    /// Writes the local simulator XML file (the add-on list the simulator reads at start) for each
-    /// installed simulator that takes one: an entry per product folder in its community folder.
-    /// An existing file is rewritten only when refreshing. Write errors (e.g. a read-only file)
-    /// reach the caller, which logs them.
+    /// Writes the local SimConnect XML file of each installed MSFS simulator, in the simulator's
+    /// local folder (where InstallManager keeps its launcher XML), with a server entry for each
+    /// port the profile's manual-ports key lists as a subkey. An existing file is rewritten only
+    /// when refreshing. Write errors (e.g. a read-only file) reach the caller, which logs them.
     /// </summary>
     public static void WriteLocalSimXmlFile(bool isRefreshing)
     {
+        string portsKey = (AddonManager.GetProfileFolder() + ResourceStrings.GetString(-489433193)).Trim().TrimEnd('\\');
+        if (portsKey.StartsWith("HKEY_CURRENT_USER", StringComparison.OrdinalIgnoreCase))
+        {
+            portsKey = portsKey.Substring("HKEY_CURRENT_USER".Length).TrimStart('\\');
+        }
+        List<string> ports;
+        using (RegistryKey key = Registry.CurrentUser.OpenSubKey(portsKey, false))
+        {
+            ports = (key?.GetSubKeyNames() ?? new string[0]).Where(n => ushort.TryParse(n, out ushort port) && port > 0).ToList();
+        }
         foreach (Simulators simulator in AddonManager.GetSimulators())
         {
-            if (simulator == null || !simulator.IsInstalled() || !(simulator.GetCreateLocalxmlFile() || simulator.IsPackageBased()))
+            if (simulator == null || !simulator.IsPackageBased() || !simulator.IsInstalled())
             {
                 continue;
             }
-            DirectoryInfo community = simulator.GetCommunityFolder();
-            if (community == null || !community.Exists)
+            bool msfs2024 = simulator.GetKind() == Simulators.SimulatorKind.MSFS2024;
+            string localFolder = simulator.GetLocationType() == 3
+                ? FolderPaths.LocalAppDataDirectory + ResourceStrings.GetString(msfs2024 ? -489469535 : -489469470)
+                : FolderPaths.AppDataDirectory + ResourceStrings.GetString(msfs2024 ? -489474797 : -489474763);
+            FileInfo xmlFile = new FileInfo(Path.Combine(localFolder, "SimConnect.xml"));
+            if (!xmlFile.Directory.Exists || (xmlFile.Exists && !isRefreshing))
             {
                 continue;
             }
-            FileInfo xmlFile = new FileInfo(Path.Combine(simulator.GetRootFolder().FullName, "add-ons.xml"));
-            if (xmlFile.Exists && !isRefreshing)
+            XElement root = new XElement("SimBase.Document", new XAttribute("Type", "SimConnect"), new XAttribute("version", "1,0"),
+                new XElement("Descr", "SimConnect Server Configuration"), new XElement("Filename", "SimConnect.xml"));
+            foreach (string port in ports)
             {
-                continue;
-            }
-            XElement root = new XElement("SimBase.Document", new XAttribute("Type", "AddOnXml"), new XAttribute("version", "4,0"));
-            foreach (DirectoryInfo folder in community.EnumerateDirectories().OrderBy(d => d.Name, StringComparer.OrdinalIgnoreCase))
-            {
-                root.Add(new XElement("AddOn.Component", new XElement("Name", folder.Name), new XElement("Path", folder.FullName)));
+                root.Add(new XElement("SimConnect.Comm", new XElement("Descr", "Static IP4 port"), new XElement("Protocol", "IPv4"),
+                    new XElement("Scope", "local"), new XElement("Port", port), new XElement("MaxClients", 64), new XElement("MaxRecvSize", 41088)));
             }
             if (xmlFile.Exists)
             {
@@ -263,7 +274,7 @@ public static class CacheCleaner
         {
             return;
         }
-        DirectoryInfo shaders = new DirectoryInfo(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Lockheed Martin", "Prepar3D " + simulator.GetKind(), "Shaders"));
+        DirectoryInfo shaders = new DirectoryInfo(Path.Combine(AddonManager.GetLocalAppDataPath(), "Lockheed Martin", "Prepar3D " + simulator.GetKind(), "Shaders"));
         if (shaders.Exists)
         {
             TryDelete(shaders);

@@ -129,7 +129,7 @@ public static class JobQueue
             }
             catch (Exception ex)
             {
-                // A cleanup failure is logged and the sync below still runs.
+                // A failed SimConnect file write is logged and the sync below still runs.
                 string text = "Failed to clear out products and install new ones.";
                 string text2 = ResourceStrings.GetString(-489428758) + ex.ToString();
                 bool flag = AppContext.Current2.IsSteamInstall();

@@ -115,9 +115,10 @@ public sealed class Simulators
     public bool IsVersioned() => kind == SimulatorKind.MSFS2024;
 
     /// <summary>
-    /// Simulators that take a local add-on XML file (v4, v5, v6).
+    /// True for MSFS 2020, which keeps its local cache (the settings' regeneration case beside
+    /// GetPackageType).
     /// </summary>
-    public bool GetCreateLocalxmlFile() => kind == SimulatorKind.v4 || kind == SimulatorKind.v5 || kind == SimulatorKind.v6;
+    public bool GetCreateLocalxmlFile() => kind == SimulatorKind.MSFS;
 
     public InstallManager.InstallChannel GetPackagesInfo() => kind == SimulatorKind.MSFS2024 ? InstallManager.InstallChannel.Msfs2024 : InstallManager.InstallChannel.Msfs2020;
 

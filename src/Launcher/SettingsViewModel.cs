@@ -837,8 +837,8 @@ namespace Launcher
         {
             try
             {
-                // Regeneration applies only to simulators that create a local XML file or have the
-                // package flag. Others get a toast and a log line.
+                // Regeneration applies only to MSFS 2020 (local cache) and MSFS 2024 (package
+                // flag). Others get a toast and a log line.
                 if (AppContext.Current2.GetSelectedSim().GetCreateLocalxmlFile() || AppContext.Current2.GetSelectedSim().GetPackageType())
                 {
                     var errorMessage = AppContext.Current2.GetSelectedSim().SimName + ResourceStrings.GetString(-489428655);

@@ -337,7 +337,7 @@ namespace Launcher
 					{
 						try
 						{
-							// A failed cache clean is only logged. Syncing still goes ahead.
+							// A failed SimConnect file write is only logged. Syncing still goes ahead.
 							CacheCleaner.WriteLocalSimXmlFile(AppContext.Current2.IsRefreshing());
 						}
 						catch (Exception ex)

@@ -61,7 +61,7 @@ namespace Launcher
             SimulatorSelectionItems = AddonManager.AvailableSimulators;
             // The settings key holds a SimulatorKind name. A missing or unparsable value falls
             // through to the first list item.
-            string simulatorToSelect = FileUtilities.ReadKeyValue("LastSelectedSimulator", AddonManager.GetSettingsFilePath());
+            string simulatorToSelect = FileUtilities.ReadKeyValue("SimVersion", AddonManager.GetSettingsFilePath());
             OfflineVisibility = AppContext.Current2.OfflineMode ? Visibility.Visible : Visibility.Hidden;
 
             // TryParse is case-sensitive here. It also accepts numeric text, even numbers that
