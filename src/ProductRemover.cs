@@ -515,13 +515,13 @@ internal sealed partial class ProductRemover
     }
 
     /// <summary>
-    /// The files and folders a family's aircraft share may go only when no other product of the
-    /// same family is still installed on this simulator.
+    /// The files and folders the aircraft share may go only with the last aircraft installed: no
+    /// other aircraft product (Libs aside) is still installed on this simulator.
     /// </summary>
     private static bool CanRemoveSharedFiles(Product product, Simulators simulator)
     {
         var kind = simulator.GetKind();
-        return !AppContext.Current2.Products.Any(p => p != product && p.SimType == kind && p.Family == product.Family &&
+        return !AppContext.Current2.Products.Any(p => p != product && p.SimType == kind &&
             p.Aircraft != AircraftType.Libs && p.IsSimInstalled(kind));
     }
 

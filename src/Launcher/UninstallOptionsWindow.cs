@@ -3,7 +3,8 @@ using System.Windows;
 namespace Launcher
 {
     /// <summary>
-    /// Asks which parts of a product survive its uninstall. Closing without confirming leaves
+    /// Asks what goes with a product's uninstall: the first box removes its liveries, the second its
+    /// registry entries, as ProductRemover reads the two flags. Closing without confirming leaves
     /// GetConfirmed false.
     /// </summary>
     public sealed partial class UninstallOptionsWindow : Window
