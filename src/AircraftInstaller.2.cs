@@ -1593,7 +1593,7 @@ internal sealed class AircraftInstaller
                 "Error: Insufficient Space: At least ",
                 whichFolderIsFull,
                 " requires at least ",
-                $"{bytesrequired_fs / 1024L / 1024L}",
+                $"{bytesrequired_fs / 1024L / 1024L / 1024L}",
                 " GB free to install this product"
             }), false);
             // The user sees both a toast and a modal box. The modal box blocks the calling thread
@@ -1603,7 +1603,7 @@ internal sealed class AircraftInstaller
                 "Error: Insufficient Space: At least ",
                 whichFolderIsFull,
                 " requires at least ",
-                $"{bytesrequired_fs / 1024L / 1024L}",
+                $"{bytesrequired_fs / 1024L / 1024L / 1024L}",
                 " GB free to install this product\nExiting program"
             }), "Free up Some Disk Space", MessageBoxButtons.OK);
             return false;
