@@ -147,8 +147,8 @@ internal sealed class AircraftInstaller
 
 
             // 16106127360 is 15 × 1024³ bytes (15 GiB) and 20401094656 is 19 × 1024³ (19 GiB).
-            // 4724464025 is about 4.4 GiB. CheckDriveSpace reports them in whole MB by integer
-            // division, giving 15360, 4505 and 19456.
+            // 4724464025 is about 4.4 GiB. CheckDriveSpace reports them in whole GB by integer
+            // division, giving 15, 4 and 19.
             long sourceRequired = 16106127360L;
             long destinationRequired = 4724464025L;
             var combinedRequired = 20401094656L;
@@ -1753,8 +1753,8 @@ internal sealed class AircraftInstaller
             }
 
             Logger.Log("<<< Drive Check FAILED - " + label + " >>>");
-            ToastNotifier.ShowToast(ResourceStrings.GetString(-489535832), $"{ResourceStrings.GetString(-489535859)}{label}{ResourceStrings.GetString(-489531046)}{requiredBytes / 1024L / 1024L}{ResourceStrings.GetString(-489531063)}", false);
-            MessageBox.Show($"{ResourceStrings.GetString(-489535859)}{label}{ResourceStrings.GetString(-489531046)}{requiredBytes / 1024L / 1024L}{ResourceStrings.GetString(-489531076)}", ResourceStrings.GetString(-489531108), MessageBoxButtons.OK);
+            ToastNotifier.ShowToast(ResourceStrings.GetString(-489535832), $"{ResourceStrings.GetString(-489535859)}{label}{ResourceStrings.GetString(-489531046)}{requiredBytes / 1024L / 1024L / 1024L}{ResourceStrings.GetString(-489531063)}", false);
+            MessageBox.Show($"{ResourceStrings.GetString(-489535859)}{label}{ResourceStrings.GetString(-489531046)}{requiredBytes / 1024L / 1024L / 1024L}{ResourceStrings.GetString(-489531076)}", ResourceStrings.GetString(-489531108), MessageBoxButtons.OK);
             return false;
         }
         catch (Exception e)
