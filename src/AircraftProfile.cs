@@ -848,10 +848,10 @@ internal sealed class AircraftProfile
 			string text = Path.Combine(item, ResourceStrings.GetString(-489477169));
 			if (!File.Exists(text))
 			{
-				// A scanned directory without this file ends detection with false at once, even if
-				// a later directory would have matched.
+				// A scanned directory without this file is reported and skipped, so a later
+				// directory can still match.
 				ListenerRegistry.Broadcast(ResourceStrings.GetString(-489477238) + text);
-				return false;
+				continue;
 			}
 			string[] lines = File.ReadAllLines(text);
 			// Keys are tried in array order, and the first key found anywhere in the file wins.
