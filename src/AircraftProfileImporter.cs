@@ -435,10 +435,10 @@ internal sealed partial class AircraftProfileImporter
             configPath = Path.Combine(directory, StringTable.GetString(-489477169));
             if (!File.Exists(configPath))
             {
-                // Returns at the first configuration folder without the file, even if a later
-                // folder would have matched.
+                // A configuration folder without the file is reported and skipped; later folders
+                // are still tried.
                 ListenerHub.NotifyAll(StringTable.GetString(-489477238) + configPath);
-                return false;
+                continue;
             }
 
             string[] lines = File.ReadAllLines(configPath);
