@@ -150,8 +150,8 @@ sealed class ConfigLoader
                         if (t.Length > 3)
                             archive.SetSeries(Int32.Parse(t[3]));
                     }
-
-                    archive.Msn = Int32.Parse(value);
+                    else
+                        archive.SetVariant(Int32.Parse(value));
                 }
                 else if (key == ResourceStrings.GetString(-489444023))
                     archive.UnitWeights = ParseEnumWeights(value);
@@ -265,23 +265,23 @@ sealed class ConfigLoader
             File.Delete(path);
         }
 
-        // Only non-zero version parts are added, joined by the same separator token the reader
-        // looks for. For example variant 3 and generation 1, with revision and series at 0, give
-        // "3", separator, "1". When all four parts are 0 the value is empty.
+        // Version parts up to the last non-zero one are added, joined by the same separator token
+        // the reader looks for. For example variant 3 and generation 1, with revision and series
+        // at 0, give "3", separator, "1". When all four parts are 0 the value is empty.
         string flightSimulatorVersionString = string.Empty;
 
-        if (archive.GetVariant() != 0)
+        if (archive.GetVariant() != 0 || archive.GetGeneration() != 0 || archive.GetRevision() != 0 || archive.GetSeries() != 0)
         {
             version = archive.GetVariant();
             flightSimulatorVersionString = version.ToString();
         }
 
-        if (archive.GetGeneration() != 0)
+        if (archive.GetGeneration() != 0 || archive.GetRevision() != 0 || archive.GetSeries() != 0)
         {
             flightSimulatorVersionString += ResourceStrings.GetString(-489463331) + (version = archive.GetGeneration()).ToString();
         }
 
-        if (archive.GetRevision() != 0)
+        if (archive.GetRevision() != 0 || archive.GetSeries() != 0)
         {
             flightSimulatorVersionString += ResourceStrings.GetString(-489463331) + (version = archive.GetRevision()).ToString();
         }
