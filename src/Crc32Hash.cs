@@ -24,12 +24,12 @@ internal sealed class Crc32Hash : HashAlgorithm {
 
 	public override void Initialize() { hash=seed; }
 
-	protected override void HashCore(Byte[] array, Int32 start, Int32 size) { hash=CalculateHash(table, hash, array, start, size, xorOut, reflectIn, reflectOut); }
+	protected override void HashCore(Byte[] array, Int32 start, Int32 size) { hash=CalculateHash(table, hash, array, start, size, xorOut, reflectIn, reflectIn); }
 
 	/// <summary>
-	/// The final value is hash XOR xorOut, written most significant byte first.
+	/// The final value is hash (reversed when input and output reflection differ) XOR xorOut, written most significant byte first.
 	/// </summary>
-	protected override byte[] HashFinal() { Byte[] hashBuffer=UInt32ToBigEndianBytes(hash^xorOut);HashValue=hashBuffer;return hashBuffer; }
+	protected override byte[] HashFinal() { Byte[] hashBuffer=UInt32ToBigEndianBytes(((reflectIn^reflectOut) ? ReverseBits(hash, 32) : hash)^xorOut);HashValue=hashBuffer;return hashBuffer; }
 
 	public static UInt32 ComputeCrc(Byte[] buffer) { return ComputeCrcWithSeed(0xFFFFFFFFu, buffer); }
 
