@@ -39,7 +39,7 @@ internal sealed class Crc32Hasher : HashAlgorithm
     /// <param name="offset">The offset into the byte array from which to begin using data.</param>
     /// <param name="length">The number of bytes in the array to use as data.</param>
     protected override void HashCore(byte[] buffer, int offset, int length)
-        => _crc32 = Crc32Fast(cachedHashTable, _crc32, buffer, offset, length, xorOutVar, reflectIn, reflectOut);
+        => _crc32 = Crc32Fast(cachedHashTable, _crc32, buffer, offset, length, xorOutVar, reflectIn, reflectIn);
 
     /// <summary>
     /// Computes the hash.
@@ -51,7 +51,10 @@ internal sealed class Crc32Hasher : HashAlgorithm
     {
         // The output XOR is applied only here. HashCore keeps the raw running value so data can
         // arrive in several chunks.
-        var hash = ConvertUintToByteArray(_crc32 ^ xorOutVar);
+        var crc = _crc32;
+        if (reflectIn ^ reflectOut)
+            crc = ReverseBits(crc, 32);
+        var hash = ConvertUintToByteArray(crc ^ xorOutVar);
         HashValue = hash;
         return hash;
     }
