@@ -179,7 +179,7 @@ internal static class DirectoryTools
     {
         string trimmedPath = info.FullName;
 
-        while (Path.EndsInDirectorySeparator(trimmedPath))
+        while (Path.EndsInDirectorySeparator(trimmedPath) && Path.TrimEndingDirectorySeparator(trimmedPath) != trimmedPath)
             trimmedPath = Path.TrimEndingDirectorySeparator(trimmedPath);
 
         return new DirectoryInfo(trimmedPath + Path.DirectorySeparatorChar);
@@ -194,7 +194,7 @@ internal static class DirectoryTools
     {
         string fullPath = info.FullName;
         
-        while (Path.EndsInDirectorySeparator(fullPath))
+        while (Path.EndsInDirectorySeparator(fullPath) && Path.TrimEndingDirectorySeparator(fullPath) != fullPath)
             fullPath = Path.TrimEndingDirectorySeparator(fullPath);
 
         DirectoryInfo? newDir = new DirectoryInfo(fullPath + Path.DirectorySeparatorChar);
