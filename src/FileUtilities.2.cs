@@ -803,8 +803,7 @@ internal sealed partial class FileUtilities
     public static string FindIniValueInAnySection(string filePath, string matchKey, string matchValue, string key)
     {
         // Parses the whole file into section, key and value. A key=value line before the first
-        // header throws KeyNotFoundException, since no entry for the empty section name is ever
-        // created. A repeated header starts that section over and drops its earlier keys, and a
+        // header is kept under the empty section name. A repeated header starts that section over and drops its earlier keys, and a
         // repeated key keeps the last value. Headers match only with no surrounding spaces, and
         // names compare case-sensitively.
         System.Collections.Generic.Dictionary<string, System.Collections.Generic.Dictionary<string, string>> sections = new System.Collections.Generic.Dictionary<string, System.Collections.Generic.Dictionary<string, string>>();
@@ -835,6 +834,10 @@ internal sealed partial class FileUtilities
                 {
                     string entryKey = line.Substring(0, separatorIndex).Trim();
                     string entryValue = line.Substring(separatorIndex + 1).Trim();
+                    if (!sections.ContainsKey(currentSection))
+                    {
+                        sections[currentSection] = new System.Collections.Generic.Dictionary<string, string>();
+                    }
                     sections[currentSection][entryKey] = entryValue;
                 }
             }
@@ -855,8 +858,8 @@ internal sealed partial class FileUtilities
         return string.Empty;
     }
     /// <summary>
-    /// Parses the same way as FindIniValueInAnySection, including the KeyNotFoundException for
-    /// entries before any header. Returns null when the file, section or key is missing.
+    /// Parses the same way as FindIniValueInAnySection. Returns null when the file, section or key
+    /// is missing.
     /// </summary>
     public static string ReadIniValueFromSection(string filePath, string section, string key)
     {
@@ -884,6 +887,10 @@ internal sealed partial class FileUtilities
                 {
                     string entryKey = line.Substring(0, separatorIndex).Trim();
                     string entryValue = line.Substring(separatorIndex + 1).Trim();
+                    if (!sections.ContainsKey(currentSection))
+                    {
+                        sections[currentSection] = new System.Collections.Generic.Dictionary<string, string>();
+                    }
                     sections[currentSection][entryKey] = entryValue;
                 }
             }
@@ -981,6 +988,10 @@ internal sealed partial class FileUtilities
                 {
                     string entryKey = line.Substring(0, separatorIndex).Trim();
                     string entryValue = line.Substring(separatorIndex + 1).Trim();
+                    if (!sections.ContainsKey(currentSection))
+                    {
+                        sections[currentSection] = new System.Collections.Generic.Dictionary<string, string>();
+                    }
                     sections[currentSection][entryKey] = entryValue;
                 }
             }
@@ -1008,7 +1019,10 @@ internal sealed partial class FileUtilities
                 {
                     foreach (System.Collections.Generic.KeyValuePair<string, System.Collections.Generic.Dictionary<string, string>> sectionEntry in sections)
                     {
-                        writer.WriteLine(StringTable.GetString(-489425479) + sectionEntry.Key + StringTable.GetString(-489517590));
+                        if (sectionEntry.Key.Length > 0)
+                        {
+                            writer.WriteLine(StringTable.GetString(-489425479) + sectionEntry.Key + StringTable.GetString(-489517590));
+                        }
                         foreach (System.Collections.Generic.KeyValuePair<string, string> entry in sectionEntry.Value)
                         {
                             writer.WriteLine(entry.Key + StringTable.GetString(-489487712) + entry.Value);
@@ -1047,6 +1061,10 @@ internal sealed partial class FileUtilities
                 {
                     string entryKey = line.Substring(0, separatorIndex).Trim();
                     string entryValue = line.Substring(separatorIndex + 1).Trim();
+                    if (!sections.ContainsKey(currentSection))
+                    {
+                        sections[currentSection] = new System.Collections.Generic.Dictionary<string, string>();
+                    }
                     sections[currentSection][entryKey] = entryValue;
                 }
             }
@@ -1063,7 +1081,10 @@ internal sealed partial class FileUtilities
             {
                 foreach (System.Collections.Generic.KeyValuePair<string, System.Collections.Generic.Dictionary<string, string>> sectionEntry in sections)
                 {
-                    writer.WriteLine(StringTable.GetString(-489425479) + sectionEntry.Key + StringTable.GetString(-489517590));
+                    if (sectionEntry.Key.Length > 0)
+                    {
+                        writer.WriteLine(StringTable.GetString(-489425479) + sectionEntry.Key + StringTable.GetString(-489517590));
+                    }
                     foreach (System.Collections.Generic.KeyValuePair<string, string> entry in sectionEntry.Value)
                     {
                         writer.WriteLine(entry.Key + StringTable.GetString(-489487712) + entry.Value);
@@ -1105,6 +1126,10 @@ internal sealed partial class FileUtilities
             {
                 sectionFound = true;
             }
+            else if (line.Trim().StartsWith(StringTable.GetString(-489425479)) && line.Trim().EndsWith(StringTable.GetString(-489517590)))
+            {
+                sectionFound = false;
+            }
             if (sectionFound && line.StartsWith(key + StringTable.GetString(-489487712), System.StringComparison.OrdinalIgnoreCase))
             {
                 keyFound = true;
@@ -1117,6 +1142,7 @@ internal sealed partial class FileUtilities
             if (!keyFound || !sectionFound)
             {
                 builder = new System.Text.StringBuilder();
+                sectionFound = false;
                 foreach (string currentLine in lines)
                 {
                     builder.AppendLine(currentLine);
