@@ -765,6 +765,11 @@ internal sealed partial class FileUtilities
                     .Trim();
                 var value = line.Substring(parts + 1)
                     .Trim();
+                if (!data.ContainsKey(currentBlock))
+                {
+                    data[currentBlock] = new Dictionary<string, string>();
+                }
+
                 data[currentBlock][key] = value;
             }
         }
@@ -809,6 +814,11 @@ internal sealed partial class FileUtilities
                     .Trim();
                 var value = line.Substring(parts + 1)
                     .Trim();
+                if (!data.ContainsKey(currentBlock))
+                {
+                    data[currentBlock] = new Dictionary<string, string>();
+                }
+
                 data[currentBlock][key] = value;
             }
         }
@@ -882,6 +892,11 @@ internal sealed partial class FileUtilities
                     .Trim();
                 var value = line.Substring(separatorIndex + 1)
                     .Trim();
+                if (!data.ContainsKey(currentBlock))
+                {
+                    data[currentBlock] = new Dictionary<string, string>();
+                }
+
                 data[currentBlock][key] = value;
             }
         }
@@ -900,15 +915,18 @@ internal sealed partial class FileUtilities
         }
 
         // The file is rebuilt from the parsed blocks only. Comments, blank lines and lines without
-        // a separator are dropped, spacing around keys and values is trimmed, and each block gets
-        // its header and a trailing blank line.
+        // a separator are dropped, spacing around keys and values is trimmed, and each named block
+        // gets its header and each block a trailing blank line.
         if (modified)
         {
             using (var writer = new StreamWriter(filePath))
             {
                 foreach (var block in data)
                 {
-                    writer.WriteLine(ResourceStrings.GetString(-489425479) + block.Key + ResourceStrings.GetString(-489517590));
+                    if (block.Key.Length > 0)
+                    {
+                        writer.WriteLine(ResourceStrings.GetString(-489425479) + block.Key + ResourceStrings.GetString(-489517590));
+                    }
                     foreach (var pair in block.Value)
                     {
                         writer.WriteLine(pair.Key + ResourceStrings.GetString(-489487712) + pair.Value);
@@ -944,6 +962,11 @@ internal sealed partial class FileUtilities
                     .Trim();
                 var value = line.Substring(separatorIndex + 1)
                     .Trim();
+                if (!data.ContainsKey(currentBlock))
+                {
+                    data[currentBlock] = new Dictionary<string, string>();
+                }
+
                 data[currentBlock][key] = value;
             }
         }
@@ -958,7 +981,10 @@ internal sealed partial class FileUtilities
             {
                 foreach (var block in data)
                 {
-                    writer.WriteLine(ResourceStrings.GetString(-489425479) + block.Key + ResourceStrings.GetString(-489517590));
+                    if (block.Key.Length > 0)
+                    {
+                        writer.WriteLine(ResourceStrings.GetString(-489425479) + block.Key + ResourceStrings.GetString(-489517590));
+                    }
                     foreach (var pair in block.Value)
                     {
                         writer.WriteLine(pair.Key + ResourceStrings.GetString(-489487712) + pair.Value);
@@ -996,6 +1022,11 @@ internal sealed partial class FileUtilities
             {
                 sectionFound = true;
             }
+            else if (line.Trim().StartsWith(ResourceStrings.GetString(-489425479)) &&
+                     line.Trim().EndsWith(ResourceStrings.GetString(-489517590)))
+            {
+                sectionFound = false;
+            }
 
             if (sectionFound && line.StartsWith(keyName + ResourceStrings.GetString(-489487712),
                     StringComparison.OrdinalIgnoreCase))
@@ -1011,6 +1042,7 @@ internal sealed partial class FileUtilities
         if (!attributeFound || !sectionFound)
         {
             updatedContent = new StringBuilder();
+            sectionFound = false;
             foreach (var line in lines)
             {
                 updatedContent

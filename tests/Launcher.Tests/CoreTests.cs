@@ -1,10 +1,12 @@
 using System;
 using System.IO;
+using System.Linq;
 using Xunit;
 
 /// <summary>
-/// The Settings.ini key read and line replace in FileUtilities. The separator is a hidden string,
-/// so the lines are built with the same call the program makes.
+/// The Settings.ini key read and line replace, and the Install_Path.ini section read and key add
+/// that the start's crew-code load makes, in FileUtilities. The separator and the header marks
+/// are hidden strings, so the lines are built with the same calls the program makes.
 /// </summary>
 public sealed class SettingsIniTests : IDisposable
 {
@@ -55,6 +57,34 @@ public sealed class SettingsIniTests : IDisposable
         string[] lines = File.ReadAllLines(ini);
         Assert.Equal(new[] { "Other=1", "Channel" + ResourceStrings.GetString(-489487712) + "Beta" }, lines);
         Assert.False(File.Exists(FileUtilities.NormalizePath(root + ResourceStrings.GetString(-489524045) + "Settings.ini")));
+    }
+
+    /// <summary>A section header as the program matches it; the parsers take the name between its first and last character.</summary>
+    private static string Header(string name)
+    {
+        return ResourceStrings.GetString(-489425479) + name + ResourceStrings.GetString(-489517590);
+    }
+
+    [Fact]
+    public void FindIniValueReadsASectionAfterKeysAboveTheFirstHeader()
+    {
+        string ini = Path.Combine(folder, "Install_Path.ini");
+        File.WriteAllLines(ini, new[] { "edition=1", Header("URLs"), "Simbrief=pilot" });
+        string section = Header("URLs").Substring(1, Header("URLs").Length - 2);
+        Assert.Equal("pilot", FileUtilities.FindIniValue(ini, section, "Simbrief"));
+    }
+
+    [Fact]
+    public void UpsertIniEntryAddsAMissingKeyToItsOwnSection()
+    {
+        string ini = Path.Combine(folder, "Install_Path.ini");
+        string[] lines = { Header("Install_Path"), Line("edition", "1"), "", Header("URLs"), Line("Simbrief", "pilot"), "", Header("Other"), Line("AircraftSetupURL", "old"), "" };
+        File.WriteAllLines(ini, lines);
+
+        FileUtilities.UpsertIniEntry(ini, "URLs", "AircraftSetupURL", "new");
+
+        string added = "AircraftSetupURL" + ResourceStrings.GetString(-489487712) + "new";
+        Assert.Equal(lines.Take(6).Append(added).Concat(lines.Skip(6)), File.ReadAllLines(ini));
     }
 }
 
