@@ -728,6 +728,10 @@ public static partial class InstallManager
                     FileCopier.gyg(packageDirectory, packagesRoot, true, edition, false);
                 }
                 DirectoryInfo markerDirectory = new DirectoryInfo(installDirectory.FullName + StringTable.GetString(-489469087));
+                if (markerDirectory.Exists == false)
+                {
+                    markerDirectory.Create();
+                }
                 // The marker is created only once, and later runs leave an existing one untouched.
                 // GetBytes never emits the preamble, so the file has no byte-order mark despite
                 // the true flag.
@@ -770,7 +774,7 @@ public static partial class InstallManager
     }
 
     /// <summary>
-    /// Same steps as the primary copy, except that the marker folder is created when missing.
+    /// Same steps as the primary copy.
     /// </summary>
     public static void CopyToSecondaryInstall(DirectoryInfo sourceDirectory, DirectoryInfo linkTarget, GameEdition? edition, bool forceCopy)
     {

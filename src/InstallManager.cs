@@ -202,7 +202,12 @@ public static partial class InstallManager
 
     public static string FindLauncherPath()
     {
-        DirectoryInfo directoryInfo = new DirectoryInfo(Registry.GetValue(ResourceStrings.GetString(-489475926), ResourceStrings.GetString(-489475232), string.Empty) as string);
+        string launcherFolder = Registry.GetValue(ResourceStrings.GetString(-489475926), ResourceStrings.GetString(-489475232), string.Empty) as string;
+        if (string.IsNullOrEmpty(launcherFolder))
+        {
+            return string.Empty;
+        }
+        DirectoryInfo directoryInfo = new DirectoryInfo(launcherFolder);
         if (directoryInfo != null && directoryInfo.Exists)
         {
             FileInfo fileInfo = new FileInfo(directoryInfo.FullName + ResourceStrings.GetString(-489475234));
@@ -709,9 +714,13 @@ public static partial class InstallManager
                     FileSystemHelper.PrepareDirectory(destinationDirectory2, sourceDirectory, destinationDirectory, directoryInfo2, channel, false);
                     FileSystemHelper.ProcessDirectory(sourceDirectory, destinationDirectory, true, channel, false);
                 }
-                // Unlike MirrorToSecondary, this folder is not created here, so it must already
-                // exist for fileInfo.Create to succeed.
+                // As in MirrorToSecondary, this folder is created when missing so that
+                // fileInfo.Create can succeed.
                 DirectoryInfo directoryInfo5 = new DirectoryInfo(x.FullName + ResourceStrings.GetString(-489469087));
+                if (!directoryInfo5.Exists)
+                {
+                    directoryInfo5.Create();
+                }
                 FileInfo fileInfo = new FileInfo(directoryInfo5.FullName + ResourceStrings.GetString(-489479001));
                 // The marker file is written only when missing, so existing content is kept.
                 if (!fileInfo.Exists)
@@ -755,8 +764,7 @@ public static partial class InstallManager
     }
 
     /// <summary>
-    /// LocalAppData counterpart of MirrorToPrimary. This one does not check currentDir and does
-    /// create the marker folder.
+    /// LocalAppData counterpart of MirrorToPrimary. This one does not check currentDir.
     /// </summary>
     public static void MirrorToSecondary(DirectoryInfo currentDir, DirectoryInfo baseInstallationFolder, InstallManager.InstallChannel? channel, bool isUpdating)
     {
