@@ -218,7 +218,7 @@ internal sealed partial class LiveryInstaller
             bool flag34 = flag33;
             if (flag34)
             {
-                bool flag35 = Directory.Exists(liveryFolder);
+                bool flag35 = !string.IsNullOrWhiteSpace(installPath) && Directory.Exists(liveryFolder);
                 bool flag36 = flag35;
                 bool flag37 = flag36;
                 if (flag37)
@@ -231,7 +231,7 @@ internal sealed partial class LiveryInstaller
                 // The second folder is made by text substitution on liveryFolder. It is only
                 // touched if it exists.
                 string legacyFolder = liveryFolder.Replace(ResourceStrings.GetString(-489478954), ResourceStrings.GetString(-489425933));
-                bool flag38 = Directory.Exists(legacyFolder);
+                bool flag38 = !string.IsNullOrWhiteSpace(installPath) && Directory.Exists(legacyFolder);
                 bool flag39 = flag38;
                 bool flag40 = flag39;
                 if (flag40)
