@@ -93,8 +93,8 @@ public sealed partial class LiveryInstaller2
         // Install
         UpdateLivery(job, workInProgress);
 
-        // UpdateLivery logs and swallows its own exceptions, so these registry records are written
-        // even when copying a part failed.
+        // UpdateLivery logs and rethrows its own exceptions, so these registry records are written
+        // only when every part was copied.
         SaveLiveryInfo(job.GetState().GetSimType().ToString(), job);
 
         // Reached only on success. If verification, extraction or SaveLiveryInfo throws, the
@@ -177,6 +177,7 @@ public sealed partial class LiveryInstaller2
         {
             FileLogger.Log(string.Concat(StringTable.GetString(-489429887), ex.Message));
             FileLogger.LogMessage($"{StringTable.GetString(-489429887)}{ex}", AppContext.AppContext.GetStoreLayoutEnabled(), false);
+            throw;
         }
     }
 
@@ -380,8 +381,8 @@ public sealed partial class LiveryInstaller2
             else
             {
                 // InstallAircraftFolder has no catch of its own, so its errors abort the whole
-                // livery through the outer catch. InstallTextureFolder catches its own errors and
-                // its result is ignored.
+                // livery through the outer catch. InstallTextureFolder logs and rethrows its
+                // errors, and its result is ignored.
                 string aircraftFolder = InstallAircraftFolder(extractedFolder, liveryName, addon, simulator);
                 InstallTextureFolder(extractedFolder, liveryName, addon, simulator);
 
@@ -494,8 +495,8 @@ public sealed partial class LiveryInstaller2
     }
 
     /// <summary>
-    /// Copies only for MSFS and MSFS2024; other types always get null. Errors are logged, and the
-    /// last target is returned.
+    /// Copies only for MSFS and MSFS2024; other types always get null. Errors are logged and
+    /// rethrown. The last target is returned.
     /// </summary>
     private string InstallTextureFolder(string folder, string liveryName, AddonInstaller addon, Simulator simulator)
     {
@@ -518,6 +519,7 @@ public sealed partial class LiveryInstaller2
         catch (Exception ex)
         {
             FileLogger.LogMessage(ex.ToString(), AppContext.AppContext.GetStoreLayoutEnabled(), false);
+            throw;
         }
 
         return target;
@@ -967,8 +969,8 @@ public sealed partial class LiveryInstaller2
 
     /// <summary>
     /// Copies files in parallel and overwrites existing ones. A missing source is only logged, and
-    /// any error, including the AggregateException from Parallel.ForEach, is logged and not
-    /// rethrown, so callers cannot tell a partial copy from a full one.
+    /// any error, including the AggregateException from Parallel.ForEach, is logged and
+    /// rethrown.
     /// </summary>
     public void CopyDirectory(string source, string destination, bool recursive)
     {
@@ -1005,6 +1007,7 @@ public sealed partial class LiveryInstaller2
         {
             FileLogger.Log(StringTable.GetString(-489426822) + ex.Message);
             FileLogger.LogMessage($"{StringTable.GetString(-489426868)}{ex}", AppContext.AppContext.GetStoreLayoutEnabled(), false);
+            throw;
         }
     }
 
