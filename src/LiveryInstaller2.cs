@@ -147,6 +147,7 @@ public sealed class LiveryInstaller2
             // install-type flag.
             Logger.Log(string.Concat(ResourceStrings.GetString(-489429887), ex.Message));
             Logger.Log($"{ResourceStrings.GetString(-489429887)}{ex}", AppContext.Current2.IsSteamInstall(), false);
+            throw;
         }
     }
 
@@ -476,7 +477,7 @@ public sealed class LiveryInstaller2
     }
 
     /// <summary>
-    /// Only MSFS kinds copy texture folders. Errors are logged and swallowed, and the path of the
+    /// Only MSFS kinds copy texture folders. Errors are logged and rethrown. The path of the
     /// last folder copied is returned, or null if none was.
     /// </summary>
     private string CopyTextureFolders(string sourceRoot, string liveryName, AircraftInstaller2 aircraft, Simulators simulator)
@@ -497,6 +498,7 @@ public sealed class LiveryInstaller2
         catch (Exception ex)
         {
             Logger.Log(ex.ToString(), AppContext.Current2.IsSteamInstall(), false);
+            throw;
         }
         return installedFolder;
     }
@@ -955,8 +957,8 @@ public sealed class LiveryInstaller2
             }
             // Files are copied in parallel and overwrite existing targets. The read-only flag is
             // cleared on each copy so that a later install can overwrite it. If any copy throws,
-            // Parallel.ForEach raises an AggregateException that the catch below logs. Subfolders
-            // at that level are then skipped.
+            // Parallel.ForEach raises an AggregateException that the catch below logs and
+            // rethrows. Subfolders at that level are then skipped.
             Parallel.ForEach(sourceInfo.GetFiles(), file =>
             {
                 string targetFile = Path.Combine(destination, file.Name);
@@ -966,8 +968,8 @@ public sealed class LiveryInstaller2
             if (recursive)
             {
                 // Each subfolder recurses in parallel and has its own catch, so a failure in one
-                // subtree is logged there and does not stop its siblings. Callers of CopyDirectory
-                // never see a copy failure as an exception.
+                // subtree is logged there and then rethrown to this level. Callers of CopyDirectory
+                // see a copy failure as an exception.
                 Parallel.ForEach(subdirectories, directory => CopyDirectory(directory.FullName, Path.Combine(destination, directory.Name), recursive));
             }
         }
@@ -975,6 +977,7 @@ public sealed class LiveryInstaller2
         {
             Logger.Log(ResourceStrings.GetString(-489426822) + ex.Message);
             Logger.Log($"{ResourceStrings.GetString(-489426868)}{ex}", AppContext.Current2.IsSteamInstall(), false);
+            throw;
         }
     }
 
