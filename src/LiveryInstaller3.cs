@@ -1439,11 +1439,9 @@ public sealed class LiveryInstaller3
                     FileLogger.Log(StringTable.GetString(-489459659) + ex);
                 }
                 break;
-            // Types not listed, such as FSX or v6, throw ArgumentOutOfRangeException. The call in
-            // InstallAsync is not wrapped, so that exception leaves InstallAsync after the links
-            // have been made.
+            // Types not listed, such as FSX or v6, log nothing, and the install carries on.
             default:
-                throw new ArgumentOutOfRangeException();
+                break;
         }
     }
 
@@ -1608,10 +1606,9 @@ public sealed class LiveryInstaller3
     }
 
     /// <summary>
-    /// Walks upward from startFolder and stops before the drive root. At each level it deletes
-    /// empty child folders, so startFolder itself is removed when its parent is visited. A child
-    /// with the stop name or one of the protected names ends the whole walk at once, even if
-    /// siblings are still unchecked.
+    /// Walks upward from startFolder and stops before the drive root, deleting each folder while it
+    /// is empty. The walk ends at the first folder that is not empty or that has the stop name or
+    /// one of the protected names, and that folder is kept.
     /// </summary>
     private static void DeleteEmptyFolders(string startFolder, string stopFolderName)
     {
@@ -1619,22 +1616,18 @@ public sealed class LiveryInstaller3
         // c, b and a but not C:\.
         for (DirectoryInfo directoryInfo = new DirectoryInfo(startFolder); directoryInfo != null && directoryInfo.FullName != Path.GetPathRoot(startFolder); directoryInfo = directoryInfo.Parent)
         {
-            DirectoryInfo[] directories = directoryInfo.GetDirectories();
-            foreach (DirectoryInfo directoryInfo2 in directories)
+            if (directoryInfo.Name.Equals(stopFolderName, StringComparison.OrdinalIgnoreCase) || directoryInfo.Name.Equals(StringTable.GetString(-489473100), StringComparison.OrdinalIgnoreCase) || directoryInfo.Name.Equals(StringTable.GetString(-489468590), StringComparison.OrdinalIgnoreCase) || directoryInfo.Name.Equals(StringTable.GetString(-489472766), StringComparison.OrdinalIgnoreCase) || directoryInfo.Name.Equals(StringTable.GetString(-489487235), StringComparison.OrdinalIgnoreCase) || directoryInfo.Name.Equals(StringTable.GetString(-489473949), StringComparison.OrdinalIgnoreCase))
             {
-                if (directoryInfo2.Name.Equals(stopFolderName, StringComparison.OrdinalIgnoreCase) || directoryInfo2.Name.Equals(StringTable.GetString(-489473100), StringComparison.OrdinalIgnoreCase) || directoryInfo2.Name.Equals(StringTable.GetString(-489468590), StringComparison.OrdinalIgnoreCase) || directoryInfo2.Name.Equals(StringTable.GetString(-489472766), StringComparison.OrdinalIgnoreCase) || directoryInfo2.Name.Equals(StringTable.GetString(-489487235), StringComparison.OrdinalIgnoreCase) || directoryInfo2.Name.Equals(StringTable.GetString(-489473949), StringComparison.OrdinalIgnoreCase))
-                {
-                    return;
-                }
-                if (IsDirectoryEmpty(directoryInfo2.FullName))
-                {
-                    // A non-recursive Delete removes only an empty folder. If something appears
-                    // between the check and the delete, it throws, and RemoveObsoleteFiles logs
-                    // the exception.
-                    Directory.Delete(directoryInfo2.FullName);
-                    FileLogger.Log(StringTable.GetString(-489538186) + directoryInfo2.FullName);
-                }
+                return;
             }
+            if (!IsDirectoryEmpty(directoryInfo.FullName))
+            {
+                return;
+            }
+            // A non-recursive Delete removes only an empty folder. If something appears between
+            // the check and the delete, it throws, and RemoveObsoleteFiles logs the exception.
+            Directory.Delete(directoryInfo.FullName);
+            FileLogger.Log(StringTable.GetString(-489538186) + directoryInfo.FullName);
         }
     }
 
@@ -1702,7 +1695,7 @@ public sealed class LiveryInstaller3
                 FileLogger.Log(StringTable.GetString(-489549168) + lines.Count + StringTable.GetString(-489548425));
                 return lines;
             }
-            catch (OperationCanceledException)
+            catch (OperationCanceledException) when (cancellationToken.IsCancellationRequested)
             {
                 FileLogger.Log(StringTable.GetString(-489548442));
                 return new List<string>();
