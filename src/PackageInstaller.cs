@@ -1356,6 +1356,8 @@ public sealed class PackageInstaller
    case Simulators.SimulatorKind.v4:
    case Simulators.SimulatorKind.MSFS:
    case Simulators.SimulatorKind.MSFS2024:
+   case Simulators.SimulatorKind.FSX:
+   case Simulators.SimulatorKind.v6:
     break;
    default:
     throw new ArgumentOutOfRangeException();
@@ -1508,28 +1510,24 @@ public sealed class PackageInstaller
  }
 
  /// <summary>
- /// Goes up one level at a time toward the drive root, deleting empty child folders at each level.
- /// The walk stops completely as soon as a child has one of the protected names. The starting
- /// folder itself is never deleted here.
+ /// Goes up one level at a time from the starting folder, deleting each folder while it is empty.
+ /// The walk stops at the first folder that is not empty or that has one of the protected names.
  /// </summary>
  private static void DeleteEmptyParentFolders(string folderPath, string stopFolderName)
  {
   DirectoryInfo directoryInfo = new DirectoryInfo(folderPath);
   while (directoryInfo != null && directoryInfo.FullName != Path.GetPathRoot(folderPath))
   {
-   DirectoryInfo[] directories = directoryInfo.GetDirectories();
-   foreach (DirectoryInfo directoryInfo2 in directories)
+   if (directoryInfo.Name.Equals(stopFolderName, StringComparison.OrdinalIgnoreCase) || directoryInfo.Name.Equals(ResourceStrings.GetString(-489473100), StringComparison.OrdinalIgnoreCase) || directoryInfo.Name.Equals(ResourceStrings.GetString(-489468590), StringComparison.OrdinalIgnoreCase) || directoryInfo.Name.Equals(ResourceStrings.GetString(-489472766), StringComparison.OrdinalIgnoreCase) || directoryInfo.Name.Equals(ResourceStrings.GetString(-489487235), StringComparison.OrdinalIgnoreCase) || directoryInfo.Name.Equals(ResourceStrings.GetString(-489473949), StringComparison.OrdinalIgnoreCase))
    {
-    if (directoryInfo2.Name.Equals(stopFolderName, StringComparison.OrdinalIgnoreCase) || directoryInfo2.Name.Equals(ResourceStrings.GetString(-489473100), StringComparison.OrdinalIgnoreCase) || directoryInfo2.Name.Equals(ResourceStrings.GetString(-489468590), StringComparison.OrdinalIgnoreCase) || directoryInfo2.Name.Equals(ResourceStrings.GetString(-489472766), StringComparison.OrdinalIgnoreCase) || directoryInfo2.Name.Equals(ResourceStrings.GetString(-489487235), StringComparison.OrdinalIgnoreCase) || directoryInfo2.Name.Equals(ResourceStrings.GetString(-489473949), StringComparison.OrdinalIgnoreCase))
-    {
-     return;
-    }
-    if (IsDirectoryEmpty(directoryInfo2.FullName))
-    {
-     Directory.Delete(directoryInfo2.FullName);
-     Logger.Log(ResourceStrings.GetString(-489538186) + directoryInfo2.FullName);
-    }
+    return;
    }
+   if (!IsDirectoryEmpty(directoryInfo.FullName))
+   {
+    return;
+   }
+   Directory.Delete(directoryInfo.FullName);
+   Logger.Log(ResourceStrings.GetString(-489538186) + directoryInfo.FullName);
    directoryInfo = directoryInfo.Parent;
   }
  }
@@ -1605,7 +1603,7 @@ public sealed class PackageInstaller
     Logger.Log(ResourceStrings.GetString(-489549168) + lines.Count + ResourceStrings.GetString(-489548425));
     return lines;
    }
-   catch (OperationCanceledException)
+   catch (OperationCanceledException) when (cancellationToken.IsCancellationRequested)
    {
     Logger.Log(ResourceStrings.GetString(-489548442));
     return new List<string>();
