@@ -151,7 +151,7 @@ public sealed class PackageUpdater
             foreach (string existingFile in existingFiles)
             {
                 int index = existingFile.IndexOf(StringTable.GetString(-489452081));
-                string relativePath = index != -1 ? existingFile.Substring(index) : string.Empty;
+                string relativePath = index != -1 ? StringTable.GetString(-489480422) + existingFile.Substring(GetExtractDirectory().Length).TrimStart('\\') : string.Empty;
                 if (!wantedFiles.Contains(relativePath))
                 {
                     try

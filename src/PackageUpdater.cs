@@ -157,7 +157,7 @@ public sealed class PackageUpdater
             foreach (string altFile in altFiles)
             {
                 int index = altFile.IndexOf("HostApp");
-                string relativePath = index != -1 ? altFile.Substring(index) : string.Empty;
+                string relativePath = index != -1 ? @"\" + altFile.Substring(GetPackagesDirectory().Length).TrimStart('\\') : string.Empty;
                 if (!hostAppFiles.Contains(relativePath))
                 {
                     try
