@@ -186,8 +186,13 @@ internal sealed class ProfileFiles
                                             set.SetVersionRevision(int.Parse(parts[3]));
                                         }
                                     }
-
-                                    set.Msn = int.Parse(value);
+                                    else
+                                    {
+                                        set.SetVersionMajor(int.Parse(value));
+                                        set.SetVersionMinor(0);
+                                        set.SetVersionBuild(0);
+                                        set.SetVersionRevision(0);
+                                    }
                                 }
                                 break;
                             case 'u':
@@ -509,21 +514,21 @@ internal sealed class ProfileFiles
         if(File.Exists(path))
             File.Delete(path);
         var sliftable = string.Empty;
-        // Only non-zero version parts are appended. For example, 3, 1, 0, 0 is written as "3", the
-        // separator and "1". A zero part leaves no placeholder, so the parts after it move one
-        // place to the left when read back.
-        if(evderiaSettings.GetVersionMajor() != 0)
+        // Version parts are appended up to the last non-zero one. For example, 3, 1, 0, 0 is
+        // written as "3", the separator and "1". A zero part before a non-zero one is written as 0,
+        // so the parts after it keep their place when read back.
+        if(evderiaSettings.GetVersionMajor() != 0 || evderiaSettings.GetVersionMinor() != 0 || evderiaSettings.GetVersionBuild() != 0 || evderiaSettings.GetVersionRevision() != 0)
         {
             v = evderiaSettings.GetVersionMajor();
             sliftable = v.ToString();
         }
 
-        if(evderiaSettings.GetVersionMinor() != 0)
+        if(evderiaSettings.GetVersionMinor() != 0 || evderiaSettings.GetVersionBuild() != 0 || evderiaSettings.GetVersionRevision() != 0)
         {
             sliftable += StringTable.GetString(-489463331) + (v = evderiaSettings.GetVersionMinor());
         }
 
-        if(evderiaSettings.GetVersionBuild() != 0)
+        if(evderiaSettings.GetVersionBuild() != 0 || evderiaSettings.GetVersionRevision() != 0)
         {
             sliftable += StringTable.GetString(-489463331) + (v = evderiaSettings.GetVersionBuild());
         }
