@@ -335,7 +335,7 @@ internal sealed class RegistryHelper
             // OpenSubKey returns null for an absent key.
             if (hkeyLM.OpenSubKey(subKeyName, false) == null)
             {
-                hkeyLM.CreateSubKey($@"{appName}\{subKeyName}");
+                hkeyLM.CreateSubKey(subKeyName);
                 Logger.Log($"HKEY_LOCAL_MACHINE\\{subKeyName}\\{appName}");
             }
 
