@@ -135,11 +135,10 @@ internal sealed class SecureFetcher
         }
         catch (Exception e)
         {
-            Logger.Log("There was an error when sending the mail message " + mailSubject,
-                AppContext.Current2.GetLogPath(), false);
+            Logger.Log("There was an error when sending the mail message " + mailSubject);
             Logger.Log(ResourceStrings.GetString(-489467641) + mailSubject + ResourceStrings.GetString(-489467396) + e.Message);
-            Logger.Log(ResourceStrings.GetString(-489467422) + e, AppContext.Current2.GetLogPath(), false);
-            Logger.Log("Stack trace: " + e.StackTrace, AppContext.Current2.GetLogPath(), false);
+            Logger.Log(ResourceStrings.GetString(-489467422) + e);
+            Logger.Log("Stack trace: " + e.StackTrace);
             result = null;
         }
 
