@@ -102,10 +102,10 @@ internal sealed class TlsRequestClient
 		}
 		catch (Exception ex4)
 		{
-			FileLogger.LogMessage(StringTable.GetString(-489467609) + endpoint, AppContext.AppContext.IsDetailedLogging(), false);
+			FileLogger.LogMessage(StringTable.GetString(-489467609) + endpoint, AppContext.AppContext?.IsDetailedLogging() == true, false);
 			FileLogger.Log(StringTable.GetString(-489467641) + endpoint + StringTable.GetString(-489467396) + ex4.Message);
-			FileLogger.LogMessage(StringTable.GetString(-489467422) + ex4, AppContext.AppContext.IsDetailedLogging(), false);
-			FileLogger.LogMessage(StringTable.GetString(-489467429) + ex4.StackTrace, AppContext.AppContext.IsDetailedLogging(), false);
+			FileLogger.LogMessage(StringTable.GetString(-489467422) + ex4, AppContext.AppContext?.IsDetailedLogging() == true, false);
+			FileLogger.LogMessage(StringTable.GetString(-489467429) + ex4.StackTrace, AppContext.AppContext?.IsDetailedLogging() == true, false);
 			return null;
 		}
 	}
