@@ -37,8 +37,7 @@ internal sealed partial class LiveryInstaller
             }
 
             string suffix;
-            bool flag = !job.GetComponent().IsPackageBased();
-            if (flag)
+            if (!job.GetComponent().IsPackageBased())
             {
                 suffix = $"{ResourceStrings.GetString(-489446707)}{job.GetComponent().GetKind()}";
             }
@@ -50,11 +49,8 @@ internal sealed partial class LiveryInstaller
             string simSuffix = suffix;
             // For A320Neo and A320SL on MSFS2024 the product is looked up as A320 for that sim
             // type. Every other case uses the installer's own model.
-            bool flag2 = installer.GetModel() == AddonManager.AircraftType.A320Neo || installer.GetModel() == AddonManager.AircraftType.A320SL;
-            bool flag3 = flag2;
-            bool flag4 = flag3;
             bool isMsfs2024Flagship;
-            if (flag4)
+            if (installer.GetModel() == AddonManager.AircraftType.A320Neo || installer.GetModel() == AddonManager.AircraftType.A320SL)
             {
                 isMsfs2024Flagship =
                     job.GetComponent().GetKind() == Simulators.SimulatorKind.MSFS2024;
@@ -102,10 +98,7 @@ internal sealed partial class LiveryInstaller
 
                     RegistryHelper.UpdateRegistryValue($"{settingsKey}{ResourceStrings.GetString(-489480422)}{installer.GetInstallPath()}{ResourceStrings.GetString(-489480422)}{installer.GetSimName()}", ResourceStrings.GetString(-489479982), ResourceStrings.GetString(-489462785));
 
-                    bool flag8 = list.Count > 0;
-                    bool flag9 = flag8;
-                    bool flag10 = flag9;
-                    if (flag10)
+                    if (list.Count > 0)
                     {
                         Logger.Log($"{ResourceStrings.GetString(-489426712)}{installer.GetBuildNumber()}{ResourceStrings.GetString(-489480046)}{string.Join(ResourceStrings.GetString(-489485237), (IEnumerable<string>)list)}{ResourceStrings.GetString(-489485256)}");
                     }
@@ -122,11 +115,8 @@ internal sealed partial class LiveryInstaller
             }
 
             // Concorde keys add the rank as a last segment; other models stop at the package.
-            bool flag11 = installer.GetModel() != AddonManager.AircraftType.Concorde;
-            bool flag12 = flag11;
-            bool flag13 = flag12;
             string regPath;
-            if (flag13)
+            if (installer.GetModel() != AddonManager.AircraftType.Concorde)
             {
                 regPath = $"{AddonManager.GetProfileFolder()}{registrySection}{ResourceStrings.GetString(-489480422)}{productKey}{ResourceStrings.GetString(-489480422)}{installer.AirlineIcao}{ResourceStrings.GetString(-489473335)}{installer.GetRegistration()}{ResourceStrings.GetString(-489473335)}{installer.GetVariant()}";
             }
@@ -137,10 +127,7 @@ internal sealed partial class LiveryInstaller
 
             string liveryKey = regPath;
             // FlightSimulator2020 always uses the rank-bearing key, whatever regPath chose above.
-            bool flag14 = installer.GetPlatform() == PackageBase.SimPlatform.MSFS;
-            bool flag15 = flag14;
-            bool flag16 = flag15;
-            if (flag16)
+            if (installer.GetPlatform() == PackageBase.SimPlatform.MSFS)
             {
                 liveryKey = $"{AddonManager.GetProfileFolder()}{registrySection}{ResourceStrings.GetString(-489480422)}{productKey}{ResourceStrings.GetString(-489480422)}{installer.AirlineIcao}{ResourceStrings.GetString(-489473335)}{installer.GetRegistration()}{ResourceStrings.GetString(-489473335)}{installer.GetVariant()}{ResourceStrings.GetString(-489473335)}{installer.GetRevision()}";
             }
@@ -153,15 +140,9 @@ internal sealed partial class LiveryInstaller
             string liveryName = GetLiveryName(installer, job.GetComponent());
             string configFolder;
             string liveryFolder;
-            bool flag17 = job.GetComponent().IsPackageBased();
-            bool flag18 = !flag17;
-            bool flag19 = flag18;
-            if (flag19)
+            if (!job.GetComponent().IsPackageBased())
             {
-                bool flag20 = installer.GetModel() != AddonManager.AircraftType.Concorde;
-                bool flag21 = flag20;
-                bool flag22 = flag21;
-                if (flag22)
+                if (installer.GetModel() != AddonManager.AircraftType.Concorde)
                 {
                     configFolder = FileUtilities.NormalizePath($"{AppContext.Current2.GetSelectedSim().GetInstallFolder()}{ResourceStrings.GetString(-489424853)}{installer.GetModel()}{ResourceStrings.GetString(-489480228)}{installer.GetVariant()}{ResourceStrings.GetString(-489423786)}");
                     liveryFolder = $"{AppContext.Current2.GetSelectedSim().GetInstallFolder()}{ResourceStrings.GetString(-489424853)}{installer.GetModel()}{ResourceStrings.GetString(-489480228)}{installer.GetVariant()}{ResourceStrings.GetString(-489424665)}{installPath}";
@@ -184,24 +165,15 @@ internal sealed partial class LiveryInstaller
             liveryFolder = FileUtilities.NormalizePath(liveryFolder);
             // The aircraft config is only edited when this file is present in the livery folder.
             // Without it, the list entry and per-livery file stay in place.
-            bool flag23 = File.Exists(liveryFolder + ResourceStrings.GetString(-489426135));
-            bool flag24 = flag23;
-            bool flag25 = flag24;
-            if (flag25)
+            if (File.Exists(liveryFolder + ResourceStrings.GetString(-489426135)))
             {
-                bool flag26 = File.Exists(configFolder + ResourceStrings.GetString(-489426169));
-                bool flag27 = flag26;
-                bool flag28 = flag27;
-                if (flag28)
+                if (File.Exists(configFolder + ResourceStrings.GetString(-489426169)))
                 {
                     // Every line holding the livery code is replaced with an empty string, so any
                     // other line that contains that code is cleared too.
                     FileUtilities.ReplaceFileLineContaining(configFolder, installer.GetRegistration(), string.Empty, ResourceStrings.GetString(-489426169));
                 }
-                bool flag29 = File.Exists(configFolder + installer.GetRegistration() + ResourceStrings.GetString(-489423793));
-                bool flag30 = flag29;
-                bool flag31 = flag30;
-                if (flag31)
+                if (File.Exists(configFolder + installer.GetRegistration() + ResourceStrings.GetString(-489423793)))
                 {
                     File.Delete(configFolder + installer.GetRegistration() + ResourceStrings.GetString(-489423793));
                 }
@@ -213,15 +185,9 @@ internal sealed partial class LiveryInstaller
             RegistryHelper.WriteRegistryDword($"{updateKey}{ResourceStrings.GetString(-489480422)}{installer.GetInstallPath()}{ResourceStrings.GetString(-489480422)}{installer.GetSimName()}", ResourceStrings.GetString(-489446767), 0);
             RegistryHelper.UpdateRegistryValue($"{updateKey}{ResourceStrings.GetString(-489480422)}{installer.GetInstallPath()}{ResourceStrings.GetString(-489480422)}{installer.GetSimName()}", ResourceStrings.GetString(-489479982), ResourceStrings.GetString(-489462785));
 
-            bool flag32 = job.GetComponent().IsPackageBased();
-            bool flag33 = !flag32;
-            bool flag34 = flag33;
-            if (flag34)
+            if (!job.GetComponent().IsPackageBased())
             {
-                bool flag35 = !string.IsNullOrWhiteSpace(installPath) && Directory.Exists(liveryFolder);
-                bool flag36 = flag35;
-                bool flag37 = flag36;
-                if (flag37)
+                if (!string.IsNullOrWhiteSpace(installPath) && Directory.Exists(liveryFolder))
                 {
                     // A failure here goes to the outer catch and the failure toast. A failure on
                     // the derived folder below is only logged.
@@ -231,10 +197,7 @@ internal sealed partial class LiveryInstaller
                 // The second folder is made by text substitution on liveryFolder. It is only
                 // touched if it exists.
                 string legacyFolder = liveryFolder.Replace(ResourceStrings.GetString(-489478954), ResourceStrings.GetString(-489425933));
-                bool flag38 = !string.IsNullOrWhiteSpace(installPath) && Directory.Exists(legacyFolder);
-                bool flag39 = flag38;
-                bool flag40 = flag39;
-                if (flag40)
+                if (!string.IsNullOrWhiteSpace(installPath) && Directory.Exists(legacyFolder))
                 {
                     try
                     {
@@ -248,10 +211,7 @@ internal sealed partial class LiveryInstaller
             }
             else
             {
-                bool flag41 = Directory.Exists(packageFolder);
-                bool flag42 = flag41;
-                bool flag43 = flag42;
-                if (flag43)
+                if (Directory.Exists(packageFolder))
                 {
                     Directory.Delete(packageFolder, recursive: true);
                 }
@@ -259,10 +219,7 @@ internal sealed partial class LiveryInstaller
 
             // The success toast appears only when the job asked for notification; logging is
             // unconditional.
-            bool flag44 = notify;
-            bool flag45 = flag44;
-            bool flag46 = flag45;
-            if (flag46)
+            if (notify)
             {
                 string arg = ResourceStrings.GetString(-489446066) + installer.GetBuildNumber() + ResourceStrings.GetString(-489425972);
 
@@ -271,10 +228,7 @@ internal sealed partial class LiveryInstaller
         }
         catch (Exception ex)
         {
-            bool flag47 = notify;
-            bool flag48 = flag47;
-            bool flag49 = flag48;
-            if (flag49)
+            if (notify)
             {
                 string arg2 = ResourceStrings.GetString(-489426006) + installer.GetBuildNumber();
 
@@ -359,8 +313,7 @@ internal sealed partial class LiveryInstaller
 
         // MSFS keeps the pack in one community folder named by ICAO. Other sims spread it across
         // the subfolders listed above.
-        bool flag = job.GetComponent().IsPackageBased();
-        if (flag)
+        if (job.GetComponent().IsPackageBased())
         {
             var prodPath = $"{job.GetComponent().GetCommunityFolder()}{ResourceStrings.GetString(-489480422)}{pack.AirlineIcao}";
             if (Directory.Exists(prodPath))
