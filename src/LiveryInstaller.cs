@@ -36,17 +36,16 @@ internal sealed partial class LiveryInstaller
                     return;
             }
 
-            string suffix;
+            string simSuffix;
             if (!job.GetComponent().IsPackageBased())
             {
-                suffix = $"{ResourceStrings.GetString(-489446707)}{job.GetComponent().GetKind()}";
+                simSuffix = $"{ResourceStrings.GetString(-489446707)}{job.GetComponent().GetKind()}";
             }
             else
             {
-                suffix = $"{ResourceStrings.GetString(-489468266)}{job.GetComponent().GetKind()}";
+                simSuffix = $"{ResourceStrings.GetString(-489468266)}{job.GetComponent().GetKind()}";
             }
 
-            string simSuffix = suffix;
             // For A320Neo and A320SL on MSFS2024 the product is looked up as A320 for that sim
             // type. Every other case uses the installer's own model.
             bool isMsfs2024Flagship;
@@ -66,9 +65,7 @@ internal sealed partial class LiveryInstaller
                 ? AppContext.Current2.FindProductByAircraftAndSim(AddonManager.AircraftType.A320, job.GetComponent().GetKind())
                 : AppContext.Current2.FindProductByAircraft(installer.GetModel());
 
-            Product gzVar2 = gzVar;
-            string text = gzVar2?.RegistryName + simSuffix;
-            string productKey = text;
+            string productKey = gzVar?.RegistryName + simSuffix;
 
             Logger.Log($"{ResourceStrings.GetString(-489426700)}{installer.GetAuthor()}{ResourceStrings.GetString(-489480228)}{installer.GetRegistration()}{ResourceStrings.GetString(-489452553)}{installer.GetModel()}{ResourceStrings.GetString(-489480075)}{job.GetComponent().SimName}");
 
@@ -115,18 +112,17 @@ internal sealed partial class LiveryInstaller
             }
 
             // Concorde keys add the rank as a last segment; other models stop at the package.
-            string regPath;
+            string liveryKey;
             if (installer.GetModel() != AddonManager.AircraftType.Concorde)
             {
-                regPath = $"{AddonManager.GetProfileFolder()}{registrySection}{ResourceStrings.GetString(-489480422)}{productKey}{ResourceStrings.GetString(-489480422)}{installer.AirlineIcao}{ResourceStrings.GetString(-489473335)}{installer.GetRegistration()}{ResourceStrings.GetString(-489473335)}{installer.GetVariant()}";
+                liveryKey = $"{AddonManager.GetProfileFolder()}{registrySection}{ResourceStrings.GetString(-489480422)}{productKey}{ResourceStrings.GetString(-489480422)}{installer.AirlineIcao}{ResourceStrings.GetString(-489473335)}{installer.GetRegistration()}{ResourceStrings.GetString(-489473335)}{installer.GetVariant()}";
             }
             else
             {
-                regPath = $"{AddonManager.GetProfileFolder()}{registrySection}{ResourceStrings.GetString(-489480422)}{productKey}{ResourceStrings.GetString(-489480422)}{installer.AirlineIcao}{ResourceStrings.GetString(-489473335)}{installer.GetRegistration()}{ResourceStrings.GetString(-489473335)}{installer.GetVariant()}{ResourceStrings.GetString(-489473335)}{installer.GetRevision()}";
+                liveryKey = $"{AddonManager.GetProfileFolder()}{registrySection}{ResourceStrings.GetString(-489480422)}{productKey}{ResourceStrings.GetString(-489480422)}{installer.AirlineIcao}{ResourceStrings.GetString(-489473335)}{installer.GetRegistration()}{ResourceStrings.GetString(-489473335)}{installer.GetVariant()}{ResourceStrings.GetString(-489473335)}{installer.GetRevision()}";
             }
 
-            string liveryKey = regPath;
-            // FlightSimulator2020 always uses the rank-bearing key, whatever regPath chose above.
+            // FlightSimulator2020 always uses the rank-bearing key, whatever was chosen above.
             if (installer.GetPlatform() == PackageBase.SimPlatform.MSFS)
             {
                 liveryKey = $"{AddonManager.GetProfileFolder()}{registrySection}{ResourceStrings.GetString(-489480422)}{productKey}{ResourceStrings.GetString(-489480422)}{installer.AirlineIcao}{ResourceStrings.GetString(-489473335)}{installer.GetRegistration()}{ResourceStrings.GetString(-489473335)}{installer.GetVariant()}{ResourceStrings.GetString(-489473335)}{installer.GetRevision()}";
@@ -321,30 +317,21 @@ internal sealed partial class LiveryInstaller
                 Directory.Delete(prodPath, recursive: true);
             }
 
-            string text3;
             // MSFS2024 and other MSFS sims store the pack under different product keys, so
             // productKey is replaced here.
             if (job.GetComponent().GetKind() != Simulators.SimulatorKind.MSFS2024)
             {
-                text3 = $"{pack.GetModel()}{ResourceStrings.GetString(-489429667)}";
+                productKey = $"{pack.GetModel()}{ResourceStrings.GetString(-489429667)}";
             }
             else
             {
-                text3 = $"{pack.GetModel()}{ResourceStrings.GetString(-489429695)}";
+                productKey = $"{pack.GetModel()}{ResourceStrings.GetString(-489429695)}";
             }
-
-            productKey = text3;
 
             string? folder = FileUtilities.CombinePath(profileKey, productKey, text);
 
-            string? text4 = folder;
             // A null combined path is passed on as an empty key string.
-            if (text4 == null)
-            {
-                text4 = string.Empty;
-            }
-
-            RegistryHelper.WriteRegistryDword(text4, $"{ResourceStrings.GetString(-489429728)}{job.GetComponent().GetKind()}", 0);
+            RegistryHelper.WriteRegistryDword(folder ?? string.Empty, $"{ResourceStrings.GetString(-489429728)}{job.GetComponent().GetKind()}", 0);
 
             if (folder == null)
             {
@@ -374,13 +361,7 @@ internal sealed partial class LiveryInstaller
         // On non-MSFS sims productKey is still the plain aircraft type name.
         string? folder2 = FileUtilities.CombinePath(profileKey, productKey, text);
 
-        string? text7 = folder2;
-        if (text7 == null)
-        {
-            text7 = string.Empty;
-        }
-
-        RegistryHelper.WriteRegistryDword(text7, $"{ResourceStrings.GetString(-489429728)}{job.GetComponent().GetKind()}", 0);
+        RegistryHelper.WriteRegistryDword(folder2 ?? string.Empty, $"{ResourceStrings.GetString(-489429728)}{job.GetComponent().GetKind()}", 0);
 
         if (folder2 == null)
         {
