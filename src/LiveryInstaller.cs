@@ -97,7 +97,7 @@ internal sealed partial class LiveryInstaller
 
                     if (list.Count > 0)
                     {
-                        Logger.Log($"{ResourceStrings.GetString(-489426712)}{installer.GetBuildNumber()}{ResourceStrings.GetString(-489480046)}{string.Join(ResourceStrings.GetString(-489485237), (IEnumerable<string>)list)}{ResourceStrings.GetString(-489485256)}");
+                        Logger.Log($"{ResourceStrings.GetString(-489426712)}{installer.GetBuildNumber()}{ResourceStrings.GetString(-489480046)}{string.Join(ResourceStrings.GetString(-489485237), list)}{ResourceStrings.GetString(-489485256)}");
                     }
                     else
                     {
@@ -348,7 +348,7 @@ internal sealed partial class LiveryInstaller
 
         // Each listed subfolder gets the ICAO appended with no separator added here, so the list
         // entries must end in a path separator.
-        foreach (string text5 in (IEnumerable<string>)list)
+        foreach (string text5 in list)
         {
             var text2 = FileUtilities.NormalizePath($"{job.GetComponent().GetInstallFolder()}{text5}{pack.AirlineIcao}");
 
