@@ -61,32 +61,32 @@ internal sealed partial class LiveryInstaller
 
             // This lookup has no sim type, unlike the one below. If it finds nothing, productKey
             // is just simSuffix, because a null string concatenates as empty.
-            Product gzVar = isMsfs2024Flagship
+            Product product = isMsfs2024Flagship
                 ? AppContext.Current2.FindProductByAircraftAndSim(AddonManager.AircraftType.A320, job.GetComponent().GetKind())
                 : AppContext.Current2.FindProductByAircraft(installer.GetModel());
 
-            string productKey = gzVar?.RegistryName + simSuffix;
+            string productKey = product?.RegistryName + simSuffix;
 
             Logger.Log($"{ResourceStrings.GetString(-489426700)}{installer.GetAuthor()}{ResourceStrings.GetString(-489480228)}{installer.GetRegistration()}{ResourceStrings.GetString(-489452553)}{installer.GetModel()}{ResourceStrings.GetString(-489480075)}{job.GetComponent().SimName}");
 
-            Product modularLocation;
+            Product simProduct;
             if (isMsfs2024Flagship)
             {
-                modularLocation = AppContext.Current2.FindProductByAircraftAndSim(AddonManager.AircraftType.A320,
+                simProduct = AppContext.Current2.FindProductByAircraftAndSim(AddonManager.AircraftType.A320,
                     job.GetComponent().GetKind());
             }
             else
             {
-                modularLocation = AppContext.Current2.FindProductByAircraftAndSim(installer.GetModel(), job.GetComponent().GetKind());
+                simProduct = AppContext.Current2.FindProductByAircraftAndSim(installer.GetModel(), job.GetComponent().GetKind());
             }
 
             // Modular products leave the method here. Errors in this branch are only logged, with
             // no toast, and the closing log line at the end of the method is skipped.
-            if (modularLocation?.IsModular == true)
+            if (simProduct?.IsModular == true)
             {
                 try
                 {
-                    List<string> list = RemoveModularLiveries(job.GetComponent(), modularLocation, installer);
+                    List<string> removedLiveries = RemoveModularLiveries(job.GetComponent(), simProduct, installer);
                     // This clears the same stored install state as the non-modular path further
                     // down, so both paths leave the file/checksum entry reset.
                     string settingsKey = AddonManager.GetProfileFolder() + ResourceStrings.GetString(-489487320);
@@ -95,9 +95,9 @@ internal sealed partial class LiveryInstaller
 
                     RegistryHelper.UpdateRegistryValue($"{settingsKey}{ResourceStrings.GetString(-489480422)}{installer.GetInstallPath()}{ResourceStrings.GetString(-489480422)}{installer.GetSimName()}", ResourceStrings.GetString(-489479982), ResourceStrings.GetString(-489462785));
 
-                    if (list.Count > 0)
+                    if (removedLiveries.Count > 0)
                     {
-                        Logger.Log($"{ResourceStrings.GetString(-489426712)}{installer.GetBuildNumber()}{ResourceStrings.GetString(-489480046)}{string.Join(ResourceStrings.GetString(-489485237), list)}{ResourceStrings.GetString(-489485256)}");
+                        Logger.Log($"{ResourceStrings.GetString(-489426712)}{installer.GetBuildNumber()}{ResourceStrings.GetString(-489480046)}{string.Join(ResourceStrings.GetString(-489485237), removedLiveries)}{ResourceStrings.GetString(-489485256)}");
                     }
                     else
                     {
@@ -217,18 +217,18 @@ internal sealed partial class LiveryInstaller
             // unconditional.
             if (notify)
             {
-                string arg = ResourceStrings.GetString(-489446066) + installer.GetBuildNumber() + ResourceStrings.GetString(-489425972);
+                string title = ResourceStrings.GetString(-489446066) + installer.GetBuildNumber() + ResourceStrings.GetString(-489425972);
 
-                ToastNotifier.ShowToast(arg, $"{ResourceStrings.GetString(-489446066)}{installer.GetBuildNumber()}{ResourceStrings.GetString(-489424486)}{installer.GetModel()}{ResourceStrings.GetString(-489480075)}{job.GetComponent().SimName}{ResourceStrings.GetString(-489425988)}", false);
+                ToastNotifier.ShowToast(title, $"{ResourceStrings.GetString(-489446066)}{installer.GetBuildNumber()}{ResourceStrings.GetString(-489424486)}{installer.GetModel()}{ResourceStrings.GetString(-489480075)}{job.GetComponent().SimName}{ResourceStrings.GetString(-489425988)}", false);
             }
         }
         catch (Exception ex)
         {
             if (notify)
             {
-                string arg2 = ResourceStrings.GetString(-489426006) + installer.GetBuildNumber();
+                string title = ResourceStrings.GetString(-489426006) + installer.GetBuildNumber();
 
-                ToastNotifier.ShowToast(arg2, $"{ResourceStrings.GetString(-489426046)}{installer.GetBuildNumber()}{ResourceStrings.GetString(-489424486)}{installer.GetModel()}{ResourceStrings.GetString(-489480075)}{job.GetComponent().SimName}{ResourceStrings.GetString(-489426311)}", false);
+                ToastNotifier.ShowToast(title, $"{ResourceStrings.GetString(-489426046)}{installer.GetBuildNumber()}{ResourceStrings.GetString(-489424486)}{installer.GetModel()}{ResourceStrings.GetString(-489480075)}{job.GetComponent().SimName}{ResourceStrings.GetString(-489426311)}", false);
             }
 
             var message = ResourceStrings.GetString(-489426340) + ex.Message;
@@ -296,9 +296,9 @@ internal sealed partial class LiveryInstaller
         string productKey = aircraftType.ToString();
         // Subkey name: the ICAO, a separator, then the sim type name. For example, ICAO ABC on
         // MSFS2024 gives ABC, separator, MSFS2024.
-        string text = $"{pack.AirlineIcao}{ResourceStrings.GetString(-489473335)}{job.GetComponent().GetKind()}";
+        string subkeyName = $"{pack.AirlineIcao}{ResourceStrings.GetString(-489473335)}{job.GetComponent().GetKind()}";
 
-        List<string> list = new List<string>
+        List<string> subfolders = new List<string>
             {
                 ResourceStrings.GetString(-489426205),
                 ResourceStrings.GetString(-489426255),
@@ -328,47 +328,47 @@ internal sealed partial class LiveryInstaller
                 productKey = $"{pack.GetModel()}{ResourceStrings.GetString(-489429695)}";
             }
 
-            string? folder = FileUtilities.CombinePath(profileKey, productKey, text);
+            string? msfsPackKey = FileUtilities.CombinePath(profileKey, productKey, subkeyName);
 
             // A null combined path is passed on as an empty key string.
-            RegistryHelper.WriteRegistryDword(folder ?? string.Empty, $"{ResourceStrings.GetString(-489429728)}{job.GetComponent().GetKind()}", 0);
+            RegistryHelper.WriteRegistryDword(msfsPackKey ?? string.Empty, $"{ResourceStrings.GetString(-489429728)}{job.GetComponent().GetKind()}", 0);
 
-            if (folder == null)
+            if (msfsPackKey == null)
             {
-                folder = string.Empty;
+                msfsPackKey = string.Empty;
             }
 
-            RegistryHelper.WriteRegistryDword(folder, $"{ResourceStrings.GetString(-489423067)}{job.GetComponent().GetKind()}", 0);
+            RegistryHelper.WriteRegistryDword(msfsPackKey, $"{ResourceStrings.GetString(-489423067)}{job.GetComponent().GetKind()}", 0);
             // On MSFS the value name carries the sim type. The non-MSFS path below writes a fixed
             // name instead.
-            RegistryHelper.SetRegistryValueAtPath(profileKey, productKey, text, $"{ResourceStrings.GetString(-489429711)}{job.GetComponent().GetKind()}", ResourceStrings.GetString(-489462785));
+            RegistryHelper.SetRegistryValueAtPath(profileKey, productKey, subkeyName, $"{ResourceStrings.GetString(-489429711)}{job.GetComponent().GetKind()}", ResourceStrings.GetString(-489462785));
 
             return;
         }
 
         // Each listed subfolder gets the ICAO appended with no separator added here, so the list
         // entries must end in a path separator.
-        foreach (string text5 in list)
+        foreach (string subfolder in subfolders)
         {
-            var text2 = FileUtilities.NormalizePath($"{job.GetComponent().GetInstallFolder()}{text5}{pack.AirlineIcao}");
+            var airlineFolder = FileUtilities.NormalizePath($"{job.GetComponent().GetInstallFolder()}{subfolder}{pack.AirlineIcao}");
 
-            if (Directory.Exists(text2))
+            if (Directory.Exists(airlineFolder))
             {
-                Directory.Delete(text2, recursive: true);
+                Directory.Delete(airlineFolder, recursive: true);
             }
         }
 
         // On non-MSFS sims productKey is still the plain aircraft type name.
-        string? folder2 = FileUtilities.CombinePath(profileKey, productKey, text);
+        string? packKey = FileUtilities.CombinePath(profileKey, productKey, subkeyName);
 
-        RegistryHelper.WriteRegistryDword(folder2 ?? string.Empty, $"{ResourceStrings.GetString(-489429728)}{job.GetComponent().GetKind()}", 0);
+        RegistryHelper.WriteRegistryDword(packKey ?? string.Empty, $"{ResourceStrings.GetString(-489429728)}{job.GetComponent().GetKind()}", 0);
 
-        if (folder2 == null)
+        if (packKey == null)
         {
-            folder2 = string.Empty;
+            packKey = string.Empty;
         }
 
-        RegistryHelper.WriteRegistryDword(folder2, $"{ResourceStrings.GetString(-489423067)}{job.GetComponent().GetKind()}", 0);
-        RegistryHelper.SetRegistryValueAtPath(profileKey, productKey, text, ResourceStrings.GetString(-489479982), ResourceStrings.GetString(-489462785));
+        RegistryHelper.WriteRegistryDword(packKey, $"{ResourceStrings.GetString(-489423067)}{job.GetComponent().GetKind()}", 0);
+        RegistryHelper.SetRegistryValueAtPath(profileKey, productKey, subkeyName, ResourceStrings.GetString(-489479982), ResourceStrings.GetString(-489462785));
     }
 }
