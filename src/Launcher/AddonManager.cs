@@ -438,9 +438,9 @@ namespace Launcher
 			return libraryKind;
 		}
 
-		public void SetLibrarySource(LibraryKind a)
+		public void SetLibrarySource(LibraryKind value)
 		{
-			libraryKind = a;
+			libraryKind = value;
 		}
 
 		public string GetLogPath()
@@ -458,9 +458,9 @@ namespace Launcher
 			return installRoot;
 		}
 
-		public void SetInstallRoot(string a)
+		public void SetInstallRoot(string value)
 		{
-			installRoot = a;
+			installRoot = value;
 		}
 
 		public List<ReleaseChannel> GetAllowedChannels()
@@ -468,9 +468,9 @@ namespace Launcher
 			return allowedChannels;
 		}
 
-		public void SetAllowedChannels(List<ReleaseChannel> a)
+		public void SetAllowedChannels(List<ReleaseChannel> value)
 		{
-			allowedChannels = a;
+			allowedChannels = value;
 		}
 
 		public ReleaseChannel GetChannel()
@@ -478,9 +478,9 @@ namespace Launcher
 			return channel;
 		}
 
-		public void SetChannel(ReleaseChannel a)
+		public void SetChannel(ReleaseChannel value)
 		{
-			channel = a;
+			channel = value;
 		}
 
 		public ReleaseChannel GetSelectedChannel()
@@ -488,9 +488,9 @@ namespace Launcher
 			return selectedChannel;
 		}
 
-		public void SetSelectedChannel(ReleaseChannel a)
+		public void SetSelectedChannel(ReleaseChannel value)
 		{
-			selectedChannel = a;
+			selectedChannel = value;
 		}
 
 		public string GetAddonPath()
@@ -498,9 +498,9 @@ namespace Launcher
 			return addonPath;
 		}
 
-		public void SetAddonPath(string a)
+		public void SetAddonPath(string value)
 		{
-			addonPath = a;
+			addonPath = value;
 		}
 
 		public string GetDefaultAddonPath()
@@ -508,9 +508,9 @@ namespace Launcher
 			return defaultAddonPath;
 		}
 
-		public void SetDefaultAddonPath(string a)
+		public void SetDefaultAddonPath(string value)
 		{
-			defaultAddonPath = a;
+			defaultAddonPath = value;
 		}
 
 		public bool IsCustomPathEnabled()
@@ -518,9 +518,9 @@ namespace Launcher
 			return customPathEnabled;
 		}
 
-		public void SetCustomPathEnabled(bool a)
+		public void SetCustomPathEnabled(bool value)
 		{
-			customPathEnabled = a;
+			customPathEnabled = value;
 		}
 
 		public string CrewFilePath
@@ -576,9 +576,9 @@ namespace Launcher
 			return cacheSizeBytes;
 		}
 
-		public void SetCacheSizeBytes(long a)
+		public void SetCacheSizeBytes(long value)
 		{
-			cacheSizeBytes = a;
+			cacheSizeBytes = value;
 		}
 
 		public int GetRefreshSeconds()
@@ -586,9 +586,9 @@ namespace Launcher
 			return refreshSeconds;
 		}
 
-		public void SetRefreshSeconds(int a)
+		public void SetRefreshSeconds(int value)
 		{
-			refreshSeconds = a;
+			refreshSeconds = value;
 		}
 
 		public long GetMaxCacheBytes()
@@ -596,9 +596,9 @@ namespace Launcher
 			return maxCacheBytes;
 		}
 
-		public void SetMaxCacheBytes(long a)
+		public void SetMaxCacheBytes(long value)
 		{
-			maxCacheBytes = a;
+			maxCacheBytes = value;
 		}
 
 		public string CacheLimitText
@@ -642,9 +642,9 @@ namespace Launcher
 			return autoUpdate;
 		}
 
-		public void SetAutoUpdate(bool a)
+		public void SetAutoUpdate(bool value)
 		{
-			autoUpdate = a;
+			autoUpdate = value;
 		}
 
 		public bool HardwarePanel
@@ -664,9 +664,9 @@ namespace Launcher
 			return verboseLogging;
 		}
 
-		public void SetVerboseLogging(bool a)
+		public void SetVerboseLogging(bool value)
 		{
-			verboseLogging = a;
+			verboseLogging = value;
 		}
 
 		public string GetSteamFolder()
@@ -674,9 +674,9 @@ namespace Launcher
 			return steamFolder;
 		}
 
-		public void SetSteamFolder(string a)
+		public void SetSteamFolder(string value)
 		{
-			steamFolder = a;
+			steamFolder = value;
 		}
 
 		public string GetStoreFolder()
@@ -684,9 +684,9 @@ namespace Launcher
 			return storeFolder;
 		}
 
-		public void SetStoreFolder(string a)
+		public void SetStoreFolder(string value)
 		{
-			storeFolder = a;
+			storeFolder = value;
 		}
 
 		public string GetSingleFolder()
@@ -694,9 +694,9 @@ namespace Launcher
 			return singleFolder;
 		}
 
-		public void SetSingleFolder(string a)
+		public void SetSingleFolder(string value)
 		{
-			singleFolder = a;
+			singleFolder = value;
 		}
 
 		public bool IsSteamInstall()
@@ -704,9 +704,9 @@ namespace Launcher
 			return steamInstall;
 		}
 
-		public void SetSteamInstall(bool a)
+		public void SetSteamInstall(bool value)
 		{
-			steamInstall = a;
+			steamInstall = value;
 		}
 
 		public Version GetAppVersion()
@@ -714,9 +714,9 @@ namespace Launcher
 			return appVersion;
 		}
 
-		public void SetAppVersion(Version a)
+		public void SetAppVersion(Version value)
 		{
-			appVersion = a;
+			appVersion = value;
 		}
 
 		public ServerRegion GetServerRegion()
@@ -724,9 +724,9 @@ namespace Launcher
 			return serverRegion;
 		}
 
-		public void SetServerRegion(ServerRegion a)
+		public void SetServerRegion(ServerRegion value)
 		{
-			serverRegion = a;
+			serverRegion = value;
 		}
 
 		public string ForumUsername
@@ -794,9 +794,9 @@ namespace Launcher
 			return productsLoaded;
 		}
 
-		public void SetProductsLoaded(bool a)
+		public void SetProductsLoaded(bool value)
 		{
-			productsLoaded = a;
+			productsLoaded = value;
 		}
 
 		public bool IsShowTips()
@@ -804,9 +804,9 @@ namespace Launcher
 			return showTips;
 		}
 
-		public void SetShowTips(bool a)
+		public void SetShowTips(bool value)
 		{
-			showTips = a;
+			showTips = value;
 		}
 
 		public bool IsCheckForUpdates()
@@ -814,9 +814,9 @@ namespace Launcher
 			return checkForUpdates;
 		}
 
-		public void SetCheckForUpdates(bool a)
+		public void SetCheckForUpdates(bool value)
 		{
-			checkForUpdates = a;
+			checkForUpdates = value;
 		}
 
 		public AvailabilityState GetAvailabilityState()
@@ -824,9 +824,9 @@ namespace Launcher
 			return availabilityState;
 		}
 
-		public void SetAvailabilityState(AvailabilityState a)
+		public void SetAvailabilityState(AvailabilityState value)
 		{
-			availabilityState = a;
+			availabilityState = value;
 		}
 
 		/// <summary>
@@ -844,9 +844,9 @@ namespace Launcher
 			return settings;
 		}
 
-		public void SetSettings(PackageUpdater a)
+		public void SetSettings(PackageUpdater value)
 		{
-			settings = a;
+			settings = value;
 		}
 
 		public static List<Simulators> GetSimulators()
@@ -854,9 +854,9 @@ namespace Launcher
 			return simulators;
 		}
 
-		public static void SetSimulators(List<Simulators> a)
+		public static void SetSimulators(List<Simulators> value)
 		{
-			simulators = a;
+			simulators = value;
 		}
 
 		public Simulators GetSelectedSim()
@@ -864,9 +864,9 @@ namespace Launcher
 			return selectedSim;
 		}
 
-		public void SetSelectedSim(Simulators a)
+		public void SetSelectedSim(Simulators value)
 		{
-			selectedSim = a;
+			selectedSim = value;
 		}
 
 		public string CrewCode
@@ -886,9 +886,9 @@ namespace Launcher
 			return installedPath;
 		}
 
-		public void SetInstalledPath(string a)
+		public void SetInstalledPath(string value)
 		{
-			installedPath = a;
+			installedPath = value;
 		}
 
 		public bool IsFirstRun()
@@ -896,9 +896,9 @@ namespace Launcher
 			return firstRun;
 		}
 
-		public void SetFirstRun(bool a)
+		public void SetFirstRun(bool value)
 		{
-			firstRun = a;
+			firstRun = value;
 		}
 
 		public string GetLocale()
@@ -906,9 +906,9 @@ namespace Launcher
 			return locale;
 		}
 
-		public void SetLocale(string a)
+		public void SetLocale(string value)
 		{
-			locale = a;
+			locale = value;
 		}
 
 		public InstallSource GetPrimarySource()
@@ -916,9 +916,9 @@ namespace Launcher
 			return primarySource;
 		}
 
-		public void SetPrimarySource(InstallSource a)
+		public void SetPrimarySource(InstallSource value)
 		{
-			primarySource = a;
+			primarySource = value;
 		}
 
 		public InstallSource GetStoreSource()
@@ -926,9 +926,9 @@ namespace Launcher
 			return storeSource;
 		}
 
-		public void SetStoreSource(InstallSource a)
+		public void SetStoreSource(InstallSource value)
 		{
-			storeSource = a;
+			storeSource = value;
 		}
 
 		public List<Product> Products
@@ -948,9 +948,9 @@ namespace Launcher
 			return refreshing;
 		}
 
-		public void SetRefreshing(bool a)
+		public void SetRefreshing(bool value)
 		{
-			refreshing = a;
+			refreshing = value;
 		}
 
 		public string GetExtraFilter()
@@ -958,9 +958,9 @@ namespace Launcher
 			return extraFilter;
 		}
 
-		public void SetExtraFilter(string a)
+		public void SetExtraFilter(string value)
 		{
-			extraFilter = a;
+			extraFilter = value;
 		}
 
 		public static string GetProfileFolder()
@@ -979,19 +979,19 @@ namespace Launcher
 			return testMode;
 		}
 
-		public static void SetTestMode(bool a)
+		public static void SetTestMode(bool value)
 		{
-			testMode = a;
+			testMode = value;
 		}
 
-		public static void SetAppDataOverride(string a)
+		public static void SetAppDataOverride(string value)
 		{
-			appDataOverride = a;
+			appDataOverride = value;
 		}
 
-		public static void SetTempPathOverride(string a)
+		public static void SetTempPathOverride(string value)
 		{
-			tempPathOverride = a;
+			tempPathOverride = value;
 		}
 
 		/// <summary>
@@ -1002,7 +1002,7 @@ namespace Launcher
 		/// </summary>
 		public void Initialize()
 		{
-			SetSteamInstall(a: false);
+			SetSteamInstall(value: false);
 			SetDefaultAddonPath(CreateTempWorkFolder());
 			// "false" is the sentinel for "no addon path". LoadSettings replaces it.
 			SetAddonPath("false");
@@ -2181,7 +2181,7 @@ namespace Launcher
 			else
 			{
 				SetAddonPath("false");
-				SetCustomPathEnabled(a: false);
+				SetCustomPathEnabled(value: false);
 				DownloadCaching = false;
 			}
 			// This runs only when LocalDir is exactly "false", as in a new or reset file. It
@@ -2197,7 +2197,7 @@ namespace Launcher
 				SetAddonFolder(text2);
 				ApplyCustomPathSetting(a: true);
 				SetAddonPath(text2);
-				SetCustomPathEnabled(a: true);
+				SetCustomPathEnabled(value: true);
 				DownloadCaching = true;
 			}
 			// Only the exact names "Beta" and "Experimental" are recognised. Any other text,
@@ -2358,7 +2358,7 @@ namespace Launcher
 			// here.
 			if (GetChannel() == ReleaseChannel.Beta)
 			{
-				SetSteamInstall(a: true);
+				SetSteamInstall(value: true);
 			}
 			// A missing or non-integer DataHttpRefreshSeconds leaves the monitor timeout
 			// untouched. Parsed values are clamped to 300–3600 seconds, so 120 becomes 300 and
@@ -2813,24 +2813,24 @@ namespace Launcher
 			}
 		}
 
-		public static void SetDocumentsOverride(string a)
+		public static void SetDocumentsOverride(string value)
 		{
-			documentsOverride = a;
+			documentsOverride = value;
 		}
 
-		public static void SetLocalAppDataOverride(string a)
+		public static void SetLocalAppDataOverride(string value)
 		{
-			localAppDataOverride = a;
+			localAppDataOverride = value;
 		}
 
-		public static void SetDesktopOverride(string a)
+		public static void SetDesktopOverride(string value)
 		{
-			desktopOverride = a;
+			desktopOverride = value;
 		}
 
-		public static void SetActiveProfileName(string a)
+		public static void SetActiveProfileName(string value)
 		{
-			ActiveProfileName = a;
+			ActiveProfileName = value;
 		}
 
 		private bool IsSelectedSimulator(Simulators a)
