@@ -355,14 +355,14 @@ namespace Launcher
 		/// Lock-free add. Delegate.Combine builds a new delegate, and CompareExchange retries if
 		/// another thread swapped the field between the read and the write.
 		/// </summary>
-		public static void AddStateChangedHandler(EventHandler a)
+		public static void AddStateChangedHandler(EventHandler handler)
 		{
 			EventHandler eventHandler = stateChanged;
 			EventHandler eventHandler2;
 			do
 			{
 				eventHandler2 = eventHandler;
-				EventHandler value = (EventHandler)Delegate.Combine(eventHandler2, a);
+				EventHandler value = (EventHandler)Delegate.Combine(eventHandler2, handler);
 				eventHandler = Interlocked.CompareExchange(ref stateChanged, value, eventHandler2);
 			}
 			while (eventHandler != eventHandler2);
@@ -372,14 +372,14 @@ namespace Launcher
 		/// Same retry loop as the add. Removing a handler that is not registered leaves the list
 		/// unchanged.
 		/// </summary>
-		public static void RemoveStateChangedHandler(EventHandler a)
+		public static void RemoveStateChangedHandler(EventHandler handler)
 		{
 			EventHandler eventHandler = stateChanged;
 			EventHandler eventHandler2;
 			do
 			{
 				eventHandler2 = eventHandler;
-				EventHandler value = (EventHandler)Delegate.Remove(eventHandler2, a);
+				EventHandler value = (EventHandler)Delegate.Remove(eventHandler2, handler);
 				eventHandler = Interlocked.CompareExchange(ref stateChanged, value, eventHandler2);
 			}
 			while (eventHandler != eventHandler2);
@@ -1016,8 +1016,8 @@ namespace Launcher
 			LoadUtilsSettings();
 			if (GetChannel() == ReleaseChannel.Beta)
 			{
-				SetSteamMode(a: true);
-				SetDownloadCachingState(a: false);
+				SetSteamMode(enabled: true);
+				SetDownloadCachingState(enabled: false);
 			}
 			LoadPrimarySource();
 			LoadStoreSource();
@@ -1050,29 +1050,29 @@ namespace Launcher
 		/// Products must be loaded first; while it is null this throws. Find returns null when
 		/// nothing matches.
 		/// </summary>
-		public Product FindProductByAircraft(AircraftType a)
+		public Product FindProductByAircraft(AircraftType aircraft)
 		{
-			return Products.Find((Product p) => p.Aircraft == a);
+			return Products.Find((Product p) => p.Aircraft == aircraft);
 		}
 
-		public Product FindProductByAircraftAndSim(AircraftType a, Simulators.SimulatorKind b)
+		public Product FindProductByAircraftAndSim(AircraftType aircraft, Simulators.SimulatorKind simKind)
 		{
-			return Products.Find((Product p) => p.Aircraft == a && p.SimType == b);
+			return Products.Find((Product p) => p.Aircraft == aircraft && p.SimType == simKind);
 		}
 
 		/// <summary>
 		/// "false" is stored verbatim as the sentinel. Real paths get a trailing backslash before
 		/// normalizing. The file is written before memory.
 		/// </summary>
-		public void SetAddonFolder(string a)
+		public void SetAddonFolder(string folder)
 		{
-			if (a != "false")
+			if (folder != "false")
 			{
-				a = FileUtilities.NormalizePath(a + "\\");
+				folder = FileUtilities.NormalizePath(folder + "\\");
 			}
-			FileUtilities.ReplaceFileLinePrefix(GetDataRoot(), "LocalDir", a, "Settings.ini");
-			Logger.Log("Set Local Dir: " + a);
-			SetAddonPath(a);
+			FileUtilities.ReplaceFileLinePrefix(GetDataRoot(), "LocalDir", folder, "Settings.ini");
+			Logger.Log("Set Local Dir: " + folder);
+			SetAddonPath(folder);
 		}
 
 		/// <summary>
@@ -1097,27 +1097,27 @@ namespace Launcher
 		/// is ignored. Otherwise only entries inside the root are removed. Blank entries are
 		/// skipped, missing paths are a no-op, and one failure is logged without stopping the rest.
 		/// </summary>
-		public void DeleteOtherVersions(string a, string[] b)
+		public void DeleteOtherVersions(string root, string[] paths)
 		{
-			if (string.IsNullOrWhiteSpace(a))
+			if (string.IsNullOrWhiteSpace(root))
 			{
 				return;
 			}
-			if (!string.IsNullOrWhiteSpace(GetDefaultAddonPath()) && FileUtilities2.IsSubPathOf(a, GetDefaultAddonPath()))
+			if (!string.IsNullOrWhiteSpace(GetDefaultAddonPath()) && FileUtilities2.IsSubPathOf(root, GetDefaultAddonPath()))
 			{
-				FileUtilities2.DeleteDirectory(a);
+				FileUtilities2.DeleteDirectory(root);
 				return;
 			}
-			string[] array = b;
+			string[] array = paths;
 			foreach (string text in array)
 			{
 				if (string.IsNullOrWhiteSpace(text))
 				{
 					continue;
 				}
-				if (!FileUtilities2.IsSubPathOf(text, a))
+				if (!FileUtilities2.IsSubPathOf(text, root))
 				{
-					Logger.Log($"Skipping path outside controlled scope: path='{text}' root='{a}'");
+					Logger.Log($"Skipping path outside controlled scope: path='{text}' root='{root}'");
 					continue;
 				}
 				try
@@ -1138,22 +1138,22 @@ namespace Launcher
 			}
 		}
 
-		public void SaveSteamFolder(string a)
+		public void SaveSteamFolder(string folder)
 		{
-			FileUtilities.ReplaceFileLinePrefix(GetSelectedSim().GetRootFolder().FullName, "InstalledDir", a, "Utils.ini");
-			SetStoreFolder(a);
+			FileUtilities.ReplaceFileLinePrefix(GetSelectedSim().GetRootFolder().FullName, "InstalledDir", folder, "Utils.ini");
+			SetStoreFolder(folder);
 		}
 
-		public void SaveStoreFolder(string a)
+		public void SaveStoreFolder(string folder)
 		{
-			FileUtilities.ReplaceFileLinePrefix(GetSelectedSim().GetRootFolder().FullName, "SBAircraftToDeleteAfterUpdate", a, "Utils.ini");
-			SetSingleFolder(a);
+			FileUtilities.ReplaceFileLinePrefix(GetSelectedSim().GetRootFolder().FullName, "SBAircraftToDeleteAfterUpdate", folder, "Utils.ini");
+			SetSingleFolder(folder);
 		}
 
-		public void SaveSingleFolder(string a)
+		public void SaveSingleFolder(string folder)
 		{
-			FileUtilities.ReplaceFileLinePrefix(GetSelectedSim().GetRootFolder().FullName, "EVDERIAToDeleteAfterUpdate", a, "Utils.ini");
-			SetSteamFolder(a);
+			FileUtilities.ReplaceFileLinePrefix(GetSelectedSim().GetRootFolder().FullName, "EVDERIAToDeleteAfterUpdate", folder, "Utils.ini");
+			SetSteamFolder(folder);
 		}
 
 		/// <summary>
@@ -1194,10 +1194,10 @@ namespace Launcher
 		/// custom-path and caching flags share one stored value. The default folder is only cleared
 		/// when the flag is off.
 		/// </summary>
-		public void ApplyCustomPathSetting(bool a)
+		public void ApplyCustomPathSetting(bool enabled)
 		{
-			FileUtilities.ReplaceFileLinePrefix(GetDataRoot(), "EVDERIAClosingDirSocket", a.ToString(), "Settings.ini");
-			SetCustomPathEnabled(a);
+			FileUtilities.ReplaceFileLinePrefix(GetDataRoot(), "EVDERIAClosingDirSocket", enabled.ToString(), "Settings.ini");
+			SetCustomPathEnabled(enabled);
 			ClearDefaultAddonFolder();
 		}
 
@@ -1210,12 +1210,12 @@ namespace Launcher
 		/// <summary>
 		/// The file is written only when the value actually changes.
 		/// </summary>
-		public void SetAutoUpdateFlag(bool a)
+		public void SetAutoUpdateFlag(bool enabled)
 		{
-			if (IsAutoUpdate() != a)
+			if (IsAutoUpdate() != enabled)
 			{
-				FileUtilities.ReplaceFileLinePrefix(GetDataRoot(), "AltPoll", a.ToString(), "Settings.ini");
-				SetAutoUpdate(a);
+				FileUtilities.ReplaceFileLinePrefix(GetDataRoot(), "AltPoll", enabled.ToString(), "Settings.ini");
+				SetAutoUpdate(enabled);
 			}
 		}
 
@@ -1242,11 +1242,11 @@ namespace Launcher
 		/// final channel and product data. The server channel is read from AppContext.Current2, not
 		/// from this instance.
 		/// </summary>
-		public void ApplyReleaseChannel(ReleaseChannel a)
+		public void ApplyReleaseChannel(ReleaseChannel newChannel)
 		{
 			ReleaseChannel previousChannel = GetChannel();
-			SetChannel(a);
-			if (FileUtilities.ReadKeyValue("PollingPercentage", GetSettingsFilePath()) != a.ToString())
+			SetChannel(newChannel);
+			if (FileUtilities.ReadKeyValue("PollingPercentage", GetSettingsFilePath()) != newChannel.ToString())
 			{
 				string file = GetDataRoot();
 				string section = "PollingPercentage";
@@ -1279,8 +1279,8 @@ namespace Launcher
 			// Initialize.
 			if (GetChannel() == ReleaseChannel.Beta)
 			{
-				SetSteamMode(a: true);
-				SetDownloadCachingState(a: false);
+				SetSteamMode(enabled: true);
+				SetDownloadCachingState(enabled: false);
 			}
 			Logger.Log($"Changed Polling Percentage from {previousChannel} to {GetChannel()}");
 			RaiseStateChanged();
@@ -1290,13 +1290,13 @@ namespace Launcher
 		/// The kind name is persisted before the switch, even for FSX, v6 and None, which leave the
 		/// current selection unchanged. Values outside the enum throw.
 		/// </summary>
-		public void SelectSimulator(Simulators.SimulatorKind a)
+		public void SelectSimulator(Simulators.SimulatorKind kind)
 		{
-			if (FileUtilities.ReadKeyValue("SimVersion", GetSettingsFilePath()) != a.ToString())
+			if (FileUtilities.ReadKeyValue("SimVersion", GetSettingsFilePath()) != kind.ToString())
 			{
-				FileUtilities.ReplaceFileLinePrefix(GetDataRoot(), "SimVersion", a.ToString(), "Settings.ini");
+				FileUtilities.ReplaceFileLinePrefix(GetDataRoot(), "SimVersion", kind.ToString(), "Settings.ini");
 			}
-			switch (a)
+			switch (kind)
 			{
 			case Simulators.SimulatorKind.v4:
 				SetSelectedSim(V4Simulator);
@@ -1320,12 +1320,12 @@ namespace Launcher
 			Logger.Log($"Simversion {GetSelectedSim().GetKind()} is not supported");
 		}
 
-		public void SetHardwarePanel(bool a)
+		public void SetHardwarePanel(bool enabled)
 		{
-			if (HardwarePanel != a)
+			if (HardwarePanel != enabled)
 			{
-				FileUtilities.ReplaceFileLinePrefix(GetDataRoot(), "HardwarePanel", a.ToString(), "Settings.ini");
-				HardwarePanel = a;
+				FileUtilities.ReplaceFileLinePrefix(GetDataRoot(), "HardwarePanel", enabled.ToString(), "Settings.ini");
+				HardwarePanel = enabled;
 			}
 		}
 
@@ -1333,12 +1333,12 @@ namespace Launcher
 		/// The refreshing flag is persisted under the OfflineMode key, not the OfflineMode
 		/// property. LoadSettings reads that key back into refreshing.
 		/// </summary>
-		public void SetRefreshingState(bool a)
+		public void SetRefreshingState(bool enabled)
 		{
-			if (IsRefreshing() != a)
+			if (IsRefreshing() != enabled)
 			{
-				FileUtilities.ReplaceFileLinePrefix(GetDataRoot(), "OfflineMode", a.ToString(), "Settings.ini");
-				SetRefreshing(a);
+				FileUtilities.ReplaceFileLinePrefix(GetDataRoot(), "OfflineMode", enabled.ToString(), "Settings.ini");
+				SetRefreshing(enabled);
 			}
 		}
 
@@ -1346,28 +1346,28 @@ namespace Launcher
 		/// Written with the invariant culture so LoadSettings can parse it back: 2.5 is stored as
 		/// "2.5", never "2,5". The display text is derived from the byte value, not the input.
 		/// </summary>
-		public void SetCacheLimitGb(double a)
+		public void SetCacheLimitGb(double gigabytes)
 		{
-			SetMaxCacheBytes(ByteSizeFormatter.GigabytesToBytes(a));
-			FileUtilities.ReplaceFileLinePrefix(GetDataRoot(), "ReceivingCastTime", a.ToString(CultureInfo.InvariantCulture), "Settings.ini");
+			SetMaxCacheBytes(ByteSizeFormatter.GigabytesToBytes(gigabytes));
+			FileUtilities.ReplaceFileLinePrefix(GetDataRoot(), "ReceivingCastTime", gigabytes.ToString(CultureInfo.InvariantCulture), "Settings.ini");
 			CacheLimitText = ByteSizeFormatter.FormatByteSize(GetMaxCacheBytes());
 		}
 
-		public void SetRefreshInterval(int a)
+		public void SetRefreshInterval(int seconds)
 		{
-			SetRefreshSeconds(a);
-			FileUtilities.ReplaceFileLinePrefix(GetDataRoot(), "ReceivingSleepTime", a.ToString(), "Settings.ini");
+			SetRefreshSeconds(seconds);
+			FileUtilities.ReplaceFileLinePrefix(GetDataRoot(), "ReceivingSleepTime", seconds.ToString(), "Settings.ini");
 		}
 
 		/// <summary>
 		/// bool.ToString writes "True" or "False". LoadSettings compares ConfirmShutdown
 		/// case-insensitively against "true" so the written form reads back.
 		/// </summary>
-		public void SetSteamMode(bool a)
+		public void SetSteamMode(bool enabled)
 		{
-			if (a != IsSteamInstall())
+			if (enabled != IsSteamInstall())
 			{
-				SetSteamInstall(a);
+				SetSteamInstall(enabled);
 				string file = GetDataRoot();
 				string section = "ConfirmShutdown";
 				bool value = IsSteamInstall();
@@ -1379,11 +1379,11 @@ namespace Launcher
 		/// This writes the same key as ApplyCustomPathSetting, so changing caching here also
 		/// changes what LoadSettings reads back as the custom-path flag.
 		/// </summary>
-		public void SetDownloadCachingState(bool a)
+		public void SetDownloadCachingState(bool enabled)
 		{
-			if (a != DownloadCaching)
+			if (enabled != DownloadCaching)
 			{
-				DownloadCaching = a;
+				DownloadCaching = enabled;
 				string file = GetDataRoot();
 				string section = "EVDERIAClosingDirSocket";
 				bool downloadCachingValue = DownloadCaching;
@@ -1426,16 +1426,16 @@ namespace Launcher
 			}
 		}
 
-		public void SavePrimarySource(InstallSource a)
+		public void SavePrimarySource(InstallSource source)
 		{
-			RegistryHelper.WriteRegistryValueWithLog(GetProfileFolder() + "\\Settings.json", true, "LicenseType", a.ToString());
-			SetPrimarySource(a);
+			RegistryHelper.WriteRegistryValueWithLog(GetProfileFolder() + "\\Settings.json", true, "LicenseType", source.ToString());
+			SetPrimarySource(source);
 		}
 
-		public void SaveStoreSource(InstallSource a)
+		public void SaveStoreSource(InstallSource source)
 		{
-			RegistryHelper.WriteRegistryValueWithLog(GetProfileFolder() + ResourceStrings.GetString(-489462233), true, "LicenseType", a.ToString());
-			SetStoreSource(a);
+			RegistryHelper.WriteRegistryValueWithLog(GetProfileFolder() + ResourceStrings.GetString(-489462233), true, "LicenseType", source.ToString());
+			SetStoreSource(source);
 		}
 
 		/// <summary>
@@ -1500,7 +1500,7 @@ namespace Launcher
 		/// <summary>
 		/// The subkey is MSFS_2024_Server when GetPackageType() is true and MSFS_2020_Server otherwise.
 		/// </summary>
-		public void SaveLibraryKind(LibraryKind a)
+		public void SaveLibraryKind(LibraryKind kind)
 		{
 			string text = "MSFS_2020_Server";
 			if (!AppContext.Current2.GetSelectedSim().GetPackageType())
@@ -1512,14 +1512,14 @@ namespace Launcher
 				text = "MSFS_2024_Server";
 			}
 			string path = GetProfileFolder() + ResourceStrings.GetString(-489462257) + text + "\\";
-			RegistryHelper.WriteRegistryValueWithLog(path, true, ResourceStrings.GetString(-489473529), a.ToString());
-			SetLibrarySource(a);
+			RegistryHelper.WriteRegistryValueWithLog(path, true, ResourceStrings.GetString(-489473529), kind.ToString());
+			SetLibrarySource(kind);
 			Logger.Log("Set DOWNLOAD SERVER = " + GetLibrarySource().ToString());
 		}
 
-		public void SetForumUsername(string a)
+		public void SetForumUsername(string username)
 		{
-			ForumUsername = a;
+			ForumUsername = username;
 			FileUtilities.ReplaceFileLinePrefix(GetDataRoot(), "ForumUsername", ForumUsername, "Settings.ini");
 		}
 
@@ -1527,18 +1527,18 @@ namespace Launcher
 		/// ForumPassword always holds the protected form, in memory and in Settings.ini.
 		/// LoadSettings unprotects it only when handing it to CheckForumLogin.
 		/// </summary>
-		public void SetForumPassword(string a)
+		public void SetForumPassword(string password)
 		{
-			ForumPassword = SecretProtector.ProtectString(a);
+			ForumPassword = SecretProtector.ProtectString(password);
 			FileUtilities.ReplaceFileLinePrefix(GetDataRoot(), "ForumPasswordNEW", ForumPassword, "Settings.ini");
 		}
 
-		public void SetForumRemember(bool a)
+		public void SetForumRemember(bool remember)
 		{
-			if (ForumRemember != a)
+			if (ForumRemember != remember)
 			{
-				FileUtilities.ReplaceFileLinePrefix(GetDataRoot(), "ForumRemember", a.ToString(), "Settings.ini");
-				ForumRemember = a;
+				FileUtilities.ReplaceFileLinePrefix(GetDataRoot(), "ForumRemember", remember.ToString(), "Settings.ini");
+				ForumRemember = remember;
 			}
 		}
 
@@ -1593,16 +1593,16 @@ namespace Launcher
 		}
 
 		/// <summary>
-		/// Basepacks for the simulator are always included. Addons are included only when IsSimInstalled(a)
+		/// Basepacks for the simulator are always included. Addons are included only when IsSimInstalled(simKind)
 		/// also holds.
 		/// </summary>
-		public List<Product> GetProductsForSim(Simulators.SimulatorKind a)
+		public List<Product> GetProductsForSim(Simulators.SimulatorKind simKind)
 		{
 			List<Product> list = new List<Product>();
 			foreach (Product product in Products)
 			{
-				bool isAddon = product.IsSimInstalled(a) && product.ProdType == Product.ProductType.Addon;
-				if ((isAddon || product.ProdType == Product.ProductType.Basepack) && product.SimType == a)
+				bool isAddon = product.IsSimInstalled(simKind) && product.ProdType == Product.ProductType.Addon;
+				if ((isAddon || product.ProdType == Product.ProductType.Basepack) && product.SimType == simKind)
 				{
 					list.Add(product);
 				}
@@ -1610,15 +1610,15 @@ namespace Launcher
 			return list;
 		}
 
-		public bool HasLibsProduct(Simulators.SimulatorKind a)
+		public bool HasLibsProduct(Simulators.SimulatorKind simKind)
 		{
 			foreach (Product product in Products)
 			{
-				if (product.SimType != a)
+				if (product.SimType != simKind)
 				{
 					continue;
 				}
-				if (product.Aircraft == AircraftType.Libs && product.IsSimInstalled(a))
+				if (product.Aircraft == AircraftType.Libs && product.IsSimInstalled(simKind))
 				{
 					return true;
 				}
@@ -1724,15 +1724,15 @@ namespace Launcher
 		/// "false" is treated as "no value" and ignored entirely. The INI is written only when the
 		/// simulator folder exists, but CrewCode changes either way.
 		/// </summary>
-		public void SaveCrewCode(string a)
+		public void SaveCrewCode(string code)
 		{
-			if (a != "false")
+			if (code != "false")
 			{
-				CrewCode = a;
+				CrewCode = code;
 				if (EnsureInstallPathFile())
 				{
-					FileUtilities.SetIniValue($"{GetSelectedSim().GetRootFolder()}\\Install_Path.ini", "AircraftSetupURL", a, "URLs");
-					Logger.Log("CrewCode : " + a);
+					FileUtilities.SetIniValue($"{GetSelectedSim().GetRootFolder()}\\Install_Path.ini", "AircraftSetupURL", code, "URLs");
+					Logger.Log("CrewCode : " + code);
 				}
 			}
 		}
@@ -1792,7 +1792,7 @@ namespace Launcher
 		/// CrewFilePath changes, so the store can hold the new value while memory keeps the old
 		/// one.
 		/// </summary>
-		public void SetCrewFilePath(string a)
+		public void SetCrewFilePath(string newPath)
 		{
 			if (GetSelectedSim()?.GetRootFolder() == null)
 			{
@@ -1804,19 +1804,19 @@ namespace Launcher
 				string path = GetProfileFolder() + "\\Settings.json";
 				string text2 = RegistryHelper.ReadRegistryString(path, "SimPath");
 				string text3 = FileUtilities.FindIniValueByMatch(text, "Install_Path", "welvatro_activities", ResourceStrings.GetString(-489457397));
-				if (a != text2 && RegistryHelper.UpdateRegistryValue(path, "SimPath", a) == null)
+				if (newPath != text2 && RegistryHelper.UpdateRegistryValue(path, "SimPath", newPath) == null)
 				{
-					RegistryHelper.WriteRegistryValueWithLog(path, false, "SimPath", a);
+					RegistryHelper.WriteRegistryValueWithLog(path, false, "SimPath", newPath);
 				}
 				if (!EnsureInstallPathFile())
 				{
 					return;
 				}
-				if (a != text3 && !FileUtilities.SetIniValueWhenMatch(text, "Install_Path", "welvatro_activities", ResourceStrings.GetString(-489457397), a))
+				if (newPath != text3 && !FileUtilities.SetIniValueWhenMatch(text, "Install_Path", "welvatro_activities", ResourceStrings.GetString(-489457397), newPath))
 				{
-					AppendSimPathSection(a);
+					AppendSimPathSection(newPath);
 				}
-				CrewFilePath = a;
+				CrewFilePath = newPath;
 			}
 			catch (Exception ex)
 			{
@@ -1829,7 +1829,7 @@ namespace Launcher
 		/// Same order and early-return rule as SetCrewFilePath, for the community path and
 		/// ActiveSettingsPath.
 		/// </summary>
-		public void SetActiveSettingsPath(string a)
+		public void SetActiveSettingsPath(string newPath)
 		{
 			if (GetSelectedSim()?.GetRootFolder() == null)
 			{
@@ -1838,23 +1838,23 @@ namespace Launcher
 			string text = Path.Combine(GetSelectedSim().GetRootFolder().FullName, "Install_Path.ini");
 			try
 			{
-				Logger.Log($"Setting Sim Path (welvatro_activities) to : {a}");
+				Logger.Log($"Setting Sim Path (welvatro_activities) to : {newPath}");
 				string path = GetProfileFolder() + "\\Settings.json";
 				string text2 = RegistryHelper.ReadRegistryString(path, "CommunityPath");
 				string text3 = FileUtilities.FindIniValueByMatch(text, "Install_Path", "community", ResourceStrings.GetString(-489457397));
-				if (a != text2 && RegistryHelper.UpdateRegistryValue(path, "CommunityPath", a) == null)
+				if (newPath != text2 && RegistryHelper.UpdateRegistryValue(path, "CommunityPath", newPath) == null)
 				{
-					RegistryHelper.WriteRegistryValueWithLog(path, false, "CommunityPath", a);
+					RegistryHelper.WriteRegistryValueWithLog(path, false, "CommunityPath", newPath);
 				}
 				if (!EnsureInstallPathFile())
 				{
 					return;
 				}
-				if (a != text3 && !FileUtilities.SetIniValueWhenMatch(text, "Install_Path", "community", ResourceStrings.GetString(-489457397), a))
+				if (newPath != text3 && !FileUtilities.SetIniValueWhenMatch(text, "Install_Path", "community", ResourceStrings.GetString(-489457397), newPath))
 				{
-					AppendCommunitySection(a);
+					AppendCommunitySection(newPath);
 				}
-				ActiveSettingsPath = a;
+				ActiveSettingsPath = newPath;
 			}
 			catch (Exception ex)
 			{
@@ -1867,7 +1867,7 @@ namespace Launcher
 		/// Same order as SetCrewFilePath. The INI is touched only when its current Simbrief value
 		/// differs.
 		/// </summary>
-		public void SetPendingSettingsPath(string a)
+		public void SetPendingSettingsPath(string newPath)
 		{
 			if (GetSelectedSim()?.GetRootFolder() == null)
 			{
@@ -1879,22 +1879,22 @@ namespace Launcher
 				string path = GetProfileFolder() + "\\Settings.json";
 				string text2 = RegistryHelper.ReadRegistryString(path, "Simbrief");
 				string text3 = FileUtilities.FindIniValue(text, "URLs", "Simbrief");
-				if (text2 != a && RegistryHelper.UpdateRegistryValue(path, "Simbrief", a) == null)
+				if (text2 != newPath && RegistryHelper.UpdateRegistryValue(path, "Simbrief", newPath) == null)
 				{
-					RegistryHelper.WriteRegistryValueWithLog(path, false, "Simbrief", a);
+					RegistryHelper.WriteRegistryValueWithLog(path, false, "Simbrief", newPath);
 				}
-				if (text3 != a)
+				if (text3 != newPath)
 				{
 					if (!EnsureInstallPathFile())
 					{
 						return;
 					}
-					if (!FileUtilities.SetIniValue(text, "Simbrief", a, "URLs"))
+					if (!FileUtilities.SetIniValue(text, "Simbrief", newPath, "URLs"))
 					{
-						AppendSimbriefSection(a);
+						AppendSimbriefSection(newPath);
 					}
 				}
-				PendingSettingsPath = a;
+				PendingSettingsPath = newPath;
 			}
 			catch (Exception ex)
 			{
@@ -1926,7 +1926,7 @@ namespace Launcher
 		/// No-op when the file is missing or a [URLs] header already exists. Headers are compared
 		/// trimmed and case-insensitively.
 		/// </summary>
-		private void AppendSimPathSection(string a)
+		private void AppendSimPathSection(string path)
 		{
 			try
 			{
@@ -1949,7 +1949,7 @@ namespace Launcher
 				StringBuilder stringBuilder = new StringBuilder("[URLs]");
 				stringBuilder.AppendLine();
 				stringBuilder.AppendLine("[URLs]");
-				stringBuilder.AppendLine(string.Format("{0}={1}", "welvatro_activities", a));
+				stringBuilder.AppendLine(string.Format("{0}={1}", "welvatro_activities", path));
 				stringBuilder.AppendLine("[URLs]");
 				using (StreamWriter writer = File.AppendText(text))
 				{
@@ -1967,7 +1967,7 @@ namespace Launcher
 		/// <summary>
 		/// No-op when the file is missing or an [Install_Path] header already exists.
 		/// </summary>
-		private void AppendCommunitySection(string a)
+		private void AppendCommunitySection(string path)
 		{
 			try
 			{
@@ -1990,7 +1990,7 @@ namespace Launcher
 				StringBuilder stringBuilder = new StringBuilder("[Install_Path]");
 				stringBuilder.AppendLine();
 				stringBuilder.AppendLine("[Install_Path]");
-				stringBuilder.AppendLine(string.Format("{0}={1}", "welvatro_activities", a));
+				stringBuilder.AppendLine(string.Format("{0}={1}", "welvatro_activities", path));
 				stringBuilder.AppendLine("[URLs]");
 				using (StreamWriter writer = File.AppendText(text))
 				{
@@ -2049,7 +2049,7 @@ namespace Launcher
 		/// No-op when the file is missing or a [URLs] header already exists, so a Simbrief line is
 		/// never appended twice.
 		/// </summary>
-		private void AppendSimbriefSection(string a)
+		private void AppendSimbriefSection(string value)
 		{
 			try
 			{
@@ -2071,7 +2071,7 @@ namespace Launcher
 				}
 				StringBuilder stringBuilder = new StringBuilder("[URLs]");
 				stringBuilder.AppendLine();
-				stringBuilder.AppendLine($"Simbrief={a}");
+				stringBuilder.AppendLine($"Simbrief={value}");
 				using (StreamWriter writer = File.AppendText(text))
 				{
 					writer.WriteLine(stringBuilder.ToString());
@@ -2150,12 +2150,12 @@ namespace Launcher
 		/// <summary>
 		/// A null read means the key is absent. A key present with an empty value is kept as is.
 		/// </summary>
-		private void EnsureSettingValue(string a, string b)
+		private void EnsureSettingValue(string key, string defaultValue)
 		{
-			if (FileUtilities.ReadKeyValue(a, GetSettingsFilePath()) == null)
+			if (FileUtilities.ReadKeyValue(key, GetSettingsFilePath()) == null)
 			{
 				using StreamWriter streamWriter = File.AppendText(GetSettingsFilePath());
-				streamWriter.WriteLine(a + "=" + b);
+				streamWriter.WriteLine(key + "=" + defaultValue);
 				streamWriter.Close();
 			}
 		}
@@ -2195,7 +2195,7 @@ namespace Launcher
 					Directory.CreateDirectory(text2);
 				}
 				SetAddonFolder(text2);
-				ApplyCustomPathSetting(a: true);
+				ApplyCustomPathSetting(enabled: true);
 				SetAddonPath(text2);
 				SetCustomPathEnabled(value: true);
 				DownloadCaching = true;
@@ -2411,9 +2411,9 @@ namespace Launcher
 		/// The IsBeta DWORD (1 or 0) is written before the try, so it is stored even when the
 		/// launch fails. A null V5 simulator or a launch error is logged, not rethrown.
 		/// </summary>
-		public void CopyLibrarySettings(bool a)
+		public void CopyLibrarySettings(bool enabled)
 		{
-			RegistryHelper.WriteRegistryDword(GetProfileFolder() + "\\Settings.json", "IsBeta", a ? 1 : 0);
+			RegistryHelper.WriteRegistryDword(GetProfileFolder() + "\\Settings.json", "IsBeta", enabled ? 1 : 0);
 			try
 			{
 				string text = V5Simulator.GetRootFolder().FullName;
@@ -2452,15 +2452,15 @@ namespace Launcher
 			return result;
 		}
 
-		private static Simulators.SimulatorKind ParseSimulatorKind(string a)
+		private static Simulators.SimulatorKind ParseSimulatorKind(string text)
 		{
 			try
 			{
-				return (Simulators.SimulatorKind)Enum.Parse(typeof(Simulators.SimulatorKind), a);
+				return (Simulators.SimulatorKind)Enum.Parse(typeof(Simulators.SimulatorKind), text);
 			}
 			catch (ArgumentException)
 			{
-				Logger.Log("ModulePart.TryParse Enum : " + a);
+				Logger.Log("ModulePart.TryParse Enum : " + text);
 			}
 			return Simulators.SimulatorKind.None;
 		}
@@ -2833,9 +2833,9 @@ namespace Launcher
 			ActiveProfileName = value;
 		}
 
-		private bool IsSelectedSimulator(Simulators a)
+		private bool IsSelectedSimulator(Simulators simulator)
 		{
-			return a.GetKind() == GetSelectedSim().GetKind();
+			return simulator.GetKind() == GetSelectedSim().GetKind();
 		}
 	}
 }
