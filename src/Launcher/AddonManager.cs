@@ -1637,68 +1637,68 @@ namespace Launcher
 			{
 				return;
 			}
-			string path = Path.Combine(GetSelectedSim().GetRootFolder().FullName, "Install_Path.ini");
+			string iniPath = Path.Combine(GetSelectedSim().GetRootFolder().FullName, "Install_Path.ini");
 			try
 			{
-				string path2 = GetProfileFolder() + "\\Settings.json";
-				string text = RegistryHelper.ReadRegistryString(path2, "SimPath");
-				string text2 = FileUtilities.FindIniValueByMatch(path, "Install_Path", "welvatro_activities", ResourceStrings.GetString(-489457397));
-				if (!string.IsNullOrEmpty(text2))
+				string storePath = GetProfileFolder() + "\\Settings.json";
+				string storedSimPath = RegistryHelper.ReadRegistryString(storePath, "SimPath");
+				string iniSimPath = FileUtilities.FindIniValueByMatch(iniPath, "Install_Path", "welvatro_activities", ResourceStrings.GetString(-489457397));
+				if (!string.IsNullOrEmpty(iniSimPath))
 				{
-					CrewFilePath = text2;
-					if (text != text2)
+					CrewFilePath = iniSimPath;
+					if (storedSimPath != iniSimPath)
 					{
-						RegistryHelper.UpdateRegistryValue(path2, "SimPath", text2);
+						RegistryHelper.UpdateRegistryValue(storePath, "SimPath", iniSimPath);
 					}
 				}
-				else if (!string.IsNullOrEmpty(text))
+				else if (!string.IsNullOrEmpty(storedSimPath))
 				{
 					if (File.Exists($"{GetSelectedSim().GetRootFolder()}\\Install_Path.ini") && GetSelectedSim().GetRootFolder().Exists)
 					{
-						FileUtilities.SetIniValueWhenMatch(path, "Install_Path", "welvatro_activities", ResourceStrings.GetString(-489457397), text);
+						FileUtilities.SetIniValueWhenMatch(iniPath, "Install_Path", "welvatro_activities", ResourceStrings.GetString(-489457397), storedSimPath);
 					}
 					else if (GetSelectedSim().GetRootFolder().Exists)
 					{
 						Logger.Log("Settings.json not found so creating it.");
 						EnsureInstallPathFile();
-						AppendSimPathSection(string.IsNullOrEmpty(text) ? string.Empty : text);
+						AppendSimPathSection(string.IsNullOrEmpty(storedSimPath) ? string.Empty : storedSimPath);
 					}
 				}
 				else if (GetSelectedSim().GetRootFolder().Exists)
 				{
 					EnsureInstallPathFile();
-					AppendSimPathSection(string.IsNullOrEmpty(text) ? string.Empty : text);
+					AppendSimPathSection(string.IsNullOrEmpty(storedSimPath) ? string.Empty : storedSimPath);
 				}
 				// The community path follows the same precedence and lands in ActiveSettingsPath.
-				string text3 = FileUtilities.FindIniValueByMatch(path, "Install_Path", "community", ResourceStrings.GetString(-489457397));
-				string text4 = RegistryHelper.ReadRegistryString(path2, "CommunityPath");
-				if (!string.IsNullOrEmpty(text3))
+				string iniCommunityPath = FileUtilities.FindIniValueByMatch(iniPath, "Install_Path", "community", ResourceStrings.GetString(-489457397));
+				string storedCommunityPath = RegistryHelper.ReadRegistryString(storePath, "CommunityPath");
+				if (!string.IsNullOrEmpty(iniCommunityPath))
 				{
-					ActiveSettingsPath = text3;
-					if (text4 != text3 && string.IsNullOrEmpty(RegistryHelper.UpdateRegistryValue(path2, "CommunityPath", text3)))
+					ActiveSettingsPath = iniCommunityPath;
+					if (storedCommunityPath != iniCommunityPath && string.IsNullOrEmpty(RegistryHelper.UpdateRegistryValue(storePath, "CommunityPath", iniCommunityPath)))
 					{
-						RegistryHelper.WriteRegistryValueWithLog(path2, true, "CommunityPath", text3);
+						RegistryHelper.WriteRegistryValueWithLog(storePath, true, "CommunityPath", iniCommunityPath);
 					}
 				}
-				else if (!string.IsNullOrEmpty(text4))
+				else if (!string.IsNullOrEmpty(storedCommunityPath))
 				{
-					if (File.Exists(path) && GetSelectedSim().GetRootFolder().Exists)
+					if (File.Exists(iniPath) && GetSelectedSim().GetRootFolder().Exists)
 					{
-						FileUtilities.SetIniValueWhenMatch(path, "Install_Path", "community", ResourceStrings.GetString(-489457397), text4);
+						FileUtilities.SetIniValueWhenMatch(iniPath, "Install_Path", "community", ResourceStrings.GetString(-489457397), storedCommunityPath);
 					}
 					else if (GetSelectedSim().GetRootFolder().Exists)
 					{
 						Logger.Log("Settings.json not found so creating it.");
 						EnsureInstallPathFile();
-						AppendCommunitySection(string.IsNullOrEmpty(text4) ? string.Empty : text4);
+						AppendCommunitySection(string.IsNullOrEmpty(storedCommunityPath) ? string.Empty : storedCommunityPath);
 					}
 				}
 				else if (GetSelectedSim().GetRootFolder().Exists)
 				{
 					EnsureInstallPathFile();
-					AppendCommunitySection(string.IsNullOrEmpty(text4) ? string.Empty : text4);
+					AppendCommunitySection(string.IsNullOrEmpty(storedCommunityPath) ? string.Empty : storedCommunityPath);
 				}
-				if (string.IsNullOrEmpty(FileUtilities.FindIniValueByMatch(path, "Install_Path", "edition", ResourceStrings.GetString(-489457552))))
+				if (string.IsNullOrEmpty(FileUtilities.FindIniValueByMatch(iniPath, "Install_Path", "edition", ResourceStrings.GetString(-489457552))))
 				{
 					AppendEditionSection();
 				}
@@ -1712,8 +1712,8 @@ namespace Launcher
 			// leaving CrewCode as it was.
 			try
 			{
-				FileUtilities.UpsertIniEntry(path, "URLs", "AircraftSetupURL", string.Empty);
-				CrewCode = FileUtilities.FindIniValue(path, "URLs", "AircraftSetupURL");
+				FileUtilities.UpsertIniEntry(iniPath, "URLs", "AircraftSetupURL", string.Empty);
+				CrewCode = FileUtilities.FindIniValue(iniPath, "URLs", "AircraftSetupURL");
 			}
 			catch (Exception)
 			{
@@ -1747,36 +1747,36 @@ namespace Launcher
 			{
 				return;
 			}
-			string text2 = Path.Combine(GetSelectedSim().GetRootFolder().FullName, "Install_Path.ini");
+			string iniPath = Path.Combine(GetSelectedSim().GetRootFolder().FullName, "Install_Path.ini");
 			try
 			{
-				string path = GetProfileFolder() + "\\Settings.json";
-				string text3 = FileUtilities.FindIniValue(text2, "URLs", "Simbrief");
-				string text4 = RegistryHelper.ReadRegistryString(path, "Simbrief");
-				if (!string.IsNullOrEmpty(text3))
+				string storePath = GetProfileFolder() + "\\Settings.json";
+				string iniSimbrief = FileUtilities.FindIniValue(iniPath, "URLs", "Simbrief");
+				string storedSimbrief = RegistryHelper.ReadRegistryString(storePath, "Simbrief");
+				if (!string.IsNullOrEmpty(iniSimbrief))
 				{
-					PendingSettingsPath = text3;
-					if (text4 != text3)
+					PendingSettingsPath = iniSimbrief;
+					if (storedSimbrief != iniSimbrief)
 					{
-						RegistryHelper.UpdateRegistryValue(path, "Simbrief", text3);
+						RegistryHelper.UpdateRegistryValue(storePath, "Simbrief", iniSimbrief);
 					}
 				}
-				else if (!string.IsNullOrEmpty(text4))
+				else if (!string.IsNullOrEmpty(storedSimbrief))
 				{
-					if (File.Exists(text2) && GetSelectedSim().GetRootFolder().Exists)
+					if (File.Exists(iniPath) && GetSelectedSim().GetRootFolder().Exists)
 					{
-						FileUtilities.SetIniValue(text2, "Simbrief", text4, "URLs");
+						FileUtilities.SetIniValue(iniPath, "Simbrief", storedSimbrief, "URLs");
 					}
 					else if (GetSelectedSim().GetRootFolder().Exists)
 					{
 						EnsureInstallPathFile();
-						AppendSimbriefSection(string.IsNullOrEmpty(text4) ? string.Empty : text4);
+						AppendSimbriefSection(string.IsNullOrEmpty(storedSimbrief) ? string.Empty : storedSimbrief);
 					}
 				}
 				else if (GetSelectedSim().GetRootFolder().Exists)
 				{
 					EnsureInstallPathFile();
-					AppendSimbriefSection(string.IsNullOrEmpty(text4) ? string.Empty : text4);
+					AppendSimbriefSection(string.IsNullOrEmpty(storedSimbrief) ? string.Empty : storedSimbrief);
 				}
 			}
 			catch (Exception ex)
@@ -1798,21 +1798,21 @@ namespace Launcher
 			{
 				return;
 			}
-			string text = Path.Combine(GetSelectedSim().GetRootFolder().FullName, "Install_Path.ini");
+			string iniPath = Path.Combine(GetSelectedSim().GetRootFolder().FullName, "Install_Path.ini");
 			try
 			{
-				string path = GetProfileFolder() + "\\Settings.json";
-				string text2 = RegistryHelper.ReadRegistryString(path, "SimPath");
-				string text3 = FileUtilities.FindIniValueByMatch(text, "Install_Path", "welvatro_activities", ResourceStrings.GetString(-489457397));
-				if (newPath != text2 && RegistryHelper.UpdateRegistryValue(path, "SimPath", newPath) == null)
+				string storePath = GetProfileFolder() + "\\Settings.json";
+				string storedSimPath = RegistryHelper.ReadRegistryString(storePath, "SimPath");
+				string iniSimPath = FileUtilities.FindIniValueByMatch(iniPath, "Install_Path", "welvatro_activities", ResourceStrings.GetString(-489457397));
+				if (newPath != storedSimPath && RegistryHelper.UpdateRegistryValue(storePath, "SimPath", newPath) == null)
 				{
-					RegistryHelper.WriteRegistryValueWithLog(path, false, "SimPath", newPath);
+					RegistryHelper.WriteRegistryValueWithLog(storePath, false, "SimPath", newPath);
 				}
 				if (!EnsureInstallPathFile())
 				{
 					return;
 				}
-				if (newPath != text3 && !FileUtilities.SetIniValueWhenMatch(text, "Install_Path", "welvatro_activities", ResourceStrings.GetString(-489457397), newPath))
+				if (newPath != iniSimPath && !FileUtilities.SetIniValueWhenMatch(iniPath, "Install_Path", "welvatro_activities", ResourceStrings.GetString(-489457397), newPath))
 				{
 					AppendSimPathSection(newPath);
 				}
@@ -1835,22 +1835,22 @@ namespace Launcher
 			{
 				return;
 			}
-			string text = Path.Combine(GetSelectedSim().GetRootFolder().FullName, "Install_Path.ini");
+			string iniPath = Path.Combine(GetSelectedSim().GetRootFolder().FullName, "Install_Path.ini");
 			try
 			{
 				Logger.Log($"Setting Sim Path (welvatro_activities) to : {newPath}");
-				string path = GetProfileFolder() + "\\Settings.json";
-				string text2 = RegistryHelper.ReadRegistryString(path, "CommunityPath");
-				string text3 = FileUtilities.FindIniValueByMatch(text, "Install_Path", "community", ResourceStrings.GetString(-489457397));
-				if (newPath != text2 && RegistryHelper.UpdateRegistryValue(path, "CommunityPath", newPath) == null)
+				string storePath = GetProfileFolder() + "\\Settings.json";
+				string storedCommunityPath = RegistryHelper.ReadRegistryString(storePath, "CommunityPath");
+				string iniCommunityPath = FileUtilities.FindIniValueByMatch(iniPath, "Install_Path", "community", ResourceStrings.GetString(-489457397));
+				if (newPath != storedCommunityPath && RegistryHelper.UpdateRegistryValue(storePath, "CommunityPath", newPath) == null)
 				{
-					RegistryHelper.WriteRegistryValueWithLog(path, false, "CommunityPath", newPath);
+					RegistryHelper.WriteRegistryValueWithLog(storePath, false, "CommunityPath", newPath);
 				}
 				if (!EnsureInstallPathFile())
 				{
 					return;
 				}
-				if (newPath != text3 && !FileUtilities.SetIniValueWhenMatch(text, "Install_Path", "community", ResourceStrings.GetString(-489457397), newPath))
+				if (newPath != iniCommunityPath && !FileUtilities.SetIniValueWhenMatch(iniPath, "Install_Path", "community", ResourceStrings.GetString(-489457397), newPath))
 				{
 					AppendCommunitySection(newPath);
 				}
@@ -1873,23 +1873,23 @@ namespace Launcher
 			{
 				return;
 			}
-			string text = Path.Combine(GetSelectedSim().GetRootFolder().FullName, "Install_Path.ini");
+			string iniPath = Path.Combine(GetSelectedSim().GetRootFolder().FullName, "Install_Path.ini");
 			try
 			{
-				string path = GetProfileFolder() + "\\Settings.json";
-				string text2 = RegistryHelper.ReadRegistryString(path, "Simbrief");
-				string text3 = FileUtilities.FindIniValue(text, "URLs", "Simbrief");
-				if (text2 != newPath && RegistryHelper.UpdateRegistryValue(path, "Simbrief", newPath) == null)
+				string storePath = GetProfileFolder() + "\\Settings.json";
+				string storedSimbrief = RegistryHelper.ReadRegistryString(storePath, "Simbrief");
+				string iniSimbrief = FileUtilities.FindIniValue(iniPath, "URLs", "Simbrief");
+				if (storedSimbrief != newPath && RegistryHelper.UpdateRegistryValue(storePath, "Simbrief", newPath) == null)
 				{
-					RegistryHelper.WriteRegistryValueWithLog(path, false, "Simbrief", newPath);
+					RegistryHelper.WriteRegistryValueWithLog(storePath, false, "Simbrief", newPath);
 				}
-				if (text3 != newPath)
+				if (iniSimbrief != newPath)
 				{
 					if (!EnsureInstallPathFile())
 					{
 						return;
 					}
-					if (!FileUtilities.SetIniValue(text, "Simbrief", newPath, "URLs"))
+					if (!FileUtilities.SetIniValue(iniPath, "Simbrief", newPath, "URLs"))
 					{
 						AppendSimbriefSection(newPath);
 					}
@@ -2162,21 +2162,21 @@ namespace Launcher
 
 		private void LoadSettings()
 		{
-			string text = FileUtilities.ReadKeyValue("LocalDir", GetSettingsFilePath());
+			string localDir = FileUtilities.ReadKeyValue("LocalDir", GetSettingsFilePath());
 			// One stored flag drives both the custom path and download caching. A missing or
 			// unparseable value counts as false.
-			if (!bool.TryParse(FileUtilities.ReadKeyValue("EVDERIAClosingDirSocket", GetSettingsFilePath()), out var result))
+			if (!bool.TryParse(FileUtilities.ReadKeyValue("EVDERIAClosingDirSocket", GetSettingsFilePath()), out var useCustomPath))
 			{
-				result = false;
+				useCustomPath = false;
 			}
-			SetCustomPathEnabled(result);
-			DownloadCaching = result;
+			SetCustomPathEnabled(useCustomPath);
+			DownloadCaching = useCustomPath;
 			// A stored LocalDir is only used while its folder still exists. Otherwise the sentinel
 			// "false" is kept in memory and both flags derived from EVDERIAClosingDirSocket are
 			// forced off.
-			if (!string.IsNullOrWhiteSpace(text) && text != "false" && Directory.Exists(text))
+			if (!string.IsNullOrWhiteSpace(localDir) && localDir != "false" && Directory.Exists(localDir))
 			{
-				SetAddonPath(text);
+				SetAddonPath(localDir);
 			}
 			else
 			{
@@ -2187,16 +2187,16 @@ namespace Launcher
 			// This runs only when LocalDir is exactly "false", as in a new or reset file. It
 			// creates OnlineUpdate under the data root, persists it and turns custom path and
 			// caching on. A stored path whose folder has vanished is not "false", so it stays off.
-			if (text == "false")
+			if (localDir == "false")
 			{
-				string text2 = Path.Combine(GetDataRoot(), "OnlineUpdate");
-				if (!Directory.Exists(text2))
+				string onlineUpdateFolder = Path.Combine(GetDataRoot(), "OnlineUpdate");
+				if (!Directory.Exists(onlineUpdateFolder))
 				{
-					Directory.CreateDirectory(text2);
+					Directory.CreateDirectory(onlineUpdateFolder);
 				}
-				SetAddonFolder(text2);
+				SetAddonFolder(onlineUpdateFolder);
 				ApplyCustomPathSetting(enabled: true);
-				SetAddonPath(text2);
+				SetAddonPath(onlineUpdateFolder);
 				SetCustomPathEnabled(value: true);
 				DownloadCaching = true;
 			}
@@ -2217,16 +2217,16 @@ namespace Launcher
 				SetSelectedChannel(ReleaseChannel.Public);
 				break;
 			}
-			bool.TryParse(FileUtilities.ReadKeyValue("HardwarePanel", GetSettingsFilePath()), out var result2);
-			HardwarePanel = result2;
-			bool.TryParse(FileUtilities.ReadKeyValue("OfflineMode", GetSettingsFilePath()), out var result3);
-			SetRefreshing(result3);
+			bool.TryParse(FileUtilities.ReadKeyValue("HardwarePanel", GetSettingsFilePath()), out var hardwarePanelEnabled);
+			HardwarePanel = hardwarePanelEnabled;
+			bool.TryParse(FileUtilities.ReadKeyValue("OfflineMode", GetSettingsFilePath()), out var refreshingEnabled);
+			SetRefreshing(refreshingEnabled);
 			// The cache limit is stored in gigabytes and parsed with the invariant culture, so
 			// "2.5" reads the same in every locale. Missing or bad values fall back to 10 GB.
-			string text3 = FileUtilities.ReadKeyValue("ReceivingCastTime", GetSettingsFilePath());
-			if (!string.IsNullOrWhiteSpace(text3) && double.TryParse(text3, NumberStyles.Any, CultureInfo.InvariantCulture, out var result4))
+			string cacheLimitGbText = FileUtilities.ReadKeyValue("ReceivingCastTime", GetSettingsFilePath());
+			if (!string.IsNullOrWhiteSpace(cacheLimitGbText) && double.TryParse(cacheLimitGbText, NumberStyles.Any, CultureInfo.InvariantCulture, out var cacheLimitGb))
 			{
-				SetMaxCacheBytes(ByteSizeFormatter.GigabytesToBytes(result4));
+				SetMaxCacheBytes(ByteSizeFormatter.GigabytesToBytes(cacheLimitGb));
 				CacheLimitText = ByteSizeFormatter.FormatByteSize(GetMaxCacheBytes());
 			}
 			else
@@ -2236,23 +2236,23 @@ namespace Launcher
 			}
 			// A missing or non-integer refresh interval falls back to 60 seconds. No range is
 			// enforced here.
-			string text4 = FileUtilities.ReadKeyValue("ReceivingSleepTime", GetSettingsFilePath());
-			if (!string.IsNullOrWhiteSpace(text4) && int.TryParse(text4, out var result5))
+			string refreshIntervalText = FileUtilities.ReadKeyValue("ReceivingSleepTime", GetSettingsFilePath());
+			if (!string.IsNullOrWhiteSpace(refreshIntervalText) && int.TryParse(refreshIntervalText, out var refreshInterval))
 			{
-				SetRefreshSeconds(result5);
+				SetRefreshSeconds(refreshInterval);
 			}
 			else
 			{
 				SetRefreshSeconds(60);
 			}
-			bool.TryParse(FileUtilities.ReadKeyValue("AltPoll", GetSettingsFilePath()), out var result6);
-			SetAutoUpdate(result6);
+			bool.TryParse(FileUtilities.ReadKeyValue("AltPoll", GetSettingsFilePath()), out var autoUpdateEnabled);
+			SetAutoUpdate(autoUpdateEnabled);
 			// The extra filter is kept only when it contains both resource-string markers,
 			// compared case-insensitively. Anything else clears it to empty.
-			string text5 = FileUtilities.ReadKeyValue(ResourceStrings.GetString(-489455928), GetSettingsFilePath());
-			if (!string.IsNullOrWhiteSpace(text5) && text5.Contains(ResourceStrings.GetString(-489455963), StringComparison.OrdinalIgnoreCase) && text5.Contains(ResourceStrings.GetString(-489455978), StringComparison.OrdinalIgnoreCase))
+			string extraFilterText = FileUtilities.ReadKeyValue(ResourceStrings.GetString(-489455928), GetSettingsFilePath());
+			if (!string.IsNullOrWhiteSpace(extraFilterText) && extraFilterText.Contains(ResourceStrings.GetString(-489455963), StringComparison.OrdinalIgnoreCase) && extraFilterText.Contains(ResourceStrings.GetString(-489455978), StringComparison.OrdinalIgnoreCase))
 			{
-				SetExtraFilter(text5.Trim());
+				SetExtraFilter(extraFilterText.Trim());
 			}
 			else
 			{
@@ -2261,25 +2261,25 @@ namespace Launcher
 			// The list is rebuilt from scratch on every load. Entries are split on "|", as SaveDisabledIds writes them, and
 			// non-integers are logged and dropped, so "3|x|7" gives [3, 7]. Duplicates are kept.
 			DisabledIds.Clear();
-			string text6 = FileUtilities.ReadKeyValue("BlockMsgIDs", GetSettingsFilePath());
-			if (!string.IsNullOrEmpty(text6))
+			string disabledIdsText = FileUtilities.ReadKeyValue("BlockMsgIDs", GetSettingsFilePath());
+			if (!string.IsNullOrEmpty(disabledIdsText))
 			{
-				string[] array = text6.Split('|');
-				foreach (string text7 in array)
+				string[] array = disabledIdsText.Split('|');
+				foreach (string idText in array)
 				{
-					if (int.TryParse(text7, out var result7))
+					if (int.TryParse(idText, out var id))
 					{
-						DisabledIds.Add(result7);
+						DisabledIds.Add(id);
 						continue;
 					}
-					Logger.Log("Invalid msgId value: " + text7);
+					Logger.Log("Invalid msgId value: " + idText);
 				}
 			}
 			// Enum.Parse is case-sensitive here. The file default "false" does not parse, and
 			// neither does a null value (ArgumentNullException derives from ArgumentException), so
 			// both end as None.
-			string text8 = FileUtilities.ReadKeyValue("SimVersion", GetSettingsFilePath());
-			Simulators.SimulatorKind kind = ParseSimulatorKind(text8);
+			string simVersionText = FileUtilities.ReadKeyValue("SimVersion", GetSettingsFilePath());
+			Simulators.SimulatorKind kind = ParseSimulatorKind(simVersionText);
 			// FSX, v6 and None clear the selection. The later INI loaders need a selected
 			// simulator folder and return early when it is null.
 			switch (kind)
@@ -2306,20 +2306,20 @@ namespace Launcher
 			}
 			// Case-insensitive because bool.ToString writes "True". Any other text, or a missing
 			// key, means false.
-			string text9 = FileUtilities.ReadKeyValue("ConfirmShutdown", GetSettingsFilePath());
-			SetSteamInstall(string.Equals(text9, "true", StringComparison.OrdinalIgnoreCase));
-			string text10 = FileUtilities.ReadKeyValue("ForumUsername", GetSettingsFilePath());
-			if (!string.IsNullOrEmpty(text10))
+			string steamInstallText = FileUtilities.ReadKeyValue("ConfirmShutdown", GetSettingsFilePath());
+			SetSteamInstall(string.Equals(steamInstallText, "true", StringComparison.OrdinalIgnoreCase));
+			string forumUsernameText = FileUtilities.ReadKeyValue("ForumUsername", GetSettingsFilePath());
+			if (!string.IsNullOrEmpty(forumUsernameText))
 			{
-				ForumUsername = text10;
+				ForumUsername = forumUsernameText;
 			}
-			string text11 = FileUtilities.ReadKeyValue("ForumPasswordNEW", GetSettingsFilePath());
-			if (!string.IsNullOrEmpty(text11))
+			string forumPasswordText = FileUtilities.ReadKeyValue("ForumPasswordNEW", GetSettingsFilePath());
+			if (!string.IsNullOrEmpty(forumPasswordText))
 			{
-				ForumPassword = text11;
+				ForumPassword = forumPasswordText;
 			}
-			bool.TryParse(FileUtilities.ReadKeyValue("ForumRemember", GetSettingsFilePath()), out var result8);
-			ForumRemember = result8;
+			bool.TryParse(FileUtilities.ReadKeyValue("ForumRemember", GetSettingsFilePath()), out var rememberEnabled);
+			ForumRemember = rememberEnabled;
 			// Only the failure path and the no-credential path set the allowed channels here. Both
 			// exclude Beta.
 			if (!string.IsNullOrEmpty(ForumPassword) && !string.IsNullOrEmpty(ForumUsername))
@@ -2365,18 +2365,18 @@ namespace Launcher
 			// 7200 becomes 3600.
 			try
 			{
-				string text12 = FileUtilities.ReadKeyValue("DataHttpRefreshSeconds", GetSettingsFilePath());
-				if (!string.IsNullOrEmpty(text12) && int.TryParse(text12, out var result9))
+				string dataHttpRefreshText = FileUtilities.ReadKeyValue("DataHttpRefreshSeconds", GetSettingsFilePath());
+				if (!string.IsNullOrEmpty(dataHttpRefreshText) && int.TryParse(dataHttpRefreshText, out var dataHttpRefreshSeconds))
 				{
-					if (result9 < 300)
+					if (dataHttpRefreshSeconds < 300)
 					{
-						result9 = 300;
+						dataHttpRefreshSeconds = 300;
 					}
-					if (result9 > 3600)
+					if (dataHttpRefreshSeconds > 3600)
 					{
-						result9 = 3600;
+						dataHttpRefreshSeconds = 3600;
 					}
-					ProcessMonitor.SetDefaultTimeout(TimeSpan.FromSeconds(result9));
+					ProcessMonitor.SetDefaultTimeout(TimeSpan.FromSeconds(dataHttpRefreshSeconds));
 				}
 			}
 			catch (Exception ex2)
