@@ -1225,14 +1225,9 @@ namespace Launcher
 		/// </summary>
 		public void SyncReleaseChannel()
 		{
-			string file = FileUtilities.ReadKeyValue("PollingPercentage", GetSettingsFilePath());
-			ReleaseChannel currentChannel = GetChannel();
-			if (file != currentChannel.ToString())
+			if (FileUtilities.ReadKeyValue("PollingPercentage", GetSettingsFilePath()) != GetChannel().ToString())
 			{
-				string file2 = GetDataRoot();
-				string section = "PollingPercentage";
-				currentChannel = GetChannel();
-				FileUtilities.ReplaceFileLinePrefix(file2, section, currentChannel.ToString(), "Settings.ini");
+				FileUtilities.ReplaceFileLinePrefix(GetDataRoot(), "PollingPercentage", GetChannel().ToString(), "Settings.ini");
 			}
 			Logger.Log("GetPolling Percentage : " + GetChannel());
 		}
@@ -1248,10 +1243,7 @@ namespace Launcher
 			SetChannel(newChannel);
 			if (FileUtilities.ReadKeyValue("PollingPercentage", GetSettingsFilePath()) != newChannel.ToString())
 			{
-				string file = GetDataRoot();
-				string section = "PollingPercentage";
-				ReleaseChannel currentChannel = GetChannel();
-				FileUtilities.ReplaceFileLinePrefix(file, section, currentChannel.ToString(), "Settings.ini");
+				FileUtilities.ReplaceFileLinePrefix(GetDataRoot(), "PollingPercentage", GetChannel().ToString(), "Settings.ini");
 			}
 			// When offline the list stays empty, so product versions and availability keep their
 			// previous values.
@@ -1368,10 +1360,7 @@ namespace Launcher
 			if (enabled != IsSteamInstall())
 			{
 				SetSteamInstall(enabled);
-				string file = GetDataRoot();
-				string section = "ConfirmShutdown";
-				bool value = IsSteamInstall();
-				FileUtilities.ReplaceFileLinePrefix(file, section, value.ToString(), "Settings.ini");
+				FileUtilities.ReplaceFileLinePrefix(GetDataRoot(), "ConfirmShutdown", IsSteamInstall().ToString(), "Settings.ini");
 			}
 		}
 
@@ -1384,10 +1373,7 @@ namespace Launcher
 			if (enabled != DownloadCaching)
 			{
 				DownloadCaching = enabled;
-				string file = GetDataRoot();
-				string section = "EVDERIAClosingDirSocket";
-				bool downloadCachingValue = DownloadCaching;
-				FileUtilities.ReplaceFileLinePrefix(file, section, downloadCachingValue.ToString(), "Settings.ini");
+				FileUtilities.ReplaceFileLinePrefix(GetDataRoot(), "EVDERIAClosingDirSocket", DownloadCaching.ToString(), "Settings.ini");
 			}
 		}
 
@@ -1401,10 +1387,7 @@ namespace Launcher
 			string text = RegistryHelper.ReadRegistryString(GetProfileFolder() + "\\Settings.json", "LicenseType");
 			if (string.IsNullOrEmpty(text))
 			{
-				string path = GetProfileFolder() + "\\Settings.json";
-				string propertyName = "LicenseType";
-				string value = InstallSource.Single.ToString();
-				RegistryHelper.WriteRegistryValueWithLog(path, true, propertyName, value);
+				RegistryHelper.WriteRegistryValueWithLog(GetProfileFolder() + "\\Settings.json", true, "LicenseType", InstallSource.Single.ToString());
 				SetPrimarySource(InstallSource.Single);
 				return;
 			}
@@ -1447,10 +1430,7 @@ namespace Launcher
 			string text = RegistryHelper.ReadRegistryString(GetProfileFolder() + ResourceStrings.GetString(-489473476), "LicenseType");
 			if (string.IsNullOrEmpty(text))
 			{
-				string path = GetProfileFolder() + ResourceStrings.GetString(-489462233);
-				string propertyName = "LicenseType";
-				string value = InstallSource.Single.ToString();
-				RegistryHelper.WriteRegistryValueWithLog(path, true, propertyName, value);
+				RegistryHelper.WriteRegistryValueWithLog(GetProfileFolder() + ResourceStrings.GetString(-489462233), true, "LicenseType", InstallSource.Single.ToString());
 				SetStoreSource(InstallSource.Single);
 				return;
 			}
@@ -1483,18 +1463,14 @@ namespace Launcher
 			string text2 = RegistryHelper.ReadRegistryString(GetProfileFolder() + ResourceStrings.GetString(-489462257) + text, ResourceStrings.GetString(-489473529));
 			if (string.IsNullOrWhiteSpace(text2))
 			{
-				string path = GetProfileFolder() + ResourceStrings.GetString(-489462257) + text + "\\";
-				string propertyName = ResourceStrings.GetString(-489473529);
-				RegistryHelper.WriteRegistryValueWithLog(path, true, propertyName, LibraryKind.Default.ToString());
+				RegistryHelper.WriteRegistryValueWithLog(GetProfileFolder() + ResourceStrings.GetString(-489462257) + text + "\\", true, ResourceStrings.GetString(-489473529), LibraryKind.Default.ToString());
 				SetLibrarySource(LibraryKind.Default);
 			}
 			else
 			{
 				SetLibrarySource(string.Equals(text2, "welvatro", StringComparison.OrdinalIgnoreCase) ? LibraryKind.EVDERIA : LibraryKind.Default);
 			}
-			string text4 = "Server = ";
-			LibraryKind currentKind = GetLibrarySource();
-			Logger.Log(text4 + currentKind.ToString());
+			Logger.Log("Server = " + GetLibrarySource().ToString());
 		}
 
 		/// <summary>
@@ -1942,8 +1918,7 @@ namespace Launcher
 				string[] array = File.ReadAllLines(text);
 				if (array.Any((string line) => line.Trim().Equals("[URLs]", StringComparison.OrdinalIgnoreCase)))
 				{
-					string message = "[URLs] section already exists";
-					Logger.Log(message);
+					Logger.Log("[URLs] section already exists");
 					return;
 				}
 				StringBuilder stringBuilder = new StringBuilder("[URLs]");
@@ -1983,8 +1958,7 @@ namespace Launcher
 				string[] array = File.ReadAllLines(text);
 				if (array.Any((string line) => line.Trim().Equals("[Install_Path]", StringComparison.OrdinalIgnoreCase)))
 				{
-					string message = "[Install_Path] section already exists";
-					Logger.Log(message);
+					Logger.Log("[Install_Path] section already exists");
 					return;
 				}
 				StringBuilder stringBuilder = new StringBuilder("[Install_Path]");
@@ -2024,8 +1998,7 @@ namespace Launcher
 				string[] array = File.ReadAllLines(text);
 				if (array.Any((string line) => line.Trim().Equals("[Edition]", StringComparison.OrdinalIgnoreCase)))
 				{
-					string message = "Edition Already exists.";
-					Logger.Log(message);
+					Logger.Log("Edition Already exists.");
 					return;
 				}
 				StringBuilder stringBuilder = new StringBuilder("[Edition]");
@@ -2065,8 +2038,7 @@ namespace Launcher
 				string[] array = File.ReadAllLines(text);
 				if (array.Any((string line) => line.Trim().Equals("[URLs]", StringComparison.OrdinalIgnoreCase)))
 				{
-					string message = "Simbrief Already exists.";
-					Logger.Log(message);
+					Logger.Log("Simbrief Already exists.");
 					return;
 				}
 				StringBuilder stringBuilder = new StringBuilder("[URLs]");
@@ -2727,18 +2699,14 @@ namespace Launcher
 		/// </summary>
 		private string CreateTempWorkFolder()
 		{
-			string text = GetTempPath();
-			Guid guid = Guid.NewGuid();
-			string text2 = FileUtilities.CombinePath(text, guid.ToString());
+			string text2 = FileUtilities.CombinePath(GetTempPath(), Guid.NewGuid().ToString());
 			if (!Directory.Exists(text2))
 			{
 				Directory.CreateDirectory(text2);
 			}
 			else
 			{
-				string text3 = GetTempPath();
-				Guid guid2 = Guid.NewGuid();
-				text2 = FileUtilities.CombinePath(text3, guid2.ToString());
+				text2 = FileUtilities.CombinePath(GetTempPath(), Guid.NewGuid().ToString());
 				Directory.CreateDirectory(text2);
 			}
 			Logger.Log("Local Directory Created : ", AppContext.Current2.IsSteamInstall(), false);
