@@ -2674,7 +2674,7 @@ namespace Launcher
 				return;
 			}
 			Dispatcher dispatcher = Application.Current?.Dispatcher;
-			if ((object)dispatcher == null)
+			if (dispatcher == null)
 			{
 				MessageBox.Show("There is a new version of the EVDERIA Control Center that is required", "UPDATE", MessageBoxButton.OK, MessageBoxImage.Hand);
 				throw new InvalidOperationException("The EVDERIA Control Center has to be updated.");
