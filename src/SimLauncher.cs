@@ -201,9 +201,9 @@ internal sealed partial class SimLauncher
             string endpoint = LicenseClient.PickRandomServer();
             LogLine(version);
             Logger.Log(ResourceStrings.GetString(-489441118));
-            // Waits in 100 ms steps with no timeout. If DebugMode never becomes true, this run
+            // Waits in 100 ms steps with no timeout. If CatalogReady never becomes true, this run
             // never finishes.
-            while (!AddonManager.DebugMode)
+            while (!AddonManager.CatalogReady)
             {
                 await Task.Delay(100);
             }

@@ -138,7 +138,7 @@ namespace Launcher
 
 		public string BuildTag = "false";
 
-		public static bool DebugMode = false;
+		public static bool CatalogReady = false;
 
 		public static string AssemblyName = Assembly.GetExecutingAssembly().GetName().Name;
 

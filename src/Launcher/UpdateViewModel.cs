@@ -182,7 +182,7 @@ namespace Launcher
 				LicenseClient.RefreshSession();
 				AppContext.Current2.SetAllowedChannels(CacheCleaner.GetAllowedChannels());
 			}
-			AddonManager.DebugMode = true;
+			AddonManager.CatalogReady = true;
 			AdvanceProgress(5, ResourceStrings.GetString(-489427776));
 			AppContext.Current2.LoadSimulators();
 			AppContext.Current2.EnsureSimulatorSelected();
