@@ -6,7 +6,7 @@ using Windows.UI.Notifications;
 internal sealed class ToastNotifier
 {
     /// <summary>
-    /// Never throws. Any failure is logged and turns on test mode, so every later call returns at
+    /// Never throws. Any failure is logged and disables toasts, so every later call returns at
     /// the first check.
     /// </summary>
     public static void ShowToast(string title, string message, bool highPriority)
@@ -17,7 +17,7 @@ internal sealed class ToastNotifier
         string value;
         try
         {
-            if (Launcher.AddonManager.IsTestMode())
+            if (Launcher.AddonManager.AreToastsDisabled())
             {
                 return;
             }
@@ -91,12 +91,12 @@ internal sealed class ToastNotifier
         catch (UnauthorizedAccessException ex)
         {
             Logger.Log("[ToastHelper] ERROR: " + ex.Message);
-            Launcher.AddonManager.SetTestMode(true);
+            Launcher.AddonManager.SetToastsDisabled(true);
         }
         catch (Exception ex)
         {
             Logger.Log("[ToastHelper] ERROR: " + ex.Message);
-            Launcher.AddonManager.SetTestMode(true);
+            Launcher.AddonManager.SetToastsDisabled(true);
         }
     }
 }

@@ -250,7 +250,7 @@ namespace Launcher
 
 		public Simulators Msfs2024Simulator;
 
-		private static bool testMode = false;
+		private static bool toastsDisabled = false;
 
 		public List<AircraftInstaller2> ResourceItems = new List<AircraftInstaller2>();
 
@@ -974,14 +974,14 @@ namespace Launcher
 			return "0x" + ActiveProfileName;
 		}
 
-		public static bool IsTestMode()
+		public static bool AreToastsDisabled()
 		{
-			return testMode;
+			return toastsDisabled;
 		}
 
-		public static void SetTestMode(bool value)
+		public static void SetToastsDisabled(bool value)
 		{
-			testMode = value;
+			toastsDisabled = value;
 		}
 
 		public static void SetAppDataOverride(string value)
