@@ -7,22 +7,22 @@ internal static class FolderPaths
     /// Overrides are static and shared by the whole process. Each stays null until its setter is
     /// called.
     /// </summary>
-    private static string s_strEconstProgramRoot = null!;
-    private static string s_strEconstLocalFolder = null!;
-    private static string s_strEconstMyDocs = null!;
-    private static string s_strEConstHKCUFolder = null!;
+    private static string appDataOverride = null!;
+    private static string localAppDataOverride = null!;
+    private static string documentsOverride = null!;
+    private static string registryRootOverride = null!;
 
-    public static string GetAppDataOverride() => s_strEconstProgramRoot;
-    public static void SetAppDataOverride(string a) => s_strEconstProgramRoot = a;
+    public static string GetAppDataOverride() => appDataOverride;
+    public static void SetAppDataOverride(string value) => appDataOverride = value;
 
-    public static string GetLocalAppDataOverride() => FolderPaths.s_strEconstLocalFolder;
-    public static void SetLocalAppDataOverride(string a) => FolderPaths.s_strEconstLocalFolder = a;
+    public static string GetLocalAppDataOverride() => FolderPaths.localAppDataOverride;
+    public static void SetLocalAppDataOverride(string value) => FolderPaths.localAppDataOverride = value;
 
-    public static string GetDocumentsOverride() => FolderPaths.s_strEconstMyDocs;
-    public static void SetDocumentsOverride(string a) => FolderPaths.s_strEconstMyDocs = a;
+    public static string GetDocumentsOverride() => FolderPaths.documentsOverride;
+    public static void SetDocumentsOverride(string value) => FolderPaths.documentsOverride = value;
 
-    public static string GetRegistryRootOverride() => FolderPaths.s_strEConstHKCUFolder;
-    public static void SetRegistryRootOverride(string a) => FolderPaths.s_strEConstHKCUFolder = a;
+    public static string GetRegistryRootOverride() => FolderPaths.registryRootOverride;
+    public static void SetRegistryRootOverride(string value) => FolderPaths.registryRootOverride = value;
 
     // Overrides take precedence over the standard locations
     public static string AppDataDirectory
