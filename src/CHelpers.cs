@@ -74,55 +74,55 @@ internal sealed class ReplyDescriptor
 {
     private string m_strBlurb = null!;
 
-    private object m_objValue = null!;
+    private object m_objPayload = null!;
 
     private object m_objTag = null!;
 
     private string m_strTitle = null!;
 
-    private string m_strValue0 = null!;
+    private string m_strDetail = null!;
 
-    private ReplyDescriptor(string strFileType)
+    private ReplyDescriptor(string strCode)
     {
         // A null code returns at once, so Blurb, title and detail all stay null.
-        if (strFileType == null)
+        if (strCode == null)
         {
             return;
         }
 
         // Codes are compared by ordinal string equality and the first match wins. A code matching
         // none of the branches leaves every text null, the same as a null code.
-        if (strFileType == ResourceStrings.GetString(-489483388))
+        if (strCode == ResourceStrings.GetString(-489483388))
         {
             Blurb = ResourceStrings.GetString(-489550532);
             SetTitle(ResourceStrings.GetString(-489550272));
             SetDetail(ResourceStrings.GetString(-489550327));
         }
-        else if (strFileType == ResourceStrings.GetString(-489455582))
+        else if (strCode == ResourceStrings.GetString(-489455582))
         {
             Blurb = ResourceStrings.GetString(-489550123);
             SetTitle(ResourceStrings.GetString(-489553284));
             SetDetail(ResourceStrings.GetString(-489553354));
         }
-        else if (strFileType == ResourceStrings.GetString(-489480316))
+        else if (strCode == ResourceStrings.GetString(-489480316))
         {
             Blurb = ResourceStrings.GetString(-489553390);
             SetTitle(ResourceStrings.GetString(-489551965));
             SetDetail(ResourceStrings.GetString(-489552259));
         }
-        else if (strFileType == ResourceStrings.GetString(-489454546))
+        else if (strCode == ResourceStrings.GetString(-489454546))
         {
             Blurb = ResourceStrings.GetString(-489552295);
             SetTitle(ResourceStrings.GetString(-489547253));
             SetDetail(ResourceStrings.GetString(-489547070));
         }
-        else if (strFileType == ResourceStrings.GetString(-489453622))
+        else if (strCode == ResourceStrings.GetString(-489453622))
         {
             Blurb = ResourceStrings.GetString(-489547094);
             SetTitle(ResourceStrings.GetString(-489546048));
             SetDetail(ResourceStrings.GetString(-489546085));
         }
-        else if (strFileType == ResourceStrings.GetString(-489449232))
+        else if (strCode == ResourceStrings.GetString(-489449232))
         {
             // This code shares its blurb and title with the branch above and differs only in the
             // detail text.
@@ -130,24 +130,24 @@ internal sealed class ReplyDescriptor
             SetTitle(ResourceStrings.GetString(-489546048));
             SetDetail(ResourceStrings.GetString(-489549469));
         }
-        else if (strFileType == ResourceStrings.GetString(-489551360))
+        else if (strCode == ResourceStrings.GetString(-489551360))
         {
             // From here on the branches set no detail, so GetDetail returns null for these codes.
             // All four share one title.
             Blurb = ResourceStrings.GetString(-489549492);
             SetTitle(ResourceStrings.GetString(-489549361));
         }
-        else if (strFileType == ResourceStrings.GetString(-489551174))
+        else if (strCode == ResourceStrings.GetString(-489551174))
         {
             Blurb = ResourceStrings.GetString(-489549492);
             SetTitle(ResourceStrings.GetString(-489549361));
         }
-        else if (strFileType == ResourceStrings.GetString(-489551205))
+        else if (strCode == ResourceStrings.GetString(-489551205))
         {
             Blurb = ResourceStrings.GetString(-489549400);
             SetTitle(ResourceStrings.GetString(-489549361));
         }
-        else if (strFileType == ResourceStrings.GetString(-489448243))
+        else if (strCode == ResourceStrings.GetString(-489448243))
         {
             Blurb = ResourceStrings.GetString(-489549425);
             SetTitle(ResourceStrings.GetString(-489549361));
@@ -163,8 +163,8 @@ internal sealed class ReplyDescriptor
     /// <summary>
     /// Payload and tag are never set by the constructor and stay null until assigned.
     /// </summary>
-    public object GetPayload() => m_objValue!;
-    public void SetPayload(object value) => m_objValue = value;
+    public object GetPayload() => m_objPayload!;
+    public void SetPayload(object value) => m_objPayload = value;
 
     public object GetTag() => m_objTag!;
     public void SetTag(object value) => m_objTag = value;
@@ -172,6 +172,6 @@ internal sealed class ReplyDescriptor
     public string GetTitle() => m_strTitle!;
     public void SetTitle(string value) => m_strTitle = value;
 
-    public string GetDetail() => m_strValue0!;
-    public void SetDetail(string value) => m_strValue0 = value;
+    public string GetDetail() => m_strDetail!;
+    public void SetDetail(string value) => m_strDetail = value;
 }
