@@ -414,12 +414,12 @@ namespace Launcher
 			// The total of all steps is the percentage. Without servers the fixed steps add to 77
 			// (5 × 13, then 1 + 1 + 10), and each server adds 2, so with 12 or more servers the
 			// sum passes 100 and is clamped.
-			double num = (double)progressSteps / (double)100 * 100.0;
-			if (num > 100.0)
+			double percent = (double)progressSteps / (double)100 * 100.0;
+			if (percent > 100.0)
 			{
-				num = 100.0;
+				percent = 100.0;
 			}
-			Progress = num;
+			Progress = percent;
 			DefaultInterpolatedStringHandler handler = new DefaultInterpolatedStringHandler(4, 2);
 			handler.AppendFormatted(progressMessage);
 			handler.AppendLiteral(ResourceStrings.GetString(-489430923));
@@ -433,18 +433,18 @@ namespace Launcher
 			try
 			{
 				AddonManager.ReleaseChannel channel = AppContext.Current2.GetChannel();
-				string text = channel.ToString();
+				string channelName = channel.ToString();
 				channel = AppContext.Current2.GetChannel();
 				// A stored channel outside 0..2 falls back to Public, and the reset is written
 				// back so later GetChannel calls agree.
 				if ((int)channel < 0 || (int)channel > 2)
 				{
-					text = ResourceStrings.GetString(-489455835);
+					channelName = ResourceStrings.GetString(-489455835);
 					AppContext.Current2.SetChannel(AddonManager.ReleaseChannel.Public);
 					AppContext.Current2.SyncReleaseChannel();
 					Logger.Log(ResourceStrings.GetString(-489430941));
 				}
-				string[] array = LicenseClient.FetchProductLines(text);
+				string[] array = LicenseClient.FetchProductLines(channelName);
 				// A reply that arrives as a single line containing the marker is a comma-separated
 				// record, so it is split into fields here.
 				if (array != null && array.Length == 1 && array[0].Contains(ResourceStrings.GetString(-489479361)))
@@ -466,28 +466,28 @@ namespace Launcher
 				}
 				else
 				{
-					string text4 = array[0];
-					string text5 = array[1];
-					string text6 = array[2];
+					string packagePath = array[0];
+					string mode = array[1];
+					string latestVersionText = array[2];
 					// Version.Parse throws on a malformed field. The outer catch logs it and skips
 					// the update check.
-					Version latestVersion = Version.Parse(text6);
+					Version latestVersion = Version.Parse(latestVersionText);
 					Version appVersion = AppContext.Current2?.GetAppVersion();
-					string text7 = RegistryHelper.ReadRegistryString(AddonManager.GetProfileFolder() + ResourceStrings.GetString(-489457340), ResourceStrings.GetString(-489479982));
+					string registryVersionText = RegistryHelper.ReadRegistryString(AddonManager.GetProfileFolder() + ResourceStrings.GetString(-489457340), ResourceStrings.GetString(-489479982));
 					Version version = appVersion;
-					Version result;
+					Version registryVersion;
 					// The version compared is the lower of the app version and the registry value.
 					// With app 2.1, registry 2.0 and latest 2.1, 2.0 is used and the prompt still
 					// appears.
-					if (!string.IsNullOrWhiteSpace(text7) && Version.TryParse(text7, out result))
+					if (!string.IsNullOrWhiteSpace(registryVersionText) && Version.TryParse(registryVersionText, out registryVersion))
 					{
 						if (version == null)
 						{
-							version = result;
+							version = registryVersion;
 						}
-						else if (result.CompareTo(version) < 0)
+						else if (registryVersion.CompareTo(version) < 0)
 						{
-							version = result;
+							version = registryVersion;
 						}
 					}
 					if (version == null)
@@ -500,12 +500,12 @@ namespace Launcher
 						handler.AppendLiteral(ResourceStrings.GetString(-489430895));
 						handler.AppendFormatted(latestVersion);
 						handler.AppendLiteral(ResourceStrings.GetString(-489452553));
-						handler.AppendFormatted(text);
+						handler.AppendFormatted(channelName);
 						handler.AppendLiteral(ResourceStrings.GetString(-489480228));
 						handler.AppendLiteral(ResourceStrings.GetString(-489430152));
 						handler.AppendFormatted(appVersion);
 						handler.AppendLiteral(ResourceStrings.GetString(-489430167));
-						handler.AppendFormatted(string.IsNullOrWhiteSpace(text7) ? ResourceStrings.GetString(-489430201) : text7);
+						handler.AppendFormatted(string.IsNullOrWhiteSpace(registryVersionText) ? ResourceStrings.GetString(-489430201) : registryVersionText);
 						handler.AppendLiteral(ResourceStrings.GetString(-489430195));
 						handler.AppendFormatted(version);
 						handler.AppendLiteral(ResourceStrings.GetString(-489485256));
@@ -518,7 +518,7 @@ namespace Launcher
 							handler2.AppendLiteral(ResourceStrings.GetString(-489430225));
 							handler2.AppendFormatted(latestVersion);
 							Logger.Log(handler2.ToStringAndClear());
-							PromptForUpdate(text4, text6, text, text5);
+							PromptForUpdate(packagePath, latestVersionText, channelName, mode);
 						}
 					}
 				}
@@ -563,22 +563,22 @@ namespace Launcher
 			}
 		}
 
-		private void ShowDownloadWindow(string message)
+		private void ShowDownloadWindow(string packagePath)
 		{
 			// This is reached from inside another Invoke. Invoke on the dispatcher's own thread
 			// runs the delegate inline, and ShowDialog blocks until the window closes.
 			Application.Current.Dispatcher.Invoke(() =>
 			{
-				DownloadWindow downloadWindow = new DownloadWindow(message);
+				DownloadWindow downloadWindow = new DownloadWindow(packagePath);
 				Window mainWindow = Application.Current.MainWindow;
 				// The download window is centred on the main window from its Width and Height.
 				// Without a main window, the window keeps its own default position.
 				if (mainWindow != null)
 				{
-					double num = mainWindow.Left + (mainWindow.Width - downloadWindow.Width) / 2.0;
-					double num2 = mainWindow.Top + (mainWindow.Height - downloadWindow.Height) / 2.0;
-					downloadWindow.Left = num;
-					downloadWindow.Top = num2;
+					double left = mainWindow.Left + (mainWindow.Width - downloadWindow.Width) / 2.0;
+					double top = mainWindow.Top + (mainWindow.Height - downloadWindow.Height) / 2.0;
+					downloadWindow.Left = left;
+					downloadWindow.Top = top;
 				}
 				downloadWindow.ShowDialog();
 			});
@@ -588,33 +588,33 @@ namespace Launcher
 		{
 		}
 
-		private void ValidateSimulatorFile(Simulators liveSoftware)
+		private void ValidateSimulatorFile(Simulators simulator)
 		{
 			try
 			{
 				// Only enabled, installed simulators with a known install directory are checked.
-				if (!liveSoftware.IsEnabled() || !liveSoftware.IsInstalled())
+				if (!simulator.IsEnabled() || !simulator.IsInstalled())
 				{
 					return;
 				}
-				if (liveSoftware.GetInstallDirectory() == null || string.IsNullOrWhiteSpace(liveSoftware.GetInstallDirectory().FullName))
+				if (simulator.GetInstallDirectory() == null || string.IsNullOrWhiteSpace(simulator.GetInstallDirectory().FullName))
 				{
 					return;
 				}
-				string path = Path.Combine(liveSoftware.GetInstallDirectory().FullName, ResourceStrings.GetString(-489430432));
+				string path = Path.Combine(simulator.GetInstallDirectory().FullName, ResourceStrings.GetString(-489430432));
 				// A missing marker file is only logged and is never created here.
 				if (!File.Exists(path))
 				{
-					Logger.Log(ResourceStrings.GetString(-489430434) + liveSoftware.SimName + ResourceStrings.GetString(-489430483) + path);
+					Logger.Log(ResourceStrings.GetString(-489430434) + simulator.SimName + ResourceStrings.GetString(-489430483) + path);
 					return;
 				}
 				// An empty or all-blank file is deleted.
-				string text = File.ReadLines(path).FirstOrDefault((string line) => !string.IsNullOrWhiteSpace(line));
-				if (text == null)
+				string firstLine = File.ReadLines(path).FirstOrDefault((string line) => !string.IsNullOrWhiteSpace(line));
+				if (firstLine == null)
 				{
 					DefaultInterpolatedStringHandler handler = new DefaultInterpolatedStringHandler(78, 2);
 					handler.AppendLiteral(ResourceStrings.GetString(-489430499));
-					handler.AppendFormatted(liveSoftware.SimName);
+					handler.AppendFormatted(simulator.SimName);
 					handler.AppendLiteral(ResourceStrings.GetString(-489430483));
 					handler.AppendFormatted(path);
 					handler.AppendLiteral(ResourceStrings.GetString(-489430291));
@@ -624,11 +624,11 @@ namespace Launcher
 				}
 				// The first whitespace-separated token of the first non-blank line must match the
 				// expected word, ignoring case. Otherwise the file is deleted.
-				if (!string.Equals(ArrayHelpers.FirstOrDefault(text.Split(new char[2] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries)), ResourceStrings.GetString(-489430328), StringComparison.OrdinalIgnoreCase))
+				if (!string.Equals(ArrayHelpers.FirstOrDefault(firstLine.Split(new char[2] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries)), ResourceStrings.GetString(-489430328), StringComparison.OrdinalIgnoreCase))
 				{
 					DefaultInterpolatedStringHandler handler2 = new DefaultInterpolatedStringHandler(80, 2);
 					handler2.AppendLiteral(ResourceStrings.GetString(-489430499));
-					handler2.AppendFormatted(liveSoftware.SimName);
+					handler2.AppendFormatted(simulator.SimName);
 					handler2.AppendLiteral(ResourceStrings.GetString(-489430483));
 					handler2.AppendFormatted(path);
 					handler2.AppendLiteral(ResourceStrings.GetString(-489430338));
@@ -640,7 +640,7 @@ namespace Launcher
 			{
 				DefaultInterpolatedStringHandler handler3 = new DefaultInterpolatedStringHandler(58, 2);
 				handler3.AppendLiteral(ResourceStrings.GetString(-489430373));
-				handler3.AppendFormatted(liveSoftware?.SimName);
+				handler3.AppendFormatted(simulator?.SimName);
 				handler3.AppendLiteral(ResourceStrings.GetString(-489477975));
 				handler3.AppendFormatted(ex);
 				Logger.Log(handler3.ToStringAndClear());
