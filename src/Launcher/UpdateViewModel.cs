@@ -414,7 +414,7 @@ namespace Launcher
 			// The total of all steps is the percentage. Without servers the fixed steps add to 77
 			// (5 × 13, then 1 + 1 + 10), and each server adds 2, so with 12 or more servers the
 			// sum passes 100 and is clamped.
-			double percent = (double)progressSteps / (double)100 * 100.0;
+			double percent = (double)progressSteps / 100.0 * 100.0;
 			if (percent > 100.0)
 			{
 				percent = 100.0;
