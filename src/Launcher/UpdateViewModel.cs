@@ -435,9 +435,9 @@ namespace Launcher
 				AddonManager.ReleaseChannel channel = AppContext.Current2.GetChannel();
 				string channelName = channel.ToString();
 				channel = AppContext.Current2.GetChannel();
-				// A stored channel outside 0..2 falls back to Public, and the reset is written
+				// A stored channel outside Beta..Public falls back to Public, and the reset is written
 				// back so later GetChannel calls agree.
-				if ((int)channel < 0 || (int)channel > 2)
+				if (channel < AddonManager.ReleaseChannel.Beta || channel > AddonManager.ReleaseChannel.Public)
 				{
 					channelName = ResourceStrings.GetString(-489455835);
 					AppContext.Current2.SetChannel(AddonManager.ReleaseChannel.Public);
