@@ -316,7 +316,6 @@ namespace Launcher
 			}
 			ValidateSimulatorFile(AppContext.Current2.MsfsSimulator);
 			ValidateSimulatorFile(AppContext.Current2.Msfs2024Simulator);
-			AppContext.Current2.GetChannel();
 			Logger.Log(ResourceStrings.GetString(-489427249) + AppContext.Current2.GetChannel());
 			AdvanceProgress(1, ResourceStrings.GetString(-489427233));
 			if (AppContext.Current2.GetSelectedSim().NeedsUpdate() || AppContext.Current2.GetSelectedSim().NeedsRepair())
