@@ -22,10 +22,8 @@ internal sealed class ToastNotifier
                 return;
             }
 
-            XmlDocument templateContent = ToastNotificationManager.GetTemplateContent(ToastTemplateType.ToastImageAndText03);
-            xmlDocument = templateContent;
-            XmlNodeList elementsByTagName2 = xmlDocument.GetElementsByTagName("text");
-            elementsByTagName = elementsByTagName2;
+            xmlDocument = ToastNotificationManager.GetTemplateContent(ToastTemplateType.ToastImageAndText03);
+            elementsByTagName = xmlDocument.GetElementsByTagName("text");
             // The count checks cover a template with fewer text elements. A null title or message
             // becomes empty text.
             if (elementsByTagName.Count > 0)
@@ -70,8 +68,7 @@ internal sealed class ToastNotifier
             text = value;
             if (!string.IsNullOrWhiteSpace(text))
             {
-                XmlNodeList elementsByTagName3 = xmlDocument.GetElementsByTagName("image");
-                XmlNodeList text2 = elementsByTagName3;
+                XmlNodeList text2 = xmlDocument.GetElementsByTagName("image");
                 if (text2.Count > 0)
                 {
                     IXmlNode namedItem = text2[0].Attributes?.GetNamedItem("src");
