@@ -12,9 +12,9 @@ internal sealed class ToastNotifier
     public static void ShowToast(string title, string message, bool highPriority)
     {
         XmlDocument xmlDocument;
-        XmlNodeList elementsByTagName;
-        string path;
-        string value;
+        XmlNodeList textNodes;
+        string iconFolder;
+        string iconUri;
         try
         {
             if (Launcher.AddonManager.AreToastsDisabled())
@@ -23,30 +23,30 @@ internal sealed class ToastNotifier
             }
 
             xmlDocument = ToastNotificationManager.GetTemplateContent(ToastTemplateType.ToastImageAndText03);
-            elementsByTagName = xmlDocument.GetElementsByTagName("text");
+            textNodes = xmlDocument.GetElementsByTagName("text");
             // The count checks cover a template with fewer text elements. A null title or message
             // becomes empty text.
-            if (elementsByTagName.Count > 0)
+            if (textNodes.Count > 0)
             {
-                elementsByTagName[0].AppendChild(xmlDocument.CreateTextNode(title ?? string.Empty));
+                textNodes[0].AppendChild(xmlDocument.CreateTextNode(title ?? string.Empty));
             }
-            if (elementsByTagName.Count > 1)
+            if (textNodes.Count > 1)
             {
-                elementsByTagName[1].AppendChild(xmlDocument.CreateTextNode(message ?? string.Empty));
+                textNodes[1].AppendChild(xmlDocument.CreateTextNode(message ?? string.Empty));
             }
-            value = null;
+            iconUri = null;
             // The icon is app_icon.png in the directory GetLogPath returns. Without that directory
             // or file, the toast still shows with the template's image left as is.
             Launcher.AddonManager manager = AppContext.Current2;
             if (manager != null)
             {
-                path = manager.GetLogPath();
+                iconFolder = manager.GetLogPath();
             }
             else
             {
-                path = null;
+                iconFolder = null;
             }
-            string text = path;
+            string text = iconFolder;
             if (!string.IsNullOrWhiteSpace(text))
             {
                 string iconPath = System.IO.Path.Combine(text, "app_icon.png");
@@ -54,7 +54,7 @@ internal sealed class ToastNotifier
                 {
                     // GetFullPath makes the path absolute, which the Uri constructor needs to
                     // produce a file URI for src.
-                    value = new Uri(System.IO.Path.GetFullPath(iconPath)).AbsoluteUri;
+                    iconUri = new Uri(System.IO.Path.GetFullPath(iconPath)).AbsoluteUri;
                 }
                 else
                 {
@@ -65,13 +65,13 @@ internal sealed class ToastNotifier
             {
                 Logger.Log("[ToastHelper] ERROR: Could not get executable directory path.");
             }
-            text = value;
+            text = iconUri;
             if (!string.IsNullOrWhiteSpace(text))
             {
-                XmlNodeList text2 = xmlDocument.GetElementsByTagName("image");
-                if (text2.Count > 0)
+                XmlNodeList imageNodes = xmlDocument.GetElementsByTagName("image");
+                if (imageNodes.Count > 0)
                 {
-                    IXmlNode namedItem = text2[0].Attributes?.GetNamedItem("src");
+                    IXmlNode namedItem = imageNodes[0].Attributes?.GetNamedItem("src");
                     if (namedItem != null)
                     {
                         namedItem.NodeValue = text;
