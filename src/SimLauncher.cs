@@ -480,10 +480,7 @@ internal sealed partial class SimLauncher
         try
         {
             text = IOPath.Combine(AddonManager.GetDataRoot(), ResourceStrings.GetString(-489471858));
-            string path = ResourceStrings.GetString(-489439406);
-            bool logToLogFile = AppContext.Current2.IsSteamInstall();
-            bool logIsSectionChange = false;
-            Logger.Log(path, logToLogFile, logIsSectionChange);
+            Logger.Log(ResourceStrings.GetString(-489439406), AppContext.Current2.IsSteamInstall(), false);
             // The watcher is created before the empty-path check, so on that early return it
             // exists but never raises events.
             watcher = new FileSystemWatcher();
