@@ -113,13 +113,13 @@ internal sealed partial class SimLauncher
 
                 // Polls once a second and throws on the 11th miss, so the wait is about 11 seconds
                 // at most. If the folder is already known, there is no delay.
-                int num = 0;
+                int misses = 0;
                 while (AppContext.Current2?.MsfsSimulator?.GetCommunityFolder() == null)
                 {
                     await Task.Delay(1000);
-                    num++;
+                    misses++;
                     Logger.Log(ResourceStrings.GetString(-489445619), true, false);
-                    if (num > 10)
+                    if (misses > 10)
                     {
                         throw new Exception(ResourceStrings.GetString(-489445432));
                     }
@@ -154,13 +154,13 @@ internal sealed partial class SimLauncher
                     Logger.Log(ResourceStrings.GetString(-489445750));
                 }
 
-                int num = 0;
+                int misses = 0;
                 while (AppContext.Current2?.Msfs2024Simulator?.GetCommunityFolder() == null)
                 {
                     await Task.Delay(1000);
-                    num++;
+                    misses++;
                     Logger.Log(ResourceStrings.GetString(-489440974), true, false);
-                    if (num > 10)
+                    if (misses > 10)
                     {
                         throw new Exception(ResourceStrings.GetString(-489445432));
                     }
@@ -476,22 +476,22 @@ internal sealed partial class SimLauncher
     /// </summary>
     public static void StartWatchingConfig()
     {
-        string text = null;
+        string watchedFile = null;
         try
         {
-            text = IOPath.Combine(AddonManager.GetDataRoot(), ResourceStrings.GetString(-489471858));
+            watchedFile = IOPath.Combine(AddonManager.GetDataRoot(), ResourceStrings.GetString(-489471858));
             Logger.Log(ResourceStrings.GetString(-489439406), AppContext.Current2.IsSteamInstall(), false);
             // The watcher is created before the empty-path check, so on that early return it
             // exists but never raises events.
             watcher = new FileSystemWatcher();
-            if (string.IsNullOrEmpty(text))
+            if (string.IsNullOrEmpty(watchedFile))
             {
                 Logger.Log(ResourceStrings.GetString(-489439436));
                 return;
             }
 
-            watcher.Path = IOPath.GetDirectoryName(text);
-            watcher.Filter = IOPath.GetFileName(text);
+            watcher.Path = IOPath.GetDirectoryName(watchedFile);
+            watcher.Filter = IOPath.GetFileName(watchedFile);
             // Events are enabled before the handlers are attached, so a change in that gap is not
             // handled.
             watcher.EnableRaisingEvents = true;
