@@ -1384,16 +1384,16 @@ namespace Launcher
 		/// </summary>
 		public void LoadPrimarySource()
 		{
-			string text = RegistryHelper.ReadRegistryString(GetProfileFolder() + "\\Settings.json", "LicenseType");
-			if (string.IsNullOrEmpty(text))
+			string storedSource = RegistryHelper.ReadRegistryString(GetProfileFolder() + "\\Settings.json", "LicenseType");
+			if (string.IsNullOrEmpty(storedSource))
 			{
 				RegistryHelper.WriteRegistryValueWithLog(GetProfileFolder() + "\\Settings.json", true, "LicenseType", InstallSource.Single.ToString());
 				SetPrimarySource(InstallSource.Single);
 				return;
 			}
-			if (Enum.TryParse<InstallSource>(text, ignoreCase: true, out var result))
+			if (Enum.TryParse<InstallSource>(storedSource, ignoreCase: true, out var source))
 			{
-				SetPrimarySource(result);
+				SetPrimarySource(source);
 			}
 			else
 			{
@@ -1427,16 +1427,16 @@ namespace Launcher
 		/// </summary>
 		public void LoadStoreSource()
 		{
-			string text = RegistryHelper.ReadRegistryString(GetProfileFolder() + ResourceStrings.GetString(-489473476), "LicenseType");
-			if (string.IsNullOrEmpty(text))
+			string storedSource = RegistryHelper.ReadRegistryString(GetProfileFolder() + ResourceStrings.GetString(-489473476), "LicenseType");
+			if (string.IsNullOrEmpty(storedSource))
 			{
 				RegistryHelper.WriteRegistryValueWithLog(GetProfileFolder() + ResourceStrings.GetString(-489462233), true, "LicenseType", InstallSource.Single.ToString());
 				SetStoreSource(InstallSource.Single);
 				return;
 			}
-			if (Enum.TryParse<InstallSource>(text, ignoreCase: true, out var result))
+			if (Enum.TryParse<InstallSource>(storedSource, ignoreCase: true, out var source))
 			{
-				SetStoreSource(result);
+				SetStoreSource(source);
 			}
 			else
 			{
@@ -1459,16 +1459,16 @@ namespace Launcher
 		/// </summary>
 		public void LoadLibraryKind()
 		{
-			string text = AppContext.Current2.GetSelectedSim().GetPackageType() ? "MSFS_2024_Server" : "MSFS_2020_Server";
-			string text2 = RegistryHelper.ReadRegistryString(GetProfileFolder() + ResourceStrings.GetString(-489462257) + text, ResourceStrings.GetString(-489473529));
-			if (string.IsNullOrWhiteSpace(text2))
+			string serverKey = AppContext.Current2.GetSelectedSim().GetPackageType() ? "MSFS_2024_Server" : "MSFS_2020_Server";
+			string storedServer = RegistryHelper.ReadRegistryString(GetProfileFolder() + ResourceStrings.GetString(-489462257) + serverKey, ResourceStrings.GetString(-489473529));
+			if (string.IsNullOrWhiteSpace(storedServer))
 			{
-				RegistryHelper.WriteRegistryValueWithLog(GetProfileFolder() + ResourceStrings.GetString(-489462257) + text + "\\", true, ResourceStrings.GetString(-489473529), LibraryKind.Default.ToString());
+				RegistryHelper.WriteRegistryValueWithLog(GetProfileFolder() + ResourceStrings.GetString(-489462257) + serverKey + "\\", true, ResourceStrings.GetString(-489473529), LibraryKind.Default.ToString());
 				SetLibrarySource(LibraryKind.Default);
 			}
 			else
 			{
-				SetLibrarySource(string.Equals(text2, "welvatro", StringComparison.OrdinalIgnoreCase) ? LibraryKind.EVDERIA : LibraryKind.Default);
+				SetLibrarySource(string.Equals(storedServer, "welvatro", StringComparison.OrdinalIgnoreCase) ? LibraryKind.EVDERIA : LibraryKind.Default);
 			}
 			Logger.Log("Server = " + GetLibrarySource().ToString());
 		}
@@ -1478,16 +1478,16 @@ namespace Launcher
 		/// </summary>
 		public void SaveLibraryKind(LibraryKind kind)
 		{
-			string text = "MSFS_2020_Server";
+			string serverKey = "MSFS_2020_Server";
 			if (!AppContext.Current2.GetSelectedSim().GetPackageType())
 			{
-				text = "MSFS_2020_Server";
+				serverKey = "MSFS_2020_Server";
 			}
 			else if (AppContext.Current2.GetSelectedSim().GetPackageType())
 			{
-				text = "MSFS_2024_Server";
+				serverKey = "MSFS_2024_Server";
 			}
-			string path = GetProfileFolder() + ResourceStrings.GetString(-489462257) + text + "\\";
+			string path = GetProfileFolder() + ResourceStrings.GetString(-489462257) + serverKey + "\\";
 			RegistryHelper.WriteRegistryValueWithLog(path, true, ResourceStrings.GetString(-489473529), kind.ToString());
 			SetLibrarySource(kind);
 			Logger.Log("Set DOWNLOAD SERVER = " + GetLibrarySource().ToString());
@@ -1910,13 +1910,13 @@ namespace Launcher
 				{
 					return;
 				}
-				string text = Path.Combine(GetSelectedSim().GetRootFolder().FullName, "Install_Path.ini");
-				if (!File.Exists(text))
+				string iniPath = Path.Combine(GetSelectedSim().GetRootFolder().FullName, "Install_Path.ini");
+				if (!File.Exists(iniPath))
 				{
 					return;
 				}
-				string[] array = File.ReadAllLines(text);
-				if (array.Any((string line) => line.Trim().Equals("[URLs]", StringComparison.OrdinalIgnoreCase)))
+				string[] lines = File.ReadAllLines(iniPath);
+				if (lines.Any((string line) => line.Trim().Equals("[URLs]", StringComparison.OrdinalIgnoreCase)))
 				{
 					Logger.Log("[URLs] section already exists");
 					return;
@@ -1926,7 +1926,7 @@ namespace Launcher
 				stringBuilder.AppendLine("[URLs]");
 				stringBuilder.AppendLine(string.Format("{0}={1}", "welvatro_activities", path));
 				stringBuilder.AppendLine("[URLs]");
-				using (StreamWriter writer = File.AppendText(text))
+				using (StreamWriter writer = File.AppendText(iniPath))
 				{
 					writer.WriteLine(stringBuilder.ToString());
 				}
@@ -1950,13 +1950,13 @@ namespace Launcher
 				{
 					return;
 				}
-				string text = Path.Combine(GetSelectedSim().GetRootFolder().FullName, "Install_Path.ini");
-				if (!File.Exists(text))
+				string iniPath = Path.Combine(GetSelectedSim().GetRootFolder().FullName, "Install_Path.ini");
+				if (!File.Exists(iniPath))
 				{
 					return;
 				}
-				string[] array = File.ReadAllLines(text);
-				if (array.Any((string line) => line.Trim().Equals("[Install_Path]", StringComparison.OrdinalIgnoreCase)))
+				string[] lines = File.ReadAllLines(iniPath);
+				if (lines.Any((string line) => line.Trim().Equals("[Install_Path]", StringComparison.OrdinalIgnoreCase)))
 				{
 					Logger.Log("[Install_Path] section already exists");
 					return;
@@ -1966,7 +1966,7 @@ namespace Launcher
 				stringBuilder.AppendLine("[Install_Path]");
 				stringBuilder.AppendLine(string.Format("{0}={1}", "welvatro_activities", path));
 				stringBuilder.AppendLine("[URLs]");
-				using (StreamWriter writer = File.AppendText(text))
+				using (StreamWriter writer = File.AppendText(iniPath))
 				{
 					writer.WriteLine(stringBuilder.ToString());
 				}
@@ -1990,13 +1990,13 @@ namespace Launcher
 				{
 					return;
 				}
-				string text = Path.Combine(GetSelectedSim().GetRootFolder().FullName, "Install_Path.ini");
-				if (!File.Exists(text))
+				string iniPath = Path.Combine(GetSelectedSim().GetRootFolder().FullName, "Install_Path.ini");
+				if (!File.Exists(iniPath))
 				{
 					return;
 				}
-				string[] array = File.ReadAllLines(text);
-				if (array.Any((string line) => line.Trim().Equals("[Edition]", StringComparison.OrdinalIgnoreCase)))
+				string[] lines = File.ReadAllLines(iniPath);
+				if (lines.Any((string line) => line.Trim().Equals("[Edition]", StringComparison.OrdinalIgnoreCase)))
 				{
 					Logger.Log("Edition Already exists.");
 					return;
@@ -2005,7 +2005,7 @@ namespace Launcher
 				stringBuilder.AppendLine();
 				stringBuilder.AppendLine("[Edition]");
 				stringBuilder.AppendLine("Pro Version");
-				using (StreamWriter writer = File.AppendText(text))
+				using (StreamWriter writer = File.AppendText(iniPath))
 				{
 					writer.WriteLine(stringBuilder.ToString());
 				}
@@ -2030,13 +2030,13 @@ namespace Launcher
 				{
 					return;
 				}
-				string text = Path.Combine(GetSelectedSim().GetRootFolder().FullName, "Install_Path.ini");
-				if (!File.Exists(text))
+				string iniPath = Path.Combine(GetSelectedSim().GetRootFolder().FullName, "Install_Path.ini");
+				if (!File.Exists(iniPath))
 				{
 					return;
 				}
-				string[] array = File.ReadAllLines(text);
-				if (array.Any((string line) => line.Trim().Equals("[URLs]", StringComparison.OrdinalIgnoreCase)))
+				string[] lines = File.ReadAllLines(iniPath);
+				if (lines.Any((string line) => line.Trim().Equals("[URLs]", StringComparison.OrdinalIgnoreCase)))
 				{
 					Logger.Log("Simbrief Already exists.");
 					return;
@@ -2044,7 +2044,7 @@ namespace Launcher
 				StringBuilder stringBuilder = new StringBuilder("[URLs]");
 				stringBuilder.AppendLine();
 				stringBuilder.AppendLine($"Simbrief={value}");
-				using (StreamWriter writer = File.AppendText(text))
+				using (StreamWriter writer = File.AppendText(iniPath))
 				{
 					writer.WriteLine(stringBuilder.ToString());
 				}
@@ -2072,10 +2072,10 @@ namespace Launcher
 			{
 				return false;
 			}
-			string text = Path.Combine(GetSelectedSim().GetRootFolder().FullName, "Install_Path.ini");
-			if (!File.Exists(text))
+			string iniPath = Path.Combine(GetSelectedSim().GetRootFolder().FullName, "Install_Path.ini");
+			if (!File.Exists(iniPath))
 			{
-				using (File.Create(text))
+				using (File.Create(iniPath))
 				{
 				}
 			}
@@ -2388,12 +2388,12 @@ namespace Launcher
 			RegistryHelper.WriteRegistryDword(GetProfileFolder() + "\\Settings.json", "IsBeta", enabled ? 1 : 0);
 			try
 			{
-				string text = V5Simulator.GetRootFolder().FullName;
-				string text2 = text + "\\Installed_Path.ini";
-				string text3 = FileUtilities.NormalizePath(text + "\\Temp\\Autopilot\\autopilot.EVDERIA.dll");
-				text2 = FileUtilities.NormalizePath(text2);
-				string arguments = ResourceStrings.GetString(-489459328) + text2 + ResourceStrings.GetString(-489476785);
-				FileUtilities.RunProcess(text3, arguments, text2);
+				string rootFolder = V5Simulator.GetRootFolder().FullName;
+				string iniPath = rootFolder + "\\Installed_Path.ini";
+				string programPath = FileUtilities.NormalizePath(rootFolder + "\\Temp\\Autopilot\\autopilot.EVDERIA.dll");
+				iniPath = FileUtilities.NormalizePath(iniPath);
+				string arguments = ResourceStrings.GetString(-489459328) + iniPath + ResourceStrings.GetString(-489476785);
+				FileUtilities.RunProcess(programPath, arguments, iniPath);
 			}
 			catch (Exception ex)
 			{
@@ -2699,18 +2699,18 @@ namespace Launcher
 		/// </summary>
 		private string CreateTempWorkFolder()
 		{
-			string text2 = FileUtilities.CombinePath(GetTempPath(), Guid.NewGuid().ToString());
-			if (!Directory.Exists(text2))
+			string folder = FileUtilities.CombinePath(GetTempPath(), Guid.NewGuid().ToString());
+			if (!Directory.Exists(folder))
 			{
-				Directory.CreateDirectory(text2);
+				Directory.CreateDirectory(folder);
 			}
 			else
 			{
-				text2 = FileUtilities.CombinePath(GetTempPath(), Guid.NewGuid().ToString());
-				Directory.CreateDirectory(text2);
+				folder = FileUtilities.CombinePath(GetTempPath(), Guid.NewGuid().ToString());
+				Directory.CreateDirectory(folder);
 			}
 			Logger.Log("Local Directory Created : ", AppContext.Current2.IsSteamInstall(), false);
-			return text2;
+			return folder;
 		}
 
 		/// <summary>
