@@ -1108,8 +1108,7 @@ namespace Launcher
 				FileUtilities2.DeleteDirectory(root);
 				return;
 			}
-			string[] array = paths;
-			foreach (string text in array)
+			foreach (string text in paths)
 			{
 				if (string.IsNullOrWhiteSpace(text))
 				{
