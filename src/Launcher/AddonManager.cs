@@ -1108,31 +1108,31 @@ namespace Launcher
 				FileUtilities2.DeleteDirectory(root);
 				return;
 			}
-			foreach (string text in paths)
+			foreach (string path in paths)
 			{
-				if (string.IsNullOrWhiteSpace(text))
+				if (string.IsNullOrWhiteSpace(path))
 				{
 					continue;
 				}
-				if (!FileUtilities2.IsSubPathOf(text, root))
+				if (!FileUtilities2.IsSubPathOf(path, root))
 				{
-					Logger.Log($"Skipping path outside controlled scope: path='{text}' root='{root}'");
+					Logger.Log($"Skipping path outside controlled scope: path='{path}' root='{root}'");
 					continue;
 				}
 				try
 				{
-					if (Directory.Exists(text))
+					if (Directory.Exists(path))
 					{
-						Directory.Delete(text, recursive: true);
+						Directory.Delete(path, recursive: true);
 					}
-					else if (File.Exists(text))
+					else if (File.Exists(path))
 					{
-						File.Delete(text);
+						File.Delete(path);
 					}
 				}
 				catch (Exception ex)
 				{
-					Logger.Log("Failed target=" + text + " error=" + ex.Message);
+					Logger.Log("Failed target=" + path + " error=" + ex.Message);
 				}
 			}
 		}
