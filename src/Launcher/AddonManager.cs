@@ -1254,15 +1254,15 @@ namespace Launcher
 			}
 			if (list != null)
 			{
-				foreach (ServerInfo variable in list)
+				foreach (ServerInfo server in list)
 				{
 					// Servers are matched to products by ProductNumber. Entries with no matching
 					// product are ignored.
-					Product product = AppContext.Current2.Products.FirstOrDefault((Product p) => p.ProductNumber == variable.GetProtocolMode());
+					Product product = AppContext.Current2.Products.FirstOrDefault((Product p) => p.ProductNumber == server.GetProtocolMode());
 					if (product != null)
 					{
-						product.LatestServerVersion = variable.ServerVersion;
-						product.IsAvailable = variable.GetSecureFlag();
+						product.LatestServerVersion = server.ServerVersion;
+						product.IsAvailable = server.GetSecureFlag();
 					}
 				}
 			}
