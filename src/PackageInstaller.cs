@@ -252,9 +252,9 @@ public sealed class PackageInstaller
   {
    ReportProgress(1, ResourceStrings.GetString(-489543332));
   }
-  // Action type 0 first tries a direct package download. If that download stops the install, the
+  // An update first tries a direct package download. If that download stops the install, the
   // method returns. After a successful deploy it goes on to the scan and diff below.
-  if ((int)product.ActionType == 0)
+  if (product.ActionType == Product.ActionKind.Update)
   {
    ReportProgress(1, ResourceStrings.GetString(-489543381));
    Logger.Log(ResourceStrings.GetString(-489543415) + product.ReadRegistryVersion(product.SimType) + ResourceStrings.GetString(-489543237) + product.LatestServerVersion);
@@ -499,7 +499,7 @@ public sealed class PackageInstaller
     }
     if (!File.Exists(linkPath))
     {
-     FileUtilities.CreateSymbolicLink(linkPath, linkTarget, (FileUtilities.LinkType)0);
+     FileUtilities.CreateSymbolicLink(linkPath, linkTarget, FileUtilities.LinkType.File);
     }
    }
    else
@@ -516,26 +516,26 @@ public sealed class PackageInstaller
     }
     if (!File.Exists(secondaryLink))
     {
-     FileUtilities.CreateSymbolicLink(secondaryLink, linkTarget, (FileUtilities.LinkType)0);
+     FileUtilities.CreateSymbolicLink(secondaryLink, linkTarget, FileUtilities.LinkType.File);
      Logger.Log(ResourceStrings.GetString(-489541982) + linkTarget + ResourceStrings.GetString(-489542002) + secondaryLink);
     }
     if (!File.Exists(primaryLink))
     {
-     FileUtilities.CreateSymbolicLink(primaryLink, linkTarget, (FileUtilities.LinkType)0);
+     FileUtilities.CreateSymbolicLink(primaryLink, linkTarget, FileUtilities.LinkType.File);
      Logger.Log(ResourceStrings.GetString(-489541982) + linkTarget + ResourceStrings.GetString(-489542002) + primaryLink);
     }
     ReportProgress(1, ResourceStrings.GetString(-489545350));
    }
    LogSimConfiguration(currentSim);
   }
-  // The cache refresh runs only for product types 1 and 2 on simulator kinds 4 and 5, and never
-  // for modular products.
-  int activeProductType = (int)GetActiveProduct().ProdType;
-  bool refreshCache = activeProductType == 1 || activeProductType == 2;
+  // The cache refresh runs only for base packs and add-ons on MSFS and MSFS2024, and never for
+  // modular products.
+  Product.ProductType activeProductType = GetActiveProduct().ProdType;
+  bool refreshCache = activeProductType == Product.ProductType.Basepack || activeProductType == Product.ProductType.Addon;
   if (refreshCache)
   {
-   int selectedSimKind = (int)GetSelectedSimInstall().GetKind();
-   refreshCache = selectedSimKind == 4 || selectedSimKind == 5;
+   Simulators.SimulatorKind selectedSimKind = GetSelectedSimInstall().GetKind();
+   refreshCache = selectedSimKind == Simulators.SimulatorKind.MSFS || selectedSimKind == Simulators.SimulatorKind.MSFS2024;
   }
   if (refreshCache && !GetActiveProduct().IsModular)
   {
@@ -567,30 +567,30 @@ public sealed class PackageInstaller
    }
   }
   ReportProgress(1, ResourceStrings.GetString(-489545445));
-  int productType = (int)product.ProdType;
-  if (productType == 1 || productType == 2)
+  Product.ProductType productType = product.ProdType;
+  if (productType == Product.ProductType.Basepack || productType == Product.ProductType.Addon)
   {
    CacheCleaner.ClearCache(GetSelectedSimInstall());
    if (simInstall.IsPackageBased() && !product.IsModular && !File.Exists(FileUtilities.CombinePath(AppContext.Current2.GetSelectedSim().GetPackageFolder().FullName, ResourceStrings.GetString(-489479001))))
    {
     if (simInstall.GetKind() == Simulators.SimulatorKind.MSFS2024)
     {
-     CacheCleaner.CreateChangeLog((InstallManager.InstallChannel)1);
+     CacheCleaner.CreateChangeLog(InstallManager.InstallChannel.Msfs2024);
     }
     else if (simInstall.GetKind() == Simulators.SimulatorKind.MSFS)
     {
-     CacheCleaner.CreateChangeLog((InstallManager.InstallChannel)0);
+     CacheCleaner.CreateChangeLog(InstallManager.InstallChannel.Msfs2020);
     }
    }
    if (simInstall.IsPackageBased() && !product.IsModular && !File.Exists(FileUtilities.CombinePath(AppContext.Current2.GetSelectedSim().GetCommunityFolder().FullName, ResourceStrings.GetString(-489479001))))
    {
     if (simInstall.GetKind() == Simulators.SimulatorKind.MSFS)
     {
-     CacheCleaner.CreateCommunityChangeLog((InstallManager.InstallChannel)0);
+     CacheCleaner.CreateCommunityChangeLog(InstallManager.InstallChannel.Msfs2020);
     }
     else if (simInstall.GetKind() == Simulators.SimulatorKind.MSFS2024)
     {
-     CacheCleaner.CreateCommunityChangeLog((InstallManager.InstallChannel)1);
+     CacheCleaner.CreateCommunityChangeLog(InstallManager.InstallChannel.Msfs2024);
     }
    }
   }
@@ -1298,8 +1298,8 @@ public sealed class PackageInstaller
      simSuffix = ResourceStrings.GetString(-489539403);
      break;
    }
-   int aircraftIndex = (int)product.Aircraft;
-   if (aircraftIndex >= 0 && aircraftIndex <= 13)
+   AddonManager.AircraftType aircraft = product.Aircraft;
+   if (aircraft >= AddonManager.AircraftType.A319 && aircraft <= AddonManager.AircraftType.Concorde)
    {
     keyPath = AddonManager.GetProfileFolder() + ResourceStrings.GetString(-489539449) + product.RegistryName + simSuffix;
     valueName = product.RegistrySubKeyName;
@@ -1317,7 +1317,7 @@ public sealed class PackageInstaller
      }
     }
    }
-   else if (aircraftIndex == 14 || aircraftIndex == 15)
+   else if (aircraft == AddonManager.AircraftType.Spots || aircraft == AddonManager.AircraftType.Libs)
    {
     keyPath = ResourceStrings.GetString(-489539419) + product.RegistryName + simSuffix;
     valueName = ResourceStrings.GetString(-489479982);
