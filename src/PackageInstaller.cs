@@ -697,7 +697,7 @@ public sealed class PackageInstaller
  private static bool WaitForFileUnlocked(string filePath, int timeoutMilliseconds)
  {
   DateTime utcNow = DateTime.UtcNow;
-  while ((DateTime.UtcNow - utcNow).TotalMilliseconds < (double)timeoutMilliseconds)
+  while ((DateTime.UtcNow - utcNow).TotalMilliseconds < timeoutMilliseconds)
   {
    try
    {
@@ -1369,7 +1369,7 @@ public sealed class PackageInstaller
   // The result is added to the running total, not set as the total. For entry 5 of 10, (int)(5 /
   // 10.0 * 45) = 22 is added. There is no division by zero here, because an empty archive never
   // enters the extraction loop.
-  double num = (double)current / (double)total * 45.0;
+  double num = (double)current / total * 45.0;
   ReportProgress((int)num, ResourceStrings.GetString(-489538982) + Path.GetFileName(entryName));
  }
 
