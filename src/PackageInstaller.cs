@@ -758,14 +758,14 @@ public sealed class PackageInstaller
  /// </summary>
  private List<string> AdjustSimPaths(List<string> files)
  {
-  string text = null;
+  string path = null;
   List<string> list = new List<string>();
   foreach (string item in files)
   {
-   text = item;
+   path = item;
    string simPrefix = ResourceStrings.GetString(-489544875) + currentSim.GetKind();
-   string text2 = (text.StartsWith(simPrefix) ? text.Replace(simPrefix, ResourceStrings.GetString(-489480422) + currentSim.GetKind() + ResourceStrings.GetString(-489544900)) : (text.StartsWith(ResourceStrings.GetString(-489544937)) ? (ResourceStrings.GetString(-489480422) + currentSim.GetKind() + ResourceStrings.GetString(-489544958) + text) : (text.StartsWith(ResourceStrings.GetString(-489544715)) ? (ResourceStrings.GetString(-489480422) + currentSim.GetKind() + ResourceStrings.GetString(-489544731) + text) : (text.StartsWith(ResourceStrings.GetString(-489544741)) ? (ResourceStrings.GetString(-489480422) + currentSim.GetKind() + ResourceStrings.GetString(-489544731) + text) : (text.StartsWith(ResourceStrings.GetString(-489544756)) ? (ResourceStrings.GetString(-489480422) + currentSim.GetKind() + ResourceStrings.GetString(-489544731) + text) : text)))));
-   list.Add(text2);
+   string adjustedPath = (path.StartsWith(simPrefix) ? path.Replace(simPrefix, ResourceStrings.GetString(-489480422) + currentSim.GetKind() + ResourceStrings.GetString(-489544900)) : (path.StartsWith(ResourceStrings.GetString(-489544937)) ? (ResourceStrings.GetString(-489480422) + currentSim.GetKind() + ResourceStrings.GetString(-489544958) + path) : (path.StartsWith(ResourceStrings.GetString(-489544715)) ? (ResourceStrings.GetString(-489480422) + currentSim.GetKind() + ResourceStrings.GetString(-489544731) + path) : (path.StartsWith(ResourceStrings.GetString(-489544741)) ? (ResourceStrings.GetString(-489480422) + currentSim.GetKind() + ResourceStrings.GetString(-489544731) + path) : (path.StartsWith(ResourceStrings.GetString(-489544756)) ? (ResourceStrings.GetString(-489480422) + currentSim.GetKind() + ResourceStrings.GetString(-489544731) + path) : path)))));
+   list.Add(adjustedPath);
   }
   return list;
  }
@@ -971,41 +971,41 @@ public sealed class PackageInstaller
  /// </summary>
  private ConcurrentBag<string> AddFileEntry(string filePath, ConcurrentBag<string> files, string rootPath, string productName)
  {
-  string text = filePath;
-  string text2 = ComputeFileHash(filePath);
-  if (text.Contains(ResourceStrings.GetString(-489551217)))
+  string entryPath = filePath;
+  string fileHash = ComputeFileHash(filePath);
+  if (entryPath.Contains(ResourceStrings.GetString(-489551217)))
   {
-   AdjustLiveryPath(ref text, productName);
+   AdjustLiveryPath(ref entryPath, productName);
   }
-  else if (text.Contains(ResourceStrings.GetString(-489545202)))
+  else if (entryPath.Contains(ResourceStrings.GetString(-489545202)))
   {
-   files.Add(ResourceStrings.GetString(-489480422) + text.Substring(rootPath.Length) + ResourceStrings.GetString(-489470136) + text2);
+   files.Add(ResourceStrings.GetString(-489480422) + entryPath.Substring(rootPath.Length) + ResourceStrings.GetString(-489470136) + fileHash);
   }
-  else if (!currentProduct.IsModular && text.Contains(ResourceStrings.GetString(-489480422) + currentProduct.LiveryName + ResourceStrings.GetString(-489544980)))
+  else if (!currentProduct.IsModular && entryPath.Contains(ResourceStrings.GetString(-489480422) + currentProduct.LiveryName + ResourceStrings.GetString(-489544980)))
   {
-   text = text.Replace(ResourceStrings.GetString(-489480422) + currentProduct.LiveryName + ResourceStrings.GetString(-489480422), ResourceStrings.GetString(-489480422) + currentProduct.Name + ResourceStrings.GetString(-489480422));
+   entryPath = entryPath.Replace(ResourceStrings.GetString(-489480422) + currentProduct.LiveryName + ResourceStrings.GetString(-489480422), ResourceStrings.GetString(-489480422) + currentProduct.Name + ResourceStrings.GetString(-489480422));
   }
-  else if (text.Contains(ResourceStrings.GetString(-489544998)))
+  else if (entryPath.Contains(ResourceStrings.GetString(-489544998)))
   {
-   text = text.Replace(ResourceStrings.GetString(-489429778), ResourceStrings.GetString(-489545035) + currentSim.GetKind() + ResourceStrings.GetString(-489480422));
+   entryPath = entryPath.Replace(ResourceStrings.GetString(-489429778), ResourceStrings.GetString(-489545035) + currentSim.GetKind() + ResourceStrings.GetString(-489480422));
   }
-  else if (text.Contains(ResourceStrings.GetString(-489545049)))
+  else if (entryPath.Contains(ResourceStrings.GetString(-489545049)))
   {
-   text = text.Replace(ResourceStrings.GetString(-489545049), ResourceStrings.GetString(-489545062));
+   entryPath = entryPath.Replace(ResourceStrings.GetString(-489545049), ResourceStrings.GetString(-489545062));
   }
-  else if (text.Contains(ResourceStrings.GetString(-489545074), StringComparison.OrdinalIgnoreCase))
+  else if (entryPath.Contains(ResourceStrings.GetString(-489545074), StringComparison.OrdinalIgnoreCase))
   {
-   text = text.Replace(FileUtilities.NormalizePath(AddonManager.GetLocalAppDataPath()) + ResourceStrings.GetString(-489549600), ResourceStrings.GetString(-489549600), StringComparison.OrdinalIgnoreCase);
+   entryPath = entryPath.Replace(FileUtilities.NormalizePath(AddonManager.GetLocalAppDataPath()) + ResourceStrings.GetString(-489549600), ResourceStrings.GetString(-489549600), StringComparison.OrdinalIgnoreCase);
   }
   // A leading separator is added only when the relative part lacks one, so every entry starts with
   // exactly one.
-  if (text.Substring(rootPath.Length).StartsWith(ResourceStrings.GetString(-489480422)) && !text.Contains(ResourceStrings.GetString(-489549605)))
+  if (entryPath.Substring(rootPath.Length).StartsWith(ResourceStrings.GetString(-489480422)) && !entryPath.Contains(ResourceStrings.GetString(-489549605)))
   {
-   files.Add(text.Substring(rootPath.Length) + ResourceStrings.GetString(-489470136) + text2);
+   files.Add(entryPath.Substring(rootPath.Length) + ResourceStrings.GetString(-489470136) + fileHash);
   }
   else
   {
-   files.Add(ResourceStrings.GetString(-489480422) + text.Substring(rootPath.Length) + ResourceStrings.GetString(-489470136) + text2);
+   files.Add(ResourceStrings.GetString(-489480422) + entryPath.Substring(rootPath.Length) + ResourceStrings.GetString(-489470136) + fileHash);
   }
   IncrementFileCounter();
   return files;
@@ -1082,23 +1082,23 @@ public sealed class PackageInstaller
    return files;
   }
   string[] fileNames = Directory.GetFiles(directory);
-  foreach (string text in fileNames)
+  foreach (string filePath in fileNames)
   {
    try
    {
-    string text2 = text;
-    string text3 = ComputeFileHash(text);
-    if (text2.Contains(ResourceStrings.GetString(-489545049)))
+    string entryPath = filePath;
+    string fileHash = ComputeFileHash(filePath);
+    if (entryPath.Contains(ResourceStrings.GetString(-489545049)))
     {
-     text2 = text2.Replace(ResourceStrings.GetString(-489545049), ResourceStrings.GetString(-489545062));
+     entryPath = entryPath.Replace(ResourceStrings.GetString(-489545049), ResourceStrings.GetString(-489545062));
     }
-    else if (text2.Contains(ResourceStrings.GetString(-489549584)))
+    else if (entryPath.Contains(ResourceStrings.GetString(-489549584)))
     {
-     text2 = text2.Replace(ResourceStrings.GetString(-489549584), ResourceStrings.GetString(-489549600));
+     entryPath = entryPath.Replace(ResourceStrings.GetString(-489549584), ResourceStrings.GetString(-489549600));
     }
-    if (text2.Substring(rootPath.Length).StartsWith(ResourceStrings.GetString(-489480422)) && !text2.Contains(ResourceStrings.GetString(-489549605)))
+    if (entryPath.Substring(rootPath.Length).StartsWith(ResourceStrings.GetString(-489480422)) && !entryPath.Contains(ResourceStrings.GetString(-489549605)))
     {
-     files.Add(text2.Substring(rootPath.Length) + ResourceStrings.GetString(-489470136) + text3);
+     files.Add(entryPath.Substring(rootPath.Length) + ResourceStrings.GetString(-489470136) + fileHash);
     }
    }
    catch (Exception)
@@ -1192,29 +1192,29 @@ public sealed class PackageInstaller
  /// </summary>
  private void DeployFiles(string extractPath, Product product)
  {
-  string text = null;
+  string rootFolder = null;
   try
   {
    Logger.Log(ResourceStrings.GetString(-489544555) + currentSim.GetRootFolder());
    // Old files are removed before the copy, so copied files are not deleted afterwards.
    FileUtilities.DeleteLegacyFiles(currentSim.GetRootFolder().FullName, extractPath);
    ReportProgress(1, ResourceStrings.GetString(-489547868));
-   text = AppContext.Current2.GetSelectedSim().GetRootFolder().FullName;
+   rootFolder = AppContext.Current2.GetSelectedSim().GetRootFolder().FullName;
    Dictionary<string, string> dictionary = new Dictionary<string, string>
    {
-    { ResourceStrings.GetString(-489543831), text },
-    { ResourceStrings.GetString(-489543872), text + ResourceStrings.GetString(-489480422) + product.LiveryName + ResourceStrings.GetString(-489543875) },
-    { ResourceStrings.GetString(-489543903), AppContext.Current2.HardwarePanel ? null : (text + ResourceStrings.GetString(-489543930)) },
-    { ResourceStrings.GetString(-489543686), AppContext.Current2.HardwarePanel ? null : (text + ResourceStrings.GetString(-489543930)) },
-    { ResourceStrings.GetString(-489543725), AppContext.Current2.HardwarePanel ? (text + ResourceStrings.GetString(-489543930)) : null },
-    { ResourceStrings.GetString(-489543736), text + ResourceStrings.GetString(-489543772) },
-    { ResourceStrings.GetString(-489543765), text + ResourceStrings.GetString(-489543794) },
-    { ResourceStrings.GetString(-489544068), text },
-    { ResourceStrings.GetString(-489544112), text },
-    { ResourceStrings.GetString(-489544119), text },
-    { ResourceStrings.GetString(-489544146), text },
-    { ResourceStrings.GetString(-489544178), text },
-    { ResourceStrings.GetString(-489543965), text + ResourceStrings.GetString(-489543971) },
+    { ResourceStrings.GetString(-489543831), rootFolder },
+    { ResourceStrings.GetString(-489543872), rootFolder + ResourceStrings.GetString(-489480422) + product.LiveryName + ResourceStrings.GetString(-489543875) },
+    { ResourceStrings.GetString(-489543903), AppContext.Current2.HardwarePanel ? null : (rootFolder + ResourceStrings.GetString(-489543930)) },
+    { ResourceStrings.GetString(-489543686), AppContext.Current2.HardwarePanel ? null : (rootFolder + ResourceStrings.GetString(-489543930)) },
+    { ResourceStrings.GetString(-489543725), AppContext.Current2.HardwarePanel ? (rootFolder + ResourceStrings.GetString(-489543930)) : null },
+    { ResourceStrings.GetString(-489543736), rootFolder + ResourceStrings.GetString(-489543772) },
+    { ResourceStrings.GetString(-489543765), rootFolder + ResourceStrings.GetString(-489543794) },
+    { ResourceStrings.GetString(-489544068), rootFolder },
+    { ResourceStrings.GetString(-489544112), rootFolder },
+    { ResourceStrings.GetString(-489544119), rootFolder },
+    { ResourceStrings.GetString(-489544146), rootFolder },
+    { ResourceStrings.GetString(-489544178), rootFolder },
+    { ResourceStrings.GetString(-489543965), rootFolder + ResourceStrings.GetString(-489543971) },
     { ResourceStrings.GetString(-489543986), FileUtilities.NormalizePath(currentSim.GetDocumentsFolder() + ResourceStrings.GetString(-489545505)) },
     { ResourceStrings.GetString(-489544025), FileUtilities.NormalizePath(currentSim.GetDocumentsFolder() + ResourceStrings.GetString(-489545521)) },
     { ResourceStrings.GetString(-489544037), FileUtilities.NormalizePath(currentSim.GetDocumentsFolder() + ResourceStrings.GetString(-489545542)) },
@@ -1227,11 +1227,11 @@ public sealed class PackageInstaller
    };
    if (currentSim.IsPackageBased())
    {
-    dictionary.Add(ResourceStrings.GetString(-489539163), text + ResourceStrings.GetString(-489551217) + product.LiveryName);
+    dictionary.Add(ResourceStrings.GetString(-489539163), rootFolder + ResourceStrings.GetString(-489551217) + product.LiveryName);
    }
    else
    {
-    dictionary.Add(ResourceStrings.GetString(-489539200), text + ResourceStrings.GetString(-489539486));
+    dictionary.Add(ResourceStrings.GetString(-489539200), rootFolder + ResourceStrings.GetString(-489539486));
    }
    foreach (KeyValuePair<string, string> item in dictionary)
    {
@@ -1239,17 +1239,17 @@ public sealed class PackageInstaller
     {
      continue;
     }
-    string text2 = extractPath + item.Key;
-    string text3 = FileUtilities.NormalizePath(item.Value);
-    if (!Directory.Exists(text2) || (text2.Contains(ResourceStrings.GetString(-489544645)) && !currentSim.GetPackageType()) || (text2.Contains(ResourceStrings.GetString(-489544663)) && !currentSim.GetPackageType()))
+    string sourceFolder = extractPath + item.Key;
+    string targetFolder = FileUtilities.NormalizePath(item.Value);
+    if (!Directory.Exists(sourceFolder) || (sourceFolder.Contains(ResourceStrings.GetString(-489544645)) && !currentSim.GetPackageType()) || (sourceFolder.Contains(ResourceStrings.GetString(-489544663)) && !currentSim.GetPackageType()))
     {
      continue;
     }
-    CopyDirectory(text2, text3, true);
+    CopyDirectory(sourceFolder, targetFolder, true);
    }
-   if (File.Exists(FileUtilities.NormalizePath(text + ResourceStrings.GetString(-489539489))))
+   if (File.Exists(FileUtilities.NormalizePath(rootFolder + ResourceStrings.GetString(-489539489))))
    {
-    File.Delete(FileUtilities.NormalizePath(text + ResourceStrings.GetString(-489539489)));
+    File.Delete(FileUtilities.NormalizePath(rootFolder + ResourceStrings.GetString(-489539489)));
    }
   }
   catch (Exception value2)
@@ -1387,8 +1387,8 @@ public sealed class PackageInstaller
    // Every entry must resolve to the destination folder itself or to a path inside it. Otherwise
    // the whole extraction stops with InvalidDataException, and entries written before it stay on
    // disk.
-   string text2 = Path.GetFullPath(Path.Combine(extractPath, entry.FullName));
-   if (!(text2 == extractPath) && !text2.StartsWith(compareWithDirectoryTrimmed, StringComparison.OrdinalIgnoreCase))
+   string entryPath = Path.GetFullPath(Path.Combine(extractPath, entry.FullName));
+   if (!(entryPath == extractPath) && !entryPath.StartsWith(compareWithDirectoryTrimmed, StringComparison.OrdinalIgnoreCase))
    {
     throw new InvalidDataException(ResourceStrings.GetString(-489539024) + entry.FullName);
    }
@@ -1396,12 +1396,12 @@ public sealed class PackageInstaller
    // It only creates the folder.
    if (string.IsNullOrWhiteSpace(entry.Name))
    {
-    Directory.CreateDirectory(text2);
+    Directory.CreateDirectory(entryPath);
    }
    else
    {
-    Directory.CreateDirectory(Path.GetDirectoryName(text2));
-    entry.ExtractToFile(text2, overwrite: true);
+    Directory.CreateDirectory(Path.GetDirectoryName(entryPath));
+    entry.ExtractToFile(entryPath, overwrite: true);
    }
    entryCount++;
    ReportExtractProgress(entryCount, totalEntries, entry.FullName);
@@ -1461,7 +1461,7 @@ public sealed class PackageInstaller
  /// </summary>
  private void RemoveObsoleteFiles(List<string> files)
  {
-  string text = null;
+  string entry = null;
   List<string> list = new List<string>();
   if (files.Count == 0)
   {
@@ -1469,37 +1469,37 @@ public sealed class PackageInstaller
   }
   foreach (string item2 in files)
   {
-   text = item2;
-   if (text.Contains(ResourceStrings.GetString(-489538839)))
+   entry = item2;
+   if (entry.Contains(ResourceStrings.GetString(-489538839)))
    {
     continue;
    }
-   string text2 = CacheCleaner.ResolveFilePath(text.Split('|')[0], currentSim, simDirectory, currentSim.GetKind().ToString(), currentProduct.RegistryName);
-   if (text2 != null)
+   string resolvedPath = CacheCleaner.ResolveFilePath(entry.Split('|')[0], currentSim, simDirectory, currentSim.GetKind().ToString(), currentProduct.RegistryName);
+   if (resolvedPath != null)
    {
-    list.Add(text2);
+    list.Add(resolvedPath);
    }
    else
    {
-    Logger.Log(ResourceStrings.GetString(-489538875) + text);
+    Logger.Log(ResourceStrings.GetString(-489538875) + entry);
    }
   }
   foreach (string item3 in list)
   {
    try
    {
-    string text3 = Path.GetDirectoryName(item3);
+    string parentFolder = Path.GetDirectoryName(item3);
     if (File.Exists(item3))
     {
      File.Delete(item3);
-     if (Directory.Exists(text3))
+     if (Directory.Exists(parentFolder))
      {
-      DeleteEmptyParentFolders(text3, ResourceStrings.GetString(-489486472));
+      DeleteEmptyParentFolders(parentFolder, ResourceStrings.GetString(-489486472));
      }
     }
-    else if (Directory.Exists(text3))
+    else if (Directory.Exists(parentFolder))
     {
-     DeleteEmptyParentFolders(text3, ResourceStrings.GetString(-489486472));
+     DeleteEmptyParentFolders(parentFolder, ResourceStrings.GetString(-489486472));
     }
    }
    catch (Exception value)
