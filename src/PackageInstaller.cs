@@ -1026,10 +1026,9 @@ public sealed class PackageInstaller
  {
   if (!currentSim.IsPackageBased())
   {
-   string text = path;
    string oldValue = ResourceStrings.GetString(-489551217);
    string newValue = ((productName == ResourceStrings.GetString(-489448243)) ? ResourceStrings.GetString(-489544341) : ResourceStrings.GetString(-489544374));
-   path = text.Replace(oldValue, newValue);
+   path = path.Replace(oldValue, newValue);
    path = path.Replace((productName != ResourceStrings.GetString(-489448243)) ? ResourceStrings.GetString(-489544442) : ResourceStrings.GetString(-489544416), (productName != ResourceStrings.GetString(-489448243)) ? ResourceStrings.GetString(-489544217) : ResourceStrings.GetString(-489544202));
    path = FileUtilities.NormalizePath(path);
    return;
