@@ -147,16 +147,16 @@ public static class JobQueue
                     {
                         if (AppContext.Current2.GetPrimarySource() == AddonManager.InstallSource.Store)
                         {
-                            InstallManager.SyncSecondaryFiles(new InstallManager.InstallChannel?(InstallManager.InstallChannel.Msfs2020), AppContext.Current2.IsRefreshing());
+                            InstallManager.SyncSecondaryFiles(InstallManager.InstallChannel.Msfs2020, AppContext.Current2.IsRefreshing());
                         }
                         if (AppContext.Current2.GetPrimarySource() == AddonManager.InstallSource.Steam)
                         {
-                            InstallManager.SyncPrimaryFiles(new InstallManager.InstallChannel?(InstallManager.InstallChannel.Msfs2020), AppContext.Current2.IsRefreshing());
+                            InstallManager.SyncPrimaryFiles(InstallManager.InstallChannel.Msfs2020, AppContext.Current2.IsRefreshing());
                         }
                     }
                     else
                     {
-                        InstallManager.RunSyncAll(new InstallManager.InstallChannel?(InstallManager.InstallChannel.Msfs2020), AppContext.Current2.IsRefreshing());
+                        InstallManager.RunSyncAll(InstallManager.InstallChannel.Msfs2020, AppContext.Current2.IsRefreshing());
                     }
                     // Schema update runs after the sync; its failure is logged and does not skip
                     // the folder delete.
@@ -177,16 +177,16 @@ public static class JobQueue
                     {
                         if (AppContext.Current2.GetStoreSource() == AddonManager.InstallSource.Store)
                         {
-                            InstallManager.SyncSecondaryFiles(new InstallManager.InstallChannel?(InstallManager.InstallChannel.Msfs2024), AppContext.Current2.IsRefreshing());
+                            InstallManager.SyncSecondaryFiles(InstallManager.InstallChannel.Msfs2024, AppContext.Current2.IsRefreshing());
                         }
                         if (AppContext.Current2.GetStoreSource() == AddonManager.InstallSource.Steam)
                         {
-                            InstallManager.SyncPrimaryFiles(new InstallManager.InstallChannel?(InstallManager.InstallChannel.Msfs2024), AppContext.Current2.IsRefreshing());
+                            InstallManager.SyncPrimaryFiles(InstallManager.InstallChannel.Msfs2024, AppContext.Current2.IsRefreshing());
                         }
                     }
                     else
                     {
-                        InstallManager.RunSyncAll(new InstallManager.InstallChannel?(InstallManager.InstallChannel.Msfs2024), AppContext.Current2.IsRefreshing());
+                        InstallManager.RunSyncAll(InstallManager.InstallChannel.Msfs2024, AppContext.Current2.IsRefreshing());
                     }
                     try
                     {
