@@ -97,7 +97,7 @@ public static class JobQueue
     public static List<InstallerBase> GetPendingJobs()
     {
         // Snapshot of jobs not yet taken; the running job is not included.
-        return Enumerable.ToList<InstallerBase>(JobQueue.jobs);
+        return JobQueue.jobs.ToList();
     }
 
     private static void OnJobFinished(InstallerBase job)
