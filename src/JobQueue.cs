@@ -124,18 +124,13 @@ public static class JobQueue
         {
             try
             {
-                bool isRefreshing = AppContext.Current2.IsRefreshing();
-                CacheCleaner.WriteLocalSimXmlFile(isRefreshing);
+                CacheCleaner.WriteLocalSimXmlFile(AppContext.Current2.IsRefreshing());
             }
             catch (Exception ex)
             {
                 // A failed SimConnect file write is logged and the sync below still runs.
-                string text = "Failed to clear out products and install new ones.";
-                string text2 = ResourceStrings.GetString(-489428758) + ex.ToString();
-                bool flag = AppContext.Current2.IsSteamInstall();
-                bool flag2 = false;
-                Logger.Log(text);
-                Logger.Log(text2, flag, flag2);
+                Logger.Log("Failed to clear out products and install new ones.");
+                Logger.Log(ResourceStrings.GetString(-489428758) + ex.ToString(), AppContext.Current2.IsSteamInstall(), false);
             }
             try
             {
