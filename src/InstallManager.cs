@@ -153,16 +153,12 @@ public static partial class InstallManager
     /// </summary>
     public static bool IsPrimaryInstalled()
     {
-        InstallManager.InstallChannel? flag = null;
-        DirectoryInfo directoryInfo = InstallManager.ResolvePrimaryDirectory(flag);
-        return directoryInfo != null;
+        return InstallManager.ResolvePrimaryDirectory(null) != null;
     }
 
     public static bool IsSecondaryInstalled()
     {
-        InstallManager.InstallChannel? flag = null;
-        DirectoryInfo directoryInfo = InstallManager.ResolveSecondaryDirectory(flag);
-        return directoryInfo != null;
+        return InstallManager.ResolveSecondaryDirectory(null) != null;
     }
 
     /// <summary>
@@ -360,8 +356,7 @@ public static partial class InstallManager
             ListenerRegistry.Broadcast(ResourceStrings.GetString(-489474566));
             return;
         }
-        DirectoryInfo directoryInfo2 = directoryInfo;
-        FileInfo fileInfo = new FileInfo(((directoryInfo2 != null) ? directoryInfo2.ToString() : null) + ResourceStrings.GetString(-489474643));
+        FileInfo fileInfo = new FileInfo(directoryInfo?.ToString() + ResourceStrings.GetString(-489474643));
         // The first plugin name never creates the file. If the file is missing, nothing is written
         // for that name.
         if (!fileInfo.Exists && pluginName == ResourceStrings.GetString(-489475555))
@@ -423,14 +418,12 @@ public static partial class InstallManager
         else if (pluginName == ResourceStrings.GetString(-489475364))
         {
             // The caller's dll path and version are inserted between fixed markup fragments.
-            FileInfo fileInfo3 = transponderApiDll;
-            string text2 = transponderApiVersion;
             xelement.Element(ResourceStrings.GetString(-489474074))?.Remove();
             xelement.Element(ResourceStrings.GetString(-489474071))?.Remove();
             xelement.Element(ResourceStrings.GetString(-489474084))?.Remove();
             xelement.Add(XElement.Parse(ResourceStrings.GetString(-489474460)));
-            xelement.Add(XElement.Parse(ResourceStrings.GetString(-489474491) + fileInfo3.FullName + ResourceStrings.GetString(-489474506)));
-            xelement.Add(XElement.Parse(ResourceStrings.GetString(-489474395) + text2 + ResourceStrings.GetString(-489474415)));
+            xelement.Add(XElement.Parse(ResourceStrings.GetString(-489474491) + transponderApiDll.FullName + ResourceStrings.GetString(-489474506)));
+            xelement.Add(XElement.Parse(ResourceStrings.GetString(-489474395) + transponderApiVersion + ResourceStrings.GetString(-489474415)));
         }
         // The whole document is saved back, including any entry just created.
         xdocument.Save(fileInfo.FullName);
@@ -469,8 +462,7 @@ public static partial class InstallManager
             ListenerRegistry.Broadcast(ResourceStrings.GetString(-489469854));
             return;
         }
-        DirectoryInfo directoryInfo2 = directoryInfo;
-        FileInfo fileInfo = new FileInfo(((directoryInfo2 != null) ? directoryInfo2.ToString() : null) + ResourceStrings.GetString(-489474643));
+        FileInfo fileInfo = new FileInfo(directoryInfo?.ToString() + ResourceStrings.GetString(-489474643));
         if (!fileInfo.Exists && pluginName == ResourceStrings.GetString(-489475555))
         {
             return;
@@ -521,14 +513,12 @@ public static partial class InstallManager
         }
         else if (pluginName == ResourceStrings.GetString(-489475364))
         {
-            FileInfo fileInfo3 = transponderApiDll;
-            string text2 = transponderApiVersion;
             xelement.Element(ResourceStrings.GetString(-489474074))?.Remove();
             xelement.Element(ResourceStrings.GetString(-489474071))?.Remove();
             xelement.Element(ResourceStrings.GetString(-489474084))?.Remove();
             xelement.Add(XElement.Parse(ResourceStrings.GetString(-489474460)));
-            xelement.Add(XElement.Parse(ResourceStrings.GetString(-489474491) + fileInfo3.FullName + ResourceStrings.GetString(-489474506)));
-            xelement.Add(XElement.Parse(ResourceStrings.GetString(-489474395) + text2 + ResourceStrings.GetString(-489474415)));
+            xelement.Add(XElement.Parse(ResourceStrings.GetString(-489474491) + transponderApiDll.FullName + ResourceStrings.GetString(-489474506)));
+            xelement.Add(XElement.Parse(ResourceStrings.GetString(-489474395) + transponderApiVersion + ResourceStrings.GetString(-489474415)));
         }
         xdocument.Save(fileInfo.FullName);
         ListenerRegistry.Broadcast(ResourceStrings.GetString(-489469931));
@@ -553,8 +543,7 @@ public static partial class InstallManager
         {
             return;
         }
-        DirectoryInfo directoryInfo2 = directoryInfo;
-        FileInfo fileInfo = new FileInfo(((directoryInfo2 != null) ? directoryInfo2.ToString() : null) + ResourceStrings.GetString(-489474643));
+        FileInfo fileInfo = new FileInfo(directoryInfo?.ToString() + ResourceStrings.GetString(-489474643));
         if (!fileInfo.Exists)
         {
             return;
@@ -588,8 +577,7 @@ public static partial class InstallManager
         {
             return;
         }
-        DirectoryInfo directoryInfo2 = directoryInfo;
-        FileInfo fileInfo = new FileInfo(((directoryInfo2 != null) ? directoryInfo2.ToString() : null) + ResourceStrings.GetString(-489474643));
+        FileInfo fileInfo = new FileInfo(directoryInfo?.ToString() + ResourceStrings.GetString(-489474643));
         if (!fileInfo.Exists)
         {
             return;
@@ -693,9 +681,8 @@ public static partial class InstallManager
         {
             if (x.Exists)
             {
-                foreach (DirectoryInfo directoryInfo in currentDir.EnumerateDirectories())
+                foreach (DirectoryInfo sourceDirectory in currentDir.EnumerateDirectories())
                 {
-                    DirectoryInfo sourceDirectory = directoryInfo;
                     DirectoryInfo destinationDirectory = new DirectoryInfo(x.FullName + ResourceStrings.GetString(-489469810));
                     DirectoryInfo destinationDirectory2 = new DirectoryInfo(x.FullName + ResourceStrings.GetString(-489469810) + sourceDirectory.Name);
                     DirectoryInfo directoryInfo2 = null;
@@ -773,9 +760,8 @@ public static partial class InstallManager
         {
             if (x.Exists)
             {
-                foreach (DirectoryInfo directoryInfo in currentDir.EnumerateDirectories())
+                foreach (DirectoryInfo sourceDirectory in currentDir.EnumerateDirectories())
                 {
-                    DirectoryInfo sourceDirectory = directoryInfo;
                     DirectoryInfo destinationDirectory = new DirectoryInfo(x.FullName + ResourceStrings.GetString(-489469810));
                     DirectoryInfo destinationDirectory2 = new DirectoryInfo(x.FullName + ResourceStrings.GetString(-489469810) + sourceDirectory.Name);
                     DirectoryInfo directoryInfo6 = null;
@@ -845,9 +831,8 @@ public static partial class InstallManager
             ListenerRegistry.Broadcast(ResourceStrings.GetString(-489469275));
             return;
         }
-        DirectoryInfo directoryInfo3 = directoryInfo2;
         // A missing package folder returns silently; only a missing install is broadcast.
-        if (directoryInfo3 == null || !directoryInfo3.Exists)
+        if (directoryInfo2 == null || !directoryInfo2.Exists)
         {
             return;
         }
@@ -860,13 +845,11 @@ public static partial class InstallManager
         hashSet.Add(ResourceStrings.GetString(-489468619));
         hashSet.Add(ResourceStrings.GetString(-489468631));
         hashSet.Add(ResourceStrings.GetString(-489468662));
-        IEnumerable<DirectoryInfo> enumerable = directoryInfo3.EnumerateDirectories();
-        Func<DirectoryInfo, bool> predicate = (DirectoryInfo x) => x.Name.StartsWith(ResourceStrings.GetString(-489472252), StringComparison.OrdinalIgnoreCase);
-        foreach (DirectoryInfo directoryInfo4 in enumerable.Where(predicate))
+        foreach (DirectoryInfo directoryInfo4 in directoryInfo2.EnumerateDirectories().Where((DirectoryInfo x) => x.Name.StartsWith(ResourceStrings.GetString(-489472252), StringComparison.OrdinalIgnoreCase)))
         {
             if (!hashSet.Contains(directoryInfo4.Name))
             {
-                FileSystemHelper.ProcessDirectory(directoryInfo4, directoryInfo3, false, channel, isUpdating);
+                FileSystemHelper.ProcessDirectory(directoryInfo4, directoryInfo2, false, channel, isUpdating);
             }
             // This folder is in the exclusion set, so it is never processed. It still gets its
             // marker file and a layout refresh, but only when it also passed the first-prefix
@@ -886,14 +869,14 @@ public static partial class InstallManager
             }
         }
         // Second pass, same exclusion rule, without the marker step.
-        using (IEnumerator<DirectoryInfo> enumerator = directoryInfo3.EnumerateDirectories().Where((DirectoryInfo x) => x.Name.StartsWith(ResourceStrings.GetString(-489472245), StringComparison.OrdinalIgnoreCase)).GetEnumerator())
+        using (IEnumerator<DirectoryInfo> enumerator = directoryInfo2.EnumerateDirectories().Where((DirectoryInfo x) => x.Name.StartsWith(ResourceStrings.GetString(-489472245), StringComparison.OrdinalIgnoreCase)).GetEnumerator())
         {
             while (enumerator.MoveNext())
             {
                 DirectoryInfo item = enumerator.Current;
                 if (!hashSet.Contains(item.Name))
                 {
-                    FileSystemHelper.ProcessDirectory(item, directoryInfo3, false, channel, isUpdating);
+                    FileSystemHelper.ProcessDirectory(item, directoryInfo2, false, channel, isUpdating);
                 }
             }
         }
@@ -915,8 +898,7 @@ public static partial class InstallManager
             ListenerRegistry.Broadcast(ResourceStrings.GetString(-489468451));
             return;
         }
-        DirectoryInfo directoryInfo3 = directoryInfo2;
-        if (directoryInfo3 == null || !directoryInfo3.Exists)
+        if (directoryInfo2 == null || !directoryInfo2.Exists)
         {
             return;
         }
@@ -928,13 +910,11 @@ public static partial class InstallManager
         hashSet.Add(ResourceStrings.GetString(-489468619));
         hashSet.Add(ResourceStrings.GetString(-489468631));
         hashSet.Add(ResourceStrings.GetString(-489468662));
-        IEnumerable<DirectoryInfo> enumerable = directoryInfo3.EnumerateDirectories();
-        Func<DirectoryInfo, bool> predicate = (DirectoryInfo x) => x.Name.StartsWith(ResourceStrings.GetString(-489472252), StringComparison.OrdinalIgnoreCase);
-        foreach (DirectoryInfo directoryInfo4 in enumerable.Where(predicate))
+        foreach (DirectoryInfo directoryInfo4 in directoryInfo2.EnumerateDirectories().Where((DirectoryInfo x) => x.Name.StartsWith(ResourceStrings.GetString(-489472252), StringComparison.OrdinalIgnoreCase)))
         {
             if (!hashSet.Contains(directoryInfo4.Name))
             {
-                FileSystemHelper.ProcessDirectory(directoryInfo4, directoryInfo3, false, channel, isUpdating);
+                FileSystemHelper.ProcessDirectory(directoryInfo4, directoryInfo2, false, channel, isUpdating);
             }
             if (directoryInfo4.Name.Equals(ResourceStrings.GetString(-489468590), StringComparison.OrdinalIgnoreCase))
             {
@@ -950,14 +930,13 @@ public static partial class InstallManager
                 FileSystemHelper.RefreshLayout(directoryInfo4);
             }
         }
-        foreach (DirectoryInfo directoryInfo6 in from x in directoryInfo3.EnumerateDirectories()
+        foreach (DirectoryInfo directoryInfo5 in from x in directoryInfo2.EnumerateDirectories()
                                                  where x.Name.StartsWith(ResourceStrings.GetString(-489472245), StringComparison.OrdinalIgnoreCase)
                                                  select x)
         {
-            DirectoryInfo directoryInfo5 = directoryInfo6;
             if (!hashSet.Contains(directoryInfo5.Name))
             {
-                FileSystemHelper.ProcessDirectory(directoryInfo5, directoryInfo3, false, channel, isUpdating);
+                FileSystemHelper.ProcessDirectory(directoryInfo5, directoryInfo2, false, channel, isUpdating);
             }
         }
     }
