@@ -66,15 +66,15 @@ public static partial class InstallManager
             // single line with the key prefix is kept. SingleOrDefault throws if more than one
             // line matches. No match gives null, which the ?. chain carries through to the empty
             // check below. The returned path is therefore lowercase.
-            string text = File.ReadAllLines(fileInfo.FullName).Select((string x) => x.ToLowerInvariant().Trim()).Where((string x) => !x.StartsWith(ResourceStrings.GetString(-489472797))).Where((string x) => x.StartsWith(ResourceStrings.GetString(-489472817))).SingleOrDefault<string>()?.Replace(ResourceStrings.GetString(-489472817), string.Empty)?.Trim()?.Replace(ResourceStrings.GetString(-489476785), string.Empty);
-            if (string.IsNullOrEmpty(text))
+            string installPath = File.ReadAllLines(fileInfo.FullName).Select((string x) => x.ToLowerInvariant().Trim()).Where((string x) => !x.StartsWith(ResourceStrings.GetString(-489472797))).Where((string x) => x.StartsWith(ResourceStrings.GetString(-489472817))).SingleOrDefault<string>()?.Replace(ResourceStrings.GetString(-489472817), string.Empty)?.Trim()?.Replace(ResourceStrings.GetString(-489476785), string.Empty);
+            if (string.IsNullOrEmpty(installPath))
             {
                 ListenerRegistry.Broadcast(ResourceStrings.GetString(-489472432));
                 return null;
             }
             // Only an existing folder is returned. Any other outcome broadcasts a message and
             // falls through to null.
-            DirectoryInfo directoryInfo = new DirectoryInfo(text);
+            DirectoryInfo directoryInfo = new DirectoryInfo(installPath);
             if (directoryInfo != null && directoryInfo.Exists)
             {
                 return directoryInfo;
@@ -117,13 +117,13 @@ public static partial class InstallManager
         {
             // Same parse as ResolvePrimaryDirectory, against the LocalAppData file. Two matching
             // lines throw; none yields null.
-            string text = File.ReadAllLines(fileInfo.FullName).Select((string x) => x.ToLowerInvariant().Trim()).Where((string x) => !x.StartsWith(ResourceStrings.GetString(-489472797))).Where((string x) => x.StartsWith(ResourceStrings.GetString(-489472817))).SingleOrDefault<string>()?.Replace(ResourceStrings.GetString(-489472817), string.Empty)?.Trim()?.Replace(ResourceStrings.GetString(-489476785), string.Empty);
-            if (string.IsNullOrEmpty(text))
+            string installPath = File.ReadAllLines(fileInfo.FullName).Select((string x) => x.ToLowerInvariant().Trim()).Where((string x) => !x.StartsWith(ResourceStrings.GetString(-489472797))).Where((string x) => x.StartsWith(ResourceStrings.GetString(-489472817))).SingleOrDefault<string>()?.Replace(ResourceStrings.GetString(-489472817), string.Empty)?.Trim()?.Replace(ResourceStrings.GetString(-489476785), string.Empty);
+            if (string.IsNullOrEmpty(installPath))
             {
                 ListenerRegistry.Broadcast(ResourceStrings.GetString(-489475676));
                 return null;
             }
-            DirectoryInfo directoryInfo = new DirectoryInfo(text);
+            DirectoryInfo directoryInfo = new DirectoryInfo(installPath);
             if (directoryInfo != null && directoryInfo.Exists)
             {
                 return directoryInfo;
@@ -171,9 +171,9 @@ public static partial class InstallManager
         {
             InstallManager.SetChannel(channel.Value);
         }
-        bool flag = InstallManager.IsProcessInInstall(proc);
-        ListenerRegistry.Broadcast(ResourceStrings.GetString(-489475878) + (flag ? ResourceStrings.GetString(-489475930) : ResourceStrings.GetString(-489475918)));
-        if (flag)
+        bool processInInstall = InstallManager.IsProcessInInstall(proc);
+        ListenerRegistry.Broadcast(ResourceStrings.GetString(-489475878) + (processInInstall ? ResourceStrings.GetString(-489475930) : ResourceStrings.GetString(-489475918)));
+        if (processInInstall)
         {
             return InstallManager.ResolvePrimaryDirectory(null);
         }
@@ -187,9 +187,9 @@ public static partial class InstallManager
     public static DirectoryInfo FindInstallForChannel(InstallManager.InstallChannel channel)
     {
         InstallManager.SetChannel(channel);
-        bool flag = InstallManager.IsPrimaryInstalled();
-        ListenerRegistry.Broadcast(ResourceStrings.GetString(-489475878) + (flag ? ResourceStrings.GetString(-489475930) : ResourceStrings.GetString(-489475918)));
-        if (flag)
+        bool primaryInstalled = InstallManager.IsPrimaryInstalled();
+        ListenerRegistry.Broadcast(ResourceStrings.GetString(-489475878) + (primaryInstalled ? ResourceStrings.GetString(-489475930) : ResourceStrings.GetString(-489475918)));
+        if (primaryInstalled)
         {
             return InstallManager.ResolvePrimaryDirectory(null);
         }
@@ -224,13 +224,13 @@ public static partial class InstallManager
                     .ToList<string>();
                 foreach (string path in folders)
                 {
-                    DirectoryInfo directoryInfo2 = new DirectoryInfo(path + ResourceStrings.GetString(-489475270));
-                    if (directoryInfo2 != null && directoryInfo2.Exists)
+                    DirectoryInfo definitionFolder = new DirectoryInfo(path + ResourceStrings.GetString(-489475270));
+                    if (definitionFolder != null && definitionFolder.Exists)
                     {
                         // Every definition file in the folder is checked. The first file whose
                         // identifier matches the channel, and whose companion file exists, ends
                         // the whole search.
-                        IEnumerable<FileInfo> enumerable = directoryInfo2.EnumerateFiles(ResourceStrings.GetString(-489475285));
+                        IEnumerable<FileInfo> definitionFiles = definitionFolder.EnumerateFiles(ResourceStrings.GetString(-489475285));
                         string text = string.Empty;
                         string text2 = string.Empty;
                         // Expected identifier values per channel. For any other channel both stay
@@ -245,7 +245,7 @@ public static partial class InstallManager
                             text2 = ResourceStrings.GetString(-489475093);
                             text = ResourceStrings.GetString(-489475149);
                         }
-                        foreach (FileInfo current in enumerable)
+                        foreach (FileInfo current in definitionFiles)
                         {
                             // Only three keys are kept, each split on the first and last separator
                             // with both parts lowercased. ToDictionary throws if a file repeats
@@ -265,14 +265,14 @@ public static partial class InstallManager
                             // KeyNotFoundException.
                             if ((items.ContainsKey(ResourceStrings.GetString(-489472176)) && key2 == text) || (items.ContainsKey(ResourceStrings.GetString(-489472188)) && key == text2))
                             {
-                                FileInfo fileInfo2;
+                                FileInfo companionFile;
                                 if (InstallManager.GetChannel() == InstallManager.InstallChannel.Msfs2020)
                                 {
-                                    fileInfo2 = new FileInfo(directoryInfo2.FullName + ResourceStrings.GetString(-489475163) + items[ResourceStrings.GetString(-489472181)] + ResourceStrings.GetString(-489475180));
+                                    companionFile = new FileInfo(definitionFolder.FullName + ResourceStrings.GetString(-489475163) + items[ResourceStrings.GetString(-489472181)] + ResourceStrings.GetString(-489475180));
                                 }
                                 else if (InstallManager.GetChannel() == InstallManager.InstallChannel.Msfs2024)
                                 {
-                                    fileInfo2 = new FileInfo(directoryInfo2.FullName + ResourceStrings.GetString(-489475163) + items[ResourceStrings.GetString(-489472181)] + ResourceStrings.GetString(-489475189));
+                                    companionFile = new FileInfo(definitionFolder.FullName + ResourceStrings.GetString(-489475163) + items[ResourceStrings.GetString(-489472181)] + ResourceStrings.GetString(-489475189));
                                 }
                                 else
                                 {
@@ -280,7 +280,7 @@ public static partial class InstallManager
                                     // file instead of trying further folders.
                                     return string.Empty;
                                 }
-                                if (fileInfo2 != null && fileInfo2.Exists)
+                                if (companionFile != null && companionFile.Exists)
                                 {
                                     // The returned value is lowercase, because every dictionary
                                     // value was lowercased when the file was parsed.
@@ -406,13 +406,13 @@ public static partial class InstallManager
         }
         else if (pluginName == ResourceStrings.GetString(-489475353))
         {
-            FileInfo fileInfo2 = InstallManager.FindCurrentExecutable();
+            FileInfo currentExecutable = InstallManager.FindCurrentExecutable();
             InstallManager.FindBackupFile();
             xelement.Element(ResourceStrings.GetString(-489474074))?.Remove();
             xelement.Element(ResourceStrings.GetString(-489474071))?.Remove();
             xelement.Element(ResourceStrings.GetString(-489474084))?.Remove();
             xelement.Add(XElement.Parse(ResourceStrings.GetString(-489474460)));
-            xelement.Add(XElement.Parse(ResourceStrings.GetString(-489474491) + fileInfo2.FullName + ResourceStrings.GetString(-489474506)));
+            xelement.Add(XElement.Parse(ResourceStrings.GetString(-489474491) + currentExecutable.FullName + ResourceStrings.GetString(-489474506)));
             xelement.Add(XElement.Parse(ResourceStrings.GetString(-489474559)));
         }
         else if (pluginName == ResourceStrings.GetString(-489475364))
@@ -502,13 +502,13 @@ public static partial class InstallManager
         }
         else if (pluginName == ResourceStrings.GetString(-489475353))
         {
-            FileInfo fileInfo2 = InstallManager.FindCurrentExecutable();
+            FileInfo currentExecutable = InstallManager.FindCurrentExecutable();
             InstallManager.FindBackupFile();
             xelement.Element(ResourceStrings.GetString(-489474074))?.Remove();
             xelement.Element(ResourceStrings.GetString(-489474071))?.Remove();
             xelement.Element(ResourceStrings.GetString(-489474084))?.Remove();
             xelement.Add(XElement.Parse(ResourceStrings.GetString(-489474460)));
-            xelement.Add(XElement.Parse(ResourceStrings.GetString(-489474491) + fileInfo2.FullName + ResourceStrings.GetString(-489474506)));
+            xelement.Add(XElement.Parse(ResourceStrings.GetString(-489474491) + currentExecutable.FullName + ResourceStrings.GetString(-489474506)));
             xelement.Add(XElement.Parse(ResourceStrings.GetString(-489474559)));
         }
         else if (pluginName == ResourceStrings.GetString(-489475364))
@@ -641,10 +641,10 @@ public static partial class InstallManager
     /// </summary>
     public static FileInfo FindCurrentExecutable()
     {
-        string text = CommandLineArgs.GetArgumentValue(ResourceStrings.GetString(-489469705)) ?? string.Empty;
-        if (text != string.Empty)
+        string commandLinePath = CommandLineArgs.GetArgumentValue(ResourceStrings.GetString(-489469705)) ?? string.Empty;
+        if (commandLinePath != string.Empty)
         {
-            return new FileInfo(text);
+            return new FileInfo(commandLinePath);
         }
         FileInfo fileInfo = new FileInfo(Assembly.GetEntryAssembly().Location);
         if (fileInfo.Name.ToLowerInvariant() == ResourceStrings.GetString(-489469737))
@@ -676,39 +676,39 @@ public static partial class InstallManager
         {
             throw new Exception(ResourceStrings.GetString(-489469785));
         }
-        DirectoryInfo x = InstallManager.ResolvePrimaryDirectory(null);
-        if (x != null)
+        DirectoryInfo installDirectory = InstallManager.ResolvePrimaryDirectory(null);
+        if (installDirectory != null)
         {
-            if (x.Exists)
+            if (installDirectory.Exists)
             {
                 foreach (DirectoryInfo sourceDirectory in currentDir.EnumerateDirectories())
                 {
-                    DirectoryInfo destinationDirectory = new DirectoryInfo(x.FullName + ResourceStrings.GetString(-489469810));
-                    DirectoryInfo destinationDirectory2 = new DirectoryInfo(x.FullName + ResourceStrings.GetString(-489469810) + sourceDirectory.Name);
-                    DirectoryInfo directoryInfo2 = null;
+                    DirectoryInfo destinationDirectory = new DirectoryInfo(installDirectory.FullName + ResourceStrings.GetString(-489469810));
+                    DirectoryInfo packageDestination = new DirectoryInfo(installDirectory.FullName + ResourceStrings.GetString(-489469810) + sourceDirectory.Name);
+                    DirectoryInfo alternateSource = null;
                     // Only Prepar3d looks for an alternate sibling source with the package name.
                     // Otherwise, or when it is absent, null is passed.
                     if (InstallManager.GetChannel() == InstallManager.InstallChannel.Msfs2024)
                     {
-                        directoryInfo2 = new DirectoryInfo(sourceDirectory.Parent.FullName + ResourceStrings.GetString(-489469060) + sourceDirectory.Name);
-                        if (!directoryInfo2.Exists)
+                        alternateSource = new DirectoryInfo(sourceDirectory.Parent.FullName + ResourceStrings.GetString(-489469060) + sourceDirectory.Name);
+                        if (!alternateSource.Exists)
                         {
-                            directoryInfo2 = null;
+                            alternateSource = null;
                         }
                     }
                     // The per-package target and optional alternate source go to PrepareDirectory
                     // before the package is processed into the shared parent folder.
-                    FileSystemHelper.PrepareDirectory(destinationDirectory2, sourceDirectory, destinationDirectory, directoryInfo2, channel, false);
+                    FileSystemHelper.PrepareDirectory(packageDestination, sourceDirectory, destinationDirectory, alternateSource, channel, false);
                     FileSystemHelper.ProcessDirectory(sourceDirectory, destinationDirectory, true, channel, false);
                 }
                 // As in MirrorToSecondary, this folder is created when missing so that
                 // fileInfo.Create can succeed.
-                DirectoryInfo directoryInfo5 = new DirectoryInfo(x.FullName + ResourceStrings.GetString(-489469087));
-                if (!directoryInfo5.Exists)
+                DirectoryInfo markerFolder = new DirectoryInfo(installDirectory.FullName + ResourceStrings.GetString(-489469087));
+                if (!markerFolder.Exists)
                 {
-                    directoryInfo5.Create();
+                    markerFolder.Create();
                 }
-                FileInfo fileInfo = new FileInfo(directoryInfo5.FullName + ResourceStrings.GetString(-489479001));
+                FileInfo fileInfo = new FileInfo(markerFolder.FullName + ResourceStrings.GetString(-489479001));
                 // The marker file is written only when missing, so existing content is kept.
                 if (!fileInfo.Exists)
                 {
@@ -718,34 +718,34 @@ public static partial class InstallManager
                         fileStream.Write(bytes, 0, bytes.Length);
                     }
                 }
-                FileSystemHelper.RefreshLayout(directoryInfo5);
-                string text3 = FolderPaths.DocumentsDirectory + ResourceStrings.GetString(-489469394);
+                FileSystemHelper.RefreshLayout(markerFolder);
+                string defaultPath = FolderPaths.DocumentsDirectory + ResourceStrings.GetString(-489469394);
                 // Registry.GetValue returns null when the key is absent and the empty default when
                 // the value is absent. The check below covers both.
-                string text4 = Registry.GetValue(FolderPaths.RegistryUserRoot + ResourceStrings.GetString(-489469416), ResourceStrings.GetString(-489469228), string.Empty) as string;
-                if (text4 == null || text4 == string.Empty)
+                string storedPath = Registry.GetValue(FolderPaths.RegistryUserRoot + ResourceStrings.GetString(-489469416), ResourceStrings.GetString(-489469228), string.Empty) as string;
+                if (storedPath == null || storedPath == string.Empty)
                 {
                     // With no stored path, the Documents default is written to the registry and
                     // used from then on.
-                    Registry.SetValue(FolderPaths.RegistryUserRoot + ResourceStrings.GetString(-489469416), ResourceStrings.GetString(-489469228), text3);
-                    text4 = text3;
+                    Registry.SetValue(FolderPaths.RegistryUserRoot + ResourceStrings.GetString(-489469416), ResourceStrings.GetString(-489469228), defaultPath);
+                    storedPath = defaultPath;
                 }
-                text4 += ResourceStrings.GetString(-489469244);
-                DirectoryInfo directoryInfo3 = new DirectoryInfo(text4);
-                if (!directoryInfo3.Exists)
+                storedPath += ResourceStrings.GetString(-489469244);
+                DirectoryInfo linkParent = new DirectoryInfo(storedPath);
+                if (!linkParent.Exists)
                 {
-                    directoryInfo3.Create();
+                    linkParent.Create();
                 }
-                DirectoryInfo directoryInfo4 = new DirectoryInfo(directoryInfo3.FullName + ResourceStrings.GetString(-489469262));
+                DirectoryInfo linkFolder = new DirectoryInfo(linkParent.FullName + ResourceStrings.GetString(-489469262));
                 // DirectoryInfo.Delete is non-recursive. It removes an empty folder or an existing
                 // link and throws for a populated real folder.
-                if (directoryInfo4.Exists)
+                if (linkFolder.Exists)
                 {
-                    directoryInfo4.Delete();
+                    linkFolder.Delete();
                 }
                 // The link is recreated on every run, so it always points at the
                 // baseInstallationFolder passed in.
-                FileOperations.CreateLink(directoryInfo4.FullName, baseInstallationFolder.FullName, FileOperations.PatchMode.Directory);
+                FileOperations.CreateLink(linkFolder.FullName, baseInstallationFolder.FullName, FileOperations.PatchMode.Directory);
             }
         }
     }
@@ -755,33 +755,33 @@ public static partial class InstallManager
     /// </summary>
     public static void MirrorToSecondary(DirectoryInfo currentDir, DirectoryInfo baseInstallationFolder, InstallManager.InstallChannel? channel, bool isUpdating)
     {
-        DirectoryInfo x = InstallManager.ResolveSecondaryDirectory(null);
-        if (x != null)
+        DirectoryInfo installDirectory = InstallManager.ResolveSecondaryDirectory(null);
+        if (installDirectory != null)
         {
-            if (x.Exists)
+            if (installDirectory.Exists)
             {
                 foreach (DirectoryInfo sourceDirectory in currentDir.EnumerateDirectories())
                 {
-                    DirectoryInfo destinationDirectory = new DirectoryInfo(x.FullName + ResourceStrings.GetString(-489469810));
-                    DirectoryInfo destinationDirectory2 = new DirectoryInfo(x.FullName + ResourceStrings.GetString(-489469810) + sourceDirectory.Name);
-                    DirectoryInfo directoryInfo6 = null;
+                    DirectoryInfo destinationDirectory = new DirectoryInfo(installDirectory.FullName + ResourceStrings.GetString(-489469810));
+                    DirectoryInfo packageDestination = new DirectoryInfo(installDirectory.FullName + ResourceStrings.GetString(-489469810) + sourceDirectory.Name);
+                    DirectoryInfo alternateSource = null;
                     if (InstallManager.GetChannel() == InstallManager.InstallChannel.Msfs2024)
                     {
-                        directoryInfo6 = new DirectoryInfo(sourceDirectory.Parent.FullName + ResourceStrings.GetString(-489469060) + sourceDirectory.Name);
-                        if (!directoryInfo6.Exists)
+                        alternateSource = new DirectoryInfo(sourceDirectory.Parent.FullName + ResourceStrings.GetString(-489469060) + sourceDirectory.Name);
+                        if (!alternateSource.Exists)
                         {
-                            directoryInfo6 = null;
+                            alternateSource = null;
                         }
                     }
-                    FileSystemHelper.PrepareDirectory(destinationDirectory2, sourceDirectory, destinationDirectory, directoryInfo6, channel, false);
+                    FileSystemHelper.PrepareDirectory(packageDestination, sourceDirectory, destinationDirectory, alternateSource, channel, false);
                     FileSystemHelper.ProcessDirectory(sourceDirectory, destinationDirectory, true, channel, false);
                 }
-                DirectoryInfo directoryInfo2 = new DirectoryInfo(x.FullName + ResourceStrings.GetString(-489469087));
-                if (!directoryInfo2.Exists)
+                DirectoryInfo markerFolder = new DirectoryInfo(installDirectory.FullName + ResourceStrings.GetString(-489469087));
+                if (!markerFolder.Exists)
                 {
-                    directoryInfo2.Create();
+                    markerFolder.Create();
                 }
-                FileInfo fileInfo = new FileInfo(directoryInfo2.FullName + ResourceStrings.GetString(-489479001));
+                FileInfo fileInfo = new FileInfo(markerFolder.FullName + ResourceStrings.GetString(-489479001));
                 if (!fileInfo.Exists)
                 {
                     using (FileStream fileStream = fileInfo.Create())
@@ -790,26 +790,26 @@ public static partial class InstallManager
                         fileStream.Write(bytes, 0, bytes.Length);
                     }
                 }
-                FileSystemHelper.RefreshLayout(directoryInfo2);
-                string text2 = FolderPaths.DocumentsDirectory + ResourceStrings.GetString(-489469394);
-                string text3 = Registry.GetValue(FolderPaths.RegistryUserRoot + ResourceStrings.GetString(-489469416), ResourceStrings.GetString(-489469228), string.Empty) as string;
-                if (text3 == null || text3 == string.Empty)
+                FileSystemHelper.RefreshLayout(markerFolder);
+                string defaultPath = FolderPaths.DocumentsDirectory + ResourceStrings.GetString(-489469394);
+                string storedPath = Registry.GetValue(FolderPaths.RegistryUserRoot + ResourceStrings.GetString(-489469416), ResourceStrings.GetString(-489469228), string.Empty) as string;
+                if (storedPath == null || storedPath == string.Empty)
                 {
-                    Registry.SetValue(FolderPaths.RegistryUserRoot + ResourceStrings.GetString(-489469416), ResourceStrings.GetString(-489469228), text2);
-                    text3 = text2;
+                    Registry.SetValue(FolderPaths.RegistryUserRoot + ResourceStrings.GetString(-489469416), ResourceStrings.GetString(-489469228), defaultPath);
+                    storedPath = defaultPath;
                 }
-                text3 += ResourceStrings.GetString(-489469244);
-                DirectoryInfo directoryInfo3 = new DirectoryInfo(text3);
-                if (!directoryInfo3.Exists)
+                storedPath += ResourceStrings.GetString(-489469244);
+                DirectoryInfo linkParent = new DirectoryInfo(storedPath);
+                if (!linkParent.Exists)
                 {
-                    directoryInfo3.Create();
+                    linkParent.Create();
                 }
-                DirectoryInfo directoryInfo4 = new DirectoryInfo(directoryInfo3.FullName + ResourceStrings.GetString(-489469262));
-                if (directoryInfo4.Exists)
+                DirectoryInfo linkFolder = new DirectoryInfo(linkParent.FullName + ResourceStrings.GetString(-489469262));
+                if (linkFolder.Exists)
                 {
-                    directoryInfo4.Delete();
+                    linkFolder.Delete();
                 }
-                FileOperations.CreateLink(directoryInfo4.FullName, baseInstallationFolder.FullName, FileOperations.PatchMode.Directory);
+                FileOperations.CreateLink(linkFolder.FullName, baseInstallationFolder.FullName, FileOperations.PatchMode.Directory);
             }
         }
     }
@@ -820,11 +820,11 @@ public static partial class InstallManager
     /// </summary>
     public static void SyncPrimaryFiles(InstallManager.InstallChannel? channel, bool isUpdating)
     {
-        DirectoryInfo directoryInfo = InstallManager.ResolvePrimaryDirectory(channel);
-        DirectoryInfo directoryInfo2;
-        if (directoryInfo != null)
+        DirectoryInfo installDirectory = InstallManager.ResolvePrimaryDirectory(channel);
+        DirectoryInfo packagesRoot;
+        if (installDirectory != null)
         {
-            directoryInfo2 = new DirectoryInfo(directoryInfo.FullName + ResourceStrings.GetString(-489469810));
+            packagesRoot = new DirectoryInfo(installDirectory.FullName + ResourceStrings.GetString(-489469810));
         }
         else
         {
@@ -832,31 +832,31 @@ public static partial class InstallManager
             return;
         }
         // A missing package folder returns silently; only a missing install is broadcast.
-        if (directoryInfo2 == null || !directoryInfo2.Exists)
+        if (packagesRoot == null || !packagesRoot.Exists)
         {
             return;
         }
         // Case-insensitive names excluded from processing in both passes.
-        HashSet<string> hashSet = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
-        hashSet.Add(ResourceStrings.GetString(-489487221));
-        hashSet.Add(ResourceStrings.GetString(-489468590));
-        hashSet.Add(ResourceStrings.GetString(-489468608));
-        hashSet.Add(ResourceStrings.GetString(-489473743));
-        hashSet.Add(ResourceStrings.GetString(-489468619));
-        hashSet.Add(ResourceStrings.GetString(-489468631));
-        hashSet.Add(ResourceStrings.GetString(-489468662));
-        foreach (DirectoryInfo directoryInfo4 in directoryInfo2.EnumerateDirectories().Where((DirectoryInfo x) => x.Name.StartsWith(ResourceStrings.GetString(-489472252), StringComparison.OrdinalIgnoreCase)))
+        HashSet<string> excludedNames = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+        excludedNames.Add(ResourceStrings.GetString(-489487221));
+        excludedNames.Add(ResourceStrings.GetString(-489468590));
+        excludedNames.Add(ResourceStrings.GetString(-489468608));
+        excludedNames.Add(ResourceStrings.GetString(-489473743));
+        excludedNames.Add(ResourceStrings.GetString(-489468619));
+        excludedNames.Add(ResourceStrings.GetString(-489468631));
+        excludedNames.Add(ResourceStrings.GetString(-489468662));
+        foreach (DirectoryInfo packageFolder in packagesRoot.EnumerateDirectories().Where((DirectoryInfo x) => x.Name.StartsWith(ResourceStrings.GetString(-489472252), StringComparison.OrdinalIgnoreCase)))
         {
-            if (!hashSet.Contains(directoryInfo4.Name))
+            if (!excludedNames.Contains(packageFolder.Name))
             {
-                FileSystemHelper.ProcessDirectory(directoryInfo4, directoryInfo2, false, channel, isUpdating);
+                FileSystemHelper.ProcessDirectory(packageFolder, packagesRoot, false, channel, isUpdating);
             }
             // This folder is in the exclusion set, so it is never processed. It still gets its
             // marker file and a layout refresh, but only when it also passed the first-prefix
             // filter.
-            if (directoryInfo4.Name.Equals(ResourceStrings.GetString(-489468590), StringComparison.OrdinalIgnoreCase))
+            if (packageFolder.Name.Equals(ResourceStrings.GetString(-489468590), StringComparison.OrdinalIgnoreCase))
             {
-                FileInfo fileInfo = new FileInfo(Path.Combine(directoryInfo4.FullName, ResourceStrings.GetString(-489468447)));
+                FileInfo fileInfo = new FileInfo(Path.Combine(packageFolder.FullName, ResourceStrings.GetString(-489468447)));
                 if (!fileInfo.Exists)
                 {
                     using (FileStream fileStream = fileInfo.Create())
@@ -865,18 +865,18 @@ public static partial class InstallManager
                         fileStream.Write(bytes, 0, bytes.Length);
                     }
                 }
-                FileSystemHelper.RefreshLayout(directoryInfo4);
+                FileSystemHelper.RefreshLayout(packageFolder);
             }
         }
         // Second pass, same exclusion rule, without the marker step.
-        using (IEnumerator<DirectoryInfo> enumerator = directoryInfo2.EnumerateDirectories().Where((DirectoryInfo x) => x.Name.StartsWith(ResourceStrings.GetString(-489472245), StringComparison.OrdinalIgnoreCase)).GetEnumerator())
+        using (IEnumerator<DirectoryInfo> enumerator = packagesRoot.EnumerateDirectories().Where((DirectoryInfo x) => x.Name.StartsWith(ResourceStrings.GetString(-489472245), StringComparison.OrdinalIgnoreCase)).GetEnumerator())
         {
             while (enumerator.MoveNext())
             {
-                DirectoryInfo item = enumerator.Current;
-                if (!hashSet.Contains(item.Name))
+                DirectoryInfo packageFolder = enumerator.Current;
+                if (!excludedNames.Contains(packageFolder.Name))
                 {
-                    FileSystemHelper.ProcessDirectory(item, directoryInfo2, false, channel, isUpdating);
+                    FileSystemHelper.ProcessDirectory(packageFolder, packagesRoot, false, channel, isUpdating);
                 }
             }
         }
@@ -887,38 +887,38 @@ public static partial class InstallManager
     /// </summary>
     public static void SyncSecondaryFiles(InstallManager.InstallChannel? channel, bool isUpdating)
     {
-        DirectoryInfo directoryInfo = InstallManager.ResolveSecondaryDirectory(channel);
-        DirectoryInfo directoryInfo2;
-        if (directoryInfo != null)
+        DirectoryInfo installDirectory = InstallManager.ResolveSecondaryDirectory(channel);
+        DirectoryInfo packagesRoot;
+        if (installDirectory != null)
         {
-            directoryInfo2 = new DirectoryInfo(directoryInfo.FullName + ResourceStrings.GetString(-489469810));
+            packagesRoot = new DirectoryInfo(installDirectory.FullName + ResourceStrings.GetString(-489469810));
         }
         else
         {
             ListenerRegistry.Broadcast(ResourceStrings.GetString(-489468451));
             return;
         }
-        if (directoryInfo2 == null || !directoryInfo2.Exists)
+        if (packagesRoot == null || !packagesRoot.Exists)
         {
             return;
         }
-        HashSet<string> hashSet = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
-        hashSet.Add(ResourceStrings.GetString(-489487221));
-        hashSet.Add(ResourceStrings.GetString(-489468590));
-        hashSet.Add(ResourceStrings.GetString(-489468608));
-        hashSet.Add(ResourceStrings.GetString(-489473743));
-        hashSet.Add(ResourceStrings.GetString(-489468619));
-        hashSet.Add(ResourceStrings.GetString(-489468631));
-        hashSet.Add(ResourceStrings.GetString(-489468662));
-        foreach (DirectoryInfo directoryInfo4 in directoryInfo2.EnumerateDirectories().Where((DirectoryInfo x) => x.Name.StartsWith(ResourceStrings.GetString(-489472252), StringComparison.OrdinalIgnoreCase)))
+        HashSet<string> excludedNames = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+        excludedNames.Add(ResourceStrings.GetString(-489487221));
+        excludedNames.Add(ResourceStrings.GetString(-489468590));
+        excludedNames.Add(ResourceStrings.GetString(-489468608));
+        excludedNames.Add(ResourceStrings.GetString(-489473743));
+        excludedNames.Add(ResourceStrings.GetString(-489468619));
+        excludedNames.Add(ResourceStrings.GetString(-489468631));
+        excludedNames.Add(ResourceStrings.GetString(-489468662));
+        foreach (DirectoryInfo packageFolder in packagesRoot.EnumerateDirectories().Where((DirectoryInfo x) => x.Name.StartsWith(ResourceStrings.GetString(-489472252), StringComparison.OrdinalIgnoreCase)))
         {
-            if (!hashSet.Contains(directoryInfo4.Name))
+            if (!excludedNames.Contains(packageFolder.Name))
             {
-                FileSystemHelper.ProcessDirectory(directoryInfo4, directoryInfo2, false, channel, isUpdating);
+                FileSystemHelper.ProcessDirectory(packageFolder, packagesRoot, false, channel, isUpdating);
             }
-            if (directoryInfo4.Name.Equals(ResourceStrings.GetString(-489468590), StringComparison.OrdinalIgnoreCase))
+            if (packageFolder.Name.Equals(ResourceStrings.GetString(-489468590), StringComparison.OrdinalIgnoreCase))
             {
-                FileInfo fileInfo = new FileInfo(Path.Combine(directoryInfo4.FullName, ResourceStrings.GetString(-489468447)));
+                FileInfo fileInfo = new FileInfo(Path.Combine(packageFolder.FullName, ResourceStrings.GetString(-489468447)));
                 if (!fileInfo.Exists)
                 {
                     using (FileStream fileStream = fileInfo.Create())
@@ -927,16 +927,16 @@ public static partial class InstallManager
                         fileStream.Write(bytes, 0, bytes.Length);
                     }
                 }
-                FileSystemHelper.RefreshLayout(directoryInfo4);
+                FileSystemHelper.RefreshLayout(packageFolder);
             }
         }
-        foreach (DirectoryInfo directoryInfo5 in from x in directoryInfo2.EnumerateDirectories()
+        foreach (DirectoryInfo packageFolder in from x in packagesRoot.EnumerateDirectories()
                                                  where x.Name.StartsWith(ResourceStrings.GetString(-489472245), StringComparison.OrdinalIgnoreCase)
                                                  select x)
         {
-            if (!hashSet.Contains(directoryInfo5.Name))
+            if (!excludedNames.Contains(packageFolder.Name))
             {
-                FileSystemHelper.ProcessDirectory(directoryInfo5, directoryInfo2, false, channel, isUpdating);
+                FileSystemHelper.ProcessDirectory(packageFolder, packagesRoot, false, channel, isUpdating);
             }
         }
     }
