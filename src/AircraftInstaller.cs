@@ -20,7 +20,7 @@ internal sealed class AircraftInstaller
     /// <summary>
     /// The first argument is progress, already clamped to 0–1000. The second is the status text.
     /// </summary>
-    public delegate void ProgressCallback(int p0, string p1);
+    public delegate void ProgressCallback(int progress, string message);
 
 
     private int totalFiles;

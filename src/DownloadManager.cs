@@ -889,7 +889,7 @@ public sealed class DownloadManager : IDisposable
     }
 
     // Delegate used to forward normalized progress payloads to UI code.
-    public delegate void ProgressUpdateHandler(int p0, string p1);
+    public delegate void ProgressUpdateHandler(int progress, string message);
 
     /// <summary>
     /// DriverQlm is used by both Start entrypoints and Qlm by DownloadAsync. The mode picks the log
