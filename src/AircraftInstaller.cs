@@ -661,12 +661,7 @@ internal sealed class AircraftInstaller
             var targetArchive = modsFolder + "\\Mods_MOD.zip";
             var overwrite = true;
             File.Copy(sourceArchive, targetArchive, overwrite);
-            var shortcutName = product.UiName + "_MOD.zip";
-            var shortcutTarget = modsFolder + "\\Mods_MOD.zip";
-            var shortcutGroup = "$Elrovia";
-            var shortcutArguments = string.Empty;
-            var desktopPath = AddonManager.GetDesktopPath();
-            FileUtilities.CreateShortcutFile(shortcutName, shortcutTarget, shortcutGroup, shortcutArguments, desktopPath);
+            FileUtilities.CreateShortcutFile(product.UiName + "_MOD.zip", modsFolder + "\\Mods_MOD.zip", "$Elrovia", string.Empty, AddonManager.GetDesktopPath());
             if (kind == Simulators.SimulatorKind.MSFS || kind == Simulators.SimulatorKind.MSFS2024)
             {
                 FileUtilities.CreateStartMenuShortcut("$Elrovia", $"{kind}", modsFolder + "\\Mods_MOD.zip", product.UiName + "_MOD.zip");
@@ -994,8 +989,7 @@ internal sealed class AircraftInstaller
                 Logger.Log("!!! Installer File(s) does not exist !!! -->->" + source);
                 throw new DirectoryNotFoundException("!!! Installer File(s) does not exist !!! -->->" + source);
             }
-            var directoryInfo = new DirectoryInfo(source);
-            var dirInfo = directoryInfo;
+            var dirInfo = new DirectoryInfo(source);
             if (!dirInfo.Exists)
             {
                 throw new DirectoryNotFoundException(@"Source directory does not exist or could not be found: " + source);
@@ -1006,8 +1000,7 @@ internal sealed class AircraftInstaller
                 Directory.CreateDirectory(destination);
             }
 
-            var array = dirInfo.GetFiles();
-            var fileInfos = array;
+            var fileInfos = dirInfo.GetFiles();
             for (var i = 0; i < fileInfos.Length; i++)
             {
                 FileInfo fileInfo = fileInfos[i];
@@ -1138,10 +1131,9 @@ internal sealed class AircraftInstaller
                 var valueData = "Elrovia Aircraft";
                 RegistryHelper.SetRegistryValueAtPath(profileKey, valueName, valueData, $"{ResourceStrings.GetString(-489487133)}{simulator.GetKind()}", simulator.GetRootFolder().FullName);
                 var locationKey = profileKey + $"\\{"Installed Install Location"}";
-                var destinationAddonFolder = true;
                 var locationValueName = "[ELROVIA AIRCRAFT] Installed Package Location - " + simulator.GetKind();
                 var locationValue = $"{simulator.GetCommunityFolder()}\\MSFSPackage\\";
-                RegistryHelper.WriteRegistryValueWithLog(locationKey, destinationAddonFolder, locationValueName, locationValue);
+                RegistryHelper.WriteRegistryValueWithLog(locationKey, true, locationValueName, locationValue);
                 break;
             case Simulators.SimulatorKind.MSFS:
             case Simulators.SimulatorKind.MSFS2024:
@@ -1150,9 +1142,8 @@ internal sealed class AircraftInstaller
                 RegistryHelper.WriteRegistryDword(packageKey, $"{((product.ProdType != Product.ProductType.Utility) ? simulator.GetKind().ToString() : "Utility")}",
                     1);
                 var msfsLocationKey = profileKey + $"\\{"Installed Install Location"}";
-                var msfsDestinationAddonFolder = true;
                 var msfsLocationValueName = "[MSFS - RTX] Installed Package Location - " + simulator.GetKind();
-                RegistryHelper.WriteRegistryValueWithLog(msfsLocationKey, msfsDestinationAddonFolder, msfsLocationValueName, packagePath);
+                RegistryHelper.WriteRegistryValueWithLog(msfsLocationKey, true, msfsLocationValueName, packagePath);
                 break;
             case Simulators.SimulatorKind.FSX:
             {
