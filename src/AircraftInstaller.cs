@@ -1034,9 +1034,9 @@ internal sealed class AircraftInstaller
             var directories = dirInfo.GetDirectories();
             for (var i = 0; i < directories.Length; i++)
             {
-                var dirInfo2 = directories[i];
-                var destDirName = Path.Combine(destination, dirInfo2.Name);
-                CopyDirectory(dirInfo2.FullName, destDirName, true);
+                var subDirectory = directories[i];
+                var destDirName = Path.Combine(destination, subDirectory.Name);
+                CopyDirectory(subDirectory.FullName, destDirName, true);
             }
         }
         catch (Exception e)
