@@ -23,8 +23,7 @@ public sealed class AircraftInstaller2 : PackageBase
 
     public AddonManager.EngineType GetVariant()
     {
-        var value = this.variant;
-        return value;
+        return variant;
     }
 
     public void SetVariant(AddonManager.EngineType value)
@@ -34,8 +33,7 @@ public sealed class AircraftInstaller2 : PackageBase
 
     public AddonManager.AircraftType GetModel()
     {
-        var value = this.model;
-        return value;
+        return model;
     }
 
     public void SetModel(AddonManager.AircraftType value)
@@ -45,8 +43,7 @@ public sealed class AircraftInstaller2 : PackageBase
 
     public string GetTitle()
     {
-        var value = this.title;
-        return value;
+        return title;
     }
 
     public void SetTitle(string value)
@@ -56,8 +53,7 @@ public sealed class AircraftInstaller2 : PackageBase
 
     public string GetFolder()
     {
-        var value = this.folder;
-        return value;
+        return folder;
     }
 
     public void SetFolder(string value)
@@ -67,8 +63,7 @@ public sealed class AircraftInstaller2 : PackageBase
 
     public string GetAuthor()
     {
-        var value = this.author;
-        return value;
+        return author;
     }
 
     public void SetAuthor(string value)
@@ -78,8 +73,7 @@ public sealed class AircraftInstaller2 : PackageBase
 
     public string GetRegistration()
     {
-        var value = this.registration;
-        return value;
+        return registration;
     }
 
     public void SetRegistration(string value)
@@ -89,8 +83,7 @@ public sealed class AircraftInstaller2 : PackageBase
 
     public string GetLatestVersion()
     {
-        var value = this.latestVersion;
-        return value;
+        return latestVersion;
     }
 
     public void SetLatestVersion(string value)
@@ -100,8 +93,7 @@ public sealed class AircraftInstaller2 : PackageBase
 
     public string GetEdition()
     {
-        var value = this.edition;
-        return value;
+        return edition;
     }
 
     public void SetEdition(string value)
@@ -111,8 +103,7 @@ public sealed class AircraftInstaller2 : PackageBase
 
     public string GetLivery()
     {
-        var value = this.livery;
-        return value;
+        return livery;
     }
 
     public void SetLivery(string value)
@@ -122,8 +113,7 @@ public sealed class AircraftInstaller2 : PackageBase
 
     public string GetCategory()
     {
-        var value = this.category;
-        return value;
+        return category;
     }
 
     public void SetCategory(string value)
@@ -135,8 +125,7 @@ public sealed class AircraftInstaller2 : PackageBase
     {
         get
         {
-            var value = this.description;
-            return value;
+            return description;
         }
 
         set => description = value;
