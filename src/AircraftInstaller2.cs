@@ -146,10 +146,9 @@ public sealed class AircraftInstaller2 : PackageBase
             if (GetPlatform() == SimPlatform.MSFS)
                 SetSimName($"{AirlineIcao}{ResourceStrings.GetString(-489473335)}{GetRegistration()}{ResourceStrings.GetString(-489473335)}{GetVariant()}{ResourceStrings.GetString(-489473335)}{GetRevision()}");
             var s = string.Empty;
-            var s2 = AppContext.Current2.GetSelectedSim().GetKind();
             // Simulator kinds not listed leave the suffix empty, so the install path is just the
             // product's registry name.
-            switch (s2)
+            switch (AppContext.Current2.GetSelectedSim().GetKind())
             {
                 case Simulators.SimulatorKind.FSX:
                     s = ResourceStrings.GetString(-489446714);
@@ -204,8 +203,7 @@ public sealed class AircraftInstaller2 : PackageBase
             if (aircraft is null)
                 return false;
 
-            var str = aircraft.RegistryName + s;
-            SetInstallPath(str);
+            SetInstallPath(aircraft.RegistryName + s);
             if (GetPlatform() == SimPlatform.MSFS)
             {
                 // Renames the key without the revision suffix to the suffixed name that the
@@ -276,12 +274,10 @@ public sealed class AircraftInstaller2 : PackageBase
     public override bool Uninstall()
     {
         var packageInfo = new PackageInfo();
-        var info = packageInfo;
         var stringBuilder = new StringBuilder();
-        var str = "Removing ";
-        stringBuilder.Append(str + GetBuildNumber());
+        stringBuilder.Append("Removing " + GetBuildNumber());
         stringBuilder.Append(" Livery - " + GetPackType() + " - from " + AppContext.Current2.GetSelectedSim().SimName);
-        info.SetFileName(stringBuilder.ToString());
+        packageInfo.SetFileName(stringBuilder.ToString());
         var installer = new ComponentInstaller(this, AppContext.Current2.GetSelectedSim(), packageInfo,
             Product.ActionKind.Uninstall, false);
         installer.SetAction(Product.ActionKind.Uninstall);
@@ -304,35 +300,30 @@ internal sealed partial class VersionChecker
         {
             if (version3 >= version && version3 <= version2)
             {
-                var s = "External Version is Equal or Newer!";
-                Logger.Log(s);
+                Logger.Log("External Version is Equal or Newer!");
                 result = true;
             }
             else
             {
                 if (version3 < version)
                 {
-                    var s2 = "External Version is Older! : " + version3;
-                    Logger.Log(s2);
+                    Logger.Log("External Version is Older! : " + version3);
                     return false;
                 }
 
                 if (version3 > version2)
                 {
-                    var s3 = "External Version is higher than we can track : " + version3;
-                    Logger.Log(s3);
+                    Logger.Log("External Version is higher than we can track : " + version3);
                     return true;
                 }
 
-                var s4 = "External Version is Older! : " + version3;
-                Logger.Log(s4);
+                Logger.Log("External Version is Older! : " + version3);
                 result = false;
             }
         }
         catch (Exception)
         {
-            var s4 = "External Version is Older! : " + version3;
-            Logger.Log(s4);
+            Logger.Log("External Version is Older! : " + version3);
             result = false;
         }
 
