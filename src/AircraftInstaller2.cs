@@ -145,36 +145,36 @@ public sealed class AircraftInstaller2 : PackageBase
             SetSimName(simName);
             if (GetPlatform() == SimPlatform.MSFS)
                 SetSimName($"{AirlineIcao}{ResourceStrings.GetString(-489473335)}{GetRegistration()}{ResourceStrings.GetString(-489473335)}{GetVariant()}{ResourceStrings.GetString(-489473335)}{GetRevision()}");
-            var s = string.Empty;
+            var simSuffix = string.Empty;
             // Simulator kinds not listed leave the suffix empty, so the install path is just the
             // product's registry name.
             switch (AppContext.Current2.GetSelectedSim().GetKind())
             {
                 case Simulators.SimulatorKind.FSX:
-                    s = ResourceStrings.GetString(-489446714);
+                    simSuffix = ResourceStrings.GetString(-489446714);
                     break;
                 case Simulators.SimulatorKind.v4:
                 case Simulators.SimulatorKind.v5:
                 case Simulators.SimulatorKind.v6:
-                    s = $"{ResourceStrings.GetString(-489446707)}{AppContext.Current2.GetSelectedSim().GetKind()}";
+                    simSuffix = $"{ResourceStrings.GetString(-489446707)}{AppContext.Current2.GetSelectedSim().GetKind()}";
                     break;
                 case Simulators.SimulatorKind.MSFS:
                 case Simulators.SimulatorKind.MSFS2024:
-                    s = $"{ResourceStrings.GetString(-489468266)}{AppContext.Current2.GetSelectedSim().GetKind()}";
+                    simSuffix = $"{ResourceStrings.GetString(-489468266)}{AppContext.Current2.GetSelectedSim().GetKind()}";
                     break;
             }
 
-            string s3 = null;
+            string profileKey = null;
             // If the log file name cannot be read, entries are looked up under another fixed key
             // of the profile folder instead.
             try
             {
-                s3 = AddonManager.GetProfileFolder() +
+                profileKey = AddonManager.GetProfileFolder() +
                      AddonManager.GetLogFileName() + ResourceStrings.GetString(-489480422);
             }
             catch
             {
-                s3 = AddonManager.GetProfileFolder() + ResourceStrings.GetString(-489487320);
+                profileKey = AddonManager.GetProfileFolder() + ResourceStrings.GetString(-489487320);
             }
 
             // Every platform other than MSFS looks up the v4 product.
@@ -195,27 +195,27 @@ public sealed class AircraftInstaller2 : PackageBase
 
             if (useFallback)
             {
-                var aircraft2 = AppContext.Current2.FindProductByAircraftAndSim(AddonManager.AircraftType.A320, simKind);
-                if (!(aircraft2 is null) && aircraft2.IsModular && aircraft2.IsInstalledForCurrentSim())
-                    aircraft = aircraft2;
+                var fallback = AppContext.Current2.FindProductByAircraftAndSim(AddonManager.AircraftType.A320, simKind);
+                if (!(fallback is null) && fallback.IsModular && fallback.IsInstalledForCurrentSim())
+                    aircraft = fallback;
             }
 
             if (aircraft is null)
                 return false;
 
-            SetInstallPath(aircraft.RegistryName + s);
+            SetInstallPath(aircraft.RegistryName + simSuffix);
             if (GetPlatform() == SimPlatform.MSFS)
             {
                 // Renames the key without the revision suffix to the suffixed name that the
                 // MSFS sim name uses. A failure is only logged, and the values are still read
                 // from the suffixed key.
-                var text2 =
+                var sourceKey =
                     $"{AddonManager.GetProfileFolder()}{ResourceStrings.GetString(-489487320)}{GetInstallPath()}{ResourceStrings.GetString(-489480422)}{AirlineIcao}{ResourceStrings.GetString(-489473335)}{GetRegistration()}{ResourceStrings.GetString(-489473335)}{GetVariant()}";
                 var target =
                     $"{AddonManager.GetProfileFolder()}{ResourceStrings.GetString(-489487320)}{GetInstallPath()}{ResourceStrings.GetString(-489480422)}{AirlineIcao}{ResourceStrings.GetString(-489473335)}{GetRegistration()}{ResourceStrings.GetString(-489473335)}{GetVariant()}{ResourceStrings.GetString(-489473335)}{GetRevision()}";
                 try
                 {
-                    RegistryHelper.MoveRegistryKey(text2, target);
+                    RegistryHelper.MoveRegistryKey(sourceKey, target);
                 }
                 catch (Exception ex)
                 {
@@ -223,24 +223,24 @@ public sealed class AircraftInstaller2 : PackageBase
                 }
             }
 
-            var manifestPath = s3 + GetInstallPath() + ResourceStrings.GetString(-489480422) + GetSimName();
-            var @string = RegistryHelper.ReadRegistryString(manifestPath, ResourceStrings.GetString(-489479982));
-            var string2 = RegistryHelper.ReadRegistryString(manifestPath, ResourceStrings.GetString(-489446767));
-            var string3 = RegistryHelper.ReadRegistryString(manifestPath, ResourceStrings.GetString(-489446783));
-            var string4 = RegistryHelper.ReadRegistryString(manifestPath, ResourceStrings.GetString(-489446025));
+            var manifestPath = profileKey + GetInstallPath() + ResourceStrings.GetString(-489480422) + GetSimName();
+            var versionText = RegistryHelper.ReadRegistryString(manifestPath, ResourceStrings.GetString(-489479982));
+            var installedText = RegistryHelper.ReadRegistryString(manifestPath, ResourceStrings.GetString(-489446767));
+            var simulatorText = RegistryHelper.ReadRegistryString(manifestPath, ResourceStrings.GetString(-489446783));
+            var sourceText = RegistryHelper.ReadRegistryString(manifestPath, ResourceStrings.GetString(-489446025));
             // The source value, which the installer fills with the livery's latest version string,
             // is stored as the latest version string, while the version value fills LatestVersion.
-            SetLatestVersion(string4 ?? string.Empty);
+            SetLatestVersion(sourceText ?? string.Empty);
             // A missing version gives 0.0.0.0. A malformed one throws, and the outer catch then
             // returns false.
-            LatestVersion = @string is null ? new System.Version("0.0.0.0") : new System.Version(@string);
+            LatestVersion = versionText is null ? new System.Version("0.0.0.0") : new System.Version(versionText);
             // The livery counts as installed only when its installed flag is exactly this value.
-            SetIsInstalled(string2 == ResourceStrings.GetString(-489459709));
-            if (!(string3 is null))
+            SetIsInstalled(installedText == ResourceStrings.GetString(-489459709));
+            if (!(simulatorText is null))
             {
                 // If the name does not parse, result keeps the default SimulatorKind value, and
                 // that value is stored.
-                Enum.TryParse<Simulators.SimulatorKind>(string3, out var result);
+                Enum.TryParse<Simulators.SimulatorKind>(simulatorText, out var result);
                 SetSimulator(result);
             }
             else
@@ -289,41 +289,41 @@ public sealed class AircraftInstaller2 : PackageBase
 internal sealed partial class VersionChecker
 {
     /// <summary>
-    /// Parses str before the try, so a malformed or null str throws to the caller. With a range of
-    /// 1.0 to 2.5: "2.0" gives true, "0.9" gives false, and "3.0" also gives true.
+    /// Parses newVersion before the try, so a malformed or null newVersion throws to the caller.
+    /// With a range of 1.0 to 2.5: "2.0" gives true, "0.9" gives false, and "3.0" also gives true.
     /// </summary>
-    public static bool IsVersionInRange(string str, Version version, Version version2)
+    public static bool IsVersionInRange(string newVersion, Version localVersion, Version maximumSupportedSimulatorVersion)
     {
         bool result;
-        var version3 = new Version(str);
+        var requestedVersion = new Version(newVersion);
         try
         {
-            if (version3 >= version && version3 <= version2)
+            if (requestedVersion >= localVersion && requestedVersion <= maximumSupportedSimulatorVersion)
             {
                 Logger.Log("External Version is Equal or Newer!");
                 result = true;
             }
             else
             {
-                if (version3 < version)
+                if (requestedVersion < localVersion)
                 {
-                    Logger.Log("External Version is Older! : " + version3);
+                    Logger.Log("External Version is Older! : " + requestedVersion);
                     return false;
                 }
 
-                if (version3 > version2)
+                if (requestedVersion > maximumSupportedSimulatorVersion)
                 {
-                    Logger.Log("External Version is higher than we can track : " + version3);
+                    Logger.Log("External Version is higher than we can track : " + requestedVersion);
                     return true;
                 }
 
-                Logger.Log("External Version is Older! : " + version3);
+                Logger.Log("External Version is Older! : " + requestedVersion);
                 result = false;
             }
         }
         catch (Exception)
         {
-            Logger.Log("External Version is Older! : " + version3);
+            Logger.Log("External Version is Older! : " + requestedVersion);
             result = false;
         }
 
@@ -334,12 +334,12 @@ internal sealed partial class VersionChecker
     /// Removes every v or V anywhere in the string, not only at the start. For example, "v1.2.3"
     /// becomes "1.2.3".
     /// </summary>
-    public static string StripVersionPrefix(string str)
+    public static string StripVersionPrefix(string version)
     {
-        var text = str;
-        if (text.Contains("v") || text.Contains("V"))
-            text = text.Replace("v", string.Empty).Replace("V", string.Empty);
-        return text;
+        var result = version;
+        if (result.Contains("v") || result.Contains("V"))
+            result = result.Replace("v", string.Empty).Replace("V", string.Empty);
+        return result;
     }
 
     /// <summary>
@@ -352,15 +352,15 @@ internal sealed partial class VersionChecker
             return VersionStatus.Unknown;
         try
         {
-            var version = new Version(current);
+            var currentVersion = new Version(current);
             var latestStripped = StripVersionPrefix(latest);
-            var version2 = new Version(latestStripped);
+            var latestVersion = new Version(latestStripped);
             // A current version newer than the latest one is reported as Unknown, not UpToDate.
-            if (version > version2)
+            if (currentVersion > latestVersion)
                 return VersionStatus.Unknown;
-            if (version < version2)
+            if (currentVersion < latestVersion)
                 return VersionStatus.OutOfDate;
-            return version == version2 ? VersionStatus.UpToDate : VersionStatus.Unknown;
+            return currentVersion == latestVersion ? VersionStatus.UpToDate : VersionStatus.Unknown;
         }
         catch
         {
