@@ -284,7 +284,7 @@ internal static class AddonInstaller
             throw new InvalidOperationException(ResourceStrings.GetString(-489522580) + packageInfo.GetName());
         }
         DownloadManager downloadManager = new DownloadManager();
-        downloadManager.ProgressUpdated2 += (value, text) => UpdateProgress(viewModel, value, text);
+        downloadManager.ProgressUpdated += (value, text) => UpdateProgress(viewModel, value, text);
         await downloadManager.StartProductDownloadAsync(viewModel, product, packageInfo, sim, default(CancellationToken)).ConfigureAwait(false);
     }
 
@@ -363,7 +363,7 @@ internal static class AddonInstaller
             throw new InvalidOperationException(ResourceStrings.GetString(-489522580) + packageInfo.GetName());
         }
         DownloadManager downloadManager = new DownloadManager();
-        downloadManager.ProgressUpdated2 += (value, progressText) => UpdateProgress(viewModel, value, progressText);
+        downloadManager.ProgressUpdated += (value, progressText) => UpdateProgress(viewModel, value, progressText);
         await downloadManager.StartPackageDownloadAsync(viewModel, addon, packageInfo, sim, default(CancellationToken)).ConfigureAwait(false);
     }
 

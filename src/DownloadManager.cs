@@ -50,7 +50,7 @@ public sealed class DownloadManager : IDisposable
     /// Lock-free add and remove. The new handler list is swapped in only if no other thread changed
     /// the field in between. Otherwise the loop retries with the newer list.
     /// </summary>
-    public event EventHandler Completed2
+    public event EventHandler Completed
     {
         add
         {
@@ -79,10 +79,10 @@ public sealed class DownloadManager : IDisposable
     }
 
     /// <summary>
-    /// Same lock-free swap as Completed2. Raised once per new percentage, and only while a package
+    /// Same lock-free swap as Completed. Raised once per new percentage, and only while a package
     /// installer is attached.
     /// </summary>
-    public event EventHandler<Downloader.DownloadProgressChangedEventArgs> ProgressChanged2
+    public event EventHandler<Downloader.DownloadProgressChangedEventArgs> ProgressChanged
     {
         add
         {
@@ -111,10 +111,10 @@ public sealed class DownloadManager : IDisposable
     }
 
     /// <summary>
-    /// Same lock-free swap as Completed2. Raised with a 0..100 percentage and a "&lt;n&gt; Mbps"
+    /// Same lock-free swap as Completed. Raised with a 0..100 percentage and a "&lt;n&gt; Mbps"
     /// text, and only when no package installer is attached.
     /// </summary>
-    public event ProgressUpdateHandler ProgressUpdated2
+    public event ProgressUpdateHandler ProgressUpdated
     {
         add
         {
@@ -297,7 +297,7 @@ public sealed class DownloadManager : IDisposable
         lastReportedPercentage = -1;
         lastInstallerPercentage = -1;
 
-        // Qlm mode gives the short summary, raises no Completed2, and picks the network-check
+        // Qlm mode gives the short summary, raises no Completed, and picks the network-check
         // toast wording.
         return DownloadFileAsync(url, destinationFilePath, DownloadMode.Qlm, package, cancellationToken);
     }
@@ -478,8 +478,8 @@ public sealed class DownloadManager : IDisposable
 
     /// <summary>
     /// Nothing here switches to the UI thread, so handlers that touch WPF elements must dispatch
-    /// themselves. With an installer attached, only ProgressChanged2 and the installer see updates.
-    /// Otherwise only ProgressUpdated2 does.
+    /// themselves. With an installer attached, only ProgressChanged and the installer see updates.
+    /// Otherwise only ProgressUpdated does.
     /// </summary>
     private void OnDownloadProgressChanged(object sender, Downloader.DownloadProgressChangedEventArgs args)
     {
@@ -535,7 +535,7 @@ public sealed class DownloadManager : IDisposable
     }
 
     /// <summary>
-    /// Only DriverQlm transfers raise Completed2, and only after the file passed verification. Qlm
+    /// Only DriverQlm transfers raise Completed, and only after the file passed verification. Qlm
     /// transfers return before the event.
     /// </summary>
     private void ReportTransferSummary(DownloadMode mode)
@@ -893,7 +893,7 @@ public sealed class DownloadManager : IDisposable
 
     /// <summary>
     /// DriverQlm is used by both Start entrypoints and Qlm by DownloadAsync. The mode picks the log
-    /// label, the summary form, whether Completed2 fires and the toast text.
+    /// label, the summary form, whether Completed fires and the toast text.
     /// </summary>
     private enum DownloadMode
     {
