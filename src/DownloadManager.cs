@@ -54,27 +54,27 @@ public sealed class DownloadManager : IDisposable
     {
         add
         {
-            EventHandler eventHandler = completedHandlers;
-            EventHandler eventHandler2;
+            EventHandler current = completedHandlers;
+            EventHandler previous;
             do
             {
-                eventHandler2 = eventHandler;
-                EventHandler value2 = (EventHandler)Delegate.Combine(eventHandler2, value);
-                eventHandler = Interlocked.CompareExchange(ref completedHandlers, value2, eventHandler2);
+                previous = current;
+                EventHandler combined = (EventHandler)Delegate.Combine(previous, value);
+                current = Interlocked.CompareExchange(ref completedHandlers, combined, previous);
             }
-            while ((object)eventHandler != eventHandler2);
+            while ((object)current != previous);
         }
         remove
         {
-            EventHandler eventHandler = completedHandlers;
-            EventHandler eventHandler2;
+            EventHandler current = completedHandlers;
+            EventHandler previous;
             do
             {
-                eventHandler2 = eventHandler;
-                EventHandler value2 = (EventHandler)Delegate.Remove(eventHandler2, value);
-                eventHandler = Interlocked.CompareExchange(ref completedHandlers, value2, eventHandler2);
+                previous = current;
+                EventHandler remaining = (EventHandler)Delegate.Remove(previous, value);
+                current = Interlocked.CompareExchange(ref completedHandlers, remaining, previous);
             }
-            while ((object)eventHandler != eventHandler2);
+            while ((object)current != previous);
         }
     }
 
@@ -86,27 +86,27 @@ public sealed class DownloadManager : IDisposable
     {
         add
         {
-            EventHandler<Downloader.DownloadProgressChangedEventArgs> eventHandler = progressChangedHandlers;
-            EventHandler<Downloader.DownloadProgressChangedEventArgs> eventHandler2;
+            EventHandler<Downloader.DownloadProgressChangedEventArgs> current = progressChangedHandlers;
+            EventHandler<Downloader.DownloadProgressChangedEventArgs> previous;
             do
             {
-                eventHandler2 = eventHandler;
-                EventHandler<Downloader.DownloadProgressChangedEventArgs> value2 = (EventHandler<Downloader.DownloadProgressChangedEventArgs>)Delegate.Combine(eventHandler2, value);
-                eventHandler = Interlocked.CompareExchange(ref progressChangedHandlers, value2, eventHandler2);
+                previous = current;
+                EventHandler<Downloader.DownloadProgressChangedEventArgs> combined = (EventHandler<Downloader.DownloadProgressChangedEventArgs>)Delegate.Combine(previous, value);
+                current = Interlocked.CompareExchange(ref progressChangedHandlers, combined, previous);
             }
-            while ((object)eventHandler != eventHandler2);
+            while ((object)current != previous);
         }
         remove
         {
-            EventHandler<Downloader.DownloadProgressChangedEventArgs> eventHandler = progressChangedHandlers;
-            EventHandler<Downloader.DownloadProgressChangedEventArgs> eventHandler2;
+            EventHandler<Downloader.DownloadProgressChangedEventArgs> current = progressChangedHandlers;
+            EventHandler<Downloader.DownloadProgressChangedEventArgs> previous;
             do
             {
-                eventHandler2 = eventHandler;
-                EventHandler<Downloader.DownloadProgressChangedEventArgs> value2 = (EventHandler<Downloader.DownloadProgressChangedEventArgs>)Delegate.Remove(eventHandler2, value);
-                eventHandler = Interlocked.CompareExchange(ref progressChangedHandlers, value2, eventHandler2);
+                previous = current;
+                EventHandler<Downloader.DownloadProgressChangedEventArgs> remaining = (EventHandler<Downloader.DownloadProgressChangedEventArgs>)Delegate.Remove(previous, value);
+                current = Interlocked.CompareExchange(ref progressChangedHandlers, remaining, previous);
             }
-            while ((object)eventHandler != eventHandler2);
+            while ((object)current != previous);
         }
     }
 
@@ -118,27 +118,27 @@ public sealed class DownloadManager : IDisposable
     {
         add
         {
-            ProgressUpdateHandler handler = progressUpdatedHandlers;
-            ProgressUpdateHandler handler2;
+            ProgressUpdateHandler current = progressUpdatedHandlers;
+            ProgressUpdateHandler previous;
             do
             {
-                handler2 = handler;
-                ProgressUpdateHandler value2 = (ProgressUpdateHandler)Delegate.Combine(handler2, value);
-                handler = Interlocked.CompareExchange(ref progressUpdatedHandlers, value2, handler2);
+                previous = current;
+                ProgressUpdateHandler combined = (ProgressUpdateHandler)Delegate.Combine(previous, value);
+                current = Interlocked.CompareExchange(ref progressUpdatedHandlers, combined, previous);
             }
-            while ((object)handler != handler2);
+            while ((object)current != previous);
         }
         remove
         {
-            ProgressUpdateHandler handler = progressUpdatedHandlers;
-            ProgressUpdateHandler handler2;
+            ProgressUpdateHandler current = progressUpdatedHandlers;
+            ProgressUpdateHandler previous;
             do
             {
-                handler2 = handler;
-                ProgressUpdateHandler value2 = (ProgressUpdateHandler)Delegate.Remove(handler2, value);
-                handler = Interlocked.CompareExchange(ref progressUpdatedHandlers, value2, handler2);
+                previous = current;
+                ProgressUpdateHandler remaining = (ProgressUpdateHandler)Delegate.Remove(previous, value);
+                current = Interlocked.CompareExchange(ref progressUpdatedHandlers, remaining, previous);
             }
-            while ((object)handler != handler2);
+            while ((object)current != previous);
         }
     }
 
