@@ -227,14 +227,14 @@ internal static class AddonInstaller
         // With no dispatcher, or when already on the UI thread, the properties are set directly.
         if (dispatcher == null || dispatcher.CheckAccess())
         {
-            viewModel.ProgressBarValue = (double)value;
+            viewModel.ProgressBarValue = value;
             viewModel.ProgressBarText = text;
             return;
         }
         // Invoke is synchronous, so the reporting thread waits until the UI has applied the value.
         dispatcher.Invoke(delegate ()
         {
-            viewModel.ProgressBarValue = (double)value;
+            viewModel.ProgressBarValue = value;
             viewModel.ProgressBarText = text;
         });
     }
