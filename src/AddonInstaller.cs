@@ -66,7 +66,7 @@ internal static class AddonInstaller
                 catch (Exception ex)
                 {
                     string title = ResourceStrings.GetString(-489521716) + product.UiName;
-                    nb_ShowFailure(title, $"{ResourceStrings.GetString(-489521756)}{product.UiName}{ResourceStrings.GetString(-489452553)}{sim.SimName}{ResourceStrings.GetString(-489478327)}{ex.Message}");
+                    ShowFailureToast(title, $"{ResourceStrings.GetString(-489521756)}{product.UiName}{ResourceStrings.GetString(-489452553)}{sim.SimName}{ResourceStrings.GetString(-489478327)}{ex.Message}");
                     Logger.Log($"{ResourceStrings.GetString(-489521764)}{product.UiName}{ResourceStrings.GetString(-489452553)}{sim.SimName}{ResourceStrings.GetString(-489478327)}{ex.Message}");
                     // The second entry logs the whole exception, including its stack trace. The
                     // flag passed with it falls back to true when there is no current context.
@@ -86,7 +86,7 @@ internal static class AddonInstaller
                 catch (Exception ex)
                 {
                     string title = ResourceStrings.GetString(-489522051) + product.UiName;
-                    nb_ShowFailure(title, $"{ResourceStrings.GetString(-489522051)}{product.UiName}{ResourceStrings.GetString(-489452553)}{sim.SimName}{ResourceStrings.GetString(-489478327)}{ex.Message}");
+                    ShowFailureToast(title, $"{ResourceStrings.GetString(-489522051)}{product.UiName}{ResourceStrings.GetString(-489452553)}{sim.SimName}{ResourceStrings.GetString(-489478327)}{ex.Message}");
                     Logger.Log($"{ResourceStrings.GetString(-489522093)}{product.UiName}{ResourceStrings.GetString(-489452553)}{sim.SimName}{ResourceStrings.GetString(-489478327)}{ex}");
                     throw;
                 }
@@ -131,7 +131,7 @@ internal static class AddonInstaller
                 catch (Exception ex)
                 {
                     string title = ResourceStrings.GetString(-489521716) + addon.GetProductName();
-                    nb_ShowFailure(title, $"{ResourceStrings.GetString(-489521756)}{addon.GetProductName()}{ResourceStrings.GetString(-489452553)}{sim.SimName}{ResourceStrings.GetString(-489478327)}{ex.Message}");
+                    ShowFailureToast(title, $"{ResourceStrings.GetString(-489521756)}{addon.GetProductName()}{ResourceStrings.GetString(-489452553)}{sim.SimName}{ResourceStrings.GetString(-489478327)}{ex.Message}");
                     Logger.Log($"{ResourceStrings.GetString(-489522143)}{addon.GetProductName()}{ResourceStrings.GetString(-489452553)}{sim.SimName}{ResourceStrings.GetString(-489478327)}{ex.Message}");
                     Logger.Log($"{ResourceStrings.GetString(-489522143)}{addon.GetProductName()}{ResourceStrings.GetString(-489452553)}{sim.SimName}{ResourceStrings.GetString(-489478327)}{ex}", AppContext.Current2?.IsSteamInstall() ?? true, false);
                     throw;
@@ -153,7 +153,7 @@ internal static class AddonInstaller
         }
     }
 
-    private static void nb_ShowFailure(string title, string message)
+    private static void ShowFailureToast(string title, string message)
     {
         ToastNotifier.ShowToast(title, message, true);
     }
