@@ -12,7 +12,7 @@ using ProductType = Product.ProductType;
 
 internal sealed partial class ProductRemover
 {
-    private int _perc;
+    private int _progress;
 
     public delegate void ProgressCallback(int value, string text);
 
@@ -1750,7 +1750,7 @@ internal sealed partial class ProductRemover
         // Handlers receive the running total of increments, not a percentage worked out here. On a
         // fresh instance, calls with 0, 1, 1 report 0, 1, 2. Nothing in this class resets the
         // total between uninstalls.
-        _perc += increment;
-        _progressChanged?.Invoke(_perc, text);
+        _progress += increment;
+        _progressChanged?.Invoke(_progress, text);
     }
 }
