@@ -953,9 +953,7 @@ internal sealed partial class ProductRemover
 
     private static bool IsInstalledOnBoth(AircraftType aircraft)
     {
-        var manager = AppContext.Current2;
-
-        if (!manager.FindProductByAircraft(aircraft).IsSimInstalled(SimulatorKind.v4))
+        if (!AppContext.Current2.FindProductByAircraft(aircraft).IsSimInstalled(SimulatorKind.v4))
         {
             return false;
         }
