@@ -30,9 +30,9 @@ namespace Launcher
         /// command calls Navigation.NavigateTo. SimulatorSelectionItems must be filled before the
         /// SelectedItem fallback reads it.
         /// </summary>
-        public MainViewModel(IViewNavigator a)
+        public MainViewModel(IViewNavigator navigator)
         {
-            Navigation = a;
+            Navigation = navigator;
 
             NavigateToNotificationCommand = new RelayCommand(ShowNotifications, _ => true);
             NavigateToAircraftCommand = new RelayCommand(_ =>
@@ -303,7 +303,7 @@ namespace Launcher
         }
         
         /// <inheritdoc />
-        public override void SetInstallState(AddonManager.InstallState a)
+        public override void SetInstallState(AddonManager.InstallState state)
         {
         }
 
@@ -333,7 +333,7 @@ namespace Launcher
         /// The page methods and the two constructor lambdas each set all five flags. Adding a page
         /// means adding its flag to every one of them.
         /// </summary>
-        private void ShowSettings(object a)
+        private void ShowSettings(object parameter)
         {
             ProductsActive = Visibility.Hidden;
             SettingsActive = Visibility.Visible;
@@ -343,7 +343,7 @@ namespace Launcher
             Navigation.NavigateTo<SettingsViewModel>();
         }
         
-        private void ShowNotifications(object a)
+        private void ShowNotifications(object parameter)
         {
             ProductsActive = Visibility.Hidden;
             SettingsActive = Visibility.Hidden;
@@ -353,7 +353,7 @@ namespace Launcher
             Navigation.NavigateTo<MessageListViewModel>();
         }
         
-        private void ShowAirlinePacks(object a)
+        private void ShowAirlinePacks(object parameter)
         {
             ProductsActive = Visibility.Hidden;
             SettingsActive = Visibility.Hidden;
@@ -380,22 +380,22 @@ namespace Launcher
             }
         }
 
-        public static void AddStaticChangeHandler(EventHandler a)
+        public static void AddStaticChangeHandler(EventHandler handler)
         {
-            StaticChanged += a;
+            StaticChanged += handler;
         }
 
-        public static void RemoveStaticChangeHandler(EventHandler a)
+        public static void RemoveStaticChangeHandler(EventHandler handler)
         {
-            StaticChanged -= a;
+            StaticChanged -= handler;
         }
 
         /// <summary>
         /// Kinds without a simulator slot return null. Values outside the defined members throw.
         /// </summary>
-        private Simulators GetSimulatorForKind(Simulators.SimulatorKind a)
+        private Simulators GetSimulatorForKind(Simulators.SimulatorKind kind)
         {
-            return a switch
+            return kind switch
             {
                 Simulators.SimulatorKind.v4 => AppContext.Current2.V4Simulator,
                 Simulators.SimulatorKind.v5 => AppContext.Current2.V5Simulator,
@@ -411,7 +411,7 @@ namespace Launcher
         /// <summary>
         /// The command parameter is ignored.
         /// </summary>
-        public void ForceRefresh(object a)
+        public void ForceRefresh(object parameter)
         {
             JobQueue.NotifyChanged();
         }
