@@ -135,11 +135,11 @@ internal sealed class LiveryBrowserViewModel : ViewModelBase
 		}
 		set
 		{
-			AddonManager.EngineType? obj = selectedEngineVariant;
-			AddonManager.EngineType? obj2 = value;
+			AddonManager.EngineType? oldVariant = selectedEngineVariant;
+			AddonManager.EngineType? newVariant = value;
 			// Null and a set value count as different even when the set value equals the enum
 			// default, so clearing the variant always refreshes.
-			if (!(obj.GetValueOrDefault() == obj2.GetValueOrDefault() && obj.HasValue == obj2.HasValue))
+			if (!(oldVariant.GetValueOrDefault() == newVariant.GetValueOrDefault() && oldVariant.HasValue == newVariant.HasValue))
 			{
 				selectedEngineVariant = value;
 				if (selectedAircraft != null)
@@ -258,13 +258,13 @@ internal sealed class LiveryBrowserViewModel : ViewModelBase
 		HashSet<int> ids = ordered.Select((AircraftInstaller2 a) => a.GetRevision()).ToHashSet();
 		// Removes back to front so the indices still ahead stay valid. Rows are matched by
 		// revision, and their refreshing is stopped before they leave the view.
-		for (int num = LiveryPackageViewModels.Count - 1; num >= 0; num--)
+		for (int index = LiveryPackageViewModels.Count - 1; index >= 0; index--)
 		{
-			ProductViewModel viewModel = LiveryPackageViewModels[num];
+			ProductViewModel viewModel = LiveryPackageViewModels[index];
 			if (!ids.Contains(viewModel.Id))
 			{
 				viewModel.StopRefreshing();
-				LiveryPackageViewModels.RemoveAt(num);
+				LiveryPackageViewModels.RemoveAt(index);
 			}
 		}
 		foreach (AircraftInstaller2 livery in ordered)
@@ -280,17 +280,17 @@ internal sealed class LiveryBrowserViewModel : ViewModelBase
 		for (int i = 0; i < list.Count; i++)
 		{
 			ProductViewModel item = list[i];
-			int num2 = LiveryPackageViewModels.IndexOf(item);
-			if (num2 != i && num2 >= 0)
+			int currentIndex = LiveryPackageViewModels.IndexOf(item);
+			if (currentIndex != i && currentIndex >= 0)
 			{
-				LiveryPackageViewModels.Move(num2, i);
+				LiveryPackageViewModels.Move(currentIndex, i);
 			}
 		}
 	}
 
-	private bool FilterLiveryPackage(object a)
+	private bool FilterLiveryPackage(object item)
 	{
-		if (!(a is ProductViewModel k))
+		if (!(item is ProductViewModel viewModel))
 		{
 			return true;
 		}
@@ -301,14 +301,14 @@ internal sealed class LiveryBrowserViewModel : ViewModelBase
 			return true;
 		}
 		string text = LiverySearch.Trim();
-		if (!(k.PackageName?.IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0) && !(k.AircraftUiType?.IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0) && !(k.Author?.IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0) && !(k.Blurb?.IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0) && !(k.AirlineICAO?.IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0) && !(k.AirlineIATA?.IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0))
+		if (!(viewModel.PackageName?.IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0) && !(viewModel.AircraftUiType?.IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0) && !(viewModel.Author?.IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0) && !(viewModel.Blurb?.IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0) && !(viewModel.AirlineICAO?.IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0) && !(viewModel.AirlineIATA?.IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0))
 		{
-			return k.UpdateText?.IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0;
+			return viewModel.UpdateText?.IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0;
 		}
 		return true;
 	}
 
-	private void OnSimulatorChanged(object a, EventArgs b)
+	private void OnSimulatorChanged(object sender, EventArgs e)
 	{
 		AircraftTypes = ExpandAircraftTypes(AppContext.Current2.GetSelectedSim().Products);
 		RefreshLiveries();
@@ -329,11 +329,11 @@ internal sealed class LiveryBrowserViewModel : ViewModelBase
 		OnPropertyChanged(ResourceStrings.GetString(-489437513));
 	}
 
-	private static ObservableCollection<Product> ExpandAircraftTypes(ObservableCollection<Product> a)
+	private static ObservableCollection<Product> ExpandAircraftTypes(ObservableCollection<Product> products)
 	{
 		Product product = default(Product);
 		ObservableCollection<Product> observableCollection = new ObservableCollection<Product>();
-		foreach (Product item in a)
+		foreach (Product item in products)
 		{
 			product = item;
 			List<AddonManager.AircraftType> types = product.GetAircraftGroup();
@@ -354,19 +354,19 @@ internal sealed class LiveryBrowserViewModel : ViewModelBase
 		return observableCollection;
 	}
 
-	private static string GetVariantName(string a, AddonManager.AircraftType b)
+	private static string GetVariantName(string name, AddonManager.AircraftType aircraftType)
 	{
-		string text = b.ToString();
+		string text = aircraftType.ToString();
 		if (text.EndsWith(ResourceStrings.GetString(-489477187), StringComparison.OrdinalIgnoreCase))
 		{
-			return a + ResourceStrings.GetString(-489432712);
+			return name + ResourceStrings.GetString(-489432712);
 		}
 		if (text.EndsWith(ResourceStrings.GetString(-489432727), StringComparison.OrdinalIgnoreCase))
 		{
-			return a + ResourceStrings.GetString(-489432737);
+			return name + ResourceStrings.GetString(-489432737);
 		}
 		// Types with neither suffix keep the product's name unchanged.
-		return a;
+		return name;
 	}
 
 	private void UpdateLiveries()
@@ -404,17 +404,17 @@ internal sealed class LiveryBrowserViewModel : ViewModelBase
 		Engines = new ObservableCollection<AddonManager.EngineType>(observableCollection.Distinct());
 	}
 
-	private void UpdateColumns(object a)
+	private void UpdateColumns(object parameter)
 	{
-		double num = 350.0;
+		double columnWidth = 350.0;
 		try
 		{
 			if (((DispatcherObject)Application.Current).Dispatcher.CheckAccess())
 			{
 				// Example: a width of 1600 leaves 1400, and 1400 / 350 gives 4 columns, so the
 				// title width is 980 + 340 = 1320. There is always at least one column.
-				double num2 = ((FrameworkElement)Application.Current.MainWindow).ActualWidth - 200.0;
-				int columns = Math.Max((int)(num2 / num), 1);
+				double availableWidth = ((FrameworkElement)Application.Current.MainWindow).ActualWidth - 200.0;
+				int columns = Math.Max((int)(availableWidth / columnWidth), 1);
 				Columns = columns;
 				if (Columns == 3)
 				{
@@ -446,11 +446,11 @@ internal sealed class LiveryBrowserViewModel : ViewModelBase
 		}
 	}
 
-	public override void SetInstallState(AddonManager.InstallState a)
+	public override void SetInstallState(AddonManager.InstallState state)
 	{
 	}
 
-	private void OnSearchTimerTick(object a, EventArgs b)
+	private void OnSearchTimerTick(object sender, EventArgs e)
 	{
 		// Stopped here so that each pause in typing causes exactly one refresh.
 		searchTimer.Stop();
@@ -465,9 +465,9 @@ internal sealed class LiveryBrowserViewModel : ViewModelBase
 
 	private void UpdateColumnsCore()
 	{
-		double num = 350.0;
-		double num2 = ((FrameworkElement)Application.Current.MainWindow).ActualWidth - 200.0;
-		int columns = Math.Max((int)(num2 / num), 1);
+		double columnWidth = 350.0;
+		double availableWidth = ((FrameworkElement)Application.Current.MainWindow).ActualWidth - 200.0;
+		int columns = Math.Max((int)(availableWidth / columnWidth), 1);
 		Columns = columns;
 		if (Columns == 3)
 		{
