@@ -242,7 +242,7 @@ internal sealed class LiveryBrowserViewModel : ViewModelBase
 	private void RefreshLiveries()
 	{
 		UpdateLiveries();
-		((DispatcherObject)Application.Current).Dispatcher.Invoke(SyncAndRefreshView);
+		Application.Current.Dispatcher.Invoke(SyncAndRefreshView);
 		OnPropertyChanged(ResourceStrings.GetString(-489437562));
 		OnPropertyChanged(ResourceStrings.GetString(-489437442));
 		OnPropertyChanged(ResourceStrings.GetString(-489437239));
@@ -409,11 +409,11 @@ internal sealed class LiveryBrowserViewModel : ViewModelBase
 		double columnWidth = 350.0;
 		try
 		{
-			if (((DispatcherObject)Application.Current).Dispatcher.CheckAccess())
+			if (Application.Current.Dispatcher.CheckAccess())
 			{
 				// Example: a width of 1600 leaves 1400, and 1400 / 350 gives 4 columns, so the
 				// title width is 980 + 340 = 1320. There is always at least one column.
-				double availableWidth = ((FrameworkElement)Application.Current.MainWindow).ActualWidth - 200.0;
+				double availableWidth = Application.Current.MainWindow.ActualWidth - 200.0;
 				int columns = Math.Max((int)(availableWidth / columnWidth), 1);
 				Columns = columns;
 				if (Columns == 3)
@@ -433,7 +433,7 @@ internal sealed class LiveryBrowserViewModel : ViewModelBase
 				// UpdateColumnsCore on the dispatcher.
 				return;
 			}
-			((DispatcherObject)Application.Current).Dispatcher.Invoke(UpdateColumnsCore);
+			Application.Current.Dispatcher.Invoke(UpdateColumnsCore);
 		}
 		catch (Exception ex)
 		{
@@ -466,7 +466,7 @@ internal sealed class LiveryBrowserViewModel : ViewModelBase
 	private void UpdateColumnsCore()
 	{
 		double columnWidth = 350.0;
-		double availableWidth = ((FrameworkElement)Application.Current.MainWindow).ActualWidth - 200.0;
+		double availableWidth = Application.Current.MainWindow.ActualWidth - 200.0;
 		int columns = Math.Max((int)(availableWidth / columnWidth), 1);
 		Columns = columns;
 		if (Columns == 3)
