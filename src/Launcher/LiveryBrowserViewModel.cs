@@ -250,8 +250,7 @@ internal sealed class LiveryBrowserViewModel : ViewModelBase
 
 	private void SyncLiveryPackageViewModels()
 	{
-		ObservableCollection<AircraftInstaller2> current = Liveries;
-		List<AircraftInstaller2> ordered = current.OrderBy((AircraftInstaller2 a) => a.GetBuildNumber()).ToList();
+		List<AircraftInstaller2> ordered = Liveries.OrderBy((AircraftInstaller2 a) => a.GetBuildNumber()).ToList();
 		// Built before removals, so it decides which revisions already have a row. ToDictionary
 		// throws if two rows share an Id.
 		Dictionary<int, ProductViewModel> existing = LiveryPackageViewModels.ToDictionary((ProductViewModel a) => a.Id);
@@ -331,11 +330,9 @@ internal sealed class LiveryBrowserViewModel : ViewModelBase
 
 	private static ObservableCollection<Product> ExpandAircraftTypes(ObservableCollection<Product> products)
 	{
-		Product product = default(Product);
 		ObservableCollection<Product> observableCollection = new ObservableCollection<Product>();
-		foreach (Product item in products)
+		foreach (Product product in products)
 		{
-			product = item;
 			List<AddonManager.AircraftType> types = product.GetAircraftGroup();
 			// A modular product with several aircraft types becomes one entry per type, each with
 			// its own display name. Everything else is kept as it is.
