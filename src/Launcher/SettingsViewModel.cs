@@ -249,14 +249,14 @@ namespace Launcher
         /// <param name="obj"></param>
         private void GetHoppieCommandAction(object obj)
         {
-            string forumCookieVar1, forumCookieVar2;
+            string hoppiePath, usersPath;
 
             if (AppContext.Current2.GetSelectedSim().GetSimType() != Simulators.SimulatorKind.MSFS && AppContext.Current2.GetSelectedSim().GetSimType() != Simulators.SimulatorKind.MSFS2024)
             {
                 // Other simulator kinds read both values from a single key that ends in the
                 // simulator type name.
-                forumCookieVar1 = RegistryHelper.ReadRegistryString($"{AddonManager.GetProfileFolder()}{ResourceStrings.GetString(-489433643)}{AppContext.Current2.GetSelectedSim().GetSimType()}", ResourceStrings.GetString(-489435232));
-                forumCookieVar2 = RegistryHelper.ReadRegistryString($"{AddonManager.GetProfileFolder()}{ResourceStrings.GetString(-489433643)}{AppContext.Current2.GetSelectedSim().GetSimType()}", ResourceStrings.GetString(-489462141));
+                hoppiePath = RegistryHelper.ReadRegistryString($"{AddonManager.GetProfileFolder()}{ResourceStrings.GetString(-489433643)}{AppContext.Current2.GetSelectedSim().GetSimType()}", ResourceStrings.GetString(-489435232));
+                usersPath = RegistryHelper.ReadRegistryString($"{AddonManager.GetProfileFolder()}{ResourceStrings.GetString(-489433643)}{AppContext.Current2.GetSelectedSim().GetSimType()}", ResourceStrings.GetString(-489462141));
             }
             else
             {
@@ -265,27 +265,27 @@ namespace Launcher
                 {
                     sim = ResourceStrings.GetString(-489487310);
                 }
-                forumCookieVar1 = RegistryHelper.ReadRegistryString(AddonManager.GetProfileFolder() + ResourceStrings.GetString(-489433667) + sim, ResourceStrings.GetString(-489435232));
-                forumCookieVar2 = RegistryHelper.ReadRegistryString(AddonManager.GetProfileFolder() + ResourceStrings.GetString(-489433667) + sim, ResourceStrings.GetString(-489462141));
+                hoppiePath = RegistryHelper.ReadRegistryString(AddonManager.GetProfileFolder() + ResourceStrings.GetString(-489433667) + sim, ResourceStrings.GetString(-489435232));
+                usersPath = RegistryHelper.ReadRegistryString(AddonManager.GetProfileFolder() + ResourceStrings.GetString(-489433667) + sim, ResourceStrings.GetString(-489462141));
 
                 // For MSFS kinds, three key prefixes are tried in order. A later one is read only
                 // while either value from the earlier one is missing or empty. GetPackageType
                 // picks the simulator name that ends each key.
-                if (string.IsNullOrEmpty(forumCookieVar1) || string.IsNullOrEmpty(forumCookieVar2))
+                if (string.IsNullOrEmpty(hoppiePath) || string.IsNullOrEmpty(usersPath))
                 {
-                    forumCookieVar1 = RegistryHelper.ReadRegistryString(AddonManager.GetProfileFolder() + ResourceStrings.GetString(-489433724) + sim, ResourceStrings.GetString(-489435232));
-                    forumCookieVar2 = RegistryHelper.ReadRegistryString(AddonManager.GetProfileFolder() + ResourceStrings.GetString(-489433724) + sim, ResourceStrings.GetString(-489462141));
+                    hoppiePath = RegistryHelper.ReadRegistryString(AddonManager.GetProfileFolder() + ResourceStrings.GetString(-489433724) + sim, ResourceStrings.GetString(-489435232));
+                    usersPath = RegistryHelper.ReadRegistryString(AddonManager.GetProfileFolder() + ResourceStrings.GetString(-489433724) + sim, ResourceStrings.GetString(-489462141));
                 }
-                if (string.IsNullOrEmpty(forumCookieVar1) || string.IsNullOrEmpty(forumCookieVar2))
+                if (string.IsNullOrEmpty(hoppiePath) || string.IsNullOrEmpty(usersPath))
                 {
-                    forumCookieVar1 = RegistryHelper.ReadRegistryString(AddonManager.GetProfileFolder() + ResourceStrings.GetString(-489434004) + sim, ResourceStrings.GetString(-489435232));
-                    forumCookieVar2 = RegistryHelper.ReadRegistryString(AddonManager.GetProfileFolder() + ResourceStrings.GetString(-489434004) + sim, ResourceStrings.GetString(-489462141));
+                    hoppiePath = RegistryHelper.ReadRegistryString(AddonManager.GetProfileFolder() + ResourceStrings.GetString(-489434004) + sim, ResourceStrings.GetString(-489435232));
+                    usersPath = RegistryHelper.ReadRegistryString(AddonManager.GetProfileFolder() + ResourceStrings.GetString(-489434004) + sim, ResourceStrings.GetString(-489462141));
                 }
             }
-            if (forumCookieVar1 != null && forumCookieVar2 != null)
+            if (hoppiePath != null && usersPath != null)
             {
                 // The second value is passed first and the first value second.
-                var hoppieCode = CacheCleaner.GetHoppieCodeFromOnlineRequest(forumCookieVar2, forumCookieVar1);
+                var hoppieCode = CacheCleaner.GetHoppieCodeFromOnlineRequest(usersPath, hoppiePath);
                 HoppieCode = hoppieCode.Trim();
             }
             else
@@ -945,7 +945,7 @@ namespace Launcher
             }
         }
 
-        public override void SetInstallState(AddonManager.InstallState a)
+        public override void SetInstallState(AddonManager.InstallState state)
         {
         }
     }
