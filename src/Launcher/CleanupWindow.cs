@@ -10,14 +10,14 @@ namespace Launcher {
         private bool removeAllLiveries;
         private bool removeAllRegistry;
 
-        public CleanupWindow(System.Collections.ObjectModel.ObservableCollection<Product> a) {
+        public CleanupWindow(System.Collections.ObjectModel.ObservableCollection<Product> products) {
             this.InitializeComponent();
-            foreach (Product product in a) {
+            foreach (Product product in products) {
                 if (product.Aircraft == AddonManager.AircraftType.Libs) {
                     product.BulkIsInstalled = false;
                 }
             }
-            this.Products = new System.Collections.ObjectModel.ObservableCollection<Product>(a);
+            this.Products = new System.Collections.ObjectModel.ObservableCollection<Product>(products);
             // Set last: Products raises no change, so the bindings must first read it once filled.
             this.DataContext = this;
         }
@@ -37,9 +37,9 @@ namespace Launcher {
             return this.confirmed;
         }
 
-        public void SetConfirmed(bool a)
+        public void SetConfirmed(bool value)
         {
-            this.confirmed = a;
+            this.confirmed = value;
         }
 
         public bool RemoveAllFiles
