@@ -495,12 +495,12 @@ namespace Launcher
         /// becomes "a\\\"b c". Empty input becomes "" so the argument is not lost. Text without
         /// quote, space or tab is returned unchanged, backslashes included.
         /// </summary>
-        private static string QuoteArgument(string a)
+        private static string QuoteArgument(string argument)
         {
-            if (string.IsNullOrEmpty(a)) return "\"\"";
-            if (a.Contains('"') || a.Contains(' ') || a.Contains('\t'))
-                return '"' + Regex.Replace(Regex.Replace(a, @"(\\*)""", @"$1$1\"""), @"(\\+)$", "$1$1") + '"';
-            return a;
+            if (string.IsNullOrEmpty(argument)) return "\"\"";
+            if (argument.Contains('"') || argument.Contains(' ') || argument.Contains('\t'))
+                return '"' + Regex.Replace(Regex.Replace(argument, @"(\\*)""", @"$1$1\"""), @"(\\+)$", "$1$1") + '"';
+            return argument;
         }
 
         private static void RegisterContextMenu()
@@ -553,8 +553,8 @@ namespace Launcher
 
                 // Must stay equal to the name checked above, or a duplicate entry is added on
                 // every start.
-                const string fileexplorer = "Control Center";
-                CacheCleaner.AddDesktopContextMenu(fileexplorer, processPath);
+                const string contextMenuName = "Control Center";
+                CacheCleaner.AddDesktopContextMenu(contextMenuName, processPath);
                 Logger.Log("Added Control Center context menu to desktop");
             }
             catch (Exception ex)
