@@ -294,14 +294,14 @@ namespace Launcher
                     // two overlap.
                     task = Task.Run(() => { LicenseClient.ReLogin(); });
                     AppContext.Current2.GetSelectedSim().Initialize();
-                    string determineInfo = string.Empty;
+                    string installDirectory = string.Empty;
                     // With no install directory, the path window gets an empty string.
                     if (AppContext.Current2.GetSelectedSim().GetInstallDirectory() != null)
                     {
-                        determineInfo = AppContext.Current2.GetSelectedSim().GetInstallDirectory().FullName;
+                        installDirectory = AppContext.Current2.GetSelectedSim().GetInstallDirectory().FullName;
                     }
 
-                    var pathWindow = new PathSetupWindow(product.Name, product.Aircraft, AppContext.Current2.GetSelectedSim().GetKind(), AppContext.Current2.GetSelectedSim().IsInstalled(), determineInfo);
+                    var pathWindow = new PathSetupWindow(product.Name, product.Aircraft, AppContext.Current2.GetSelectedSim().GetKind(), AppContext.Current2.GetSelectedSim().IsInstalled(), installDirectory);
                     pathWindow.Left = Application.Current.MainWindow.Left + (Application.Current.MainWindow.Width - pathWindow.Width) / 2.0;
                     pathWindow.Top = Application.Current.MainWindow.Top + (Application.Current.MainWindow.Height - pathWindow.Height) / 2.0;
                     pathWindow.ShowDialog();
@@ -405,24 +405,24 @@ namespace Launcher
                         ProductVisibility = Visibility.Visible;
                     }
 
-                    var updateCommandModel2 = new PackageInfo();
-                    updateCommandModel2.SetName(null);
-                    updateCommandModel2.SetActive(false);
-                    updateCommandModel2.SetPinned(false);
-                    updateCommandModel2.SetLoaded(false);
-                    updateCommandModel2.SetVersion(product.LatestServerVersion);
-                    updateCommandModel2.SetLabel(string.Empty);
-                    updateCommandModel2.SetKind(AppContext.Current2.GetChannel());
-                    updateCommandModel2.SetFileName(product.Name);
-                    updateCommandModel2.SetPrimary(false);
-                    updateCommandModel2.SetOptional(false);
-                    updateCommandModel2.SetHidden(false);
-                    updateCommandModel2.SetReadOnly(false);
-                    updateCommandModel2.SetFullPath(null);
+                    var updateCommandModel = new PackageInfo();
+                    updateCommandModel.SetName(null);
+                    updateCommandModel.SetActive(false);
+                    updateCommandModel.SetPinned(false);
+                    updateCommandModel.SetLoaded(false);
+                    updateCommandModel.SetVersion(product.LatestServerVersion);
+                    updateCommandModel.SetLabel(string.Empty);
+                    updateCommandModel.SetKind(AppContext.Current2.GetChannel());
+                    updateCommandModel.SetFileName(product.Name);
+                    updateCommandModel.SetPrimary(false);
+                    updateCommandModel.SetOptional(false);
+                    updateCommandModel.SetHidden(false);
+                    updateCommandModel.SetReadOnly(false);
+                    updateCommandModel.SetFullPath(null);
                     Products.ActionType = Product.ActionKind.Install;
                     ProgressBarVisibility = Visibility.Hidden;
                     ProgressBarMaxValue = 1000.0;
-                    JobQueue.Enqueue(new InstallJob(product, AppContext.Current2.GetSelectedSim(), updateCommandModel2, this));
+                    JobQueue.Enqueue(new InstallJob(product, AppContext.Current2.GetSelectedSim(), updateCommandModel, this));
                 }
             }
             catch (Exception ex)
@@ -468,17 +468,17 @@ namespace Launcher
                 }
             }
 
-            var someProcesses = JobQueue.GetPendingJobs();
-            if (someProcesses != null)
+            var pendingJobs = JobQueue.GetPendingJobs();
+            if (pendingJobs != null)
             {
-                var num3 = someProcesses.Any(job => job.GetProductName() == ResourceStrings.GetString(-489438063));
+                var num3 = pendingJobs.Any(job => job.GetProductName() == ResourceStrings.GetString(-489438063));
                 if (num3)
                 {
                     return true;
                 }
 
-                var bk = AppContext.Current2.GetSelectedSim().GetKind();
-                if ((bk == Simulators.SimulatorKind.MSFS || bk == Simulators.SimulatorKind.MSFS2024) && AppContext.Current2.HasLibsProduct(simType))
+                var selectedKind = AppContext.Current2.GetSelectedSim().GetKind();
+                if ((selectedKind == Simulators.SimulatorKind.MSFS || selectedKind == Simulators.SimulatorKind.MSFS2024) && AppContext.Current2.HasLibsProduct(simType))
                 {
                     return true;
                 }
