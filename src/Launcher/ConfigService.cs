@@ -92,8 +92,7 @@ namespace Launcher
             // the product is not installed for the current sim.
             if (!package.IsAvailable && !AppContext.Current2.OfflineMode)
             {
-                var availability = package.IsInstalledForCurrentSim();
-                if (!availability)
+                if (!package.IsInstalledForCurrentSim())
                 {
                     OfflineMode = false;
                 }
@@ -454,8 +453,7 @@ namespace Launcher
         {
             if (product.ProdType != Product.ProductType.Addon)
             {
-                var num = JobQueue.GetPendingJobs().Any(IsJobForProduct);
-                return !num;
+                return !JobQueue.GetPendingJobs().Any(IsJobForProduct);
             }
 
             var simType = product.SimType;
@@ -471,8 +469,7 @@ namespace Launcher
             var pendingJobs = JobQueue.GetPendingJobs();
             if (pendingJobs != null)
             {
-                var num3 = pendingJobs.Any(job => job.GetProductName() == ResourceStrings.GetString(-489438063));
-                if (num3)
+                if (pendingJobs.Any(job => job.GetProductName() == ResourceStrings.GetString(-489438063)))
                 {
                     return true;
                 }
