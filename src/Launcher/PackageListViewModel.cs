@@ -139,11 +139,11 @@ namespace Launcher
                     // 1250-wide window gives 1050 / 350 = 3 columns, and anything narrower than
                     // 900 gives 1. Max keeps the count at least 1 even when the width is below
                     // 200.
-                    double bw = System.Windows.Application.Current.MainWindow.ActualWidth - 200;
+                    double availableWidth = System.Windows.Application.Current.MainWindow.ActualWidth - 200;
                     
                     // 计算当前能放下的列数（向下取整）
-                    double temp = 350;
-                    int cols = Math.Max((int)(bw / temp), 1);
+                    double columnWidth = 350;
+                    int cols = Math.Max((int)(availableWidth / columnWidth), 1);
                     Columns = cols;
 
                     // Title width grows by 340 per column beyond 3, so 4 columns give 1320. Two
@@ -198,10 +198,10 @@ namespace Launcher
         /// </summary>
         private void UpdateColumnsOnUiThread()
         {
-            double bw = System.Windows.Application.Current.MainWindow.ActualWidth - 200;
+            double availableWidth = System.Windows.Application.Current.MainWindow.ActualWidth - 200;
 
-            double temp = 350;
-            int cols = Math.Max((int)(bw / temp), 1);
+            double columnWidth = 350;
+            int cols = Math.Max((int)(availableWidth / columnWidth), 1);
             Columns = cols;
             // 固定标题宽度
             if (Columns == 3)
