@@ -7,7 +7,7 @@ public sealed class CabinSettingsViewModel : ViewModelBase
     public CabinSettingsViewModel()
     {
         IsCabinSelected = AppContext.Current2.ShouldUseOfflineMode();
-        SaveCommand = new RelayCommand(save, null);
+        SaveCommand = new RelayCommand(Save, null);
     }
 
     public RelayCommand SaveCommand { get; set; }
@@ -23,7 +23,7 @@ public sealed class CabinSettingsViewModel : ViewModelBase
     {
     }
 
-    private void save(object obj)
+    private void Save(object obj)
     {
         AppContext.Current2.CopyLibrarySettings(IsCabinSelected);
         var dialogs = Application.Current.Windows.OfType<Window>();
