@@ -778,11 +778,11 @@ public sealed partial class Product : INotifyPropertyChanged
         }
     }
 
-    private List<EngineType> GetValidEngines(AircraftType a)
+    private List<EngineType> GetValidEngines(AircraftType aircraftType)
     {
        
         List<EngineType> engineVariants = new List<EngineType>();
-        switch (a)
+        switch (aircraftType)
         {
             case AircraftType.A319:
             case AircraftType.A320:
@@ -850,13 +850,13 @@ public sealed partial class Product : INotifyPropertyChanged
         return variants;
     }
 
-    public Product CloneFor(AircraftType aircaft, string uiname )
+    public Product CloneFor(AircraftType aircraft, string uiname )
     {
         Product copy = (Product)this.MemberwiseClone();
         copy._propertyChanged = null;
-        copy.Aircraft = aircaft;
+        copy.Aircraft = aircraft;
         copy.UiName = uiname;
-        copy.EngineVariants = GetValidEngines(aircaft);
+        copy.EngineVariants = GetValidEngines(aircraft);
         return copy;
     }
 
