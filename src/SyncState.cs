@@ -56,9 +56,9 @@ public sealed partial class SyncState
         return progress;
     }
 
-    public void SetProgress(SyncProgress x)
+    public void SetProgress(SyncProgress value)
     {
-        progress = x;
+        progress = value;
     }
 
     /// <summary>
