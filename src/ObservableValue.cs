@@ -4,11 +4,11 @@ using System;
 /// Holds one value and raises the owner's property-changed event under the given name only when the
 /// value differs.
 /// </summary>
-internal sealed class ObservableValue<T0> where T0 : IComparable<T0>
+internal sealed class ObservableValue<T> where T : IComparable<T>
 {
     protected Action OnChanged;
 
-    protected T0 currentValue;
+    protected T currentValue;
 
     /// <summary>
     /// An empty name or null owner leaves no callback, so changes go unannounced.
@@ -27,17 +27,17 @@ internal sealed class ObservableValue<T0> where T0 : IComparable<T0>
         }
     }
 
-    public T0 GetValue()
+    public T GetValue()
     {
         return ReadValue();
     }
 
-    public void SetValue(T0 value)
+    public void SetValue(T value)
     {
         WriteValue(value);
     }
 
-    protected T0 ReadValue()
+    protected T ReadValue()
     {
         return currentValue;
     }
@@ -46,7 +46,7 @@ internal sealed class ObservableValue<T0> where T0 : IComparable<T0>
     /// Counts as a change when exactly one side is null or Equals returns false. The value is
     /// stored either way.
     /// </summary>
-    protected void WriteValue(T0 value)
+    protected void WriteValue(T value)
     {
         bool changed = false;
         if (value != null && currentValue == null)
