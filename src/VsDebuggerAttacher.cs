@@ -28,10 +28,10 @@ internal sealed class VsDebuggerAttacher
   [DllImport("user32.dll", EntryPoint = "SetFocus", CharSet = CharSet.Auto, SetLastError = true)]
   public static extern nint SetFocus(nint hWnd);
 
-  public static string GetSolutionPath(Process id)
+  public static string GetSolutionPath(Process process)
   {
     _DTE dte;
-    if (TryGetDTE(id.Id, out dte))
+    if (TryGetDTE(process.Id, out dte))
     {
       try
       {
@@ -44,7 +44,7 @@ internal sealed class VsDebuggerAttacher
     return null;
   }
 
-  public static Process FindDebuggingHost(Process p)
+  public static Process FindDebuggingHost(Process process)
   {
     foreach (Process localProcess in GetCandidateProcesses())
     {
@@ -56,7 +56,7 @@ internal sealed class VsDebuggerAttacher
         // A failing COM call on one instance skips it rather than ending the search.
         foreach (EnvDTE.Process debuggedProcess in ((DTE) dte).Debugger.DebuggedProcesses)
         {
-          if (debuggedProcess.ProcessID == p.Id)
+          if (debuggedProcess.ProcessID == process.Id)
             return localProcess;
         }
       }
@@ -68,16 +68,16 @@ internal sealed class VsDebuggerAttacher
   }
 
   public static void AttachDebuggerTo(
-    Process solutionexplorerproces,
-    Process activeDebuggerProces,
+    Process visualStudioProcess,
+    Process targetProcess,
     bool pause)
   {
     _DTE dte;
-    if (!TryGetDTE(solutionexplorerproces.Id, out dte))
+    if (!TryGetDTE(visualStudioProcess.Id, out dte))
       return;
     EnvDTE.Process process = ((DTE) dte).Debugger.LocalProcesses
       .Cast<EnvDTE.Process>()
-      .FirstOrDefault(localProcess => localProcess.ProcessID == activeDebuggerProces.Id);
+      .FirstOrDefault(localProcess => localProcess.ProcessID == targetProcess.Id);
     if (process != null)
     {
       // Attach must precede Break; Break(true) waits until break mode is reached.
@@ -85,43 +85,43 @@ internal sealed class VsDebuggerAttacher
       if (pause)
         process.Break(true);
       // 3 maximizes the window before it is brought to the front.
-      ShowWindow((int) solutionexplorerproces.MainWindowHandle, 3);
-      SetForegroundWindow(solutionexplorerproces.MainWindowHandle);
+      ShowWindow((int) visualStudioProcess.MainWindowHandle, 3);
+      SetForegroundWindow(visualStudioProcess.MainWindowHandle);
     }
     else
     {
       string str = StringTable.GetString(-489487019);
-      int num = activeDebuggerProces.Id;
+      int num = targetProcess.Id;
       string message = string.Concat(str, num.ToString(), StringTable.GetString(-489485353));
       throw new InvalidOperationException(message);
     }
   }
 
-  public static Process FindProcessBySolutionFiles(List<string> location)
+  public static Process FindProcessBySolutionFiles(List<string> solutionNames)
   {
     // Names are tried in list order and the first match wins; an empty list returns null.
-    foreach (string str in location)
+    foreach (string solutionName in solutionNames)
     {
-      Process solutionExplorerProces = FindProcessBySolutionFileName(str);
-      if (solutionExplorerProces != null)
-        return solutionExplorerProces;
+      Process process = FindProcessBySolutionFileName(solutionName);
+      if (process != null)
+        return process;
     }
     return null;
   }
 
   public static Process FindProcessBySolutionFileName(string solutionName)
   {
-    foreach (Process p in GetCandidateProcesses())
+    foreach (Process process in GetCandidateProcesses())
     {
       _DTE dte;
-      if (!TryGetDTE(p.Id, out dte))
+      if (!TryGetDTE(process.Id, out dte))
         continue;
       try
       {
         // Only the file name is compared, ignoring case, so same-named solutions in different
         // folders match the first instance found.
         if (string.Compare(Path.GetFileName(((_Solution) ((DTE) dte).Solution).FullName), solutionName, StringComparison.InvariantCultureIgnoreCase) == 0)
-          return p;
+          return process;
       }
       catch (Exception)
       {
@@ -140,7 +140,7 @@ internal sealed class VsDebuggerAttacher
   /// Scans the Running Object Table for an automation object registered for the given process id;
   /// returns false with a null dte when none matches.
   /// </summary>
-  private static bool TryGetDTE(int solutionExplorerProcesId, out _DTE dte)
+  private static bool TryGetDTE(int processId, out _DTE dte)
   {
     nint fetched = IntPtr.Zero;
     IMoniker[] monikerArray = new IMoniker[1];
@@ -161,7 +161,7 @@ internal sealed class VsDebuggerAttacher
       table.GetObject(monikerArray[0], out obj);
       // Type and prefix checks come first, so other table entries never reach int.Parse; the text
       // after the first colon must be the numeric process id.
-      if (obj is _DTE && displayName.StartsWith(StringTable.GetString(-489487083)) && int.Parse(displayName.Split(':', StringSplitOptions.None)[1]) == solutionExplorerProcesId)
+      if (obj is _DTE && displayName.StartsWith(StringTable.GetString(-489487083)) && int.Parse(displayName.Split(':', StringSplitOptions.None)[1]) == processId)
       {
         dte = (_DTE) obj;
         return true;
