@@ -90,9 +90,7 @@ internal sealed class VsDebuggerAttacher
     }
     else
     {
-      string str = StringTable.GetString(-489487019);
-      int num = targetProcess.Id;
-      string message = string.Concat(str, num.ToString(), StringTable.GetString(-489485353));
+      string message = string.Concat(StringTable.GetString(-489487019), targetProcess.Id.ToString(), StringTable.GetString(-489485353));
       throw new InvalidOperationException(message);
     }
   }
