@@ -58,9 +58,9 @@ internal sealed class ExitWatcher
 
     public ExitWatcher()
     {
-        Process process = GetProcessById(ResourceStrings.GetString(-489440680));
+        Process process = GetProcessByName(ResourceStrings.GetString(-489440680));
         if (process == null)
-            process = GetMainProcessById(ResourceStrings.GetString(-489487268));
+            process = GetMainProcessByName(ResourceStrings.GetString(-489487268));
 
         if (process == null)
         {
@@ -87,7 +87,7 @@ internal sealed class ExitWatcher
         Environment.Exit(0);
     }
 
-    private static Process GetProcessById(string name)
+    private static Process GetProcessByName(string name)
     {
         return Process.GetProcesses()
                       .Where(p => p.ProcessName.Equals(name, StringComparison.OrdinalIgnoreCase))
@@ -97,7 +97,7 @@ internal sealed class ExitWatcher
                       .FirstOrDefault();
     }
 
-    private static Process GetMainProcessById(string name)
+    private static Process GetMainProcessByName(string name)
     {
         return Process.GetProcesses()
                       .Where(p => p.ProcessName.Equals(name, StringComparison.OrdinalIgnoreCase))
