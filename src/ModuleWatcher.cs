@@ -9,7 +9,7 @@ internal sealed class ModuleWatcher : ObservableBase
 		Index = index;
 		State = new ObservableValue<string>(ResourceStrings.GetString(-489486896), this);
 		// Due time 0 runs the first OnPollTick at once, on a thread-pool thread.
-		this.PollTimer = new System.Threading.Timer(new System.Threading.TimerCallback(OnPollTick), null, 0, (int)TimeSpan.FromSeconds(1.0).TotalMilliseconds);
+		this.PollTimer = new System.Threading.Timer(OnPollTick, null, 0, (int)TimeSpan.FromSeconds(1.0).TotalMilliseconds);
 	}
 	private int _index;
 	private string _moduleType = ResourceStrings.GetString(-489486866);
