@@ -13,8 +13,7 @@ internal static class FilePatcher
         else
             data = Microsoft.Win32.Registry.GetValue(FolderPaths.RegistryUserRoot + ResourceStrings.GetString(-489473305), "Path", ResourceStrings.GetString(-489473295));
 
-        string dataArgs = data != null ? ResourceStrings.GetString(-489473335) + data.ToString() : ResourceStrings.GetString(-489473342);
-        string driverCabinVersion = dataArgs;
+        string driverCabinVersion = data != null ? ResourceStrings.GetString(-489473335) + data.ToString() : ResourceStrings.GetString(-489473342);
 
         DirectoryInfo cabinDataPath = new DirectoryInfo(configFile.Directory + ResourceStrings.GetString(-489473359));
         string cfgFileName = ResourceStrings.GetString(-489473374) + driverCabinVersion + ResourceStrings.GetString(-489473378);
