@@ -1261,27 +1261,27 @@ internal sealed class AircraftProfile
 		// Example: if the folder name without its prefix is "Alpha Beta-2", the first token (split
 		// on space and hyphen) is "Alpha" and the last space-separated token is "Beta-2". The
 		// fallback after ?? applies only when the helper yields null.
-		string text = GetFolderName().Replace(ResourceStrings.GetString(-489477567), string.Empty).Trim();
-		string arg = ArrayHelpers.FirstOrDefault(text.Split(new char[2]
+		string folderName = GetFolderName().Replace(ResourceStrings.GetString(-489477567), string.Empty).Trim();
+		string firstToken = ArrayHelpers.FirstOrDefault(folderName.Split(new char[2]
 		{
 			'\u0020',
 			'-'
 		}, StringSplitOptions.RemoveEmptyEntries)) ?? ResourceStrings.GetString(-489483388);
-		string arg2 = (text.Split(' ').LastOrDefault() ?? GetFamily()) ?? string.Empty;
+		string lastToken = (folderName.Split(' ').LastOrDefault() ?? GetFamily()) ?? string.Empty;
 		// The tank flag takes precedence over the wing flag. With neither flag set, the third
 		// value is used.
-		string arg3 = ((GetTankCapacity() == 1) ? ResourceStrings.GetString(-489477214) : ((GetWingCount() == 1) ? ResourceStrings.GetString(-489477187) : ResourceStrings.GetString(-489479351)));
-		string text2 = $"{arg}{ResourceStrings.GetString(-489479361)}{arg2}{ResourceStrings.GetString(-489479361)}{arg3}";
+		string typeLabel = ((GetTankCapacity() == 1) ? ResourceStrings.GetString(-489477214) : ((GetWingCount() == 1) ? ResourceStrings.GetString(-489477187) : ResourceStrings.GetString(-489479351)));
+		string composedName = $"{firstToken}{ResourceStrings.GetString(-489479361)}{lastToken}{ResourceStrings.GetString(-489479361)}{typeLabel}";
 		// Name shown in the file: short name, else Title, else the code. A whitespace-only value
 		// counts as empty.
-		string text3 = (string.IsNullOrWhiteSpace(GetShortName()) ? (string.IsNullOrWhiteSpace(Title) ? GetCode() : Title) : GetShortName());
+		string displayName = (string.IsNullOrWhiteSpace(GetShortName()) ? (string.IsNullOrWhiteSpace(Title) ? GetCode() : Title) : GetShortName());
 		StringBuilder stringBuilder = new StringBuilder(ResourceStrings.GetString(-489479385));
 		stringBuilder.AppendLine();
 		stringBuilder.AppendLine($"{ResourceStrings.GetString(-489479401)}{GetFormatVersion()}");
 		stringBuilder.AppendLine($"{ResourceStrings.GetString(-489479418)}{GetMinorVersion()}");
 		stringBuilder.AppendLine();
 		stringBuilder.AppendLine($"{ResourceStrings.GetString(-489479415)}");
-		stringBuilder.AppendLine($"{ResourceStrings.GetString(-489479175)}{text3}{ResourceStrings.GetString(-489476785)}");
+		stringBuilder.AppendLine($"{ResourceStrings.GetString(-489479175)}{displayName}{ResourceStrings.GetString(-489476785)}");
 		stringBuilder.AppendLine($"{ResourceStrings.GetString(-489479192)}{AtcAirline}{ResourceStrings.GetString(-489476785)}");
 		stringBuilder.AppendLine($"{ResourceStrings.GetString(-489479230)}{GetIdentifier()}{ResourceStrings.GetString(-489476785)}");
 		stringBuilder.AppendLine();
@@ -1289,9 +1289,9 @@ internal sealed class AircraftProfile
 		stringBuilder.AppendLine($"{ResourceStrings.GetString(-489479252)}{AtcId}{ResourceStrings.GetString(-489476785)}");
 		stringBuilder.AppendLine();
 		stringBuilder.AppendLine(ResourceStrings.GetString(-489479267));
-		stringBuilder.AppendLine($"{ResourceStrings.GetString(-489479285)}{text2}{ResourceStrings.GetString(-489476785)}");
+		stringBuilder.AppendLine($"{ResourceStrings.GetString(-489479285)}{composedName}{ResourceStrings.GetString(-489476785)}");
 		File.WriteAllText(path, stringBuilder.ToString());
-		ListenerRegistry.Broadcast($"{ResourceStrings.GetString(-489479581)}{text3}{ResourceStrings.GetString(-489479613)}{GetFormatVersion()}{ResourceStrings.GetString(-489484874)}{GetMinorVersion()}{ResourceStrings.GetString(-489479607)}{text2}{ResourceStrings.GetString(-489476785)}");
+		ListenerRegistry.Broadcast($"{ResourceStrings.GetString(-489479581)}{displayName}{ResourceStrings.GetString(-489479613)}{GetFormatVersion()}{ResourceStrings.GetString(-489484874)}{GetMinorVersion()}{ResourceStrings.GetString(-489479607)}{composedName}{ResourceStrings.GetString(-489476785)}");
 	}
 
 	public static string ReadConfigValue(string key, string path)
