@@ -11,14 +11,14 @@ internal static class RegistryFolders
         {
             if (registryKey != null)
             {
-                string text = (string)registryKey.GetValue(ResourceStrings.GetString(-489471716));
-                if (text != null)
+                string rawPath = (string)registryKey.GetValue(ResourceStrings.GetString(-489471716));
+                if (rawPath != null)
                 {
                     // Embedded NUL characters become spaces and are trimmed away.
-                    string text2 = text.ToString().Replace('\0', ' ').Trim();
-                    if (text2 != string.Empty)
+                    string path = rawPath.ToString().Replace('\0', ' ').Trim();
+                    if (path != string.Empty)
                     {
-                        return new DirectoryInfo(text2);
+                        return new DirectoryInfo(path);
                     }
                 }
             }
