@@ -24,8 +24,7 @@ internal static class SecretProtector
         }
         catch
         {
-            string plaintext2 = Convert.ToBase64String(Encoding.UTF8.GetBytes(value));
-            result = plaintext2;
+            result = Convert.ToBase64String(Encoding.UTF8.GetBytes(value));
         }
         return result;
     }
@@ -51,8 +50,7 @@ internal static class SecretProtector
             else
             {
                 byte[] plaintext = Convert.FromBase64String(value);
-                string plaintext2 = Encoding.UTF8.GetString(plaintext);
-                result = plaintext2;
+                result = Encoding.UTF8.GetString(plaintext);
             }
         }
         catch
