@@ -3,7 +3,7 @@ using System.Security.Principal;
 using Microsoft.Win32;
 
 /// <summary>
-/// Opens registry keys under the current user's hive (the twin calls it OpenUserKey).
+/// Opens registry keys under the current user's hive.
 /// </summary>
 public static class RegistryHelper2
 {
