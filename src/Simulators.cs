@@ -149,7 +149,6 @@ public sealed class Simulators
 
     public bool RequiresFsxInstall() => kind == SimulatorKind.FSX && !IsInstalled();
 
-    // No hidden string names these processes anywhere in the program, so the names stay here.
     public bool IsAppCheckerMissing() => !IsProcessRunning("AppChecker");
 
     public bool IsTrackIrRunning() => IsProcessRunning("TrackIR5");
@@ -157,7 +156,7 @@ public sealed class Simulators
     public bool IsXPortRunning() => IsProcessRunning("XPort");
 
     /// <summary>
-    /// True for the MSFS simulators (AircraftInstaller's twin tests IsMsfs at each of its uses).
+    /// True for the MSFS simulators.
     /// </summary>
     public bool IsRemixEnabled() => IsPackageBased();
 
@@ -208,7 +207,7 @@ public sealed class Simulators
     public DirectoryInfo GetLiveryFolder() => GetCommunityFolder();
 
     /// <summary>
-    /// The MSFS installed-packages folder (the twin logs it as the packages folder here).
+    /// The MSFS installed-packages folder.
     /// </summary>
     public DirectoryInfo GetRemixSourceFolder() => rootFolder;
 
@@ -217,8 +216,7 @@ public sealed class Simulators
     public DirectoryInfo GetDocumentsFolder() => new DirectoryInfo(FolderPaths.DocumentsDirectory);
 
     /// <summary>
-    /// Folder of the active OpenXR runtime, or null when none is registered. No hidden string names
-    /// this registry value, so its path stays here.
+    /// Folder of the active OpenXR runtime, or null when none is registered.
     /// </summary>
     public DirectoryInfo GetOpenXrFolder()
     {
@@ -236,7 +234,6 @@ public sealed class Simulators
 
     /// <summary>
     /// The simulator's executable when it is known and present; MSFS installs do not name theirs.
-    /// No hidden string names it, so the file name stays here.
     /// </summary>
     public FileInfo GetExecutable()
     {
@@ -248,7 +245,7 @@ public sealed class Simulators
         return file.Exists ? file : null;
     }
 
-    // The command shell: no hidden string names it, so the variable and file names stay here.
+    // The command shell: the ComSpec program, else cmd.exe in the system folder.
     public FileInfo GetShellExecutable() => new FileInfo(Environment.GetEnvironmentVariable("ComSpec") ?? Path.Combine(Environment.SystemDirectory, "cmd.exe"));
 
     public int CountInstalledProducts() => Products.Count(p => p.IsInstalledFor(kind));
