@@ -265,9 +265,9 @@ internal sealed partial class FileUtilities
 
     public static void AppendLineToFile(string inputString, string filePath, string filename)
     {
-        string text = NormalizePath(filePath + ResourceStrings.GetString(-489480422) + filename);
-        EnsureFileExists(text);
-        using (StreamWriter streamWriter = File.AppendText(text))
+        string fullPath = NormalizePath(filePath + ResourceStrings.GetString(-489480422) + filename);
+        EnsureFileExists(fullPath);
+        using (StreamWriter streamWriter = File.AppendText(fullPath))
         {
             streamWriter.WriteLine(inputString);
             streamWriter.Close();
@@ -413,15 +413,15 @@ internal sealed partial class FileUtilities
 
     public static string GetUniqueFilePath(string folderPath, string path)
     {
-        int num = 0;
-        string text = path;
+        int counter = 0;
+        string baseName = path;
         // The method returns a name, not a full path. The counter is added after the whole name,
         // extension included, for example "a.txt" becomes "a.txt" plus the token and "1". Only
         // files are checked, not directories.
         while (File.Exists(CombinePath(folderPath, path)))
         {
-            num++;
-            path = $"{text}{ResourceStrings.GetString(-489473335)}{num}";
+            counter++;
+            path = $"{baseName}{ResourceStrings.GetString(-489473335)}{counter}";
         }
 
         return path;
@@ -431,19 +431,19 @@ internal sealed partial class FileUtilities
     {
         IWshRuntimeLibrary.IWshShortcut shortcut;
         IWshRuntimeLibrary.WshShell shell = new IWshRuntimeLibrary.WshShellClass();
-        string text = CombinePath(shortcutStore, programName + ResourceStrings.GetString(-489535614));
+        string shortcutPath = CombinePath(shortcutStore, programName + ResourceStrings.GetString(-489535614));
         try
         {
-            if (File.Exists(text))
+            if (File.Exists(shortcutPath))
             {
                 // CreateShortcut only opens or creates the shortcut in memory, and nothing reaches
                 // the disk until Save. Both branches do the same thing apart from the log line.
-                shortcut = (IWshRuntimeLibrary.IWshShortcut)shell.CreateShortcut(text);
+                shortcut = (IWshRuntimeLibrary.IWshShortcut)shell.CreateShortcut(shortcutPath);
             }
             else
             {
-                shortcut = (IWshRuntimeLibrary.IWshShortcut)shell.CreateShortcut(text);
-                Logger.Log(ResourceStrings.GetString(-489519065) + programName + ResourceStrings.GetString(-489519081) + text);
+                shortcut = (IWshRuntimeLibrary.IWshShortcut)shell.CreateShortcut(shortcutPath);
+                Logger.Log(ResourceStrings.GetString(-489519065) + programName + ResourceStrings.GetString(-489519081) + shortcutPath);
             }
 
             shortcut.TargetPath = programPath;
@@ -461,7 +461,7 @@ internal sealed partial class FileUtilities
         }
         catch (Exception ex)
         {
-            Logger.Log($"{ResourceStrings.GetString(-489518870)}{programName}{ResourceStrings.GetString(-489480075)}{text}{ResourceStrings.GetString(-489518899)}{ex.Message}");
+            Logger.Log($"{ResourceStrings.GetString(-489518870)}{programName}{ResourceStrings.GetString(-489480075)}{shortcutPath}{ResourceStrings.GetString(-489518899)}{ex.Message}");
         }
     }
 
@@ -472,11 +472,11 @@ internal sealed partial class FileUtilities
             // The common Start menu is shared by all users, and writing there usually needs
             // elevated rights. Without them the exception is only logged. CreateDirectory also
             // makes any missing parent folders.
-            string text = CombinePath(Environment.GetFolderPath(Environment.SpecialFolder.CommonStartMenu),
+            string shortcutFolder = CombinePath(Environment.GetFolderPath(Environment.SpecialFolder.CommonStartMenu),
                 ResourceStrings.GetString(-489518940), ResourceStrings.GetString(-489518953), appFolder);
-            if (!Directory.Exists(text))
+            if (!Directory.Exists(shortcutFolder))
             {
-                Directory.CreateDirectory(text);
+                Directory.CreateDirectory(shortcutFolder);
             }
 
             if (iconLocation == ResourceStrings.GetString(-489536625))
@@ -484,14 +484,14 @@ internal sealed partial class FileUtilities
                 iconLocation = ResourceStrings.GetString(-489519102);
             }
 
-            string text2 = CombinePath(text, name + ResourceStrings.GetString(-489535614));
+            string shortcutPath = CombinePath(shortcutFolder, name + ResourceStrings.GetString(-489535614));
             IWshRuntimeLibrary.IWshShortcut shortcut = (IWshRuntimeLibrary.IWshShortcut)new IWshRuntimeLibrary.WshShellClass()
-                .CreateShortcut(text2);
+                .CreateShortcut(shortcutPath);
             shortcut.Description = string.Empty;
             shortcut.IconLocation = iconLocation;
             shortcut.TargetPath = targetPath;
             shortcut.Save();
-            Logger.Log(ResourceStrings.GetString(-489519065) + name + ResourceStrings.GetString(-489518964) + text2);
+            Logger.Log(ResourceStrings.GetString(-489519065) + name + ResourceStrings.GetString(-489518964) + shortcutPath);
         }
         catch (Exception ex)
         {
@@ -1084,19 +1084,19 @@ internal sealed partial class FileUtilities
     public static string FindExecutable(string FilePath)
     {
         AppContext.Current2.GetPackagesPath();
-        string[] array = new string[]
+        string[] suffixes = new string[]
         {
             ResourceStrings.GetString(-489518058), ResourceStrings.GetString(-489446024)
         };
-        for (int i = 0; i < array.Length; i++)
+        for (int i = 0; i < suffixes.Length; i++)
         {
-            string text = array[i];
+            string suffix = suffixes[i];
             // Each suffix is joined directly to FilePath with no separator, so FilePath must
             // already end where the suffix belongs. The first existing candidate is returned, or
             // null if none exists.
-            if (File.Exists(FilePath + text))
+            if (File.Exists(FilePath + suffix))
             {
-                return FilePath + text;
+                return FilePath + suffix;
             }
         }
 
@@ -1114,17 +1114,17 @@ internal sealed partial class FileUtilities
         // Only the top directory is searched. A file matching both patterns appears twice and is
         // twice as likely to be picked. Next excludes its upper bound, so the index is always
         // valid.
-        string[] vs = Directory.GetFiles(iniDirPath, ResourceStrings.GetString(-489517856))
+        string[] files = Directory.GetFiles(iniDirPath, ResourceStrings.GetString(-489517856))
             .Concat(Directory.GetFiles(iniDirPath, ResourceStrings.GetString(-489517868)))
             .ToArray();
-        if (vs.Length == 0)
+        if (files.Length == 0)
         {
             throw new FileNotFoundException(ResourceStrings.GetString(-489517864) + iniDirPath +
                                             ResourceStrings.GetString(-489452236));
         }
 
-        int num = new Random().Next(0, vs.Length);
-        return vs[num];
+        int index = new Random().Next(0, files.Length);
+        return files[index];
     }
 
     public static bool ValidateCachedArchive(string zipPath, string folderPath)
