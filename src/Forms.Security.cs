@@ -4,7 +4,7 @@ internal static class SecureStringCodec
 {
     /// <summary>
     /// Protected output is the marker plus DPAPI data readable only by the same Windows user. If
-    /// protection throws, the text is stored as unprefixed Base64.
+    /// protection throws, the result is null, so the text is never stored readable.
     /// </summary>
     public static string Protect(string plainText)
     {
@@ -18,7 +18,7 @@ internal static class SecureStringCodec
         }
         catch
         {
-            return Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(plainText));
+            return null;
         }
     }
 
@@ -40,7 +40,7 @@ internal static class SecureStringCodec
                 return System.Text.Encoding.UTF8.GetString(System.Security.Cryptography.ProtectedData.Unprotect(protectedData, null, System.Security.Cryptography.DataProtectionScope.CurrentUser));
             }
 
-            // Unmarked values are read as plain Base64, matching the fallback in Protect.
+            // Unmarked values are read as plain Base64, as values were stored before.
             byte[] legacy = Convert.FromBase64String(storedValue);
             return System.Text.Encoding.UTF8.GetString(legacy);
         }

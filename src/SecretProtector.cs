@@ -6,7 +6,8 @@ internal static class SecretProtector
 {
     /// <summary>
     /// Null or empty input comes back unchanged. Otherwise the result is "DPAPI:" plus Base64 of
-    /// the current-user blob, or bare Base64 of the UTF-8 bytes if protection throws.
+    /// the current-user blob, or null if protection throws, so the secret is never stored
+    /// readable.
     /// </summary>
     public static string ProtectString(string value)
     {
@@ -24,7 +25,7 @@ internal static class SecretProtector
         }
         catch
         {
-            result = Convert.ToBase64String(Encoding.UTF8.GetBytes(value));
+            result = null;
         }
         return result;
     }
@@ -39,7 +40,8 @@ internal static class SecretProtector
         }
         try
         {
-            // The prefix picks the path; text without it is read as the bare Base64 fallback.
+            // The prefix picks the path; text without it is read as bare Base64, as values were
+            // stored before.
             if (value.StartsWith("DPAPI:", StringComparison.Ordinal))
             {
                 // Skips the six characters of "DPAPI:".

@@ -1499,7 +1499,8 @@ namespace Launcher
 		}
 
 		/// <summary>
-		/// ForumPassword always holds the protected form, in memory and in Settings.ini.
+		/// ForumPassword always holds the protected form, in memory and in Settings.ini, or nothing
+		/// when protection fails.
 		/// LoadSettings unprotects it only when handing it to CheckForumLogin.
 		/// </summary>
 		public void SetForumPassword(string password)
