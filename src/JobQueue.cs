@@ -84,7 +84,15 @@ public static class JobQueue
     public static void Dequeue(InstallerBase job)
     {
         InstallerBase taken;
-        JobQueue.jobs.TryTake(out taken);
+        // Each waiting job is taken once and put back behind the others, except the given one, so
+        // the rest keep their order.
+        for (int count = JobQueue.jobs.Count; count > 0 && JobQueue.jobs.TryTake(out taken); count--)
+        {
+            if (taken != job)
+            {
+                JobQueue.jobs.Add(taken);
+            }
+        }
     }
 
     public static void Stop()

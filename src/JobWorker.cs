@@ -62,7 +62,15 @@ public static class JobWorker
 
     public static void TakeJob(InstallStepBase job)
     {
-        jobs.TryTake(out _);
+        // Each waiting step is taken once and put back behind the others, except the given one,
+        // so the rest keep their order.
+        for (int count = jobs.Count; count > 0 && jobs.TryTake(out var taken); count--)
+        {
+            if (taken != job)
+            {
+                jobs.Add(taken);
+            }
+        }
     }
 
     public static void Shutdown()
