@@ -1025,7 +1025,7 @@ namespace Launcher
 
 		/// <summary>
 		/// The static list is rebuilt in a fixed order: v4, v5, MSFS, MSFS2024. A simulator whose
-		/// construction failed in the constructor is still a null entry here.
+		/// construction failed in the constructor is still a null entry here, and is never available.
 		/// </summary>
 		public void LoadSimulators()
 		{
@@ -1040,7 +1040,7 @@ namespace Launcher
 		private static void RefreshAvailableSimulators()
 		{
 			AvailableSimulators.Clear();
-			foreach (Simulators simulator in GetSimulators().Where((Simulators s) => s.IsInstalled()))
+			foreach (Simulators simulator in GetSimulators().Where((Simulators s) => s != null && s.IsInstalled()))
 			{
 				AvailableSimulators.Add(simulator);
 			}
@@ -1453,8 +1453,8 @@ namespace Launcher
 
 		/// <summary>
 		/// The subkey is MSFS_2024_Server when GetPackageType() is true and MSFS_2020_Server otherwise. A
-		/// blank value is written back as Default. Only "welvatro", in any case, maps to EVDERIA;
-		/// every other value maps to Default.
+		/// blank value is written back as Default. Only the name EVDERIA, as SaveLibraryKind writes
+		/// it, in any case, maps to EVDERIA; every other value maps to Default.
 		/// </summary>
 		public void LoadLibraryKind()
 		{
@@ -1467,7 +1467,7 @@ namespace Launcher
 			}
 			else
 			{
-				SetLibrarySource(string.Equals(storedServer, "welvatro", StringComparison.OrdinalIgnoreCase) ? LibraryKind.EVDERIA : LibraryKind.Default);
+				SetLibrarySource(string.Equals(storedServer, LibraryKind.EVDERIA.ToString(), StringComparison.OrdinalIgnoreCase) ? LibraryKind.EVDERIA : LibraryKind.Default);
 			}
 			Logger.Log("Server = " + GetLibrarySource().ToString());
 		}
@@ -1964,7 +1964,7 @@ namespace Launcher
 				StringBuilder stringBuilder = new StringBuilder("[Install_Path]");
 				stringBuilder.AppendLine();
 				stringBuilder.AppendLine("[Install_Path]");
-				stringBuilder.AppendLine(string.Format("{0}={1}", "welvatro_activities", path));
+				stringBuilder.AppendLine(string.Format("{0}={1}", "community", path));
 				stringBuilder.AppendLine("[URLs]");
 				using (StreamWriter writer = File.AppendText(iniPath))
 				{
@@ -2468,12 +2468,12 @@ namespace Launcher
 		}
 
 		/// <summary>
-		/// Picks the entry with the earliest creation time. Only files are deleted; a directory
-		/// picked here is left in place.
+		/// Picks the file with the earliest creation time. Only the top-level files that
+		/// RefreshCacheSize measures are candidates, so each call lowers the measured size.
 		/// </summary>
 		private void DeleteOldestCacheEntry()
 		{
-			FileSystemInfo fileSystemInfo = new DirectoryInfo(GetAddonPath()).GetFileSystemInfos().OrderBy((FileSystemInfo f) => f.CreationTime).FirstOrDefault();
+			FileSystemInfo fileSystemInfo = new DirectoryInfo(GetAddonPath()).GetFiles().OrderBy((FileSystemInfo f) => f.CreationTime).FirstOrDefault();
 			Logger.Log("Delete Path : " + fileSystemInfo.FullName);
 			if (File.Exists(fileSystemInfo.FullName))
 			{
