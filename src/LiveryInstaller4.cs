@@ -1110,9 +1110,8 @@ internal sealed partial class LiveryInstaller4
         {
             FileLogger.Log(StringTable.GetString(-489526929) + ex.Message);
         }
-        // This sweep targets the active simulator's packages folder, which is not necessarily the
-        // sim passed in.
-        LiveryInstaller4.DeleteEmptyDirectories(AppContext.AppContext.GetActiveSimulator().GetPackagesFolder().FullName);
+        // This sweep targets the packages folder of the sim passed in.
+        LiveryInstaller4.DeleteEmptyDirectories(sim.GetPackagesFolder()?.ToString());
         bool isLastAircraft = LiveryInstaller4.IsLastAircraftInstalled(product, sim);
         if (sim.GetSimType() == Simulator.SimType.MSFS || sim.GetSimType() == Simulator.SimType.MSFS2024)
         {
@@ -1618,20 +1617,19 @@ internal sealed partial class LiveryInstaller4
         {
             return list;
         }
-        // Each of these calls expects at most one matching entry. SingleOrDefault throws when two
-        // entries match, and nothing here catches that. When no entry matches, Remove receives
-        // null, returns false, and leaves the list as it was.
-        list.Remove(list.SingleOrDefault(LiveryInstaller4.FilterPredicates.StatusFileFilterA ?? (LiveryInstaller4.FilterPredicates.StatusFileFilterA = new Func<string, bool>(LiveryInstaller4.FilterPredicates.Instance.IsStatusFileA))));
-        list.Remove(list.SingleOrDefault(LiveryInstaller4.FilterPredicates.StatusFileFilterB ?? (LiveryInstaller4.FilterPredicates.StatusFileFilterB = new Func<string, bool>(LiveryInstaller4.FilterPredicates.Instance.IsStatusFileB))));
-        list.Remove(list.SingleOrDefault(LiveryInstaller4.FilterPredicates.StatusFileFilterC ?? (LiveryInstaller4.FilterPredicates.StatusFileFilterC = new Func<string, bool>(LiveryInstaller4.FilterPredicates.Instance.IsStatusFileC))));
-        list.Remove(list.SingleOrDefault(LiveryInstaller4.FilterPredicates.StatusFileFilterD ?? (LiveryInstaller4.FilterPredicates.StatusFileFilterD = new Func<string, bool>(LiveryInstaller4.FilterPredicates.Instance.IsStatusFileD))));
-        list.Remove(list.SingleOrDefault(LiveryInstaller4.FilterPredicates.StatusFileFilterE ?? (LiveryInstaller4.FilterPredicates.StatusFileFilterE = new Func<string, bool>(LiveryInstaller4.FilterPredicates.Instance.IsStatusFileE))));
-        list.Remove(list.SingleOrDefault(LiveryInstaller4.FilterPredicates.StatusFileFilterF ?? (LiveryInstaller4.FilterPredicates.StatusFileFilterF = new Func<string, bool>(LiveryInstaller4.FilterPredicates.Instance.IsStatusFileF))));
-        list.Remove(list.SingleOrDefault(LiveryInstaller4.FilterPredicates.StatusFileFilterG ?? (LiveryInstaller4.FilterPredicates.StatusFileFilterG = new Func<string, bool>(LiveryInstaller4.FilterPredicates.Instance.IsStatusFileG))));
-        list.Remove(list.SingleOrDefault((string entry) => entry.ToLowerInvariant().Contains(StringTable.GetString(-489530533))));
-        list.Remove(list.SingleOrDefault(LiveryInstaller4.FilterPredicates.StatusFileFilterI ?? (LiveryInstaller4.FilterPredicates.StatusFileFilterI = new Func<string, bool>(LiveryInstaller4.FilterPredicates.Instance.IsStatusFileH))));
-        list.Remove(list.SingleOrDefault((string entry) => entry.ToLowerInvariant().Contains(StringTable.GetString(-489530589))));
-        list.Remove(list.SingleOrDefault(LiveryInstaller4.FilterPredicates.StatusFileFilterK ?? (LiveryInstaller4.FilterPredicates.StatusFileFilterK = new Func<string, bool>(LiveryInstaller4.FilterPredicates.Instance.IsStatusFileI))));
+        // Every entry that matches is dropped, so its file is kept. When no entry matches, the list
+        // stays as it was.
+        list.RemoveAll((LiveryInstaller4.FilterPredicates.StatusFileFilterA ?? (LiveryInstaller4.FilterPredicates.StatusFileFilterA = new Func<string, bool>(LiveryInstaller4.FilterPredicates.Instance.IsStatusFileA))).Invoke);
+        list.RemoveAll((LiveryInstaller4.FilterPredicates.StatusFileFilterB ?? (LiveryInstaller4.FilterPredicates.StatusFileFilterB = new Func<string, bool>(LiveryInstaller4.FilterPredicates.Instance.IsStatusFileB))).Invoke);
+        list.RemoveAll((LiveryInstaller4.FilterPredicates.StatusFileFilterC ?? (LiveryInstaller4.FilterPredicates.StatusFileFilterC = new Func<string, bool>(LiveryInstaller4.FilterPredicates.Instance.IsStatusFileC))).Invoke);
+        list.RemoveAll((LiveryInstaller4.FilterPredicates.StatusFileFilterD ?? (LiveryInstaller4.FilterPredicates.StatusFileFilterD = new Func<string, bool>(LiveryInstaller4.FilterPredicates.Instance.IsStatusFileD))).Invoke);
+        list.RemoveAll((LiveryInstaller4.FilterPredicates.StatusFileFilterE ?? (LiveryInstaller4.FilterPredicates.StatusFileFilterE = new Func<string, bool>(LiveryInstaller4.FilterPredicates.Instance.IsStatusFileE))).Invoke);
+        list.RemoveAll((LiveryInstaller4.FilterPredicates.StatusFileFilterF ?? (LiveryInstaller4.FilterPredicates.StatusFileFilterF = new Func<string, bool>(LiveryInstaller4.FilterPredicates.Instance.IsStatusFileF))).Invoke);
+        list.RemoveAll((LiveryInstaller4.FilterPredicates.StatusFileFilterG ?? (LiveryInstaller4.FilterPredicates.StatusFileFilterG = new Func<string, bool>(LiveryInstaller4.FilterPredicates.Instance.IsStatusFileG))).Invoke);
+        list.RemoveAll((string entry) => entry.ToLowerInvariant().Contains(StringTable.GetString(-489530533)));
+        list.RemoveAll((LiveryInstaller4.FilterPredicates.StatusFileFilterI ?? (LiveryInstaller4.FilterPredicates.StatusFileFilterI = new Func<string, bool>(LiveryInstaller4.FilterPredicates.Instance.IsStatusFileH))).Invoke);
+        list.RemoveAll((string entry) => entry.ToLowerInvariant().Contains(StringTable.GetString(-489530589)));
+        list.RemoveAll((LiveryInstaller4.FilterPredicates.StatusFileFilterK ?? (LiveryInstaller4.FilterPredicates.StatusFileFilterK = new Func<string, bool>(LiveryInstaller4.FilterPredicates.Instance.IsStatusFileI))).Invoke);
         return list;
     }
 

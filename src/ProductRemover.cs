@@ -1147,7 +1147,7 @@ internal sealed partial class ProductRemover
             Logger.Log(GetString(-489526929) + ex.Message);
         }
 
-        DeleteEmptyFolders(AppContext.Current2.GetSelectedSim().GetCommunityFolder().FullName);
+        DeleteEmptyFolders(community);
 
         var removeShared = CanRemoveSharedFiles(product, simulator);
 
@@ -1624,12 +1624,10 @@ internal sealed partial class ProductRemover
         foreach (var markerId in markerIds)
         {
             var marker = GetString(markerId);
-            // Each marker must match at most one entry. SingleOrDefault throws
-            // InvalidOperationException when two entries match, and neither this method nor
-            // UninstallProduct catches it. When nothing matches, it yields null and
-            // List.Remove(null) just returns false. Entries are lower-cased before the test, so a
+            // Every entry that holds the marker is dropped, so its file is kept; when nothing
+            // matches, the list stays as it was. Entries are lower-cased before the test, so a
             // marker containing upper-case letters can never match.
-            files.Remove(files.SingleOrDefault(f => f.ToLowerInvariant().Contains(marker)));
+            files.RemoveAll(f => f.ToLowerInvariant().Contains(marker));
         }
 
         return files;
