@@ -13,10 +13,12 @@ internal sealed partial class SimLauncher
     private static FileSystemWatcher watcher;
     private static SimVersion currentVersion;
     private static InstallManager.InstallChannel currentEdition;
+    private static Task currentRun = Task.CompletedTask;
 
     /// <summary>
-    /// Runs the whole startup chain once per watcher event. Nothing stops runs from overlapping,
-    /// and every run writes the shared static fields currentVersion and currentEdition.
+    /// Runs the whole startup chain once per watcher event. Every run writes the shared static
+    /// fields currentVersion and currentEdition, so OnWatcherEvent starts no run while one is
+    /// going.
     /// </summary>
     public static async Task HandleFileChangedAsync(object sender, FileSystemEventArgs e)
     {
@@ -253,7 +255,7 @@ internal sealed partial class SimLauncher
         }
 
         // This call sits outside every try block. An exception here faults the returned task, and
-        // OnWatcherEvent discards that task.
+        // OnWatcherEvent reads that task only to see that the run has ended.
         LogLayoutPath(process);
         try
         {
@@ -507,13 +509,19 @@ internal sealed partial class SimLauncher
     }
 
     /// <summary>
-    /// Fire-and-forget: every change, create, delete or rename starts a separate full run. A burst
-    /// of events starts several concurrent runs.
+    /// Fire-and-forget: a change, create, delete or rename starts a full run unless one is still
+    /// going, so a burst of events starts one run.
     /// </summary>
     private static void OnWatcherEvent(object sender, FileSystemEventArgs e)
     {
         Logger.Log(ResourceStrings.GetString(-489439275));
-        _ = HandleFileChangedAsync(sender, e);
+        lock (watcher)
+        {
+            if (currentRun.IsCompleted)
+            {
+                currentRun = HandleFileChangedAsync(sender, e);
+            }
+        }
     }
 
     /// <summary>
