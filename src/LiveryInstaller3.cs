@@ -1337,6 +1337,9 @@ public sealed class LiveryInstaller3
         catch (Exception ex)
         {
             FileLogger.Log(StringTable.GetString(-489539546) + ex.Message);
+            // Rethrown, so a failed copy stops the install before its registry entries are
+            // written.
+            throw;
         }
     }
 
@@ -1519,7 +1522,7 @@ public sealed class LiveryInstaller3
                 }
                 // Files are copied in parallel, and each copy loses its read-only flag so a later
                 // install can overwrite it. A failed copy surfaces as AggregateException, is
-                // logged and ends this call; files already copied stay.
+                // logged and rethrown; files already copied stay.
                 Parallel.ForEach(directoryInfo.GetFiles(), delegate (FileInfo file)
                 {
                     string destFileName = Path.Combine(target, file.Name);
@@ -1529,7 +1532,7 @@ public sealed class LiveryInstaller3
                 if (recursive)
                 {
                     // Each subfolder's recursive call has its own catch, so a failing subfolder is
-                    // logged there and does not stop its siblings.
+                    // logged there and its error passed up.
                     Parallel.ForEach(directories, delegate (DirectoryInfo subDir)
                     {
                         string subTarget = Path.Combine(target, subDir.Name);
@@ -1542,6 +1545,7 @@ public sealed class LiveryInstaller3
         {
             FileLogger.Log(StringTable.GetString(-489539066) + product.UiName + StringTable.GetString(-489478327) + ex.Message);
             FileLogger.LogMessage(StringTable.GetString(-489426868) + ex, AppContext.AppContext.GetStoreLayoutEnabled(), false);
+            throw;
         }
     }
 

@@ -1187,7 +1187,8 @@ public sealed class PackageInstaller
  /// <summary>
  /// Copies each known subfolder of the extracted package to its destination. A null destination,
  /// which depends on HardwarePanel, is skipped. So are source folders that do not exist, and the
- /// folders gated by GetPackageType() when GetPackageType() is false. Errors are logged, not rethrown.
+ /// folders gated by GetPackageType() when GetPackageType() is false. Errors are logged and rethrown,
+ /// so a failed copy stops the install before its registry entries are written.
  /// </summary>
  private void DeployFiles(string extractPath, Product product)
  {
@@ -1254,6 +1255,7 @@ public sealed class PackageInstaller
   catch (Exception value2)
   {
    Logger.Log(ResourceStrings.GetString(-489539546) + value2.Message);
+   throw;
   }
  }
 
@@ -1410,7 +1412,7 @@ public sealed class PackageInstaller
  /// <summary>
  /// Overwrites existing files and clears ReadOnly on each copy, so a later install can overwrite
  /// them again. Files and subfolders are copied in parallel. An error is logged for the folder
- /// where it happened and not passed to the caller.
+ /// where it happened and rethrown to the caller.
  /// </summary>
  public void CopyDirectory(string sourcePath, string destinationPath, bool recursive = true)
  {
@@ -1450,6 +1452,7 @@ public sealed class PackageInstaller
   {
    Logger.Log(ResourceStrings.GetString(-489539066) + currentProduct.UiName + ResourceStrings.GetString(-489478327) + ex.Message);
    Logger.Log(ResourceStrings.GetString(-489426868) + ex, AppContext.Current2.IsSteamInstall(), false);
+   throw;
   }
  }
 
