@@ -16,9 +16,8 @@ internal sealed partial class SimLauncher
     private static Task currentRun = Task.CompletedTask;
 
     /// <summary>
-    /// Runs the whole startup chain once per watcher event. Every run writes the shared static
-    /// fields currentVersion and currentEdition, so OnWatcherEvent starts no run while one is
-    /// going.
+    /// Runs the whole startup chain. Every run writes the shared static fields currentVersion and
+    /// currentEdition, so OnWatcherEvent starts no run while one is going.
     /// </summary>
     public static async Task HandleFileChangedAsync(object sender, FileSystemEventArgs e)
     {
